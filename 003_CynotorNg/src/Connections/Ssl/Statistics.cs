@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+
+
+
+namespace Cynotor.Ng.Connections.Ssl
+{
+    public interface Statistics
+    {
+        /// <summary>
+        /// Returns StatisticsRecord items from the shared Connections namespace, the same type
+        /// Tcp.Statistics returns.
+        /// </summary>
+        IEnumerable<Cynotor.Ng.Connections.StatisticsRecord> Get();
+    }
+
+}

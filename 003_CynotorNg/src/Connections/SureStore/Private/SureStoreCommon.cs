@@ -1,0 +1,6 @@
+using System.Management;
+using System.Net.Sockets;
+
+namespace Cynotor.Ng.Connections.SureStore.Private
+{
+}

@@ -1,0 +1,15 @@
+using Cynotor.Ng.LocalMessaging;
+using Cynotor.Ng.Velocity.Messages;
+using Cynotor.Ng.Velocity.Messages.VelocityMessage;
+
+namespace Cynotor.Ng.Velocity
+{
+    /// <summary>
+    /// Reports the outcome of a lock request.
+    /// </summary>
+    public interface ILock
+    {
+        void ILockVelocitySuccess(object systemReference, object clientReference);
+        void ILockVelocityFailed(object systemReference, object clientReference, Messages.VelocityMessage.Result.ECode code, string description);
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
+
+namespace Cynotor.Ng.Connections
+{
+    /// <summary>
+    /// Starts PuTTY for SSH on a new thread and reports Done once the process starts.
+    /// </summary>
+    internal class PuttySSH
+    {
+        public void Start(string IPAddress, string UserName, string PassWord, string PuttyLocation, IPuttySSH iPuttySSH)
+        {
+            using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
+            {
+                new Thread(() => DoWork(IPAddress, UserName, PassWord, PuttyLocation, iPuttySSH)).Start();
+            }
+        }
+
+        private void DoWork(string IPAddress, string UserName, string PassWord, string PuttyLocation, IPuttySSH iPuttySSH)
+        {
+            try
+            {
+                ProcessStartInfo pro = new ProcessStartInfo();
+                pro.FileName = PuttyLocation;
+                String args = "";
+                // Credentials are passed only when both user and password are set. Otherwise only
+                // the host is given.
+                if (!String.IsNullOrEmpty(UserName) && !String.IsNullOrEmpty(PassWord))
+                {
+                    // user@host is quoted as one argument, and the password separately.
+                    args = "-ssh " + QuoteArgument(UserName + "@" + IPAddress) + " -pw " + QuoteArgument(PassWord);
+                }
+                else
+                {
+                    args = "-ssh " + QuoteArgument(IPAddress);
+                }
+
+                pro.Arguments = args;
+                Process.Start(pro);
+                
+
+                lock (cynotor.ng.synchronization)
+                {
+                    using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
+                    {
+                        iPuttySSH.IPuttySSH_Done();
+                    }
+                }
+            }
+            catch
+            {
+                lock (cynotor.ng.synchronization)
+                {
+                    using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
+                    {
+                        iPuttySSH.IPuttySSH_Error();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Wraps a value in double quotes using Windows command-line escaping rules. Examples: a\"b
+        /// becomes "a\\\"b", dir\ becomes "dir\\", and null becomes "".
+        /// </summary>
+        internal static string QuoteArgument(string value)
+        {
+            StringBuilder sb = new StringBuilder("\"");
+            int backslashes = 0;
+            foreach (char ch in value ?? "")
+            {
+                // Backslashes are held back because their meaning depends on the character that
+                // follows.
+                if (ch == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+                // Before a quote, 2n+1 backslashes parse back to n backslashes and a literal
+                // quote. Elsewhere they stay literal.
+                sb.Append('\\', ch == '"' ? backslashes * 2 + 1 : backslashes);
+                backslashes = 0;
+                sb.Append(ch);
+            }
+            // Trailing backslashes are doubled so they cannot escape the closing quote.
+            sb.Append('\\', backslashes * 2);
+            return sb.Append('"').ToString();
+        }
+    }
+}

@@ -1,0 +1,156 @@
+namespace Cynotor.Ng.Zennetra.Session
+{
+    using System;
+    using System.Net.NetworkInformation;
+    using Cynotor.Ng.Connections;
+    using Cynotor.Ng.Zennetra;
+    using Cynotor.Ng.LogTrace;
+
+    /// <summary>
+    /// Pings the host, then starts a PuTTY SSH session with the credentials, using the program at
+    /// puttylocation.
+    /// </summary>
+    internal class SSH : Session, IPing, IPuttySSH
+    {
+        private object _ClientReference;
+        private ISSH _iSSH;
+
+        public String NameOrIpAddress
+        {
+            get { return _NameOrIpAddress; }
+            set { _NameOrIpAddress = value; }
+        }
+
+        private String _NameOrIpAddress;
+
+        public String username
+        {
+            get { return _username; }
+            set { _username = value; }
+        }
+
+        private String _username;
+
+        public String password
+        {
+            get { return _password; }
+            set { _password = value; }
+        }
+
+        private String _password;
+
+        public String puttylocation
+        {
+            get { return _puttylocation; }
+            set { _puttylocation = value; }
+        }
+
+        private String _puttylocation;
+
+        private Connections.Ping _Ping = new Connections.Ping();
+        private PuttySSH _PuttySSH = new PuttySSH();
+
+        private int _sessionId;
+        private bool _Canceled = false;
+
+        public SSH(object ClientReference, ISSH iSSH)
+        {
+            _ClientReference = ClientReference;
+            _iSSH = iSSH;
+        }
+
+        protected override void Start(int id)
+        {
+            start(id);
+        }
+
+        private void start(int id)
+        {
+            _sessionId = id;
+            using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
+            {
+                // Console line format is host|Pinging|sessionId.
+                Console.WriteLine("Console:" + _NameOrIpAddress+ "|Pinging|" + _sessionId);
+                _Ping.Start(NameOrIpAddress, 5, this);
+            }
+        }
+
+        public override void Cancel()
+        {
+            // Only sets the flag. Any running step still calls back.
+            _Canceled = true;
+        }
+
+        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        {
+            lock (cynotor.ng.synchronization)
+            {
+                using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
+                {
+                    if (Success)
+                    {
+                        if (!_Canceled)
+                        {
+                            _PuttySSH.Start(_NameOrIpAddress, _username, _password, _puttylocation, this);
+                        }
+                        else
+                        {
+                            finished = true;
+                        }
+                    }
+                    else
+                    {
+                        // An unreachable host is reported and frees its slot regardless of cancel.
+                        finished = true;
+                        _iSSH.Error(_ClientReference, "Unreachable");
+                        Finished(_sessionId);
+                    }
+                }
+            }
+        }
+
+        void IPing.IPing_Error()
+        {
+            // Returns when the job is not cancelled, so the ping is only cancelled here for a
+            // cancelled job.
+            if (!_Canceled)
+                return;
+            finished = true;
+            _Ping.Cancel();
+        }
+
+        void IPing.IPing_Status(PingCompletedEventArgs e)
+        {
+            lock (cynotor.ng.synchronization)
+            {
+                using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
+                {
+                    ;
+                }
+            }
+        }
+
+        void IPuttySSH.IPuttySSH_Done()
+        {
+            lock (cynotor.ng.synchronization)
+            {
+                using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
+                {
+                    finished = true;
+                    // When cancelled, the job is only marked finished.
+                    if (!_Canceled)
+                    {
+                        Finished(_sessionId);
+                    }
+                }
+            }
+        }
+
+        void IPuttySSH.IPuttySSH_Error()
+        {
+            // Runs without the lock or logging. Finished is called even after cancel.
+            finished = true;
+            Finished(_sessionId);
+        }
+    }
+}

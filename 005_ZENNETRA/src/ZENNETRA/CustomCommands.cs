@@ -1,0 +1,10 @@
+using System.Windows.Input;
+
+namespace ZENNETRA
+{
+    static class CustomCommands
+    {
+        public static RoutedCommand AddRemoveBookmark = new RoutedCommand();
+
+    }
+}
