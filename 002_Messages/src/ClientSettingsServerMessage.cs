@@ -1,7 +1,7 @@
 using System;
 
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
+using static Cynotor.Enums;
 
 namespace Messages
 {

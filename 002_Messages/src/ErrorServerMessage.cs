@@ -1,5 +1,5 @@
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
+using static Cynotor.Enums;
 using Cynotor.Ng.Fcr;
 
 namespace Messages

@@ -1,6 +1,5 @@
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
-using Cynotor.Ng.Misc.NumberPlan;
+using static Cynotor.Ng.Misc.NumberPlan;
 
 //InternalUsings
 

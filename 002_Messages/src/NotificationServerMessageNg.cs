@@ -1,4 +1,3 @@
-using Cynotor.Ng.Core;
 using Cynotor.Ng.DbsV2.StepControl.Handler;
 using Cynotor.Ng.Messaging;
 

@@ -1,7 +1,6 @@
 using System;
 using Cynotor.Ng;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.Serialization;
 using System.Xml.Serialization;
 
 namespace Messages

@@ -1,6 +1,5 @@
 using Cynotor.Ng;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.Serialization;
 using System.Xml.Serialization;
 using Cynotor.Ng.Database.Message.Private;
 

@@ -1,6 +1,6 @@
 using System;
 using Cynotor.Ng.Messaging;
-using PaymentServiceNGMessage;
+using static Messages.PaymentServiceNGMessage;
 
 namespace Messages {
     public static class PaymentServiceMessageNGExtensions

@@ -2,9 +2,8 @@ namespace Messages
 {
 	using System;
 	using Cynotor;
-	using Cynotor.Enums;
+	using static Cynotor.Enums;
 	using Cynotor.Ng.Messaging;
-	using Cynotor.Ng.Messaging.Fields;
 
 	/// <summary>
 	/// A single message carries every kind of request and response to the payment service. The

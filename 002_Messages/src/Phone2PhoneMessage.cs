@@ -1,5 +1,4 @@
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
 
 //InternalUsings
 

@@ -1,4 +1,4 @@
-using Cynotor.Enums;
+using static Cynotor.Enums;
 using Cynotor.Ng.Messaging;
 
 namespace Messages

@@ -1,4 +1,3 @@
-using Cynotor.Enums;
 using Cynotor.Ng.Messaging;
 
 namespace Messages

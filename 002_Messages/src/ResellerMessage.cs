@@ -1,7 +1,7 @@
 using System;
 using Cynotor;
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
+using static Cynotor.Enums;
 
 
 
@@ -164,7 +164,7 @@ namespace Messages
 		/// </summary>
 		public class CallInfoV2 : CIE
 		{
-			public CEnumField<CommonTypes.CallType> Type;
+			public CEnumField<Cynotor.CommonTypes.CallType> Type;
 			public CInt64Field Id;
 			public CIntField GenerationPoint;
 			public CUIntField TransactionNumber;
@@ -883,7 +883,7 @@ namespace Messages
 
         public class CallType : CIE
         {
-            public CEnumField<CommonTypes.CallType> m_eType;
+            public CEnumField<Cynotor.CommonTypes.CallType> m_eType;
         }
 
         public class DateTime : CIE { public CDateTimeField Value; }

@@ -1,6 +1,5 @@
 using System;
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
 
 //InternalUsings
 

@@ -1,6 +1,6 @@
 using System;
 using Cynotor.Ng.Messaging;
-using Cynotor.Enums;
+using static Cynotor.Enums;
 
 namespace Messages
 {

@@ -1,6 +1,5 @@
 using Cynotor.Ng.Messaging;
 
-using Cynotor.Enums;
 
 namespace Messages
 {

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.VersionServer;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng
     {
@@ -335,7 +336,7 @@ namespace Cynotor.Ng
         /// Adds context menu
         /// Returns true if successfull otherwise false.
         /// </summary>
-        private bool AddContextMenu()
+        internal bool AddContextMenu()
             {
             // For Windows Forms, only the first open form gets the menu.
             if (Application.OpenForms.Count > 0)
@@ -345,58 +346,28 @@ namespace Cynotor.Ng
                 return true;
                 }
             
-            // It is a WPF application
-            if (System.Windows.Application.Current != null)
-                {
-                // WPF objects may only be touched on the dispatcher thread. This call blocks until
-                // the nested call has finished there and passes its result back.
-                if (System.Windows.Application.Current.Dispatcher.Thread != Thread.CurrentThread)
-                    return System.Windows.Application.Current.Dispatcher.Invoke(() => AddContextMenu());
-
-                // A WPF application without a main window yet falls through to false, which
-                // triggers the retry from _Init_Step3.
-                if (System.Windows.Application.Current.MainWindow != null)
-                    {
-                    var MainWindowContextMenu = System.Windows.Application.Current.MainWindow.ContextMenu;
-                    if (MainWindowContextMenu == null)
-                        {
-                        MainWindowContextMenu = new System.Windows.Controls.ContextMenu();
-                        System.Windows.Application.Current.MainWindow.ContextMenu = MainWindowContextMenu;
-                        }
-
-                    var menuItem1 = new System.Windows.Controls.MenuItem() { Header = "Show Log" };
-                    var menuItem2 = new System.Windows.Controls.MenuItem() { Header = "Show Trace" };
-                    var menuItem3 = new System.Windows.Controls.MenuItem() { Header = "Show NG GUI" };
-
-                    menuItem1.Click += new System.Windows.RoutedEventHandler(ShowLogClicked);
-                    menuItem2.Click += new System.Windows.RoutedEventHandler(ShowTraceClicked);
-                    menuItem3.Click += new System.Windows.RoutedEventHandler(ShowNgGuiClicked);
-
-                    MainWindowContextMenu.Items.Add(menuItem1);
-                    MainWindowContextMenu.Items.Add(menuItem2);
-                    MainWindowContextMenu.Items.Add(menuItem3);
-
-                    return true;
-                    }
-                }
+            // It is a WPF application. The WPF part lives in CNgWpf, which is only touched when
+            // PresentationFramework is loaded, so CNg also runs where WPF is missing (Mono).
+            if (CNgWpf.IsWpfLoaded())
+                return CNgWpf.AddContextMenu(this);
 
             return false;
             }
-        private void ShowLogClicked(object sender, EventArgs args)
+        internal void ShowLogClicked(object sender, EventArgs args)
             {
             lock (cynotor.ng.synchronization)
                 {
                 logtrace.ShowLog();
                 }
             }
-        private void ShowTraceClicked(object sender, EventArgs args)
+        internal void ShowTraceClicked(object sender, EventArgs args)
             {
             lock (cynotor.ng.synchronization)
                 {
                 logtrace.ShowTrace();
                 }
             }
-        private void ShowNgGuiClicked(object sender, EventArgs args)
+        internal void ShowNgGuiClicked(object sender, EventArgs args)
             {
             lock (cynotor.ng.synchronization)
                 {

@@ -32,7 +32,7 @@ namespace Cynotor.Config
                     }
                     // Key-only elements carry no name or value, so Name and Value return null for
                     // them.
-                    return KeyDataElement!=null ? KeyDataElement.sKey : null;
+                    return KeyDataElement!=null ? (string)KeyDataElement.sKey : null;
                 }
             }
 
@@ -44,7 +44,7 @@ namespace Cynotor.Config
                     {
                         return IntDataElement.sValueName;
                     }
-                    return StringDataElement!=null ? StringDataElement.sValueName : null;
+                    return StringDataElement!=null ? (string)StringDataElement.sValueName : null;
                 }
             }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.Logging;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.TimersV2;
 using Cynotor.Ng.ConfigurationV2.Private;
@@ -64,7 +63,7 @@ namespace Cynotor.Ng.Configuration
             // The registration message below names this instance by key, for example "myapp\2" for
             // application "MyApp" with instance "2". The name keeps its original case, as
             // "MyApp[2]".
-            if (Cynotor.Ng.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
+            if (Cynotor.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
             {
                 this._eMyState = ConfigState.eWaitingOnInitinalConfig;
                 this._ManagementConnection = new ManagementServiceConnection();
@@ -100,12 +99,12 @@ namespace Cynotor.Ng.Configuration
             // begins and ends with a backslash and is lower case. For example, application "myapp"
             // instance "2" on machine "pc1" gives "\machines\pc1\myapp\2\system\".
             this._ConfigAreas = new string[6];
-            this._ConfigAreas[(int)EConfigLocation.HKEY_APPLICATION] = @"\" + "applications" + @"\" + this._sAppName + @"\" + "application" + @"\";
-            this._ConfigAreas[(int)EConfigLocation.HKEY_MACHINE_APPLICATION] = @"\" + "machines" + @"\" + System.Environment.MachineName.ToLower() + @"\" + this._sAppName + @"\" + this._iInstance + @"\" + "application" + @"\";
+            this._ConfigAreas[(int)EConfigLocation.HKEY_APPLICATIONS] = @"\" + "applications" + @"\" + this._sAppName + @"\" + "application" + @"\";
+            this._ConfigAreas[(int)EConfigLocation.HKEY_MACHINES] = @"\" + "machines" + @"\" + System.Environment.MachineName.ToLower() + @"\" + this._sAppName + @"\" + this._iInstance + @"\" + "application" + @"\";
             this._ConfigAreas[(int)EConfigLocation.HKEY_ROOT] = @"\";
-            this._ConfigAreas[(int)EConfigLocation.HKEY_SYSTEM] = @"\" + "system" + @"\";
-            this._ConfigAreas[(int)EConfigLocation.HKEY_SYSTEM_APPLICATION] = @"\" + "applications" + @"\" + this._sAppName + @"\" + "system" + @"\";
-            this._ConfigAreas[(int)EConfigLocation.HKEY_MACHINE_SYSTEM] = @"\" + "machines" + @"\" + System.Environment.MachineName.ToLower() + @"\" + this._sAppName + @"\" + this._iInstance + @"\" + "system" + @"\";
+            this._ConfigAreas[(int)EConfigLocation.SYSTEM_ROOT] = @"\" + "system" + @"\";
+            this._ConfigAreas[(int)EConfigLocation.SYSTEM_APPLICATIONS] = @"\" + "applications" + @"\" + this._sAppName + @"\" + "system" + @"\";
+            this._ConfigAreas[(int)EConfigLocation.SYSTEM_MACHINES] = @"\" + "machines" + @"\" + System.Environment.MachineName.ToLower() + @"\" + this._sAppName + @"\" + this._iInstance + @"\" + "system" + @"\";
 
             this._Inited = true;
         }
@@ -116,7 +115,7 @@ namespace Cynotor.Ng.Configuration
             // harmless.
             if (this._Inited)
             {
-                if (Cynotor.Ng.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
+                if (Cynotor.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
                 {
                     lock (cynotor.ng.synchronization)
                     {
@@ -202,7 +201,7 @@ namespace Cynotor.Ng.Configuration
                     // waiting on a pending initial request or through a zero timeout timer.
                     this._dbsRegistration.Save(sCompleteKey, cItf, cItfResult, ClientRef, out bNewRegistration, out ExistingState);
 
-                    if (Cynotor.Ng.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
+                    if (Cynotor.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
                     {
                         if (bNewRegistration)
                         {
@@ -310,7 +309,7 @@ namespace Cynotor.Ng.Configuration
                     // A message is sent only when Remove found a matching registration. The
                     // service is told to unregister only when the last interface for the key is
                     // gone.
-                    if (this._dbsRegistration.Remove(sCompleteKey, cItf, cItfRegister, ClientRef, out bLastRegistration) && Cynotor.Ng.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
+                    if (this._dbsRegistration.Remove(sCompleteKey, cItf, cItfRegister, ClientRef, out bLastRegistration) && Cynotor.CCynotor.Instance._InitCynotorFrameworkParams.ConnectToManagementService)
                     {
                         if (bLastRegistration)
                         {
@@ -486,7 +485,7 @@ namespace Cynotor.Ng.Configuration
                     // Convert.ToUInt32 throws OverflowException for a negative value.
                     var d = new ConfigData(Convert.ToUInt32((int)rDataElement.iData));
 
-                    if (rDataElement.eOperation.Value == ManagementServiceMessage.EOperation.eO_ADD_NEW_VALUE)
+                    if (rDataElement.eOperation.Value == ManagementServiceMessage.EOperation.eO_INSERT)
                     {
                         if (!this._dbsNew.ContainsKey(k))
                         {
@@ -508,7 +507,7 @@ namespace Cynotor.Ng.Configuration
                     var k = new ConfigKey((string)rDataElement.sKey, (string)rDataElement.sValueName);
                     var d = new ConfigData((string)rDataElement.sData, (bool)rDataElement.bHideFromTrace);
 
-                    if (rDataElement.eOperation.Value == ManagementServiceMessage.EOperation.eO_ADD_NEW_VALUE)
+                    if (rDataElement.eOperation.Value == ManagementServiceMessage.EOperation.eO_INSERT)
                     {
                         if (!this._dbsNew.ContainsKey(k))
                         {

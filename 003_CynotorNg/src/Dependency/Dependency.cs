@@ -33,7 +33,7 @@ namespace Cynotor.Ng.Dependency
             Dependencies = new List<DependencyReference>();
             Subscriptions = new List<SubscriptionReference>();
             RegisteredFormsCheckBoxes = new List<CheckBox>();
-            RegisteredWpfCheckBoxes = new Dictionary<System.Windows.Controls.CheckBox, bool>();
+            RegisteredWpfCheckBoxes = new Dictionary<object, bool>();
             AllDependenciesUp = false;
         }
 
@@ -97,9 +97,10 @@ namespace Cynotor.Ng.Dependency
         private List<CheckBox> RegisteredFormsCheckBoxes { get; set; }
 
         /// <summary>
-        /// This list holds registered checkboxes from wpf
+        /// This list holds registered checkboxes from wpf (System.Windows.Controls.CheckBox keys,
+        /// typed object so this class also loads where WPF is missing)
         /// </summary>
-        private Dictionary<System.Windows.Controls.CheckBox, bool> RegisteredWpfCheckBoxes { get; set; }
+        private Dictionary<object, bool> RegisteredWpfCheckBoxes { get; set; }
 
         /// <summary>
         /// This delegate define how to notify dependency changes

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 
 using Cynotor.Ng.ThreadPool;
-using Cynotor.Ng.Timer;
 
 namespace Cynotor.Ng.Dns
 {

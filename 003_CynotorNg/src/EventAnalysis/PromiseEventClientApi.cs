@@ -6,7 +6,6 @@ using System;
 using System.Xml.Serialization;
 using log4net;
 using System.Runtime.Remoting.Channels;
-using Cynotor.Ng.Timer;
 
 namespace Cynotor.Ng.EventAnalysis
 {

@@ -81,7 +81,7 @@ namespace Cynotor.Ng.Fcr
 
             // Only the first resolved address is used; if resolution returns none, the previously
             // configured remote address stays in effect.
-            IPAddress[] lsrAddresses = Dns.GetHostAddresses(RemoteLSRAddress);
+            IPAddress[] lsrAddresses = System.Net.Dns.GetHostAddresses(RemoteLSRAddress);
             if (lsrAddresses.Length > 0)
             {
                 cynotor.InitParameters.RemoteLSRAddress = lsrAddresses[0];

@@ -5,7 +5,7 @@ namespace Cynotor.Ng.Fcr
 	//XMLReference_ng.exe generated class
 	
 	/// interface to ng Status Status messaging
-	public class StatusInterfaceData
+	public partial class StatusInterfaceData
 	{
 		/// <summary>
 		///  identifying value 

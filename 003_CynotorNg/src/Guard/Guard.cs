@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Fcr;
 using Cynotor.Ng.LogTrace.Private;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng.Guard
 {

@@ -7,6 +7,7 @@ using Cynotor.Ng.DbsV2.ConnectionPool;
 
 namespace Cynotor.Ng.Gui
 {
+    using ConnectionPoolStatistics = Cynotor.Ng.DbsV2.ConnectionPool.ConnectionPoolStatistics;
     public class DatabaseInfoControl : SortableListView<ConnectionPoolStatistics>
     {
         public DatabaseInfoControl() : base( true, 500)

@@ -124,7 +124,7 @@ namespace Cynotor.Ng.Gui
                         li.SubItems.Add(Dependency.State.ToString());
                         // Image index 0 is the check icon added first in the constructor, and 1 is
                         // the delete icon. Any state other than up shows as down.
-                        li.ImageIndex = (Dependency.State == Cynotor.Ng.Dependency.Dependency.E_DEPENDENCY_STATE.DEPENDENCY_STATE_UP) ? 0 : 1;
+                        li.ImageIndex = (Dependency.State == Cynotor.Ng.Dependency.EDependencyState.Up) ? 0 : 1;
 
 
                         li.Tag = Dependency;
@@ -133,7 +133,7 @@ namespace Cynotor.Ng.Gui
                     }
                     else
                     {
-                        li.ImageIndex = (Dependency.State == Cynotor.Ng.Dependency.Dependency.E_DEPENDENCY_STATE.DEPENDENCY_STATE_UP) ? 0 : 1;
+                        li.ImageIndex = (Dependency.State == Cynotor.Ng.Dependency.EDependencyState.Up) ? 0 : 1;
                         li.SubItems[1].Text = Dependency.State.ToString();
                     }
                     // This list is event-driven and does not refresh on a timer, so it is sorted

@@ -3,7 +3,6 @@ namespace Cynotor.Ng.Gui
     using System.Windows.Forms;
 
 
-    using cynotor.ng.fwconfiguration;
 
     /// <summary>
     /// Keeps at most one diagnostics dialog open. Show reuses the existing dialog, and a fresh one

@@ -8,6 +8,7 @@ using Cynotor.Ng.PortalV2.Private;
 
 namespace Cynotor.Ng.Gui
 {
+    using Portal = Cynotor.Ng.PortalV2.Private.Portal;
     /// <summary>
     /// Lists every distribution of one portal, or of all portals when built without one, and keeps
     /// the rows in step with the live set on each timer tick.

@@ -8,6 +8,7 @@ using Cynotor.Ng.PortalV2.Private;
 
 namespace Cynotor.Ng.Gui
 {
+    using Portal = Cynotor.Ng.PortalV2.Private.Portal;
     /// <summary>
     /// Lists instances for one distribution, for every distribution of one portal, or for all
     /// portals, in that order of precedence.

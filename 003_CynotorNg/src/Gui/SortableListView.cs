@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 
-using Cynotor.Presentation;
-using Cynotor.Ng.Gui.Structures;
 
 namespace Cynotor.Ng.Gui
 {

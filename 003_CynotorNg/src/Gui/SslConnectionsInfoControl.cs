@@ -141,7 +141,7 @@ namespace Cynotor.Ng.Gui
             // it, so the lock is held only for the copy.
             lock (cynotor.ng.synchronization)
             {
-                RemoteStats = Statistics.Instance.GetStatistics();
+                RemoteStats = Cynotor.Ng.Connections.Ssl.Private.Statistics.Instance.GetStatistics();
             }
 
             List<StatisticsRecord> NewVirtualItems = new List<StatisticsRecord>();

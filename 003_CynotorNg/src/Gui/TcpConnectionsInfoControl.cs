@@ -132,7 +132,7 @@ namespace Cynotor.Ng.Gui
             List<StatisticsRecord> RemoteStats;
             lock (cynotor.ng.synchronization)
             {
-                RemoteStats = Statistics.Instance.GetStatistics();
+                RemoteStats = Cynotor.Ng.Connections.Tcp.Private.Statistics.Instance.GetStatistics();
             }
 
             List<StatisticsRecord> NewVirtualItems = new List<StatisticsRecord>();

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Persistence;
-using Cynotor.Ng.Util;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng;
-using Cynotor.Ng.DbsModel;
 
 namespace Cynotor.Ng.gui
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Cynotor.Ng;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.Messaging;
 
 

@@ -84,6 +84,14 @@ namespace Cynotor.Ng.LogTrace
         /// </summary>
         Framework                       = 2,
         /// <summary>
+        /// Sockets is 3.
+        /// </summary>
+        Sockets                         = 3,
+        /// <summary>
+        /// SessionSockets is 4.
+        /// </summary>
+        SessionSockets                  = 4,
+        /// <summary>
         /// FrameworkUtilities is 5.
         /// </summary>
         FrameworkUtilities              = 5,

@@ -123,9 +123,9 @@ namespace Cynotor.Ng.LogTrace
             return System.IO.Path.Combine(environmentVariable, string.Format("{0}[{1}].trc",cynotor.ng.ApplicationName,cynotor.ng.ApplicationInstance));
         }
         else if (sDirPath == null)
-            return string.Format("{0}\\{1}[{2}].trc", System.IO.Directory.GetCurrentDirectory(), cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance);
+            return System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), string.Format("{0}[{1}].trc", cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
         else
-            return string.Format("{0}\\{1}[{2}].trc", sDirPath, cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance);
+            return System.IO.Path.Combine(sDirPath, string.Format("{0}[{1}].trc", cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
     }
     /// <summary>
     /// The precedence is the same as for the trace path, using vsnlogpath and a .log extension.
@@ -138,9 +138,9 @@ namespace Cynotor.Ng.LogTrace
             return System.IO.Path.Combine(environmentVariable, string.Format("{0}[{1}].log", cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
         }
         else if (sDirPath == null)
-            return string.Format("{0}\\{1}[{2}].log", System.IO.Directory.GetCurrentDirectory(), cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance);
+            return System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), string.Format("{0}[{1}].log", cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
         else
-            return string.Format("{0}\\{1}[{2}].log", sDirPath, cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance);
+            return System.IO.Path.Combine(sDirPath, string.Format("{0}[{1}].log", cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
     }
     #endregion
     /// <summary>
@@ -157,6 +157,33 @@ namespace Cynotor.Ng.LogTrace
     /// These overloads return null when tracing is off; a using block accepts null, so callers need
     /// no check.
     /// </summary>
+    /// <summary>
+    /// Levels for FunctionEntry(Level); Min traces as activity 0.
+    /// </summary>
+    public enum Level
+    {
+      Min = 0,
+    }
+    /// <summary>
+    /// An Application entry at activity 0.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static IDisposable FunctionEntry()
+    {
+      if (!Cynotor.Ng.LogTrace.Trace.Enabled(ApplicationPart.Application, 0))
+        return null;
+      return new _Private.FunctionEntry(ApplicationPart.Application, Activity.General);
+    }
+    /// <summary>
+    /// Instance form of FunctionEntry(), for cynotor.ng.logtrace.entry().
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public IDisposable entry()
+    {
+      if (!Cynotor.Ng.LogTrace.Trace.Enabled(ApplicationPart.Application, 0))
+        return null;
+      return new _Private.FunctionEntry(ApplicationPart.Application, Activity.General);
+    }
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static IDisposable FunctionEntry(Enum activity)
     {
@@ -221,7 +248,7 @@ namespace Cynotor.Ng.LogTrace
    
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static IDisposable FwFunctionEntry(Activity activity, object hashcodeObject = null)
+    internal static FwTrace FwFunctionEntry(Activity activity, object hashcodeObject = null)
     {
       if (!Cynotor.Ng.LogTrace.Trace.Enabled(ApplicationPart.Framework, activity))
         return null;

@@ -10,6 +10,23 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CBoolField : IField, IClearable
 	{
+		public CBoolField()
+		{
+		}
+
+		/// <summary>
+		/// Name and flag describe the field only; the binary form is positional and does not carry
+		/// them.
+		/// </summary>
+		public CBoolField(string Name, bool Mandatory)
+		{
+			this.Name = Name;
+			this.Mandatory = Mandatory;
+		}
+
+		public string Name { get; private set; }
+		public bool Mandatory { get; private set; }
+
 		public static implicit operator CBoolField(bool value)
 		{
 			return new CBoolField() { Value = value };

@@ -12,6 +12,23 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CDecimalField : IField, IClearable
 	{
+		public CDecimalField()
+		{
+		}
+
+		/// <summary>
+		/// Name and flag describe the field only; the binary form is positional and does not carry
+		/// them.
+		/// </summary>
+		public CDecimalField(string Name, bool Mandatory)
+		{
+			this.Name = Name;
+			this.Mandatory = Mandatory;
+		}
+
+		public string Name { get; private set; }
+		public bool Mandatory { get; private set; }
+
 		private long _i64Factor = 0;
 		private UInt32 _uiScale = 0;
 

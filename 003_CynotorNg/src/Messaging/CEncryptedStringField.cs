@@ -5,6 +5,14 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CEncryptedStringField : CStringField
 	{
+		public CEncryptedStringField()
+		{
+		}
+
+		public CEncryptedStringField(string Name, bool Mandatory)
+			: base(Name, Mandatory)
+		{
+		}
 
 		//******************************************************************* 2014-02-13 *
 

@@ -1,6 +1,4 @@
-using Elasticsearch.Net;
 using Hyper.ComponentModel;
-using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -8,7 +6,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using Cynotor.Ng.Encryption.Md5.Private;
 using Cynotor.Ng.Messaging.Private;
 

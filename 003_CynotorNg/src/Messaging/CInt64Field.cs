@@ -10,6 +10,23 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CInt64Field : IField, IClearable
 	{
+		public CInt64Field()
+		{
+		}
+
+		/// <summary>
+		/// Name and flag describe the field only; the binary form is positional and does not carry
+		/// them.
+		/// </summary>
+		public CInt64Field(string Name, bool Mandatory)
+		{
+			this.Name = Name;
+			this.Mandatory = Mandatory;
+		}
+
+		public string Name { get; private set; }
+		public bool Mandatory { get; private set; }
+
 		public static implicit operator CInt64Field(long value)
 		{
 			return new CInt64Field() { Value = value };

@@ -11,6 +11,34 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CIntField : IField, IClearable
 	{
+		public CIntField()
+		{
+		}
+
+		/// <summary>
+		/// Name and flag describe the field only; the binary form is positional and does not carry
+		/// them.
+		/// </summary>
+		public CIntField(string Name, bool Mandatory)
+		{
+			this.Name = Name;
+			this.Mandatory = Mandatory;
+		}
+
+		/// <summary>
+		/// MaxLength is the most digits the value is meant to have; it is not checked.
+		/// </summary>
+		public CIntField(string Name, int MaxLength)
+		{
+			this.Name = Name;
+			this.MaxLength = MaxLength;
+		}
+
+		public int MaxLength { get; private set; }
+
+		public string Name { get; private set; }
+		public bool Mandatory { get; private set; }
+
 		public static implicit operator CIntField(int value)
 		{
 			return new CIntField() { Value = value };

@@ -395,6 +395,8 @@ namespace Cynotor.Ng.Messaging
 				}
 				Buffer.BlockCopy(aByte, 0, aBuffer, iBufferPos, aByte.Length);
 				iBufferPos += aByte.Length;
+				// The unknown IEs count towards the encoded length, so they really are sent on.
+				m_uiEncodedMessageLength = iBufferPos - iBufferStartPos;
 			}			
 		}
 
@@ -588,6 +590,9 @@ namespace Cynotor.Ng.Messaging
 				{
 					// Don't know this IE ...
 					// Keep the IE (incl hash number and length) as unknown ...
+					// A failed decode may have stopped anywhere inside the IE, so the skip starts
+					// from its content.
+					offset = iIEOffset + 12;
 					offset += iIELength;
 					
 					// The stored copy includes the 12-byte header, so Encode can write it back

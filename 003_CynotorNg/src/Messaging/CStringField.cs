@@ -12,6 +12,47 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CStringField : IField, IClearable
 	{
+		public CStringField()
+		{
+		}
+
+		/// <summary>
+		/// Name and flag describe the field only; the binary form is positional and does not carry
+		/// them.
+		/// </summary>
+		public CStringField(string Name, bool Mandatory)
+		{
+			this.Name = Name;
+			this.Mandatory = Mandatory;
+		}
+
+		public CStringField(string Name)
+		{
+			this.Name = Name;
+		}
+
+		/// <summary>
+		/// MaxLength is the most characters the text is meant to have; it is not checked or cut.
+		/// </summary>
+		public CStringField(string Name, int MaxLength)
+		{
+			this.Name = Name;
+			this.MaxLength = MaxLength;
+		}
+
+		/// <summary>
+		/// What the third argument means is not known from the callers, so it is not kept.
+		/// </summary>
+		public CStringField(string Name, bool Mandatory, bool Extended)
+			: this(Name, Mandatory)
+		{
+		}
+
+		public int MaxLength { get; private set; }
+
+		public string Name { get; private set; }
+		public bool Mandatory { get; private set; }
+
 		private UTF8Encoding _encoding = new UTF8Encoding();
 
 		public static implicit operator CStringField(string value)
@@ -21,7 +62,8 @@ namespace Cynotor.Ng.Messaging
 
 		public static implicit operator string(CStringField value)
 		{
-			return value.Value;
+			// A missing field reads as null, so "cond ? field : null" can be assigned to a string.
+			return value?.Value;
 		}
 
 		public override string ToString()

@@ -10,6 +10,23 @@ namespace Cynotor.Ng.Messaging
 	/// </summary>
 	public class CUInt64Field : IField, IClearable
 	{
+		public CUInt64Field()
+		{
+		}
+
+		/// <summary>
+		/// Name and flag describe the field only; the binary form is positional and does not carry
+		/// them.
+		/// </summary>
+		public CUInt64Field(string Name, bool Mandatory)
+		{
+			this.Name = Name;
+			this.Mandatory = Mandatory;
+		}
+
+		public string Name { get; private set; }
+		public bool Mandatory { get; private set; }
+
 		public static implicit operator CUInt64Field(UInt64 value)
 		{
 			return new CUInt64Field() { Value = value };

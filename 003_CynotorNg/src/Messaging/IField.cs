@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 namespace Cynotor.Ng.Messaging
 {
     /// <summary>
-    /// A message field with binary, V2 and JSON forms.
+    /// A message field with binary and JSON forms.
     /// </summary>
     public interface IField
     {
@@ -16,13 +16,6 @@ namespace Cynotor.Ng.Messaging
         /// </summary>
         bool Encode(ref byte[] Buffer, ref int BufferPos);
         bool Decode(ref byte[] Buffer, ref int BufferPos);
-
-        /// <summary>
-        /// The V2 forms work on a window that Offset and Count describe, and both are updated as
-        /// the field is processed.
-        /// </summary>
-        void EncodeV2(byte[] Data, ref int Offset, ref int Count);
-        void DecodeV2(byte[] Data, ref int Offset, ref int Count);
 
         /// <summary>
         /// attributes are the member's attributes, which can change how the JSON is written.

@@ -1,11 +1,7 @@
 using Cynotor.Ng.ThreadPool;
-using Cynotor.Ng.LocalMessaging;
-using Cynotor.Ng.Instrumentation;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.PortalV2.Global;
 using Cynotor.Ng.PortalV2.Private;
 using Cynotor.Ng.PortalV2.Private.Connection;
-using Cynotor.NgMessages;
 
 namespace Cynotor.Ng.PortalV2
 {

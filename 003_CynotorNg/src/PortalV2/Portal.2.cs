@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Permissions;
 using System.Management.Instrumentation;
-using System.Diagnostics;
 using System.Threading;
 using Cynotor.Ng;
 using Cynotor.Ng.LogTrace;
@@ -12,10 +11,7 @@ using Cynotor.Ng.PortalV2.Stats;
 using System.Collections;
 using System.Net.Sockets;
 using Cynotor.Ng.ConfigurationV2;
-using Cynotor.Ng.Config;
-using Cynotor.Ng.Config.Impl;
 using Cynotor.Ng.ConfigurationV2.Private;
-using Cynotor.Ng.PortalV2._Private.Configuration;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.ThreadPool;
 

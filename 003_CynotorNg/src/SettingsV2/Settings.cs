@@ -1,5 +1,6 @@
 using System;
 using Cynotor.Ng.LogTrace;
+using Cynotor.Ng.Settings;
 
 namespace Cynotor.Ng.SettingsV2
 {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.LogTrace._Private;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng.Synchronization1
 {

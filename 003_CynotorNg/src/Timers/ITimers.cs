@@ -1,4 +1,3 @@
-using Cynotor.Ng.LocalMessaging;
 
 namespace Cynotor.Ng.Timers
 {

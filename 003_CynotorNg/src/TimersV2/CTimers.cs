@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using Cynotor.Ng.ThreadPool;
-using Cynotor.Ng.Context;
 using Cynotor.Ng.LogTrace;
 using System.Linq;
 

@@ -1,6 +1,4 @@
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Velocity.Messages;
-using Cynotor.Ng.Velocity.Messages.VelocityMessage;
 
 namespace Cynotor.Ng.Velocity
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Velocity.Messages;
-using Cynotor.Ng.Velocity.Messages.VelocityMessage;
 
 namespace Cynotor.Ng.Velocity
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Cynotor.Ng.SearchService.Messages;
 
 namespace Cynotor.Ng.Velocity
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Cynotor.Ng.LocalMessaging;
-using Cynotor.Ng.Velocity.Client;
 using Cynotor.Ng.Velocity.Messages;
-using Overdraft = Cynotor.Ng.Velocity.Client.Velocity.Overdraft;
 
 namespace Cynotor.Ng.Velocity
 {

@@ -1,4 +1,3 @@
-using Cynotor.Ng.SearchService.Messages;
 
 namespace Cynotor.Ng.Velocity {
     /// <summary>

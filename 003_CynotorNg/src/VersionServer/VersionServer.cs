@@ -6,8 +6,9 @@ using System.Reflection;
 using System.Runtime.Versioning;
 using System.Linq;
 using System.Diagnostics;
-using cynotor;
+using static cynotor;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.Connections.Tcp;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Dns;
@@ -48,7 +49,7 @@ namespace Cynotor.Ng.VersionServer
             /// <summary>
             /// Versionserver parameters (may later on be configurable)
             /// </summary>
-            private String _sVersionServer = "versionserver.example";
+            private String _sVersionServer = System.Configuration.ConfigurationManager.AppSettings["VersionServer"] ?? "versionserver.example";
             /// <summary>
             /// Port and host name are fixed; every DNS retry resolves the same name again.
             /// </summary>

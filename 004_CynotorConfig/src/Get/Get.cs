@@ -33,7 +33,7 @@ namespace Cynotor.Config.Get
 			{
 				var Message = new ManagementServiceMessage();
 				Message.CMessageType.Present = true;
-				Message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.GetConfig;
+				Message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.eMT_GET_CONFIG;
 				Message.ieKey.Present = true;
 				Message.ieKey.sKey = key;
 
@@ -58,7 +58,7 @@ namespace Cynotor.Config.Get
             {
                 var Message = new ManagementServiceMessage();
                 Message.CMessageType.Present = true;
-                Message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.GetConfig;
+                Message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.eMT_GET_CONFIG;
                 foreach (string str in keys)
                 {
                     var keyArrayElement = new ManagementServiceMessage.KeyArrayElement();

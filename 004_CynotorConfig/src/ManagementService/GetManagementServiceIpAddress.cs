@@ -27,7 +27,7 @@ namespace Cynotor.Config.ManagementService
             using (CLogTrace.FunctionEntry(1000))
             {
                 var request = new GetManagementServiceIpAddress { _hostname = hostname, _Itf = itf };
-                cynotor.ng.dns.ResolveTxt(hostname, null, request, ref request._SystemReferenceDns);
+                cynotor.ng.dns.ResolveTxt(hostname, null, request, out request._SystemReferenceDns);
             }
         }
 
@@ -39,7 +39,7 @@ namespace Cynotor.Config.ManagementService
                 {
                     // A plain host resolution is not what this lookup wants, so it retries after
                     // 10 seconds.
-                    cynotor.ng.timersv2.Start(10000, this, null, ref _SystemReferenceTimer);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
                 }
             }
         }
@@ -78,7 +78,7 @@ namespace Cynotor.Config.ManagementService
                     }
                 }
                 // With no matching entry, the TXT lookup is repeated every 10 seconds.
-                cynotor.ng.timersv2.Start(10000, this, null, ref _SystemReferenceTimer);
+                cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Cynotor.Config.ManagementService
             {
                 if (_Itf != null)
                 {
-                    cynotor.ng.timersv2.Start(10000, this, null, ref _SystemReferenceTimer);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace Cynotor.Config.ManagementService
                 // Re-runs the same TXT lookup on the same object, so the retries go on until a
                 // match is found.
                 _SystemReferenceTimer = null;
-                cynotor.ng.dns.ResolveTxt(_hostname, null, this, ref _SystemReferenceDns);
+                cynotor.ng.dns.ResolveTxt(_hostname, null, this, out _SystemReferenceDns);
             }
         }
     }

@@ -55,7 +55,7 @@ namespace Cynotor.Config.ManagementService
                 // cannot start, retries after 10 seconds.
                 if (!vsnconfig.config.get.Start(Name, "\\Tooling\\Machines\\", this, null, out _SystemReferenceMachineQuery))
                 {
-                    cynotor.ng.timersv2.Start(10000, this, null, ref _SystemReferenceRetryTimer);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceRetryTimer);
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace Cynotor.Config.ManagementService
                 cynotor.ng.logtrace.Trace("Received error: {0}", Description);
                 _SystemReferenceMachineQuery = null;
                 // Retries the machine query every 10 seconds until it succeeds.
-                cynotor.ng.timersv2.Start(10000, this, null, ref _SystemReferenceRetryTimer);
+                cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceRetryTimer);
             }
         }
 
@@ -104,7 +104,7 @@ namespace Cynotor.Config.ManagementService
 
                 if (!vsnconfig.config.get.Start(Name, "\\Tooling\\Machines\\", this, null, out _SystemReferenceMachineQuery))
                 {
-                    cynotor.ng.timersv2.Start(10000, this, null, ref _SystemReferenceRetryTimer);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceRetryTimer);
                 }
             }
         }
@@ -118,10 +118,10 @@ namespace Cynotor.Config.ManagementService
                 {
                     // Order matters: the portal must exist before the TCP client and signaling are
                     // attached to its reference.
-                    cynotor.ng.portalV2.Start(null, null, ref _SystemReferencePortal);
+                    cynotor.ng.portalV2.Start(null, null, out _SystemReferencePortal);
 
                     cynotor.ng.portalV2.AddTcpClient(_SystemReferencePortal, endpoint, endpointport, "");
-                    cynotor.ng.portalV2.signaling.Start(_SystemReferencePortal, this, null, ref _SystemReferencePortalSignaling);
+                    cynotor.ng.portalV2.signaling.Start(_SystemReferencePortal, this, null, out _SystemReferencePortalSignaling);
                 }
             }
         void IGetManagementServiceIpAddress.Result(IPAddress address)

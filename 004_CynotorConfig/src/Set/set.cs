@@ -20,7 +20,7 @@ namespace Cynotor.Config.Set
             {
                 ManagementServiceMessage managementServiceMessage = new ManagementServiceMessage();
                 managementServiceMessage.CMessageType.Present = true;
-                managementServiceMessage.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.Configuration;
+                managementServiceMessage.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.eMT_CONFIGURATION;
 
                 foreach (CommitAction elemIns in InsertElements)
                 {
@@ -30,7 +30,7 @@ namespace Cynotor.Config.Set
                         if (Node.ActionType.GetIntValue(elemIns.Type).Equals(1))
                         {
                             ManagementServiceMessage.IntDataElement intData = new ManagementServiceMessage.IntDataElement();
-                            intData.eOperation = ManagementServiceMessage.EOperation.Insert;
+                            intData.eOperation = ManagementServiceMessage.EOperation.eO_INSERT;
                             intData.sKey = elemIns.Path;
                             intData.sValueName = elemIns.Name;
                             // Convert.ToInt32 throws on non-numeric text or values outside the
@@ -46,7 +46,7 @@ namespace Cynotor.Config.Set
                                  Node.ActionType.GetIntValue(elemIns.Type).Equals(3))
                         {
                             ManagementServiceMessage.StringDataElement stringData = new ManagementServiceMessage.StringDataElement();
-                            stringData.eOperation = ManagementServiceMessage.EOperation.Insert;
+                            stringData.eOperation = ManagementServiceMessage.EOperation.eO_INSERT;
                             stringData.sKey = elemIns.Path;
                             stringData.sValueName = elemIns.Name;
                             stringData.sData = Convert.ToString(elemIns.Value);
@@ -81,7 +81,7 @@ namespace Cynotor.Config.Set
                         if (Node.ActionType.GetIntValue(elemDel.Type).Equals(1))
                         {
                             ManagementServiceMessage.IntDataElement intData = new ManagementServiceMessage.IntDataElement();
-                            intData.eOperation = ManagementServiceMessage.EOperation.Delete;
+                            intData.eOperation = ManagementServiceMessage.EOperation.eO_DELETE;
                             intData.sKey = elemDel.Path;
                             intData.sValueName = elemDel.Name;
                             intData.iData = Convert.ToInt32(elemDel.Value);
@@ -95,7 +95,7 @@ namespace Cynotor.Config.Set
                                  Node.ActionType.GetIntValue(elemDel.Type).Equals(3))
                         {
                             ManagementServiceMessage.StringDataElement stringData = new ManagementServiceMessage.StringDataElement();
-                            stringData.eOperation = ManagementServiceMessage.EOperation.Delete;
+                            stringData.eOperation = ManagementServiceMessage.EOperation.eO_DELETE;
                             stringData.sKey = elemDel.Path;
                             stringData.sValueName = elemDel.Name;
                             stringData.sData = Convert.ToString(elemDel.Value);

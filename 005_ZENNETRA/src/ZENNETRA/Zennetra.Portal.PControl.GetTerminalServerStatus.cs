@@ -68,7 +68,7 @@ namespace Portal
         {
           _Message.Clear();
           _Message.ieMessageType.Present = true;
-          _Message.ieMessageType.eMessageType.Value = PControlMessage.MessageType.EMessageType.Get;
+          _Message.ieMessageType.eMessageType.Value = PControlMessage.MessageType.EMessageType.GetTerminalServerStatus;
           cynotor.ng.portalV2.StartSession(_SystemReferencePortal, _Message, this,ClientReference, ref _SystemReferencePortalSession);
         } //Function
       } //IRemoteStatusUp

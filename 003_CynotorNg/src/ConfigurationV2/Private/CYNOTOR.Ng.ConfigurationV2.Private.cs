@@ -19,6 +19,7 @@ namespace Cynotor.Ng.ConfigurationV2.Private
             String,
             Integer
         }
+        public const char pathSeparationCharacter = '\\';
         internal ConfigurationEntry() { }
         public ConfigurationEntry(String val, bool hideFromTrace)
         {

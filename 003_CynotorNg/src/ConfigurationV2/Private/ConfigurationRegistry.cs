@@ -1,12 +1,10 @@
 using System;
 using System.Net.Sockets;
 using System.Net;
-using Cynotor.Ng.Attributes;
-using Cynotor.Ng.Exceptions;
-using Cynotor.Ng.Configuration.Fcr;
 using Cynotor.Ng.Configuration.Private;
 using Cynotor.Ng.LogTrace;
 using System.Diagnostics;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using log4net;
 
 namespace Cynotor.Ng.ConfigurationV2.Private

@@ -13,10 +13,10 @@ namespace Cynotor.Ng.Connections.AutoLogin
     public class AutoLogin
     {
         /// <summary>
-        /// The host is formed from fw.ApplicationName when the object is created, and the field is
+        /// The host is formed from cynotor.ng.ApplicationName when the object is created, and the field is
         /// public so callers can override it before Start.
         /// </summary>
-        public string BaseUrl = string.Format("https://www.{0}.example/mobile/autologin/", fw.ApplicationName);
+        public string BaseUrl = string.Format("https://www.{0}.example/mobile/autologin/", cynotor.ng.ApplicationName);
         private string _Username;
         private string _PasswordHash;
         private UInt32 _SelderoProductNr;
@@ -33,16 +33,16 @@ namespace Cynotor.Ng.Connections.AutoLogin
             // The nonce wraps both ends of the string, for example "N-<md5 of the lower-cased
             // user>-<password hash>-N". Only UHash1 of each MD5 is used, formatted as lower-case
             // hex.
-            string id_clear = string.Format("{0}-{1:x}-{2}-{3}", nonce, fw.Encryption.Md5.Get(_Username.ToLower()).UHash1, _PasswordHash, nonce);
-            id = string.Format("{0:x}", fw.Encryption.Md5.Get(id_clear).UHash1);
-            hash = string.Format("{0:x}", fw.Encryption.Md5.Get(_Username.ToLower()).UHash1);
+            string id_clear = string.Format("{0}-{1:x}-{2}-{3}", nonce, cynotor.ng.encryption.md5.Get(_Username.ToLower()).UHash1, _PasswordHash, nonce);
+            id = string.Format("{0:x}", cynotor.ng.encryption.md5.Get(id_clear).UHash1);
+            hash = string.Format("{0:x}", cynotor.ng.encryption.md5.Get(_Username.ToLower()).UHash1);
         }
 
         public void Start()
         {
             using (CLogTrace.FwFunctionEntry(Activity.General, null))
             {
-                fw.LogTrace.FwTrace(Activity.General, "Using URL: {0}", BaseUrl);
+                cynotor.ng.logtrace.FwTrace(Activity.General, "Using URL: {0}", BaseUrl);
 
                 WebClient wc = new WebClient();
                 wc.UploadStringCompleted += new UploadStringCompletedEventHandler(NonceRequestCompleted);
@@ -78,8 +78,8 @@ namespace Cynotor.Ng.Connections.AutoLogin
             }
 
             // The WebClient completion runs outside the framework lock, so the subscribers are
-            // called under fw.Synchronization.
-            lock (fw.Synchronization)
+            // called under cynotor.ng.synchronization.
+            lock (cynotor.ng.synchronization)
             {
                 using (CLogTrace.FwFunctionEntry(Activity.General, null))
                 {

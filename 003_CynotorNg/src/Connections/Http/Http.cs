@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates; // Http Post
 
 using System.Collections; // queue
 
-using Cynotor.Ng.LoggerV2; // Logging
 
 
 using System.Collections.Specialized; // name value collection

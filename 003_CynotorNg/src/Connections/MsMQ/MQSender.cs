@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Fcr.StatusInterfaceData;
+using static Cynotor.Ng.Fcr.StatusInterfaceData;
 
 namespace Cynotor.Ng.Connections.MsMQ
 {
@@ -101,7 +101,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultFlushAll,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQFlushAllBindSetV2>> resultFlushAll,
                         EConfigLocation.MACHINE_SYSTEM,
                         "connections\\msmqv2\\"
                     );
@@ -113,7 +113,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultUse_v1_config,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQUseConfigV1BindSet>> resultUse_v1_config,
                         EConfigLocation.MACHINE_SYSTEM,
                         "connections\\msmqv2\\"
                     );
@@ -165,7 +165,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     this,
                     null,
                     out _SystemRefRegistration,
-                    out var results,
+                    out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigBindSet>> results,
                     EConfigLocation.MACHINE_SYSTEM,
                     "connections\\msmq\\");
 
@@ -173,7 +173,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     this,
                     null,
                     out _SystemRefRegistration,
-                    out var resultFlushAll,
+                    out IEnumerable<ConfigurationV2.SubScribe.Config<MQFlushAllBindSet>> resultFlushAll,
                     EConfigLocation.MACHINE_SYSTEM,
                     "connections\\msmq\\"
                 );
@@ -232,24 +232,23 @@ namespace Cynotor.Ng.Connections.MsMQ
                         // For each key the first write leaves createStructure at its default and
                         // later writes pass false, so keep this write first.
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null, 
-                            client: null,
-                            reference: out connectionId, 
+                            interfaceSet: null, 
+                            clientReference: null,
+                            systemReferenceSet: out connectionId, 
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key,
-                            value: "flushall",
-                            element: Convert.ToInt32(_FlushAll)
+                            name: "flushall",
+                            nameValue: Convert.ToInt32(_FlushAll)
                         );
 
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null, 
-                            client: null, 
-                            reference: out connectionId, 
+                            interfaceSet: null, 
+                            clientReference: null, 
+                            systemReferenceSet: out connectionId, 
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key, 
-                            value: "name", 
-                            element: result.config.Name,
-                            createStructure: false
+                            name: "name", 
+                            nameValue: result.config.Name
                         );
 
                         // An empty v1 group is given a group of its own per server. Name "Orders"
@@ -272,57 +271,54 @@ namespace Cynotor.Ng.Connections.MsMQ
                         string key_server = string.Format("{0}\\server{1}", key, i);
 
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null, 
-                            client: null, 
-                            reference: out connectionId, 
+                            interfaceSet: null, 
+                            clientReference: null, 
+                            systemReferenceSet: out connectionId, 
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key,
-                            value: "flushall",
-                            element: Convert.ToInt32(_FlushAll)
+                            name: "flushall",
+                            nameValue: Convert.ToInt32(_FlushAll)
                         );
 
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null, 
-                            client: null,
-                            reference: out connectionId,
+                            interfaceSet: null, 
+                            clientReference: null,
+                            systemReferenceSet: out connectionId,
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key, 
-                            value: "loadbalancegroup",
-                            element: lbg,
-                            createStructure: false
+                            name: "loadbalancegroup",
+                            nameValue: lbg
                         );
 
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null, 
-                            client: null,
-                            reference: out connectionId, 
+                            interfaceSet: null, 
+                            clientReference: null,
+                            systemReferenceSet: out connectionId, 
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key,
-                            value: "remotequeue",
-                            element: result.config.RemoteQueue,
-                            createStructure: false
+                            name: "remotequeue",
+                            nameValue: result.config.RemoteQueue
                         );
 
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null, 
-                            client: null,
-                            reference: out connectionId,
+                            interfaceSet: null, 
+                            clientReference: null,
+                            systemReferenceSet: out connectionId,
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key_server, 
-                            value: "remoteaddress", 
-                            element: result.config.RemoteAddress, 
-                            createStructure: false
+                            name: "remoteaddress", 
+                            nameValue: result.config.RemoteAddress
                         );
 
                         // Stored as 0 or 1, because Convert.ToInt32 of a bool gives 1 for true.
                         cynotor.ng.configurationV2.set.Start(
-                            configuration: null,
-                            client: null, 
-                            reference: out connectionId,
+                            interfaceSet: null,
+                            clientReference: null, 
+                            systemReferenceSet: out connectionId,
                             location: EConfigLocation.MACHINE_SYSTEM, 
                             key: key_server, 
-                            value: "disable", 
-                            element: Convert.ToInt32(result.config.Disabled)
+                            name: "disable", 
+                            nameValue: Convert.ToInt32(result.config.Disabled)
                         );
 
                         i += 1;
@@ -345,7 +341,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     this, 
                     null, 
                     out _SystemRefRegistration, 
-                    out var resultFlushAll,
+                    out IEnumerable<ConfigurationV2.SubScribe.Config<MQFlushAllBindSetV2>> resultFlushAll,
                     EConfigLocation.MACHINE_SYSTEM, 
                     "connections\\msmqv2\\");
 
@@ -360,7 +356,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     this, 
                     null, 
                     out _SystemRefRegistration, 
-                    out var resultNames,
+                    out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                     EConfigLocation.MACHINE_SYSTEM, 
                     "connections\\msmqv2\\");
 
@@ -374,7 +370,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         this, 
                         null, 
                         out _SystemRefRegistration, 
-                        out var resultLbgs,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigLbgBindSet>> resultLbgs,
                         EConfigLocation.MACHINE_SYSTEM, 
                         key);
 
@@ -388,7 +384,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             this, 
                             null, 
                             out _SystemRefRegistration, 
-                            out var resultServers,
+                            out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigServerBindSet>> resultServers,
                             EConfigLocation.MACHINE_SYSTEM, 
                             key);
 
@@ -747,25 +743,25 @@ namespace Cynotor.Ng.Connections.MsMQ
                     // Mirrors the v1 value into the v2 root, so the Init probe finds a v2
                     // flush-all entry afterwards.
                     cynotor.ng.configurationV2.set.Start(
-                        configuration: null, 
-                        client: null,
-                        reference: out connectionId, 
+                        interfaceSet: null, 
+                        clientReference: null,
+                        systemReferenceSet: out connectionId, 
                         location: EConfigLocation.MACHINE_SYSTEM,
                         key: "connections\\msmqv2",
-                        value: "flushall",
-                        element: Convert.ToInt32(FlushAll)
+                        name: "flushall",
+                        nameValue: Convert.ToInt32(FlushAll)
                     );
 
                     // Always 1, so the next Init keeps reading the v1 layout while v1 flush-all is
                     // in use.
                     cynotor.ng.configurationV2.set.Start(
-                        configuration: null, 
-                        client: null,
-                        reference: out connectionId, 
+                        interfaceSet: null, 
+                        clientReference: null,
+                        systemReferenceSet: out connectionId, 
                         location: EConfigLocation.MACHINE_SYSTEM, 
                         key: "connections\\msmqv2", 
-                        value: "_use_v1_config",
-                        element: 1
+                        name: "_use_v1_config",
+                        nameValue: 1
                     );
                 }
             }
@@ -911,7 +907,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultNames,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                         EConfigLocation.MACHINE_SYSTEM, 
                         keyToCheck
                     );
@@ -939,7 +935,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             this, 
                             null, 
                             out _SystemRefRegistration, 
-                            out var resultServers,
+                            out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigServerBindSet>> resultServers,
                             EConfigLocation.MACHINE_SYSTEM, 
                             keyToCheck
                         );
@@ -1004,7 +1000,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultNames,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                         EConfigLocation.MACHINE_SYSTEM, 
                         keyToCheck
                     );
@@ -1047,7 +1043,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultNames,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                         EConfigLocation.MACHINE_SYSTEM, 
                         keyToCheck
                     );
@@ -1086,7 +1082,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultNames,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                         EConfigLocation.MACHINE_SYSTEM, 
                         keyToCheck
                     );
@@ -1099,7 +1095,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             null,
                             null,
                             out _SystemRefRegistration,
-                            out var resultlbgs,
+                            out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigLbgBindSet>> resultlbgs,
                             EConfigLocation.MACHINE_SYSTEM, 
                             keyToCheck
                         );
@@ -1167,7 +1163,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultNames,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                         EConfigLocation.MACHINE_SYSTEM, 
                         keyToCheck
                     );
@@ -1180,7 +1176,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             null,
                             null,
                             out _SystemRefRegistration,
-                            out var resultlbgs,
+                            out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigLbgBindSet>> resultlbgs,
                             EConfigLocation.MACHINE_SYSTEM, 
                             keyToCheck
                         );
@@ -1259,7 +1255,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         null,
                         null,
                         out _SystemRefRegistration,
-                        out var resultNames,
+                        out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                         EConfigLocation.MACHINE_SYSTEM, 
                         keyToCheck
                     );
@@ -1272,7 +1268,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             null,
                             null,
                             out _SystemRefRegistration,
-                            out var resultlgb,
+                            out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigLbgBindSet>> resultlgb,
                             EConfigLocation.MACHINE_SYSTEM, 
                             keyToCheck
                         );

@@ -192,7 +192,16 @@ namespace Cynotor.Ng.Connections.MsMQ
                 Marshal.WriteInt32(mgmtProps.status, 0);
                 // Each queue path is prefixed with "queue=Direct=". For example,
                 // "OS:.\Private$\orders" becomes "queue=Direct=OS:.\Private$\orders".
-                var je = MQMgmtGetInfo(machineName, "queue=Direct=" + queuePath, ref mgmtProps);
+                int je;
+                try
+                {
+                    je = MQMgmtGetInfo(machineName, "queue=Direct=" + queuePath, ref mgmtProps);
+                }
+                catch (DllNotFoundException)
+                {
+                    // No native MSMQ (Mono): count the messages through the queue itself.
+                    return (UInt32)new System.Messaging.MessageQueue("FormatName:DIRECT=" + queuePath).GetAllMessages().Length;
+                }
                 // Either a failing call result or a failing property status is reported as
                 // UInt32.MaxValue.
                 if (je != 0 || Marshal.ReadInt32(mgmtProps.status) != 0)

@@ -11,7 +11,7 @@ namespace Cynotor.Ng.Connections.Ssl
         /// Returns StatisticsRecord items from the shared Connections namespace, the same type
         /// Tcp.Statistics returns.
         /// </summary>
-        IEnumerable<Cynotor.Ng.Connections.StatisticsRecord> Get();
+        IEnumerable<Cynotor.Ng.Connections.Ssl.StatisticsRecord> Get();
     }
 
 }

@@ -2,7 +2,6 @@ using System.Net.Sockets;
 using System.Collections; // queue
 
 
-using Cynotor.Ng.LoggerV2; // Logging
 
 
 

@@ -1,7 +1,5 @@
 using System.Net.Sockets;
-using Cynotor.Ng.LoggerV2;
 using System.Net;
-using Cynotor.Ng.Common;
 
 namespace Cynotor.Ng.Connections.Tcp
 {

@@ -2,8 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Net;
 using System.Collections; // queue
-using Cynotor.Ng.LoggerV2; // Logging
-using Cynotor.Ng.Common;
 
 namespace Cynotor.Ng.Connections.Tcp
 {

@@ -7,6 +7,6 @@ namespace Cynotor.Ng.Connections.Tcp
         /// <summary>
         /// Shares StatisticsRecord with Ssl.Statistics.
         /// </summary>
-        IEnumerable<Cynotor.Ng.Connections.StatisticsRecord> Get();
+        IEnumerable<Cynotor.Ng.Connections.Tcp.StatisticsRecord> Get();
     }
 }

@@ -1,7 +1,6 @@
 using System.Net.Sockets;
 
 
-using Cynotor.Ng.LoggerV2; // logging
 
 
 

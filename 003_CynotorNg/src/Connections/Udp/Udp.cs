@@ -1,7 +1,5 @@
 using System;
 using System.Net.Sockets;
-using Cynotor.Ng.LoggerV2;
-using Cynotor.Ng.Common;
 
 namespace Cynotor.Ng.Connections.Udp
 {

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Diagnostics;
 using Cynotor.Ng.TimersV2;
 using Cynotor.Ng.LogTrace;
 
@@ -50,8 +49,8 @@ namespace Cynotor.Ng.Connections.Udp
         {
             using(CLogTrace.FwFunctionEntry(Activity.Udp, this))
             {
-                fw.LogTrace.FwTraceFunctionParameter(Activity.Udp, "host", host);
-                fw.LogTrace.FwTraceFunctionParameter(Activity.Udp, "port", port);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Udp, "host", host);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Udp, "port", port);
                 
                 _ItfUdp = iUdp;
                 _ClientReference = ClientReference;
@@ -81,7 +80,7 @@ namespace Cynotor.Ng.Connections.Udp
 
                 if (_SystemReferenceTimer != null)
                 {
-                    fw.TimersV2.Cancel(_SystemReferenceTimer);
+                    cynotor.ng.timersv2.Cancel(_SystemReferenceTimer);
                     _SystemReferenceTimer = null;
                 }
             }
@@ -96,9 +95,9 @@ namespace Cynotor.Ng.Connections.Udp
             {
                 SocketAsyncEventArgs udpSendArg = SocketAsyncEventArgsPool.Instance.Pop(this, Activity.Udp, new EventHandler<SocketAsyncEventArgs>(udpSendArg_Completed), Data, Count);
                 // When the send completes synchronously the completion runs on a new thread under
-                // fw.Synchronization, the same as the asynchronous path.
+                // cynotor.ng.synchronization, the same as the asynchronous path.
                 if (!_UdpSocket.SendAsync(udpSendArg))
-                    new Thread(new ThreadStart(() => { lock (fw.Synchronization) { udpSendArg_Completed(this, udpSendArg); } })).Start();   // Completed synchronously
+                    new Thread(new ThreadStart(() => { lock (cynotor.ng.synchronization) { udpSendArg_Completed(this, udpSendArg); } })).Start();   // Completed synchronously
             }
         }
 
@@ -124,8 +123,8 @@ namespace Cynotor.Ng.Connections.Udp
                 }
                 // A synchronous completion is handed to a new thread so the handler always runs
                 // outside this call stack and under the shared lock.
-                if (!Socket.ConnectAsync(SocketType.Dgram, ProtocolType.Udp, udpConnectArg))
-                    new Thread(new ThreadStart(() => { lock (fw.Synchronization) { udpConnectArg_Completed(this, udpConnectArg); } })).Start();   // arg completed synchronously
+                if (!Socket.ConnectAsync(SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp, udpConnectArg))
+                    new Thread(new ThreadStart(() => { lock (cynotor.ng.synchronization) { udpConnectArg_Completed(this, udpConnectArg); } })).Start();   // arg completed synchronously
             }
         }
 
@@ -146,7 +145,7 @@ namespace Cynotor.Ng.Connections.Udp
                     // still active.
                     if (!Canceled)
                     {
-                        if (DisableTraceOnData) fw.LogTrace.FwTrace(Activity.Udp, "Data reception will NOT be traced");
+                        if (DisableTraceOnData) cynotor.ng.logtrace.FwTrace(Activity.Udp, "Data reception will NOT be traced");
                         // Passing null to using is allowed, so tracing is suppressed only when
                         // DisableTraceOnData is set.
                         using (DisableTraceOnData ? new Cynotor.Ng.LogTrace.TraceDisabler() : null)
@@ -162,12 +161,15 @@ namespace Cynotor.Ng.Connections.Udp
                 {
                     // A failed connect never reports Down, because Up was never reported. It only
                     // schedules a retry in 10 s.
-                    fw.TimersV2.Start(10000, this, null, out _SystemReferenceTimer);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
                 }
             }
 
-            // The args go back to the pool on every path, including after cancellation.
-            SocketAsyncEventArgsPool.Instance.Push(e);
+            // The args go back to the pool on every path, including after cancellation. A connect
+            // that completed at once (handed over with sender == this) leaves the args marked as
+            // busy for good on Mono, so there it is not pooled again.
+            if (sender != this || Type.GetType("Mono.Runtime") == null)
+                SocketAsyncEventArgsPool.Instance.Push(e);
         }
 
         private void udpSendArg_Completed(object sender, SocketAsyncEventArgs e)
@@ -192,7 +194,7 @@ namespace Cynotor.Ng.Connections.Udp
                         _UdpSocket = null;
                     }
 
-                    fw.TimersV2.Start(10000, this, null, out _SystemReferenceTimer);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
                 }
             }
             SocketAsyncEventArgsPool.Instance.Push(e);
@@ -202,7 +204,7 @@ namespace Cynotor.Ng.Connections.Udp
         {
             using (CLogTrace.FwFunctionEntry(Activity.Udp, this))
             {
-                fw.LogTrace.FwTraceFunctionParameter(Activity.Udp, "SocketError", e.SocketError);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Udp, "SocketError", e.SocketError);
 
                 if (e.SocketError == SocketError.Success)
                 {
@@ -219,12 +221,12 @@ namespace Cynotor.Ng.Connections.Udp
                         }
                         else
                         {
-                            fw.LogTrace.FwTrace(Activity.Udp, "Socket is closed/canceled in data handler...we are done");
+                            cynotor.ng.logtrace.FwTrace(Activity.Udp, "Socket is closed/canceled in data handler...we are done");
                         }
                     }
                     else
                     {
-                        fw.LogTrace.FwTrace(Activity.Udp, "Socket is closed/canceled...we are done");
+                        cynotor.ng.logtrace.FwTrace(Activity.Udp, "Socket is closed/canceled...we are done");
                     }
                 }
                 else
@@ -246,7 +248,7 @@ namespace Cynotor.Ng.Connections.Udp
                                 _UdpSocket = null;
                             }
 
-                            fw.TimersV2.Start(10000, this, null, out _SystemReferenceTimer);
+                            cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
                         }
 
                         // The state is reset even if the handler cancelled, so a later Send is

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 
-using Cynotor.Ng.LoggerV2;
 
 namespace Cynotor.Ng.Connections.Vtp
 {

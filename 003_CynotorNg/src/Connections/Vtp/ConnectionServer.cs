@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 
-using Cynotor.Ng.LoggerV2;
 using Cynotor.Ng.Connections.Vtp.Private; // idns resolver
 using Cynotor.Ng.Connections.Vtp.proxy; // IRestServer
 

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using Cynotor.Ng.LoggerV2;
 
 namespace Cynotor.Ng.Connections.Vtp
 {

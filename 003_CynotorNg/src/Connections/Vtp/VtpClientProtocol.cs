@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using logtrace = cynotor.ng.logtrace;
-using ssl = cynotor.ng.connections.ssl;
 
 namespace Cynotor.Ng.Connections.Vtp {
     public class VtpClientProtocol {
@@ -34,7 +32,7 @@ namespace Cynotor.Ng.Connections.Vtp {
 
         public void proxyConnectionLost() {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "Setting state of {0} channels", channels.Count());
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Setting state of {0} channels", channels.Count());
                 for (int i = 0; i < channels.Count(); i++) {
                     channels[i].State = Private.ChannelInfo.StateEnum.STATE_FREE;
                 }
@@ -79,7 +77,7 @@ namespace Cynotor.Ng.Connections.Vtp {
 
         public void rxDecodeFromProxy(object connectionReference, byte[] buffer, int length) {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
-                logtrace.FwTraceFunctionParameter(LogTrace.Activity.Vtp, "length       ", length);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(LogTrace.Activity.Vtp, "length       ", length);
                 if (length > 0) {
                     if (recvBuffer == null || recvBuffer.Length < bytesInBuffer + length) {
                         byte[] grownBuffer = new byte[bytesInBuffer + length];
@@ -93,7 +91,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                 }
 
                 if (bytesInBuffer > 0) {
-                    logtrace.FwTraceFunctionParameter(LogTrace.Activity.Vtp, "recvBuffer[0]", recvBuffer[0]);
+                    cynotor.ng.logtrace.FwTraceFunctionParameter(LogTrace.Activity.Vtp, "recvBuffer[0]", recvBuffer[0]);
                     if (recvBuffer[0] == VTP_MESSAGE) {
                         using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
                             if (bytesInBuffer >= 5) {
@@ -101,7 +99,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 long frameLength = (long) size + 5;
                                 if (bytesInBuffer >= frameLength) {
                                     if (rxMessage.Decode(recvBuffer, 5, (int)size)) {
-                                        logtrace.FwTrace(LogTrace.Activity.Vtp, "Received VTP Message:\n{0}", rxMessage.ToString());
+                                        cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Received VTP Message:\n{0}", rxMessage.ToString());
                                         handleProxyMessage(connectionReference, rxMessage);
                                     }
                                     if (bytesInBuffer > frameLength) {
@@ -119,11 +117,11 @@ namespace Cynotor.Ng.Connections.Vtp {
                         }
                     } else {
                         var channel = getChannel(recvBuffer[0]);
-                        logtrace.FwTraceMultiLineFunctionParameter(LogTrace.Activity.Vtp, "channel      ", channel);
+                        cynotor.ng.logtrace.FwTraceMultiLineFunctionParameter(LogTrace.Activity.Vtp, "channel      ", channel);
 
                         if (channel.State == Private.ChannelInfo.StateEnum.STATE_FREE) {
                             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
-                                logtrace.Log("Received message on free channel. Weird.");
+                                cynotor.ng.logtrace.Log("Received message on free channel. Weird.");
                                 clearByteByffer();
                             }
                         } else {
@@ -136,7 +134,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                         if (bytesInBuffer >= frameLength) {
                                             sendEndPointDataAck(channel, (int)size + 5);
                                             if (rxSessionMessage.Decode(recvBuffer, 5, (int)size)) {
-                                                logtrace.FwTrace(LogTrace.Activity.Vtp, "Received VTP Session Message:\n{0}", rxSessionMessage.ToString());
+                                                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Received VTP Session Message:\n{0}", rxSessionMessage.ToString());
                                                 handleSessionMessage(channel, rxSessionMessage);
                                             }
                                         }
@@ -220,7 +218,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         }
                     }
                 } else {
-                    logtrace.FwTrace(LogTrace.Activity.Vtp, "No bytes in buffer");
+                    cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "No bytes in buffer");
                 }
             }
         }
@@ -231,7 +229,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                 if (channelsInUse == 0) {
                     context.noMoreActiveSessions();
                 } else {
-                    logtrace.FwTrace(LogTrace.Activity.Vtp, "{0} active channels remaining", channelsInUse);
+                    cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "{0} active channels remaining", channelsInUse);
                 }
             }
         }
@@ -245,7 +243,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         if (message.ieSessionNumber.Present) {
                             var channel = getChannel(message.ieSessionNumber.sessionNumber.Value);
                             if (channel == null) {
-                                logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
+                                cynotor.ng.logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
                                 break;
                             }
                             switch (channel.State) {
@@ -287,14 +285,14 @@ namespace Cynotor.Ng.Connections.Vtp {
                             channel.State = Private.ChannelInfo.StateEnum.STATE_FREE;
                             context.vtpSessionEnded(channel, "");
                         } else {
-                            logtrace.Log("Missing IE: SessionNumber");
+                            cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }
                         break;
                     case messages.VtpClientMessage.MessageType.EMessageType.SessionRefused:
                         if (message.ieSessionNumber.Present) {
                             var channel = getChannel(message.ieSessionNumber.sessionNumber.Value);
                             if (channel == null) {
-                                logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
+                                cynotor.ng.logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
                                 break;
                             }
                             switch (channel.State) {
@@ -308,14 +306,14 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 break;
                             }
                         } else {
-                            logtrace.Log("Missing IE: SessionNumber");
+                            cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }
                         break;
                     case messages.VtpClientMessage.MessageType.EMessageType.VtpTcpConnectionFailed:
                         if (message.ieSessionNumber.Present) {
                             var channel = getChannel(message.ieSessionNumber.sessionNumber.Value);
                             if (channel == null) {
-                                logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
+                                cynotor.ng.logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
                                 break;
                             }
                             switch (channel.State) {
@@ -334,14 +332,14 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 break;
                             }
                         } else {
-                            logtrace.Log("Missing IE: SessionNumber");
+                            cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }
                         break;
                     case messages.VtpClientMessage.MessageType.EMessageType.VtpTcpConnectionEstablished:
                         if (message.ieSessionNumber.Present) {
                             var channel = getChannel(message.ieSessionNumber.sessionNumber.Value);
                             if (channel == null) {
-                                logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
+                                cynotor.ng.logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
                                 break;
                             }
 
@@ -355,14 +353,14 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 break;
                             }
                         } else {
-                            logtrace.Log("Missing IE: SessionNumber");
+                            cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }
                         break;
                     case messages.VtpClientMessage.MessageType.EMessageType.StopRequest:
                         if (message.ieSessionNumber.Present) {
                             var channel = getChannel(message.ieSessionNumber.sessionNumber.Value);
                             if (channel == null) {
-                                logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
+                                cynotor.ng.logtrace.Log("Invalid IE: SessionNumber {0}", message.ieSessionNumber.sessionNumber.Value);
                                 break;
                             }
                             switch (channel.State) {
@@ -375,7 +373,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 break;
                             }
                         } else {
-                            logtrace.Log("Missing IE: SessionNumber");
+                            cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }
 
                         break;
@@ -384,7 +382,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         if (message.ieEchoData.Present) {
                             context.echoDataResponse(message.ieEchoData.payload.Value, message.ieEchoData.payload.BufferLength);
                         } else {
-                            logtrace.Log("Missing IE: EchoData");
+                            cynotor.ng.logtrace.Log("Missing IE: EchoData");
                         }
                         break;
 
@@ -392,7 +390,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         if (message.iePreferredWan.Present) {
                             context.reportPreferredWanUpdate(message.iePreferredWan.preferredWan.Value);
                         } else {
-                            logtrace.Log("Missing IE: PreeferredWan");
+                            cynotor.ng.logtrace.Log("Missing IE: PreeferredWan");
                         }
                         break;
 
@@ -404,7 +402,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         break;
                     }
                 } else {
-                    logtrace.Log("Missing IE: MessageType");
+                    cynotor.ng.logtrace.Log("Missing IE: MessageType");
                 }
             }
         }
@@ -417,7 +415,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         if (message.ieEndPointData.Present) {
                             context.sessionData(channel, message.ieEndPointData.binData.Value, message.ieEndPointData.binData.BufferLength);
                         } else {
-                            logtrace.Log("Missing IE: EndPointData");
+                            cynotor.ng.logtrace.Log("Missing IE: EndPointData");
                         }
                         break;
                     default:
@@ -457,30 +455,30 @@ namespace Cynotor.Ng.Connections.Vtp {
                 Array.Copy(message.EncodedBuffer, 0, sendBuffer, 5, length);
 
                 // logging
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "VTP Header {0}", vtpHeader);
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "Message ({0} bytes)\n{1}", length, message.ToString());
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "VTP Header {0}", vtpHeader);
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Message ({0} bytes)\n{1}", length, message.ToString());
 
                 if (size > MAX_LENGTH) {
                     int progress = 0;
                     while (progress < size) {
                         if (progress + MAX_LENGTH < size) {
-                            ssl.connection.Send(connectionReference, sendBuffer, progress, MAX_LENGTH);
+                            cynotor.ng.connections.ssl.connection.Send(connectionReference, sendBuffer, progress, MAX_LENGTH);
                             progress += MAX_LENGTH;
                         } else {
-                            ssl.connection.Send(connectionReference, sendBuffer, progress, (size - progress));
+                            cynotor.ng.connections.ssl.connection.Send(connectionReference, sendBuffer, progress, (size - progress));
                             progress = size;
                         }
                     }
                 } else {
                     // Send message
-                    ssl.connection.Send(connectionReference, sendBuffer, 0, size);
+                    cynotor.ng.connections.ssl.connection.Send(connectionReference, sendBuffer, 0, size);
                 }
             }
         }
 
         public void sendSessionMessage(object channelReference, Messaging.CMessage message, bool encryptionRequred) {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "Send SessionMessage on Channel: {0}\n{1}", ((Private.ChannelInfo) channelReference).Channel, message.ToString());
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Send SessionMessage on Channel: {0}\n{1}", ((Private.ChannelInfo) channelReference).Channel, message.ToString());
 
                 message.Encode();
                 sendSessionData(channelReference, message.EncodedBuffer, message.EncodedBufferSize, encryptionRequred);
@@ -490,13 +488,13 @@ namespace Cynotor.Ng.Connections.Vtp {
         public void sendSessionData(object channelReference, byte[] buffer, int length, bool encryptionRequred) {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
                 Private.ChannelInfo channel = (Private.ChannelInfo) channelReference;
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "Channel    = {0}", channel.Channel);
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "Encryption = {0}", encryptionRequred);
-                logtrace.FwTrace(LogTrace.Activity.Vtp, "Length     = {0}", length);
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Channel    = {0}", channel.Channel);
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Encryption = {0}", encryptionRequred);
+                cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Length     = {0}", length);
                 if (channel.State != Private.ChannelInfo.StateEnum.STATE_ACTIVE) {
-                    logtrace.Log("Trying to send message on a channel that is not active");
+                    cynotor.ng.logtrace.Log("Trying to send message on a channel that is not active");
                 } else if (channel.Type != Private.ChannelInfo.ChannelTypeEnum.TYPE_TCP) {
-                    logtrace.Log("Trying to send message on a channel that isnt meant for signaling");
+                    cynotor.ng.logtrace.Log("Trying to send message on a channel that isnt meant for signaling");
                 } else {
                     txSessionMessage.Clear();
                     txSessionMessage.ieMessageType.Present = true;
@@ -522,11 +520,11 @@ namespace Cynotor.Ng.Connections.Vtp {
                 }
 
                 if (channels[huntId].State != Private.ChannelInfo.StateEnum.STATE_FREE) {
-                    logtrace.Log("All channels in use");
+                    cynotor.ng.logtrace.Log("All channels in use");
                     return null;
                 }
 
-                logtrace.FwTraceMultiLineFunctionParameter(LogTrace.Activity.Vtp, "channel", channels[huntId]);
+                cynotor.ng.logtrace.FwTraceMultiLineFunctionParameter(LogTrace.Activity.Vtp, "channel", channels[huntId]);
                 return channels[huntId];
             }
         }
@@ -591,7 +589,7 @@ namespace Cynotor.Ng.Connections.Vtp {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
                 Private.ChannelInfo channel = (Private.ChannelInfo) channelReference;
                 if (channel.State != Private.ChannelInfo.StateEnum.STATE_ACTIVE) {
-                    logtrace.Log("Channel {0} is not active", channel.Channel);
+                    cynotor.ng.logtrace.Log("Channel {0} is not active", channel.Channel);
                     return;
                 }
 
@@ -747,16 +745,16 @@ namespace Cynotor.Ng.Connections.Vtp {
         public void txRtpSendData(Private.ChannelInfo channel, byte[] buffer, int offset, int length) {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
                 if (channel.State != Private.ChannelInfo.StateEnum.STATE_ACTIVE) {
-                    logtrace.Log("Trying to send Rtp data on inactive channel: {0}", channel.Channel);
+                    cynotor.ng.logtrace.Log("Trying to send Rtp data on inactive channel: {0}", channel.Channel);
                 } else if (channel.Type != Private.ChannelInfo.ChannelTypeEnum.TYPE_RTP) {
-                    logtrace.Log("Trying to send Rtp data on non Rtp channel: {0} (is {1})", channel.Channel, channel.Type);
+                    cynotor.ng.logtrace.Log("Trying to send Rtp data on non Rtp channel: {0} (is {1})", channel.Channel, channel.Type);
                 } else if (channel.rtp.payloadSize != length) {
-                    logtrace.Log("Trying to send {0} bytes over Rtp channel with fixed length ({1} bytes)", length, channel.rtp.payloadSize);
+                    cynotor.ng.logtrace.Log("Trying to send {0} bytes over Rtp channel with fixed length ({1} bytes)", length, channel.rtp.payloadSize);
                 } else {
                     sendBuffer[0] = (byte) channel.Channel;
                     Array.Copy(buffer, offset, sendBuffer, 1, length);
 
-                    ssl.connection.Send(channel.ConnectionReference, sendBuffer, 0, length + 1);
+                    cynotor.ng.connections.ssl.connection.Send(channel.ConnectionReference, sendBuffer, 0, length + 1);
                 }
             }
         }
@@ -764,16 +762,16 @@ namespace Cynotor.Ng.Connections.Vtp {
         public void txRtpVarPayloadSendData(Private.ChannelInfo channel, byte[] buffer, int offset, int length) {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Vtp, this)) {
                 if (channel.State != Private.ChannelInfo.StateEnum.STATE_ACTIVE) {
-                    logtrace.Log("Trying to send RtpVarPayload on inactive channel: {0}", channel.Channel);
+                    cynotor.ng.logtrace.Log("Trying to send RtpVarPayload on inactive channel: {0}", channel.Channel);
                 } else if (channel.Type != Private.ChannelInfo.ChannelTypeEnum.TYPE_RTP_VAR_PAYLOAD) {
-                    logtrace.Log("Trying to send RtpVarPayload on non RtpVarPayload channel: {0} (is {1})", channel.Channel, channel.Type);
+                    cynotor.ng.logtrace.Log("Trying to send RtpVarPayload on non RtpVarPayload channel: {0} (is {1})", channel.Channel, channel.Type);
                 } else {
                     sendBuffer[0] = (byte) channel.Channel;
                     sendBuffer[1] = (byte) length;
                     sendBuffer[2] = (byte) (length >> 8);
                     Array.Copy(buffer, offset, sendBuffer, 3, length);
 
-                    ssl.connection.Send(channel.ConnectionReference, sendBuffer, 0, length + 3);
+                    cynotor.ng.connections.ssl.connection.Send(channel.ConnectionReference, sendBuffer, 0, length + 3);
                 }
             }
         }

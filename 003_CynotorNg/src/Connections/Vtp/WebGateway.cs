@@ -1,5 +1,4 @@
 using System.Net.Sockets;
-using Cynotor.Ng.LoggerV2;
 
 namespace Cynotor.Ng.Connections.Vtp
 {

@@ -8,12 +8,12 @@ namespace Cynotor.Ng.Connections.Vtp
     /// </summary>
     public class SslConnection : Ssl.IClient, IConnection
     {
-        private Connections.Vtp.Private.VtpPrivate context;
+        private Cynotor.Ng.Connections.Vtp.Private.VtpPrivate context;
 
         private object _systemReferenceClient;
         public object SystemReferenceConnection { get; private set; }
 
-        public SslConnection(Connections.Vtp.Private.VtpPrivate context)
+        public SslConnection(Cynotor.Ng.Connections.Vtp.Private.VtpPrivate context)
         {
             using (LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Vtp, this))
             {
@@ -40,13 +40,13 @@ namespace Cynotor.Ng.Connections.Vtp
             }
         }
 
-        public void connect(Connections.Vtp.proxy.VtpSettings.Proxy proxy)
+        public void connect(Cynotor.Ng.Connections.Vtp.proxy.VtpSettings.Proxy proxy)
         {
             using (LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Vtp, this))
             {
                 // Connects to the proxy on port 443 using Raw framing, so SSL data goes to sslData
                 // without any length prefix.
-                cynotor.ng.connections.ssl.client.Start(this, null, out _systemReferenceClient, Connections.Vtp.Private.IpAddress.IntToString(proxy.Address), 443, DataProtocol.Raw, true, "", "");
+                cynotor.ng.connections.ssl.client.Start(this, null, out _systemReferenceClient, Cynotor.Ng.Connections.Vtp.Private.IpAddress.IntToString(proxy.Address), 443, DataProtocol.Raw, true, "", "");
             }
         }
 

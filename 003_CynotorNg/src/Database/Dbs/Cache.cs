@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Cynotor.Ng.Database.Dbs.Private;
-using Cynotor.Ng.Configuration;
 using System.Xml.XPath;
 using Cynotor.Ng.LogTrace;
 using System.Xml.Xsl;
 using System.Xml.Linq;
 using Cynotor.Ng.ConfigurationV2;
-using Cynotor.Ng.Management;
 using System.Threading;
 
 

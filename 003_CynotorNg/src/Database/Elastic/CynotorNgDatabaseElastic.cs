@@ -47,7 +47,7 @@ namespace Cynotor.Ng.Database.Elastic.Query
         /// T must be a reference type. Without a selector the object is indexed with default
         /// request settings.
         /// </summary>
-        void Start<T>(object systemReferenceElastic, IElasticIndex itf, object clientReference, out object systemReference, T @object, Func<IndexDescriptor<T>, IIndexRequest> selector = null) where T : class;
+        void Start<T>(object systemReferenceElastic, IElasticIndex itf, object clientReference, out object systemReference, T @object, Func<IndexDescriptor<T>, IIndexRequest<T>> selector = null) where T : class;
 
         void Cancel(object systemReference);
     }
@@ -88,7 +88,7 @@ namespace Cynotor.Ng.Database.Elastic.Query
 
     public interface IElasticBulk
     {
-        void IElasticBulkResponse(object systemReference, object clientReference, IBulkResponse response);
+        void IElasticBulkResponse(object systemReference, object clientReference, BulkResponse response);
     }
 }
 

@@ -153,6 +153,8 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool
         SQLite = 4,
         MySQL = 5,
         Cassandra = 6,
+        ORACLE = 7,
+        PostgreSQL = 8,
     }
 
     public interface IConnectionPool
@@ -412,6 +414,17 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query
     {
         void IQueryScalarError(object systemReferenceQuery, object clientReferenceQuery, string description, string sqlState);
         void IQueryScalarData(object systemReferenceQuery, object clientReferenceQuery, TOut data);
+    }
+
+    /// <summary>
+    /// Untyped forms taken by StartDataTable and StartScalar.
+    /// </summary>
+    public interface IQueryDataTable : IQueryDataTable<DataTable>
+    {
+    }
+
+    public interface IQueryScalar : IQueryScalar<object>
+    {
     }
 
     public interface IGetSchema

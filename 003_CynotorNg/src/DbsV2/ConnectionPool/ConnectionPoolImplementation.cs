@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using System.Linq;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.DbsV2.ConnectionPool.Private;
 using System.Diagnostics;
 using Cynotor.Ng.Synchronization1;
@@ -147,6 +148,17 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool
           // Pooling in the driver is turned off because this class keeps its own pool of
           // connections.
           ConnectionString.Append($";SslMode=Preferred;Pooling=false");
+          break;
+        case "Npgsql":
+          // The data source names server and database as in a PostgreSQL URL: host[:port]/database.
+          ConnectionString.Append($"Host={DataSource.Split('/')[0]}");
+          if (DataSource.Contains("/"))
+            ConnectionString.Append($";Database={DataSource.Substring(DataSource.IndexOf('/') + 1)}");
+          if (!String.IsNullOrEmpty(Username))
+            ConnectionString.Append($";Username={Username}");
+          if (!String.IsNullOrEmpty(Password))
+            ConnectionString.Append($";Password={Password}");
+          ConnectionString.Append($";Pooling=false");
           break;
         // This case compares against a namespace string, so it only matches a type whose namespace
         // is exactly this text.
@@ -320,6 +332,11 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool
           }
         }
       }
+
+      // Npgsql keeps the state on the exception itself.
+      PropertyInfo SqlStateOfException = ExceptionType.GetProperty("SqlState");
+      if (SqlStateOfException != null)
+        return SqlStateOfException.GetValue(DbException, null) as string ?? String.Empty;
 
       return String.Empty;
     }

@@ -27,7 +27,7 @@ namespace Cynotor.Ng.Dns.Private
 			}
 		}
 
-		private const int DnsPort = 53;
+		internal const int DnsPort = 53;
 		private const int ResponseTimeout = 3000;
 		private const int NrOfRetries = 3;
 		private enum ERecordTypes : UInt16
@@ -37,7 +37,7 @@ namespace Cynotor.Ng.Dns.Private
 			eMxRecord = 15,
 			eTxtRecord = 16
 		}
-		private List<IPAddress> _dnsServers;
+		private List<IPEndPoint> _dnsServers;
 		private QueryPacket _request;
 		private DnsRequest _Itf;
 		private object _UserRef;
@@ -45,7 +45,7 @@ namespace Cynotor.Ng.Dns.Private
 
 		private object _TimerRef = null;
 
-		public DnsQueryExecutor(List<IPAddress> dnsServers, QueryPacket request, Object UserRef, DnsRequest Itf)
+		public DnsQueryExecutor(List<IPEndPoint> dnsServers, QueryPacket request, Object UserRef, DnsRequest Itf)
 		{
 			_dnsServers = dnsServers;
 			_request = request;
@@ -65,13 +65,13 @@ namespace Cynotor.Ng.Dns.Private
 
 			for (int r = 0; r < NrOfRetries; r++)
 			{
-				foreach (IPAddress dnsServer in _dnsServers)
+				foreach (IPEndPoint dnsServer in _dnsServers)
 				{
 					// TXT queries always go over TCP; every other type goes over UDP.
 					if (_request.QueryType == QueryPacket.EQueryType.qtTxt)
 					{
 						// TCP  only TXT
-						result = TryServerTcp(dnsServer.ToString());
+						result = TryServerTcp(dnsServer);
 					}
 					else
 					{
@@ -103,13 +103,13 @@ namespace Cynotor.Ng.Dns.Private
 				ReturnResult(result, _Itf.GetItf);
 		}
 
-		private byte[] TryServerTcp(string address)
+		private byte[] TryServerTcp(IPEndPoint address)
 		{
 			TcpState tcpState = new TcpState();
 
 			lock (cynotor.ng.synchronization)
 			{
-				cynotor.ng.connections.tcp.client.Start(this, tcpState, out tcpState.SystemReferenceClient, address, DnsPort, Cynotor.Ng.Connections.DataProtocol.TwoByteLength, "Dns request");
+				cynotor.ng.connections.tcp.client.Start(this, tcpState, out tcpState.SystemReferenceClient, address.Address.ToString(), address.Port, Cynotor.Ng.Connections.DataProtocol.TwoByteLength, "Dns request");
 			}
 
 			// Success and Failed both set the event; a timeout leaves SystemReferenceClient set.
@@ -187,14 +187,14 @@ namespace Cynotor.Ng.Dns.Private
 		/// The timer closes the client after ResponseTimeout. That makes the blocking Receive
 		/// throw, so the wait ends with null.
 		/// </summary>
-		private byte[] TryServerUdp(IPAddress address)
+		private byte[] TryServerUdp(IPEndPoint address)
 		{
 			// Send Request:
 			UdpClient udpClient = new UdpClient();
 
 			try
 			{
-				udpClient.Send(_request.GetBuffer, _request.BufferSize, new IPEndPoint(address, DnsPort));
+				udpClient.Send(_request.GetBuffer, _request.BufferSize, address);
 			}
 			catch (SocketException)
 			{
@@ -217,7 +217,7 @@ namespace Cynotor.Ng.Dns.Private
 				{
 					rawResponse = udpClient.Receive(ref ipEndPoint);
 				}
-				while (!address.Equals(ipEndPoint.Address) || ipEndPoint.Port != DnsPort || !IsResponseToRequest(rawResponse));
+				while (!address.Address.Equals(ipEndPoint.Address) || ipEndPoint.Port != address.Port || !IsResponseToRequest(rawResponse));
 				udpClient.Close();
 			}
 			catch (SocketException)
@@ -242,7 +242,7 @@ namespace Cynotor.Ng.Dns.Private
 			return rawResponse;
 		}
 
-		private void ReturnResult(byte[] data, Dns.IDns itfResult)
+		private void ReturnResult(byte[] data, IDns itfResult)
 		{
 			switch (_request.QueryType)
 			{

@@ -1,8 +1,5 @@
-using Cynotor.Ng.Timer;
 using Cynotor.Ng.ThreadPool;
 
-using Cynotor.Ng.Files;
-using Cynotor.Ng.Files.Console;
 
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Settings;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using cynotor;
-using cynotor.ng.configurationV2;
+using static cynotor;
 using Cynotor.Ng.ConfigurationV2;
 
 namespace Cynotor.Ng.Fcr.Private

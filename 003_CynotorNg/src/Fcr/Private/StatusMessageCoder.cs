@@ -263,7 +263,7 @@ namespace Cynotor.Ng.Fcr.Private
 						encoder.Encode((uint)field.Name); // fname
 						encoder.Encode((Boolean)field.Key); // fiskey
 						encoder.Encode((uint)0x04);  // fsize
-						encoder.Encode(field.Value); // fdata
+						encoder.Encode(field.IntValue); // fdata
 					}
 					else if (fieldType == typeof (StatusMessage.EnumField))
 					{

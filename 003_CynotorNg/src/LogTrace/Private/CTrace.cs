@@ -175,7 +175,7 @@ namespace Cynotor.Ng.LogTrace.Private {
 		internal void FwTrace(Cynotor.Ng.LogTrace.Activity activity, string format, params object[] args) {
 			Trace(Cynotor.Ng.LogTrace.ApplicationPart.Framework, (int)activity, format, args);
 		}
-		internal void Trace(Cynotor.Ng.LogTrace.ApplicationPart applicationPart, int activity, string format, object[] args) {
+		internal void Trace(Cynotor.Ng.LogTrace.ApplicationPart applicationPart, int activity, string format, params object[] args) {
 			if(!Cynotor.Ng.Synchronization.IsLocked) {
 				string sText;
 				if(args == null || args.Length == 0) {

@@ -53,7 +53,7 @@ namespace Cynotor.Ng.LogTrace.Private
         {
           return System.IO.Path.Combine(environmentVariable, string.Format("{0}[{1}]_dmp.trc",cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
         }
-        return string.Format("{0}\\{1}[{2}]_dmp.trc",System.IO.Directory.GetCurrentDirectory(),  cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance);
+        return System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), string.Format("{0}[{1}]_dmp.trc", cynotor.ng.ApplicationName, cynotor.ng.ApplicationInstance));
     }
     /// <summary>
     /// The current window is handed off with its gap flag and a fresh window starts, so later lines

@@ -9,7 +9,7 @@ namespace Cynotor.Ng.LogTrace._Private
   /// One instance marks a traced method; the entries form a static stack through _Parent, and
   /// disposal must happen in LIFO order.
   /// </summary>
-  class FunctionEntry : IDisposable
+  class FunctionEntry : FwTrace
   {
     #region init
     internal static FunctionEntry _CurrentEntry;

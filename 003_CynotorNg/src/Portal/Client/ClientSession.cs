@@ -1,8 +1,6 @@
 using System;
 using Cynotor.Ng.LogTrace;
-using cynotor = Cynotor.Ng.BaseTypes.cynotor;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.BaseTypes;
 
 namespace Cynotor.Ng.Portal.Client
 {

@@ -1,11 +1,9 @@
 using System.Linq;
 using System.Net.Sockets;
 using Cynotor.Ng.ThreadPool;
-using Cynotor.Ng.Timer;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Portal;
 using Cynotor.Ng.Portal.Client;
-using Cynotor.Ng.Portal.Utilities;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Portal.Client.Private;
 

@@ -5,7 +5,6 @@ using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Portal.Client.Private;
 using Cynotor.Ng.Portal.Private;
-using cynotor = Cynotor.Ng.BaseTypes.cynotor;
 
 namespace Cynotor.Ng.Portal.Client
 {

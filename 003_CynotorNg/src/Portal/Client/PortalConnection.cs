@@ -1,4 +1,3 @@
-using cynotor = Cynotor.Ng.BaseTypes.cynotor;
 using System.Net;
 using System;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Cynotor.Ng.ConfigurationV2;
 
 namespace Cynotor.Ng.Portal.Private
@@ -19,7 +20,7 @@ namespace Cynotor.Ng.Portal.Private
             {
                 // Existing entries returned at subscription time are delivered on pool threads
                 // under the global synchronization lock, not on the calling thread.
-                cynotor.ng.configurationV2.subscribe.Start<MachineDistributionBindSet>(this, null, out _SystemReferenceSubscription, out var machineBindSets, EConfigLocation.MACHINE_SYSTEM, "distribution");
+                cynotor.ng.configurationV2.subscribe.Start<MachineDistributionBindSet>(this, null, out _SystemReferenceSubscription, out IEnumerable<MachineDistributionBindSet> machineBindSets, EConfigLocation.MACHINE_SYSTEM, "distribution");
                 foreach (MachineDistributionBindSet machineBindSet in machineBindSets)
                 {
 					cynotor.ng.threadpool.StartThread("new config", delegate {
@@ -97,7 +98,7 @@ namespace Cynotor.Ng.Portal.Private
             _Itf = itf;
             if (cynotor.InitParameters.ConnectToManagementService)
             {
-                cynotor.ng.configurationV2.subscribe.Start<GlobalDistributionBindSet>(this, null, out _SystemReferenceSubscription, out var bindsets, EConfigLocation.APPLICATIONS_SYSTEM, "distribution");
+                cynotor.ng.configurationV2.subscribe.Start<GlobalDistributionBindSet>(this, null, out _SystemReferenceSubscription, out IEnumerable<GlobalDistributionBindSet> bindsets, EConfigLocation.APPLICATIONS_SYSTEM, "distribution");
                 foreach (GlobalDistributionBindSet bindset in bindsets)
                 {
 					cynotor.ng.threadpool.StartThread("global config", delegate {

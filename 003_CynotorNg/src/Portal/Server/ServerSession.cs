@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Messaging;

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
-using Cynotor.Ng.Portal.Utilities;
 using Cynotor.Ng.ThreadPool;
-using Cynotor.Ng.Timer;
 using Cynotor.Ng.Messaging;
 
 using Cynotor.Ng.LogTrace;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using cynotor.ng;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.ThreadPool;
@@ -56,18 +55,18 @@ namespace Cynotor.Ng.PortalV2.Private
             // The machine setting wins only if at least one machine entry has a size above zero.
             // Entries of zero or less are ignored.
             haveLocalDistribution = localList.Count(lc => lc.DistributionSize > 0) > 0;
-            logtrace.FwTrace(Activity.Portal, "Using {0} distribution", haveLocalDistribution ? "local" : "global");
+            cynotor.ng.logtrace.FwTrace(Activity.Portal, "Using {0} distribution", haveLocalDistribution ? "local" : "global");
             if (haveLocalDistribution)
             {
                 foreach (MachineDistributionBindSet MachineSet in localList)
                 {
                     localDistributionSize = MachineSet.DistributionSize;
-                    logtrace.FwTrace(Activity.Portal, "Received local  distribution size: {0}", MachineSet.DistributionSize);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "Received local  distribution size: {0}", MachineSet.DistributionSize);
                     // The notification runs on a pool thread under the shared lock. The lambda
                     // reads the field when it runs, not when it is queued.
-                    threadpool.StartThread("distributionsize found", () =>
+                    cynotor.ng.threadpool.StartThread("distributionsize found", () =>
                                                                      {
-                                                                         lock (synchronization)
+                                                                         lock (cynotor.ng.synchronization)
                                                                          {
                                                                              using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
                                                                              {
@@ -85,16 +84,16 @@ namespace Cynotor.Ng.PortalV2.Private
                 // The global size is stored even when the machine size wins, so the handlers below
                 // can fall back to it later.
                 globalDistributionSize = GlobalSet.DistributionSize;
-                logtrace.FwTrace(Activity.Portal, "Received global distribution size: {0}", GlobalSet.DistributionSize);
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "Received global distribution size: {0}", GlobalSet.DistributionSize);
                 if (haveLocalDistribution)
                 {
                     // When the machine size is in effect, the global size has already been
                     // reported above and must not override it.
                     return;
                 }
-                threadpool.StartThread("distributionsize found", () =>
+                cynotor.ng.threadpool.StartThread("distributionsize found", () =>
                 {
-                    lock (synchronization)
+                    lock (cynotor.ng.synchronization)
                     {
                         using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
                         {
@@ -110,7 +109,7 @@ namespace Cynotor.Ng.PortalV2.Private
 
         public void Exit()
         {
-            subscribe.Cancel(ref _SystemRefSubscription);
+            cynotor.ng.configurationV2.subscribe.Cancel(ref _SystemRefSubscription);
         }
 
 #region Subscription
@@ -121,8 +120,8 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", localDistributionSize);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", newConfig.DistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", localDistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", newConfig.DistributionSize);
                 // A machine size of 1 or more takes precedence. The new global value is only
                 // remembered, not reported.
                 if (localDistributionSize >= 1)
@@ -146,8 +145,8 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", localDistributionSize);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", newConfig.DistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", localDistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", newConfig.DistributionSize);
                 // The global size is stored before the precedence check so that it stays current
                 // even while the machine size wins.
                 globalDistributionSize = newConfig.DistributionSize;
@@ -171,8 +170,8 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", localDistributionSize);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", deletedConfig.DistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", localDistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", deletedConfig.DistributionSize);
                 // Removing the global setting restores the default of 1.
                 globalDistributionSize = 1;
                 // Only a machine size above 1 is reported here; otherwise the default of 1 is
@@ -195,8 +194,8 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", newConfig.DistributionSize);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", newConfig.DistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
                 // Compares the raw new value with the stored, clamped one. A new size of -2
                 // against a stored 0 still counts as a change and reports 0.
                 if (newConfig.DistributionSize != localDistributionSize)
@@ -211,8 +210,8 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", newConfig.DistributionSize);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", newConfig.DistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
                 // The new machine value is stored before choosing what to report, so later global
                 // events see it.
                 localDistributionSize = newConfig.DistributionSize;
@@ -238,8 +237,8 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", deletedConfig.DistributionSize);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", deletedConfig.DistributionSize);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
                 // After removal, the stored machine size is 1.
                 localDistributionSize = 1;
                 // Removing the machine setting reports the global size when it is positive, and 1

@@ -1,9 +1,7 @@
-using cynotor.ng;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Tcp;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.TimersV2;
-using tcp = cynotor.ng.connections.tcp;
 
 namespace Cynotor.Ng.PortalV2.Private
 {
@@ -41,7 +39,7 @@ namespace Cynotor.Ng.PortalV2.Private
                 _EndpointPort = endpointPort;
 
                 // Start a new TCP client connection
-                tcp.client.Start(this, null, out _SystemReferenceTcpClient, _Endpoint, _EndpointPort, DataProtocol.Cynotor, connectionName);
+                cynotor.ng.connections.tcp.client.Start(this, null, out _SystemReferenceTcpClient, _Endpoint, _EndpointPort, DataProtocol.Cynotor, connectionName);
             }
         }
 
@@ -56,19 +54,19 @@ namespace Cynotor.Ng.PortalV2.Private
             {
                 if (_SystemReferenceTcpClient != null)
                 {
-                    tcp.client.Cancel(_SystemReferenceTcpClient);
+                    cynotor.ng.connections.tcp.client.Cancel(_SystemReferenceTcpClient);
                     _SystemReferenceTcpClient = null;
                 }
 
                 if (_SystemReferenceConnection != null)
                 {
-                    tcp.connection.Cancel(_SystemReferenceConnection);
+                    cynotor.ng.connections.tcp.connection.Cancel(_SystemReferenceConnection);
                     _SystemReferenceConnection = null;
                 }
 
                 if (_SystemReferenceTimer != null)
                 {
-                    timersv2.Cancel(_SystemReferenceTimer);
+                    cynotor.ng.timersv2.Cancel(_SystemReferenceTimer);
                     _SystemReferenceTimer = null;
                 }
             }
@@ -106,14 +104,14 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "_Endpoint  ", _Endpoint);
-                logtrace.FwTraceFunctionParameter(Activity.Portal, "SocketError", description);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "_Endpoint  ", _Endpoint);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "SocketError", description);
 
                 // The attempt handle is dead after a failure, so it is cleared before the retry
                 // timer replaces it.
                 _SystemReferenceTcpClient = null;
                 // 10000 ms, so retries are spaced ten seconds apart and not in a tight loop.
-                timersv2.Start(10000, this, null, out _SystemReferenceTimer);
+                cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
             }
         }
 
@@ -139,7 +137,7 @@ namespace Cynotor.Ng.PortalV2.Private
             {
                 _SystemReferenceConnection = null;
 
-                logtrace.FwTrace(Activity.Portal, "EndPoint     = {0}", tcp.connection.RemoteEndPoint(systemReference));
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "EndPoint     = {0}", cynotor.ng.connections.tcp.connection.RemoteEndPoint(systemReference));
 
                 // A hard cast: a client reference that is not an Instance throws here rather than
                 // failing later.
@@ -149,8 +147,8 @@ namespace Cynotor.Ng.PortalV2.Private
                 // whereas unidentified instances just need to be removed from the list of unidentified instances
                 if (instance.m_bIdentified)
                 {
-                    logtrace.FwTrace(Activity.Portal, "ComputerName = {0}", instance.RemoteComputerName);
-                    logtrace.FwTrace(Activity.Portal, "Application  = {0}[{1}]", instance.RemoteApplicationName, instance.RemoteInstance);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "ComputerName = {0}", instance.RemoteComputerName);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "Application  = {0}[{1}]", instance.RemoteApplicationName, instance.RemoteInstance);
 
                     instance.OnConnectionClosed();
                 }
@@ -160,14 +158,14 @@ namespace Cynotor.Ng.PortalV2.Private
                     // the connection closed instead.
                     _Portal.m_lstUnidentifiedInstances.Remove(instance);
 
-                    logtrace.FwTrace(Activity.Portal, "Instance was not yet identified");
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "Instance was not yet identified");
                 }
 
                 // Runs for both kinds of instance, after the notification or removal above.
                 instance.CleanUp();
 
                 // Try to restart the connection
-                timersv2.Start(10000, this, null, out _SystemReferenceTimer);
+                cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimer);
             }
         }
 
@@ -183,7 +181,7 @@ namespace Cynotor.Ng.PortalV2.Private
                 // Attempt to reconnect to the server after the timeout
                 _SystemReferenceTimer = null;
                 // Redials use an empty connection name, not the name given to the constructor.
-                tcp.client.Start(this, null, out _SystemReferenceTcpClient, _Endpoint, _EndpointPort, DataProtocol.Cynotor, "");
+                cynotor.ng.connections.tcp.client.Start(this, null, out _SystemReferenceTcpClient, _Endpoint, _EndpointPort, DataProtocol.Cynotor, "");
             }
         }
 

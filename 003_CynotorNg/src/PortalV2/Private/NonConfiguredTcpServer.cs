@@ -1,9 +1,7 @@
 using System.Net;
-using cynotor.ng;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Tcp;
 using Cynotor.Ng.LogTrace;
-using tcp = cynotor.ng.connections.tcp;
 
 namespace Cynotor.Ng.PortalV2.Private
 {
@@ -42,7 +40,7 @@ namespace Cynotor.Ng.PortalV2.Private
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
                 // Start the server listening
-                tcp.server.Start(this, null, out SystemReferenceServer, ListenEndPoint, DataProtocol.Cynotor, ConnectionName);
+                cynotor.ng.connections.tcp.server.Start(this, null, out SystemReferenceServer, ListenEndPoint, DataProtocol.Cynotor, ConnectionName);
             }
         }
 
@@ -55,7 +53,7 @@ namespace Cynotor.Ng.PortalV2.Private
                 if (SystemReferenceServer != null)
                 {
                     // The handle is passed by ref so the cancel call can update the field.
-                    tcp.server.Cancel(ref SystemReferenceServer, false);
+                    cynotor.ng.connections.tcp.server.Cancel(ref SystemReferenceServer, false);
                 }
             }
         }
@@ -105,7 +103,7 @@ namespace Cynotor.Ng.PortalV2.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
             {
-                logtrace.FwTrace(Activity.Portal, "EndPoint     = {0}", tcp.connection.RemoteEndPoint(systemReference));
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "EndPoint     = {0}", cynotor.ng.connections.tcp.connection.RemoteEndPoint(systemReference));
 
                 // If the client reference is not an Instance, the as cast yields null and the next
                 // line throws.
@@ -115,15 +113,15 @@ namespace Cynotor.Ng.PortalV2.Private
                 // whereas unidentified instances just need to be removed from the list of unidentified instances
                 if (instance.m_bIdentified)
                 {
-                    logtrace.FwTrace(Activity.Portal, "ComputerName = {0}", instance.RemoteComputerName);
-                    logtrace.FwTrace(Activity.Portal, "Application  = {0}[{1}]", instance.RemoteApplicationName, instance.RemoteInstance);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "ComputerName = {0}", instance.RemoteComputerName);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "Application  = {0}[{1}]", instance.RemoteApplicationName, instance.RemoteInstance);
 
                     instance.OnConnectionClosed();
                 }
                 else
                 {
                     Portal.m_lstUnidentifiedInstances.Remove(instance);
-                    logtrace.FwTrace(Activity.Portal, "Instance was not yet identified");
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "Instance was not yet identified");
                 }
 
                 // The server does not reconnect: once a caller drops, it is up to that caller to

@@ -166,7 +166,7 @@ namespace Cynotor.Ng.PortalV2.Private
         #region CleanUp
 
         /// <summary>
-        /// Cancels outgoing clients and the configured connection before clearing distributions and
+        /// Cancels outgoing clients, listeners and the configured connection before clearing distributions and
         /// pending instances, so no new data arrives for objects being torn down.
         /// </summary>
         public void CleanUp()
@@ -179,6 +179,13 @@ namespace Cynotor.Ng.PortalV2.Private
                 }
 
                 _NonConfiguredTcpClientList.Clear();
+
+                foreach (var connection in _NonConfiguredTcpServerList)
+                {
+                    connection.Cancel();
+                }
+
+                _NonConfiguredTcpServerList.Clear();
 
                 if (_SystemReferenceConfigured != null)
                 {

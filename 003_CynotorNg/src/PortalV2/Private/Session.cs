@@ -8,8 +8,8 @@ namespace Cynotor.Ng.PortalV2.Private
 	internal class Session
 	{
 		/// <summary>
-		/// Shared across all sessions; nothing in this class reads or advances it, each session
-		/// takes its id from the constructor argument.
+		/// Shared across all sessions; the two-argument constructor advances it for each locally
+		/// started session, a received session takes its id from the constructor argument.
 		/// </summary>
 		static public UInt64 s_ui64SessionId = 0;
 
@@ -18,7 +18,7 @@ namespace Cynotor.Ng.PortalV2.Private
 		public UInt64 m_ui64SessionId { get; set; }
 		public Instance m_pInstance { get; set; }							// connection instance which uses this session
 		private Portal m_pPortal { get; set; }
-		public SessionManager.ISession m_pISession { get; set; }
+		public ISession m_pISession { get; set; }
 		public object m_pClientReference { get; set; }
 		public DateTime m_dtStartTime { get; private set; }
 		public byte[] m_pMessage { get; set; }								// on tx hold the message for resend and 
@@ -26,6 +26,11 @@ namespace Cynotor.Ng.PortalV2.Private
 		public MessageTypeEnum m_eMessageType { get; set; }
 
 		//**************************************************************************** 
+
+		public Session(Instance pInstance, bool bSessionStartedLocal)
+			: this(pInstance, bSessionStartedLocal, ++s_ui64SessionId)
+		{
+		}
 
 		public Session(Instance pInstance, bool bSessionStartedLocal, UInt64 ui64SessionId)
 		{

@@ -151,7 +151,7 @@ namespace Cynotor.Ng.PortalV2.Private
 
 			 // Replays already started portals and identified configured connections to the new
 			 // subscriber so it need not query existing state.
-			 foreach (Portal Portal in Portal.Instance.m_lstPortals)
+			 foreach (Portal Portal in PortalV2.Portal.Instance.m_lstPortals)
 			 {
 				IGlobal.IGlobalPortalStarted(SignalingInstance, ClientReference, Portal, Portal.m_sConfiguredConnectionName);
 				foreach (KeyValuePair<int, Distribution> Distribution in Portal.m_dicDistributions)

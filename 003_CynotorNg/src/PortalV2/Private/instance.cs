@@ -6,11 +6,10 @@ using System.Diagnostics;
 using System.Net;
 using Cynotor.Ng;
 using Cynotor.Ng.Connections;
-using Cynotor.Ng.Framework;
 using Cynotor.Ng.Fcr;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.Signaling;
 
 using Cynotor.Ng.Connections.Tcp.Private;
 using Cynotor.Ng.Connections.Configured.Private;
@@ -185,7 +184,7 @@ using Cynotor.Ng.Connections.Configured.Private;
         if (PortalMessage.RxMsg.m_cInstanceSpecifier.Present)
         {
           RemoteInstanceSpecifier = PortalMessage.RxMsg.m_cInstanceSpecifier.m_sValue;
-          m_iRemoteInstanceSpecifierHash = Portal.GetInstanceSpecifier(PortalMessage.RxMsg.m_cInstanceSpecifier.m_sValue);
+          m_iRemoteInstanceSpecifierHash = PortalV2.Portal.GetInstanceSpecifier(PortalMessage.RxMsg.m_cInstanceSpecifier.m_sValue);
         }
 
         // The distribution is told before the portal version is read, so during this call
@@ -523,7 +522,7 @@ using Cynotor.Ng.Connections.Configured.Private;
         // an earlier send.
         PortalMessage.TxMsg.Clear();
         PortalMessage.TxMsg.m_cMessageType.Present = true;
-        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = Session.m_bSessionStartedLocal ? PortalMessage.EMessageType.mtStartSession : PortalMessage.EMessageType.mtRemoteStartSession;
+        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = Session.m_bSessionStartedLocal ? PortalMessage.EMessageType.mtMessageFromClient : PortalMessage.EMessageType.mtMessageFromServer;
         PortalMessage.TxMsg.m_cMessageTypeV2.Present = true;
         PortalMessage.TxMsg.m_cMessageTypeV2.m_eMessageType = PortalMessage.EMessageTypeV2.mtStartSession;
         PortalMessage.TxMsg.m_cRequest.Present = true;
@@ -701,15 +700,15 @@ using Cynotor.Ng.Connections.Configured.Private;
     {
       using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
       {
-        int iLocalPriority = Portal.Instance.m_iPriority;
+        int iLocalPriority = PortalV2.Portal.Instance.m_iPriority;
 
         // Conditions to report issue to operator
         // 1: _iCurrentDistributionSize != -1 && _iCurrentDistributionSize != Portal.Instance.m_iDistributionSize
         // 2: _iCurrentDistributionNumber != -1 && _iCurrentDistributionNumber != Portal.Instance.m_iDistributionNumber
         // m_bIdentified && m_iOtherPartyPortalVersion < 4 we can only tell the other party to restart their program
-        if (_iCurrentDistributionSize != -1 && _iCurrentDistributionSize != Portal.Instance.m_iDistributionSize)
+        if (_iCurrentDistributionSize != -1 && _iCurrentDistributionSize != PortalV2.Portal.Instance.m_iDistributionSize)
         {
-          cynotor.ng.logtrace.FwTrace(Activity.Portal, "The distributionsize changed from {0} to {1}", _iCurrentDistributionSize, Portal.Instance.m_iDistributionSize);
+          cynotor.ng.logtrace.FwTrace(Activity.Portal, "The distributionsize changed from {0} to {1}", _iCurrentDistributionSize, PortalV2.Portal.Instance.m_iDistributionSize);
           if (m_bIdentified && m_iOtherPartyPortalVersion < 4)
           {
             StatusMessage SM = new StatusMessage(StatusInterfaceData.EErrorType.eRepeating, StatusInterfaceData.EError.eErrorConfigurationChanged);
@@ -727,9 +726,9 @@ using Cynotor.Ng.Connections.Configured.Private;
             cynotor.ng.fcr.Send(SM);
           }
         }
-        if (_iCurrentDistributionNumber != -1 && _iCurrentDistributionNumber != Portal.Instance.m_iDistributionNumber)
+        if (_iCurrentDistributionNumber != -1 && _iCurrentDistributionNumber != PortalV2.Portal.Instance.m_iDistributionNumber)
         {
-          cynotor.ng.logtrace.FwTrace(Activity.Portal, "The distributionnumber changed from {0} to {1}", _iCurrentDistributionNumber, Portal.Instance.m_iDistributionNumber);
+          cynotor.ng.logtrace.FwTrace(Activity.Portal, "The distributionnumber changed from {0} to {1}", _iCurrentDistributionNumber, PortalV2.Portal.Instance.m_iDistributionNumber);
           if (m_bIdentified && m_iOtherPartyPortalVersion < 4)
           {
             StatusMessage SM = new StatusMessage(StatusInterfaceData.EErrorType.eRepeating, StatusInterfaceData.EError.eErrorConfigurationChanged);
@@ -750,8 +749,8 @@ using Cynotor.Ng.Connections.Configured.Private;
 
         // These are stored only after both comparisons above, so each check sees the values from
         // the previous identification. The first call sees -1 and reports nothing.
-        _iCurrentDistributionSize   = Portal.Instance.m_iDistributionSize;
-        _iCurrentDistributionNumber = Portal.Instance.m_iDistributionNumber;
+        _iCurrentDistributionSize   = PortalV2.Portal.Instance.m_iDistributionSize;
+        _iCurrentDistributionNumber = PortalV2.Portal.Instance.m_iDistributionNumber;
 
         // Identification is sent if the peer is identified and speaks portal version 4 or later,
         // or if the local number fits the local size. With size 3, numbers 0, 1 and 2 pass and 3
@@ -848,7 +847,7 @@ using Cynotor.Ng.Connections.Configured.Private;
       {
         PortalMessage.TxMsg.Clear();
         PortalMessage.TxMsg.m_cMessageType.Present = true;
-        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = Session.m_bSessionStartedLocal ? PortalMessage.EMessageType.mtStartSession : PortalMessage.EMessageType.mtRemoteStartSession;
+        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = Session.m_bSessionStartedLocal ? PortalMessage.EMessageType.mtMessageFromClient : PortalMessage.EMessageType.mtMessageFromServer;
         PortalMessage.TxMsg.m_cMessageTypeV2.Present = true;
         PortalMessage.TxMsg.m_cMessageTypeV2.m_eMessageType = PortalMessage.EMessageTypeV2.mtStopSession;
         PortalMessage.TxMsg.m_cRequest.Present = true;
@@ -871,7 +870,7 @@ using Cynotor.Ng.Connections.Configured.Private;
       {
         PortalMessage.TxMsg.Clear();
         PortalMessage.TxMsg.m_cMessageType.Present = true;
-        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = Session.m_bSessionStartedLocal ? PortalMessage.EMessageType.mtStartSession : PortalMessage.EMessageType.mtRemoteStartSession;
+        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = Session.m_bSessionStartedLocal ? PortalMessage.EMessageType.mtMessageFromClient : PortalMessage.EMessageType.mtMessageFromServer;
         PortalMessage.TxMsg.m_cMessageTypeV2.Present = true;
         PortalMessage.TxMsg.m_cMessageTypeV2.m_eMessageType = PortalMessage.EMessageTypeV2.mtSessionMessage;
         PortalMessage.TxMsg.m_cRequest.Present = true;
@@ -907,7 +906,7 @@ using Cynotor.Ng.Connections.Configured.Private;
         PortalMessage.TxMsg.m_cMessageType.Present = true;
         // The older message type tells apart sessions started here from those started by the peer.
         // The version 2 type uses a single value for both.
-        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = bSessionStartedLocal ? PortalMessage.EMessageType.mtFailSession : PortalMessage.EMessageType.mtRemoteFailSession;
+        PortalMessage.TxMsg.m_cMessageType.m_eMessageType = bSessionStartedLocal ? PortalMessage.EMessageType.mtSessionFailedAtClient : PortalMessage.EMessageType.mtSessionFailedAtServer;
         PortalMessage.TxMsg.m_cMessageTypeV2.Present = true;
         PortalMessage.TxMsg.m_cMessageTypeV2.m_eMessageType = PortalMessage.EMessageTypeV2.mtFailSession;
         PortalMessage.TxMsg.m_cRequest.Present = true;

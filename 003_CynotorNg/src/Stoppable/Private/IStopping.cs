@@ -1,9 +1,6 @@
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Stoppable;
 using Cynotor.Ng.Timers;
 using Cynotor.Ng.TimersV2;
-using Cynotor.Ng.Global;
-using Cynotor.Ng.Sqlite;
 
 namespace Cynotor.Ng.Stoppable.Private
 {

@@ -35,7 +35,8 @@ namespace Cynotor.Ng.Stoppable.Private
         private IStopping _ItfStop;
         private object _ClientRef;
         private Form _FormToClose;
-        private Window _WindowToClose;
+        // A System.Windows.Window, typed object so this class also loads where WPF is missing.
+        private object _WindowToClose;
         private StoppingForm _StoppingForm;
 
         private System.Threading.Timer _myTimer;
@@ -290,7 +291,7 @@ namespace Cynotor.Ng.Stoppable.Private
             System.Diagnostics.Trace.WriteLine(
                 string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff} - EXITING FRAMEWORK", DateTime.Now));
             
-            Cynotor.Ng.cynotor.ExitCynotorFramework();
+            cynotor.ExitCynotorFramework();
 
             System.Diagnostics.Trace.WriteLine(
                 string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff} - EXIT COMPLETED", DateTime.Now));
@@ -322,11 +323,7 @@ namespace Cynotor.Ng.Stoppable.Private
                     string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff} - CLOSING WPF FORM", DateTime.Now));
 
                 //close WPF window
-                _WindowToClose.Dispatcher.BeginInvoke(new Action(
-                    () =>
-                    {
-                        _WindowToClose.Close();
-                    }));
+                StoppableWpf.CloseWindow(_WindowToClose);
 
                 if (_StoppingForm != null)
                 {

@@ -1,4 +1,3 @@
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Storage.SureStore.Writer;
 using Cynotor.Ng.Storage.SureStore.Reader;

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using cynotor;
-using Cynotor.Ng.SearchService.Messages;
+using static cynotor;
 using Cynotor.Ng.Velocity.Messages;
 
 namespace Cynotor.Ng.Velocity.Private

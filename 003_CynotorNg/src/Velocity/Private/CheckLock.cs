@@ -39,15 +39,15 @@ namespace Cynotor.Ng.Velocity.Private
 				// A null search reference is sent as an empty string, so the field is always set.
 				Message.m_ieItem.m_sSearchReference = SearchReference ?? "";
 
-				CLogTrace.FwTrace(Activity.Velocity, "Sending CheckLock message:\r\n{0}", Message.ToString());
+				cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Sending CheckLock message:\r\n{0}", Message.ToString());
 
 				// If the portal cannot start the session, failure is reported on a separate thread
 				// under the global sync root, so the caller never gets a callback from inside its
 				// own Start call.
-				if (!CPortalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
-					CThreadPool.StartThread("VelocityCallback", () =>
+				if (!cynotor.ng.portalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
+					cynotor.ng.threadpool.StartThread("VelocityCallback", () =>
 					{
-						lock (Cynotor.Ng.Synchronization.CSynchronization.SyncRoot)
+						lock (cynotor.ng.synchronization)
 							using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 								ICheckLock.ICheckLockVelocityFailed(this, ClientReference, VelocityMessage.Result.ECode.InnerError, "Failed to send CheckLock message to VelocityServer");
 					});
@@ -77,7 +77,7 @@ namespace Cynotor.Ng.Velocity.Private
 				if (!IsCancelled)
 					if (VelocitySession.Message.Decode(Message))
 					{
-						CLogTrace.FwTrace(Activity.Velocity, "Received CheckLock response:\r\n{0}", VelocitySession.Message.ToString());
+						cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Received CheckLock response:\r\n{0}", VelocitySession.Message.ToString());
 
 						if (VelocitySession.Message.m_ieResult.Present)
 							switch (VelocitySession.Message.m_ieResult.m_eCode.Value)
@@ -115,10 +115,10 @@ namespace Cynotor.Ng.Velocity.Private
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 				if (VelocitySession.Message.Decode(Message))
-					CLogTrace.Log("Received unexpected Velocity CheckLock message:\r\n{0}", VelocitySession.Message.ToString());
+					cynotor.ng.logtrace.Log("Received unexpected Velocity CheckLock message:\r\n{0}", VelocitySession.Message.ToString());
 
 				else
-					CLogTrace.Log("Received unexpected (undecodable) Velocity CheckLock message");
+					cynotor.ng.logtrace.Log("Received unexpected (undecodable) Velocity CheckLock message");
 		}
 	}
 }

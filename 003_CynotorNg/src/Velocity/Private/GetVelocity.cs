@@ -46,14 +46,14 @@ namespace Cynotor.Ng.Velocity.Private
 					Message.m_ieEvents[0].m_uiType = EventType.Value;
 				}
 
-				CLogTrace.FwTrace(Activity.Velocity, "Sending GetVelocity message:\r\n{0}", Message.ToString());
+				cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Sending GetVelocity message:\r\n{0}", Message.ToString());
 
 				// On send failure the callback runs on its own thread under the global sync root,
 				// matching the locking used for portal callbacks.
-				if (!CPortalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
-					CThreadPool.StartThread("VelocityCallback", () =>
+				if (!cynotor.ng.portalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
+					cynotor.ng.threadpool.StartThread("VelocityCallback", () =>
 					{
-						lock (Cynotor.Ng.Synchronization.CSynchronization.SyncRoot)
+						lock (cynotor.ng.synchronization)
 							using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 								IGetVelocity.IGetVelocityFailed(this, ClientReference, VelocityMessage.Result.ECode.InnerError, "Failed to send GetVelocity message to VelocityServer");
 					});
@@ -82,7 +82,7 @@ namespace Cynotor.Ng.Velocity.Private
 				if (!IsCancelled)
 					if (VelocitySession.Message.Decode(Message))
 					{
-						CLogTrace.FwTrace(Activity.Velocity, "Received GetVelocity response:\r\n{0}", VelocitySession.Message.ToString());
+						cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Received GetVelocity response:\r\n{0}", VelocitySession.Message.ToString());
 
 						if (VelocitySession.Message.m_ieResult.Present)
 							switch (VelocitySession.Message.m_ieResult.m_eCode.Value)
@@ -120,10 +120,10 @@ namespace Cynotor.Ng.Velocity.Private
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 				if (VelocitySession.Message.Decode(Message))
-					CLogTrace.Log("Received unexpected GetVelocity message:\r\n{0}", VelocitySession.Message.ToString());
+					cynotor.ng.logtrace.Log("Received unexpected GetVelocity message:\r\n{0}", VelocitySession.Message.ToString());
 
 				else
-					CLogTrace.Log("Received unexpected (undecodable) GetVelocity message");
+					cynotor.ng.logtrace.Log("Received unexpected (undecodable) GetVelocity message");
 		}
 	}
 }

@@ -42,14 +42,14 @@ namespace Cynotor.Ng.Velocity.Private
 				// value, so .Value cannot throw here.
 				Message.m_ieEvents[0].m_uiType = EventType.Value;
 
-				CLogTrace.FwTrace(Activity.Velocity, "Sending ResetVelocity message:\r\n{0}", Message.ToString());
+				cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Sending ResetVelocity message:\r\n{0}", Message.ToString());
 
 				// A send failure is reported asynchronously on a new thread holding the global
 				// sync root, never from inside Start.
-				if (!CPortalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
-					CThreadPool.StartThread("VelocityCallback", () =>
+				if (!cynotor.ng.portalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
+					cynotor.ng.threadpool.StartThread("VelocityCallback", () =>
 					{
-						lock (Cynotor.Ng.Synchronization.CSynchronization.SyncRoot)
+						lock (cynotor.ng.synchronization)
 							using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 								IResetVelocity.IResetVelocityFailed(this, ClientReference, VelocityMessage.Result.ECode.InnerError, "Failed to send ResetVelocity message to VelocityServer");
 					});
@@ -77,7 +77,7 @@ namespace Cynotor.Ng.Velocity.Private
 				if (!IsCancelled)
 					if (VelocitySession.Message.Decode(Message))
 					{
-						CLogTrace.FwTrace(Activity.Velocity, "Received ResetVelocity response:\r\n{0}", VelocitySession.Message.ToString());
+						cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Received ResetVelocity response:\r\n{0}", VelocitySession.Message.ToString());
 
 						if (VelocitySession.Message.m_ieResult.Present)
 							switch (VelocitySession.Message.m_ieResult.m_eCode.Value)
@@ -113,10 +113,10 @@ namespace Cynotor.Ng.Velocity.Private
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 				if (VelocitySession.Message.Decode(Message))
-					CLogTrace.Log("Received unexpected ResetVelocity message:\r\n{0}", VelocitySession.Message.ToString());
+					cynotor.ng.logtrace.Log("Received unexpected ResetVelocity message:\r\n{0}", VelocitySession.Message.ToString());
 
 				else
-					CLogTrace.Log("Received unexpected (undecodable) ResetVelocity message");
+					cynotor.ng.logtrace.Log("Received unexpected (undecodable) ResetVelocity message");
 		}
 	}
 }

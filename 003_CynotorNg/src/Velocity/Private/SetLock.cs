@@ -46,14 +46,14 @@ namespace Cynotor.Ng.Velocity.Private
 				Message.m_ieDuration.Present = true;
 				Message.m_ieDuration.m_uiSeconds = Duration;
 
-				CLogTrace.FwTrace(Activity.Velocity, "Sending Lock message:\r\n{0}", Message.ToString());
+				cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Sending Lock message:\r\n{0}", Message.ToString());
 
 				// If the session cannot start, failure is delivered on a separate thread under the
 				// global sync root rather than from inside Start.
-				if (!CPortalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
-					CThreadPool.StartThread("VelocityCallback", () =>
+				if (!cynotor.ng.portalV2.StartSession(VelocityImplementation.Instance.SystemReferenceVelocityPortal, DistributionId, EDistributionSpecifier.eMD5, Message, this, ClientReference, out SystemReferenceSession))
+					cynotor.ng.threadpool.StartThread("VelocityCallback", () =>
 					{
-						lock (Cynotor.Ng.Synchronization.CSynchronization.SyncRoot)
+						lock (cynotor.ng.synchronization)
 							using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 								ILock.ILockVelocityFailed(this, ClientReference, VelocityMessage.Result.ECode.InnerError, "Failed to send Lock message to VelocityServer");
 					});
@@ -82,7 +82,7 @@ namespace Cynotor.Ng.Velocity.Private
 				if (!IsCancelled)
 					if (VelocitySession.Message.Decode(Message))
 					{
-						CLogTrace.FwTrace(Activity.Velocity, "Received Lock response:\r\n{0}", VelocitySession.Message.ToString());
+						cynotor.ng.logtrace.FwTrace(Activity.Velocity, "Received Lock response:\r\n{0}", VelocitySession.Message.ToString());
 
 						if (VelocitySession.Message.m_ieResult.Present)
 							if ((VelocityMessage.Result.ECode)VelocitySession.Message.m_ieResult.m_eCode == VelocityMessage.Result.ECode.Success)
@@ -107,10 +107,10 @@ namespace Cynotor.Ng.Velocity.Private
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Velocity, this))
 				if (VelocitySession.Message.Decode(Message))
-					CLogTrace.Log("Received unexpected Velocity Lock message:\r\n{0}", VelocitySession.Message.ToString());
+					cynotor.ng.logtrace.Log("Received unexpected Velocity Lock message:\r\n{0}", VelocitySession.Message.ToString());
 
 				else
-					CLogTrace.Log("Received unexpected (undecodable) Velocity Lock message");
+					cynotor.ng.logtrace.Log("Received unexpected (undecodable) Velocity Lock message");
 		}
 	}
 }

@@ -4,7 +4,7 @@ using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.PortalV2.Signaling;
 using Cynotor.Ng.TimersV2;
 using Cynotor.Ng.Velocity.Private;
-using Messages = Cynotor.Ng.Velocity.Private.Messages;
+using Messages = Cynotor.Ng.Velocity.Messages;
 
 
 namespace Cynotor.Ng.Velocity.Private

@@ -25,7 +25,7 @@ namespace Cynotor.Ng.Velocity.Private
 
 		public bool IsCancelled { get; private set; }
 
-		internal VelocitySession(object ClientReference, uint ItemType, string ItemInfo, uint? EventType, string SearchReference)
+		internal VelocitySession(object ClientReference, uint ItemType, string ItemInfo, uint? EventType = null, string SearchReference = null)
 		{
 			this.ClientReference				= ClientReference;
 			this.ItemType						= ItemType;

@@ -33,7 +33,7 @@ namespace Cynotor.Config.Portal.ManagementService
                     var Session = new Base { _Interface = Interface };
                     // Returns false when the named server is unknown or the portal refuses the
                     // session; SystemReference stays null then.
-                    if (cynotor.ng.portalV2.StartSession(ManagementServerObject.SystemReferencePortal, message, Session, null, ref SystemReference))
+                    if (cynotor.ng.portalV2.StartSession(ManagementServerObject.SystemReferencePortal, message, Session, null, out SystemReference))
                     {
                             return true;
                     }

@@ -24,7 +24,7 @@ namespace Cynotor.Config.Session.ApplicationLanguage
             {
                 var Message = new ManagementServiceMessage();
                 Message.CMessageType.Present = true;
-                Message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.GetApplicationLanguage;
+                Message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.eMT_GET_APPLICATION_LANGUAGE;
                 Message.CApplicationInfo.Present = true;
                 Message.CApplicationInfo.sApplicationName.Value = applicationName;
 
@@ -45,7 +45,7 @@ namespace Cynotor.Config.Session.ApplicationLanguage
             {
                 // A response of another message type is reported as failure even though the server
                 // reported success.
-                if (message.CMessageType.eMessageType.Value == ManagementServiceMessage.EMessageType.GetApplicationLanguage)
+                if (message.CMessageType.eMessageType.Value == ManagementServiceMessage.EMessageType.eMT_GET_APPLICATION_LANGUAGE)
                 {
                     _Interface.Success(this, _ClientReference, message.CApplicationInfo.eApplicationLanguage.Value);
                 }

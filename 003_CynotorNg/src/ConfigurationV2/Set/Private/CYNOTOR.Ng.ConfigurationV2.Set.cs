@@ -11,6 +11,7 @@ using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.PortalV2.Signaling;
 using Cynotor.Ng.PortalV2;
 using Cynotor.Ng.Configuration.Private;
+using Cynotor.Ng.Messaging;
 
 
 namespace Cynotor.Ng.ConfigurationV2.Set.Private

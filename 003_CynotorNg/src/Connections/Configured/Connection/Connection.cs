@@ -44,6 +44,6 @@ namespace Cynotor.Ng.Connections.Configured.Connection
         /// <summary>
         /// Internal only. Separates plain TCP connections from SSL ones.
         /// </summary>
-        internal enum EConnectionClass { eTcp, eSsl };
+        internal enum EConnectionClass { eTcp, eSsl, eUdp };
     }
 }

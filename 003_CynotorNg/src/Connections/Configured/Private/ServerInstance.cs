@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using log4net;
 
 using Cynotor.Ng;
-using Cynotor.Ng.Compression;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Tcp;
-using Cynotor.Ng.Connections.Util;
 using Cynotor.Ng.Connections.Ssl;
 using Cynotor.Ng.LogTrace;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets; // first sync test
-using Cynotor.Ng.LoggerV2;
 using System.Security.Cryptography.X509Certificates; // Http Post
 
 using System.Collections; // queue

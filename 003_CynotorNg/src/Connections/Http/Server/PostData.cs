@@ -8,13 +8,11 @@ using System.Net; // Uri
 using System.Net.Security; // ssl stream
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
-using System.Runtime.Remoting.Protocols;
 
 
 using System.Collections; // queue
 using System.Collections.Specialized; // name value collection
 
-using Cynotor.Ng.LoggerV2; // Logging
 
 
 

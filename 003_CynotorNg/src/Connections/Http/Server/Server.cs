@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net; // IPEndPoint, DNS
 using System.Net.Sockets; // socket
-using Cynotor.Ng.LoggerV2;
 using System.Collections.Specialized; // name value collection
 using System.Collections;
 

@@ -565,21 +565,21 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
                 }
                 // Messages are read only while the message queuing service is running; otherwise
                 // the state alarm stays on and the check repeats every 3 seconds.
-                switch (Connections.MsMQ.Private.MQoperationalstate.State)
+                switch (Ng.Connections.MsMQ.Private.MQoperationalstate.State)
                 {
-                    case Connections.MsMQ.Private.MQoperationalstate.MQState.NotInstalled:
-                        _mqAlarm.FcrMqStateAlarmOn(Connections.MsMQ.Private.MQoperationalstate.MQState.NotInstalled);
+                    case Ng.Connections.MsMQ.Private.MQoperationalstate.MQState.NotInstalled:
+                        _mqAlarm.FcrMqStateAlarmOn(Ng.Connections.MsMQ.Private.MQoperationalstate.MQState.NotInstalled);
                         cynotor.ng.timersv2.Start(3000, this, null, out _timerRef);
                         return;
-                    case Connections.MsMQ.Private.MQoperationalstate.MQState.ServiceNotRunning:
-                        _mqAlarm.FcrMqStateAlarmOn(Connections.MsMQ.Private.MQoperationalstate.MQState.ServiceNotRunning);
+                    case Ng.Connections.MsMQ.Private.MQoperationalstate.MQState.ServiceNotRunning:
+                        _mqAlarm.FcrMqStateAlarmOn(Ng.Connections.MsMQ.Private.MQoperationalstate.MQState.ServiceNotRunning);
                         cynotor.ng.timersv2.Start(3000, this, null, out _timerRef);
                         return;
-                    case Connections.MsMQ.Private.MQoperationalstate.MQState.ServiceRunning:
+                    case Ng.Connections.MsMQ.Private.MQoperationalstate.MQState.ServiceRunning:
                         _mqAlarm.FcrMqStateAlarmOff();
                         break;
                     default:
-                        cynotor.ng.logtrace.Log("Program logic error, Unhandled state {0}", Connections.MsMQ.Private.MQoperationalstate.State);
+                        cynotor.ng.logtrace.Log("Program logic error, Unhandled state {0}", Ng.Connections.MsMQ.Private.MQoperationalstate.State);
                         cynotor.ng.timersv2.Start(3000, this, null, out _timerRef);
                         return;
                 }

@@ -176,7 +176,7 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 
 		public void AddDestination(string sLoadBalanceGroup, string sRemoteQueue, string sRemoteAddress, bool bFlushAll)
 		{
-			StatusMessage msgStatus = new StatusMessage(bFlushAll ? StatusInterfaceData.EErrorType.eErrorStopSendOnError : StatusInterfaceData.EErrorType.eErrorStopSend, StatusInterfaceData.EError.eErrorFlushAllActive);
+			StatusMessage msgStatus = new StatusMessage(bFlushAll ? StatusInterfaceData.EErrorType.eError : StatusInterfaceData.EErrorType.eOk, StatusInterfaceData.EError.eErrorFlushAllActive);
 			msgStatus.AddKeyField(StatusInterfaceData.EField.eFieldLoadBalanceGroup, sLoadBalanceGroup);
 			msgStatus.AddKeyField(StatusInterfaceData.EField.eFieldQueueName, sRemoteQueue);
 			msgStatus.AddKeyField(StatusInterfaceData.EField.eFieldAddress, sRemoteAddress);

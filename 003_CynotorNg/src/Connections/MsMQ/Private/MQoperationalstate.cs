@@ -16,7 +16,16 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 		{
 			get
 			{
-				ServiceController svc = ServiceController.GetServices().ToList().Find(o=>o.ServiceName=="MSMQ");
+				ServiceController svc;
+				try
+				{
+					svc = ServiceController.GetServices().ToList().Find(o=>o.ServiceName=="MSMQ");
+				}
+				catch (System.NotImplementedException)
+				{
+					// No service manager (Mono): the queues are those of the System.Messaging stand-in, always there.
+					return MQState.ServiceRunning;
+				}
 				if (svc==null)
 					return MQState.NotInstalled;
 				

@@ -65,7 +65,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
                 cynotor.ng.logtrace.FwTrace(Activity.SslClient, "ConnectEventArg Endpoint = {0}", _ConnectEventArg.RemoteEndPoint);
 
                 // start connection
-                if (!Socket.ConnectAsync(SocketType.Stream, ProtocolType.Tcp, _ConnectEventArg))
+                if (!Socket.ConnectAsync(SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp, _ConnectEventArg))
                 {
                     // If we get here then the connection operation
                     // completed synchronously. This means that
@@ -261,21 +261,23 @@ namespace Cynotor.Ng.Connections.Ssl.Private
                             }
                         }
                     }
+                    // The socket may already be closed here (Mono closes it when the handshake
+                    // fails), so the address dialled is traced instead of the socket's end point.
                     catch (IOException ioe)
                     {
-                        cynotor.ng.logtrace.FwTrace(Activity.SslConnection, "Failed to authenticate client:{0}, IOException:{1}", _ConnectedSocket.RemoteEndPoint, ioe.Message);
+                        cynotor.ng.logtrace.FwTrace(Activity.SslConnection, "Failed to authenticate client:{0}, IOException:{1}", RemoteAddress, ioe.Message);
                         NotifyFailed(ioe.Message);
                         CloseStream();
                     }
                     catch (AuthenticationException ae)
                     {
-                        cynotor.ng.logtrace.FwTrace(Activity.SslConnection, "Failed to authenticate client:{0}, AuthenticationException:{1}", _ConnectedSocket.RemoteEndPoint, ae.Message);
+                        cynotor.ng.logtrace.FwTrace(Activity.SslConnection, "Failed to authenticate client:{0}, AuthenticationException:{1}", RemoteAddress, ae.Message);
                         NotifyFailed(ae.Message);
                         CloseStream();
                     }
                     catch (System.Exception e)
                     {
-                        cynotor.ng.logtrace.FwTrace(Activity.SslConnection, "Failed to authenticate client:{0}, Exception:{1}", _ConnectedSocket.RemoteEndPoint, e.Message);
+                        cynotor.ng.logtrace.FwTrace(Activity.SslConnection, "Failed to authenticate client:{0}, Exception:{1}", RemoteAddress, e.Message);
                         NotifyFailed(e.Message);
                         CloseStream();
                     }

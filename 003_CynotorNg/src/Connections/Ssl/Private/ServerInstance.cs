@@ -82,7 +82,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
         _ConnectionList = new List<ConnectionInstance>();
         _DataProtocol = dataprotocol;
 
-        this._socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        this._socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
         _CertificateName = serverCertificateNameToUse;
 
         _iServer = itfServer;
@@ -159,7 +159,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
           cynotor.ng.fcr.Send(statusMessage);
         }
 
-        this._socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+        this._socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(true, 0));
         this._socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 0);
         this._socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         this._socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);

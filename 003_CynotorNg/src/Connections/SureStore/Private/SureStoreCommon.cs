@@ -1,4 +1,3 @@
-using System.Management;
 using System.Net.Sockets;
 
 namespace Cynotor.Ng.Connections.SureStore.Private

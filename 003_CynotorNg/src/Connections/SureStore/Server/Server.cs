@@ -1,6 +1,4 @@
 using System;
-using System.Management;
-using Cynotor.Ng.LoggerV2;
 using Cynotor.Ng.ConfigurationV2;
 using System.Net.Sockets;
 

@@ -51,7 +51,7 @@ using(LT.CLogTrace.FwFunctionEntry(LT.Activity.TcpClient, this)) {
 
 			// ConnectAsync returning false means it finished synchronously and will not raise
 			// Completed, so the handler is run on a pool thread here instead.
-			if (!Socket.ConnectAsync(SocketType.Stream, ProtocolType.Tcp, _connectEventArg))
+			if (!Socket.ConnectAsync(SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp, _connectEventArg))
 			{
 				cynotor.ng.threadpool.StartThread(string.Empty, ()=>{
                     // Taking the shared lock keeps this synchronous path serialized the same way

@@ -57,7 +57,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         /// These stay at unknown, -1 and empty until an identification from the peer is processed,
         /// and are copied into status alarms.
         /// </summary>
-        StatusInterfaceData.EProcess _concerningProcess = StatusInterfaceData.EProcess.eUnknown;
+        StatusInterfaceData.EProcess _concerningProcess = StatusInterfaceData.EProcess.eProcessUnknown;
         int _concerningInstance = -1;
         string _concerningHostname = String.Empty;
         /// <summary>
@@ -65,6 +65,13 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         /// active.
         /// </summary>
         bool _WatchdogAlarmActive = false;
+        /// <summary>
+        /// Sends handed to the socket and not yet completed. Mono starts an async send only later
+        /// on its own I/O thread, so a shutdown right after it would drop the data: Stop waits
+        /// for these.
+        /// </summary>
+        int _PendingSends = 0;
+        bool _StopWhenSent = false;
 
         EndPoint _LocalEndpoint = null;
         EndPoint _RemoteEndpoint = null;
@@ -130,6 +137,11 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.TcpConnection, this))
             {
+                if (_PendingSends > 0)
+                {
+                    _StopWhenSent = true;
+                    return;
+                }
                 if (_socket != null)
                 {
                     try
@@ -255,6 +267,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     // SendAsync returning false means it finished synchronously and will not raise
                     // the completion event, so the handler is run on another thread under the
                     // global lock.
+                    _PendingSends++;
                     if (!_socket.SendAsync(sendEventArg))
                     {
                         cynotor.ng.threadpool.StartThread(String.Empty, () => { lock (cynotor.ng.synchronization) {_sendEventArg_Completed(this, sendEventArg); } });
@@ -562,6 +575,11 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                 }
                 // The event args goes back to the pool on success and on failure.
                 SocketAsyncEventArgsPool.Instance.Push(e);
+                if (--_PendingSends == 0 && _StopWhenSent)
+                {
+                    _StopWhenSent = false;
+                    Stop();
+                }
             }
         }
         private void _receiveEventArg_Completed(object sender, SocketAsyncEventArgs e)

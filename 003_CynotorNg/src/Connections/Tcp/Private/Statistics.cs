@@ -14,9 +14,9 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         public static readonly Statistics Instance = new Statistics();
         private Statistics()
         {
-            _ConfiguredConnections = new Dictionary<ClientInstance, ClientInstance>();
+            _ConfiguredConnections = new Dictionary<Configured.Private.ClientInstance, Configured.Private.ClientInstance>();
         }
-        IDictionary<ClientInstance, ClientInstance> _ConfiguredConnections;
+        IDictionary<Configured.Private.ClientInstance, Configured.Private.ClientInstance> _ConfiguredConnections;
 
         internal List<ConnectionInstance> Connections { get { return _Connections; } }
         List<ConnectionInstance> _Connections = new List<ConnectionInstance>();
@@ -25,7 +25,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         /// <summary>
         /// Duplicate registrations throw in Add and are swallowed, so each client appears once.
         /// </summary>
-        public void RegisterConfiguredConnection(ClientInstance instance)
+        public void RegisterConfiguredConnection(Configured.Private.ClientInstance instance)
         {
             try
             {
@@ -36,7 +36,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
 
             }
         }
-        public void UnregisterConfiguredConnection(ClientInstance instance)
+        public void UnregisterConfiguredConnection(Configured.Private.ClientInstance instance)
         {
             _ConfiguredConnections.Remove(instance);
         }
@@ -80,7 +80,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         public List<StatisticsRecord> GetStatistics()
         {
             List<StatisticsRecord> list = new List<StatisticsRecord>();
-            foreach (ClientInstance instance in _ConfiguredConnections.Keys)
+            foreach (Configured.Private.ClientInstance instance in _ConfiguredConnections.Keys)
             {
                 list.Add(instance.TcpStatistics);
             }

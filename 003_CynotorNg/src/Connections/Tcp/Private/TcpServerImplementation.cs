@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Private;
 using Cynotor.Ng.Fcr;
-using Cynotor.Ng.Interface;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.TimersV2;
 
@@ -121,7 +120,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
             {
                 _DataProtocol = dataprotocol;
                 // The socket is always IPv4, whatever endpoint is given.
-                _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 _EndPoint = endPoint;
                 _iServer = itfServer;
                 _ClientReference = ClientReference;
@@ -137,7 +136,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
             {
                 // Cancelling the timer through the ref overload also clears the reference, so the
                 // later null check stays consistent.
-                if (_SystemReferenceTimerBind != null) fw.TimersV2.Cancel(ref _SystemReferenceTimerBind);
+                if (_SystemReferenceTimerBind != null) cynotor.ng.timersv2.Cancel(ref _SystemReferenceTimerBind);
 
                 // Clearing _iServer marks the server as cancelled. A pending accept then closes
                 // its socket instead of reporting it.
@@ -170,7 +169,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                 }
                 catch (SocketException se)
                 {
-                    fw.LogTrace.FwTrace(Activity.TcpServer, se.Message);
+                    cynotor.ng.logtrace.FwTrace(Activity.TcpServer, se.Message);
 
                     status = new StatusMessage(StatusInterfaceData.EErrorType.eError, StatusInterfaceData.EError.eErrorTcpIpServerListenFailed);
                     // The casts to IPEndPoint assume an IP endpoint. A DnsEndPoint given to Start
@@ -178,11 +177,11 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     status.AddKeyField(StatusInterfaceData.EField.eFieldIpAddress, ((IPEndPoint)_EndPoint).Address.ToString());
                     status.AddKeyField(StatusInterfaceData.EField.eFieldPortNumber, ((IPEndPoint)_EndPoint).Port);
                     status.AddField(StatusInterfaceData.EField.eFieldDescription, String.Format("NG_Framework:The server failed listening on the specified adapter/port, socketError:{0}", se.Message));
-                    fw.Fcr.Send(status);
+                    cynotor.ng.fcr.Send(status);
 
                     // The failure is reported through Fcr, and the bind is retried after 10 s by
                     // ITimers.Expired.
-                    fw.TimersV2.Start(10000, this, null, out _SystemReferenceTimerBind);
+                    cynotor.ng.timersv2.Start(10000, this, null, out _SystemReferenceTimerBind);
                     return;
                 }
 
@@ -191,9 +190,9 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                 status = new StatusMessage(StatusInterfaceData.EErrorType.eOk, StatusInterfaceData.EError.eErrorTcpIpServerListenFailed);
                 status.AddKeyField(StatusInterfaceData.EField.eFieldIpAddress, ((IPEndPoint)_EndPoint).Address.ToString());
                 status.AddKeyField(StatusInterfaceData.EField.eFieldPortNumber, ((IPEndPoint)_EndPoint).Port);
-                fw.Fcr.Send(status);
+                cynotor.ng.fcr.Send(status);
 
-                _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+                _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(true, 0));
                 _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 0);
                 _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
@@ -208,7 +207,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.TcpServer, this))
             {
-                fw.LogTrace.FwTraceFunctionParameter(Activity.TcpServer, "SocketError", e.SocketError);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.TcpServer, "SocketError", e.SocketError);
 
                 if (e.SocketError == SocketError.Success)
                 {
@@ -217,7 +216,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     // cancelled.
                     if (_iServer != null)
                     {
-                        if (e.AcceptSocket == null) fw.Guard.SendMailToProgrammer("AcceptSocket is null, notify PeterK");
+                        if (e.AcceptSocket == null) cynotor.ng.guard.SendMailToProgrammer("AcceptSocket is null, notify PeterK");
                         ConnectionInstance connectionInstance = new ConnectionInstance(e.AcceptSocket, _DataProtocol, true, this, _DisplayName);
 
                         // The Connected handler supplies the connection interface and client
@@ -232,7 +231,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                             // not tracked.
                             if (connectionInstance._socket != null && connectionInstance._iConnection == null)
                             {
-                                fw.LogTrace.FwTrace(Activity.TcpServer, "Interface not set on new connection, nobody is going to use it... cancel it");
+                                cynotor.ng.logtrace.FwTrace(Activity.TcpServer, "Interface not set on new connection, nobody is going to use it... cancel it");
                                 connectionInstance.Cancel();
                             }
                             else
@@ -249,7 +248,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     else
                     {
                         e.AcceptSocket.Close();
-                        fw.LogTrace.FwTrace(Activity.TcpServer, "Server was already canceled, connection:{0} closed", e.RemoteEndPoint);
+                        cynotor.ng.logtrace.FwTrace(Activity.TcpServer, "Server was already canceled, connection:{0} closed", e.RemoteEndPoint);
                     }
                 }
                 else
@@ -287,7 +286,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
 
                 // A synchronous accept is handed to the framework thread pool under the shared
                 // lock, which avoids recursion when many connections arrive back to back.
-                if (!_socket.AcceptAsync(acceptEventArg)) fw.ThreadPool.StartThread("StartAcceptingConnections", new ThreadPool.ThreadPool.ThreadFunction(() => { lock (fw.Synchronization) { _acceptEventArg_Completed(this, acceptEventArg); } })); // Completed synchronously
+                if (!_socket.AcceptAsync(acceptEventArg)) cynotor.ng.threadpool.StartThread("StartAcceptingConnections", new ThreadPool.ThreadPool.ThreadFunction(() => { lock (cynotor.ng.synchronization) { _acceptEventArg_Completed(this, acceptEventArg); } })); // Completed synchronously
             }
         }
 

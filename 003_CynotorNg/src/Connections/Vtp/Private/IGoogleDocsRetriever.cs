@@ -2,7 +2,6 @@ using System.Net.Sockets;
 using System.Net.Cache;
 using System.Web;
 
-using Cynotor.Ng.LoggerV2;
 using Cynotor.Ng.Connections.Vtp.proxy; // IRestServer
 
 namespace Cynotor.Ng.Connections.Vtp.Private

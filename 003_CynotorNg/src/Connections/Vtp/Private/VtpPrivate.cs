@@ -10,7 +10,6 @@ using Cynotor.Ng.Connections.Vtp.proxy.normal;
 using Cynotor.Ng.Connections.Vtp.proxy.emergency;
 using Cynotor.Ng.Connections.Vtp.proxy.enforced;
 using Cynotor.Ng.Connections.Vtp.messages;
-using Cynotor.Ng.Applications;
 
 using Cynotor.Ng.Connections.Vtp.Private.Statistics;
 

@@ -3,7 +3,6 @@ using System.Timers;
 using System.Diagnostics;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.Nipt;
 
 namespace Cynotor.Ng.Connections.Vtp.Private
 {
@@ -229,7 +228,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
             {
                 // Only message channels go through the session data path that can encrypt; every
                 // other channel type, RTP included, is sent as raw RTP data starting at offset 0.
-                if (Channel.Type == ChannelInfo.ChannelTypeEnum.TYPE_MSG)
+                if (Channel.Type == ChannelInfo.ChannelTypeEnum.TYPE_TCP)
                 {
                     // _EncryptionRequired is passed only on this path, so data on RTP channels is
                     // never encrypted here.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using cynotor.ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.Connections.Vtp.Private;
@@ -148,18 +147,18 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                 VtpSettings.Proxy proxySelected = null;
                 if (VtpSettings != null && VtpSettings.lNormalProxies != null && VtpSettings.lNormalProxies.Count == 0)
                 {
-                    logtrace.Log("No known proxies");
+                    cynotor.ng.logtrace.Log("No known proxies");
                     return null;
                 }
                 long currentTime = iSetting.GetTime();
-                logtrace.FwTrace(Activity.Vtp, "CurrentTime             = {0}", currentTime);
-                logtrace.FwTrace(Activity.Vtp, "ResetSearchPositionTime = {0}", resetSearchPositionTime);
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "CurrentTime             = {0}", currentTime);
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "ResetSearchPositionTime = {0}", resetSearchPositionTime);
 
                 // Times are in milliseconds, hence /1000. A long gap since the last call starts
                 // the current group again from its first proxy.
                 if (((currentTime - resetSearchPositionTime) / 1000) >= resetSearchPositionTimeoutSec)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "ResetSearchPositionTimeout. Too much time has passed since the previous attempt. Reset to SelectPosition 0.");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "ResetSearchPositionTimeout. Too much time has passed since the previous attempt. Reset to SelectPosition 0.");
                     selectPosition = 0;
                 }
 
@@ -171,34 +170,34 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                 if (VtpSettings.lNormalProxies != null && timedStartPosition + selectPosition < VtpSettings.lNormalProxies.Count)
                 {
                     proxySelected = VtpSettings.lNormalProxies[timedStartPosition + selectPosition];
-                    logtrace.FwTrace(Activity.Vtp, "Selected Proxy: {0}", proxySelected.toString());
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Selected Proxy: {0}", proxySelected.toString());
                 }
                 else
                 {
-                    logtrace.Log("No proxy selected because we are at the end of the list");
+                    cynotor.ng.logtrace.Log("No proxy selected because we are at the end of the list");
                 }
 
                 selectPosition++;
 
-                logtrace.FwTrace(Activity.Vtp, "SelectPosition: {0}; TimedStartPosition: {1}; GroupSize: {2};", selectPosition, timedStartPosition, groupSize);
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "SelectPosition: {0}; TimedStartPosition: {1}; GroupSize: {2};", selectPosition, timedStartPosition, groupSize);
 
                 // selectPosition is already incremented, so with groupSize 2 calls one and two
                 // return proxies and the third gets past this check.
                 if (selectPosition <= groupSize)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Selection is OK");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Selection is OK");
                     return proxySelected;
                 }
                 // Example: slowdownTimeSec 14400 and window started 3600 s ago means waiting 10800
                 // s more. The offset is reset so the same group is tried again.
                 if ((currentTime - timedStartTime) / 1000 < slowdownTimeSec)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Reached TimedStartPosition but we have to wait to enter this area (Elapsed: {0}sec Waittime: {1}sec)", (currentTime - timedStartTime) / 1000, slowdownTimeSec);
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Reached TimedStartPosition but we have to wait to enter this area (Elapsed: {0}sec Waittime: {1}sec)", (currentTime - timedStartTime) / 1000, slowdownTimeSec);
                     selectPosition = 0;
                     TimeLimited = true;
                     return null;
                 }
-                logtrace.FwTrace(Activity.Vtp, "Enough time has passed. Enter the new group of proxies");
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Enough time has passed. Enter the new group of proxies");
                 selectPosition = 0;
                 timedStartTime = currentTime;
                 // Moves the window by one group and caps it at the list length; the proxy already
@@ -219,17 +218,17 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                 // null.
                 if (VtpSettings.lNormalProxies == null || selectPosition > VtpSettings.lNormalProxies.Count)
                 {
-                    logtrace.Log("We're at the end of the proxy list and none of them appear to be working");
+                    cynotor.ng.logtrace.Log("We're at the end of the proxy list and none of them appear to be working");
                     return null;
                 }
                 if (proxySelected == null)
                 {
-                    logtrace.Log("No valid proxy found");
+                    cynotor.ng.logtrace.Log("No valid proxy found");
                     return null;
                 }
                 else
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Return proxy at {0} with servicename {1}", IpAddress.IntToString(proxySelected.Address), proxySelected.ServiceName);
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Return proxy at {0} with servicename {1}", IpAddress.IntToString(proxySelected.Address), proxySelected.ServiceName);
                 }
                 return proxySelected;
             }
@@ -312,12 +311,12 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
             {
                 if (!message.ieMessageType.Present)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Missing IE: MessageType. Will not save response.");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Missing IE: MessageType. Will not save response.");
                     return;
                 }
                 if (message.ieMessageType.m_eMessageType.Value != PasClientMessage.MessageType.EMessageType.PasInfoResponse)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Invalid MessageType. Cannot save response.");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Invalid MessageType. Cannot save response.");
                     return;
                 }
 
@@ -332,7 +331,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     for (int i = 0; i < message.ieProxyList.Count; i++)
                     {
                         uint address = IpAddress.StringToInt(message.ieProxyList[i].Address.Value);
-                        logtrace.FwTrace(Activity.Vtp, "Supplied a proxy at [{0}] with service name [{1}]", message.ieProxyList[i].Address.Value, message.ieProxyList[i].ServiceName.Value);
+                        cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied a proxy at [{0}] with service name [{1}]", message.ieProxyList[i].Address.Value, message.ieProxyList[i].ServiceName.Value);
                         VtpSettings.Proxy proxy = new VtpSettings.Proxy();
                         proxy.Emergency = false;
                         proxy.Address = address;
@@ -349,7 +348,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         // trigger an update.
                         updateClientSettings = true;
                         uint address = IpAddress.StringToInt(message.ieEmergencyList[i].Address.Value);
-                        logtrace.FwTrace(Activity.Vtp, "Supplied an emergency proxy at [{0}] with service name [{1}]", message.ieEmergencyList[i].Address.Value, message.ieEmergencyList[i].ServiceName.Value);
+                        cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied an emergency proxy at [{0}] with service name [{1}]", message.ieEmergencyList[i].Address.Value, message.ieEmergencyList[i].ServiceName.Value);
 
                         VtpSettings.Proxy proxy = new VtpSettings.Proxy();
                         proxy.Emergency = true;
@@ -363,7 +362,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     bool updateAllowed = true;
                     for (int i = 0; i < message.ieDnsResponse.Count; i++)
                     {
-                        logtrace.FwTrace(Activity.Vtp, "Supplied DNS name [{0}]", message.ieDnsResponse[i].Name.Value);
+                        cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied DNS name [{0}]", message.ieDnsResponse[i].Name.Value);
                         // The created record is not stored anywhere.
                         new DnsRecord(message.ieDnsResponse[i].Name.Value, iSetting);
 
@@ -377,7 +376,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                             int network = (int)((ip & 0xff)); //fourth octet
                             if ((network <= 0 || network >= 224) || networkHost == 0) // network must be between 1 and 223 (0 or 255 mean broadcast!) and network host may not be zero
                             {
-                                logtrace.FwTrace(Activity.Vtp, "Supplied address '{0}' for DNS name '{1}'. Invalid, do not update.", address.IpAddress.Value, message.ieDnsResponse[i].Name.Value);
+                                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied address '{0}' for DNS name '{1}'. Invalid, do not update.", address.IpAddress.Value, message.ieDnsResponse[i].Name.Value);
                                 // updateAllowed is never set back to true, so after one bad
                                 // address every later address in the response is skipped,
                                 // including those for other names.
@@ -386,12 +385,12 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                             // Port 65535 is refused along with 0 and below.
                             if (address.Port.Value <= 0 || address.Port.Value >= 65535)
                             {
-                                logtrace.FwTrace(Activity.Vtp, "Supplied port '{0}' for DNS name '{1}'. Invalid, do not update.", address.Port.Value, message.ieDnsResponse[i].Name.Value);
+                                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied port '{0}' for DNS name '{1}'. Invalid, do not update.", address.Port.Value, message.ieDnsResponse[i].Name.Value);
                                 updateAllowed = false;
                             }
                             if (updateAllowed)
                             {
-                                logtrace.FwTrace(Activity.Vtp, "  {0}:{1}", address.IpAddress.Value, address.Port.Value);
+                                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "  {0}:{1}", address.IpAddress.Value, address.Port.Value);
                                 VtpSettings.lDns.Add(new VtpSettings.Dns(message.ieDnsResponse[i].Name.Value,
                                     new VtpSettings.Dns.EndPoint(ip, (uint)address.Port.Value)));
                             }
@@ -404,14 +403,14 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     vtpSettingsNew.lOptions.Clear();
                     for (int i = 0; i < message.ieOptionsList.Count; i++)
                     {
-                        logtrace.FwTrace(Activity.Vtp, "Supplied option: {0} = {1}", message.ieOptionsList[i].Name.Value, message.ieOptionsList[i].Value.Value);
+                        cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied option: {0} = {1}", message.ieOptionsList[i].Name.Value, message.ieOptionsList[i].Value.Value);
                         vtpSettingsNew.lOptions.Add(message.ieOptionsList[i].Name.Value, message.ieOptionsList[i].Value.Value);
                     }
                 }
 
                 if (updateClientSettings)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Settings: {0}", vtpSettingsNew.ToString());
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Settings: {0}", vtpSettingsNew.ToString());
                     // Empty lists are not persisted, so a server reply with an empty list keeps
                     // the stored one.
                     if (vtpSettingsNew.lEmergencyProxies != null && vtpSettingsNew.lEmergencyProxies.Count > 0)
@@ -438,7 +437,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
         {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this))
             {
-                logtrace.FwTrace(Activity.Vtp, "ResetSearchWhenNew = {0}", resetSearchWhenNew);
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "ResetSearchWhenNew = {0}", resetSearchWhenNew);
                 bool isEqual = true;
 
                 if (newSettings.lNormalProxies.Count == VtpSettings.lNormalProxies.Count)
@@ -452,14 +451,14 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         if (newProxy.Address != existingProxy.Address || !newProxy.ServiceName.Equals(existingProxy.ServiceName))
                         {
                             isEqual = false;
-                            logtrace.FwTrace(Activity.Vtp, "Proxy list is updated");
+                            cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Proxy list is updated");
                             break;
                         }
                     }
                 }
                 else
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Proxy list is updated (size is different)");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Proxy list is updated (size is different)");
                     isEqual = false;
                 }
                 if (!isEqual && newSettings.lNormalProxies.Count > 0)
@@ -473,9 +472,9 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         selectPosition = 0;
                         iSetting.SetTimedStartTime(timedStartTime);
                         iSetting.SetTimedStartPosition(timedStartPosition);
-                        logtrace.FwTrace(Activity.Vtp, "Reset timedStartPos to 0. New total proxies: {0}", newSettings.lNormalProxies.Count);
+                        cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Reset timedStartPos to 0. New total proxies: {0}", newSettings.lNormalProxies.Count);
                     }
-                    logtrace.FwTrace(Activity.Vtp, "Using new proxy list for next request");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Using new proxy list for next request");
                     VtpSettings = newSettings;
                 }
 

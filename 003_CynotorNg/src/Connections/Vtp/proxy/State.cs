@@ -1,6 +1,5 @@
 using Cynotor.Ng.Connections.Vtp.Private;
 using Cynotor.Ng.LogTrace;
-using cynotor.ng;
 using Cynotor.Ng.Connections.Vtp.messages;
 
 namespace Cynotor.Ng.Connections.Vtp.proxy

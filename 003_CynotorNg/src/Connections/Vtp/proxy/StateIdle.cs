@@ -1,6 +1,5 @@
 using Cynotor.Ng.Connections.Vtp.Private;
 using Cynotor.Ng.LogTrace;
-using cynotor.ng;
 
 namespace Cynotor.Ng.Connections.Vtp.proxy
 {
@@ -28,7 +27,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
 
                 if (vtpProxy != null)
                 {
-                    logtrace.FwTrace(Activity.Vtp, "Manual proxy selection");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Manual proxy selection");
                     proxy = new VtpSettings.Proxy
                     {
                         Address = IpAddress.StringToInt(vtpProxy),
@@ -45,7 +44,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         if (Context.ProxySelection.TimeLimited)
                         {
                             setState(StateIdleWaitReportTimer.Instance);
-                            logtrace.FwTrace(Activity.Vtp, "All proxies used. Time limit active.");
+                            cynotor.ng.logtrace.FwTrace(Activity.Vtp, "All proxies used. Time limit active.");
                             // The report timer leads to
                             // StateIdleWaitReportTimer.idleReportTimerFired, which goes back to
                             // Idle and reports the error.
@@ -65,7 +64,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         if (!Context.tryConnectToProxy(proxy))
                         {
                             setState(StateIdleWaitReportTimer.Instance);
-                            logtrace.FwTrace(Activity.Vtp, "Could not connect to proxy");
+                            cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Could not connect to proxy");
                             Context.startIdleReportTimer("Could not connect to proxy");
                         }
                         else
@@ -77,12 +76,12 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                 else
                 {
                     // selection for enforced clients
-                    logtrace.FwTrace(Activity.Vtp, "Found enforced proxy: {0} ({1})", proxy.Address, proxy.ServiceName);
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Found enforced proxy: {0} ({1})", proxy.Address, proxy.ServiceName);
                     setState(enforced.StateEnforcedConnecting.Instance);
                     if (!Context.tryConnectToProxy(proxy))
                     {
                         setState(StateIdleWaitReportTimer.Instance);
-                        logtrace.FwTrace(Activity.Vtp, "Could not connect to enforced proxy");
+                        cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Could not connect to enforced proxy");
                         Context.startIdleReportTimer("Could not connect to enforced proxy");
                     }
                     else

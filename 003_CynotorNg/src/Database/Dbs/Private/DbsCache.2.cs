@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data.SqlClient;
 using System.Data.Odbc;
 
-using Cynotor.Ng.LoggerV2;
 using System.Collections.Generic;
 
 namespace Cynotor.Ng.Database.Dbs.Private

@@ -12,6 +12,7 @@ using Cynotor.Ng.DbsV2.Cache;
 using Cynotor.Ng.DbsV2.Cache.Private;
 using Cynotor.Ng.Fcr;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.TimersV2;
 
 namespace Cynotor.Ng.Database.Dbs.Private {

@@ -7,6 +7,7 @@ using System.Threading;
 
 using Cynotor.Ng.Fcr;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.Synchronization1;
 
 namespace Cynotor.Ng.Database.Dbs.Private

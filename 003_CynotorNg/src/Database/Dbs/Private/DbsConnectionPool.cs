@@ -390,7 +390,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
 								AvailableConnections.Remove(Connection);
 								FailedConnections.Add(Connection);
 							}
-							else if (OldState == EDbsConnectionState.eInitialized)
+							else if (OldState == EDbsConnectionState.eNull)
 							{
 								StartingConnections.Remove(Connection);
 								FailedConnections.Add(Connection);
@@ -410,7 +410,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
 								AvailableConnections.Remove(Connection);
 								UnavailableConnections.Add(Connection);
 							}
-							else if (OldState == EDbsConnectionState.eInitialized)
+							else if (OldState == EDbsConnectionState.eNull)
 							{
 								StartingConnections.Remove(Connection);
 								UnavailableConnections.Add(Connection);
@@ -422,7 +422,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
 							}
 							break;
 						case EDbsConnectionState.eIdle:
-							if (OldState == EDbsConnectionState.eInitialized)
+							if (OldState == EDbsConnectionState.eNull)
 							{
 								StartingConnections.Remove(Connection);
 								AvailableConnections.Add(Connection);
@@ -438,7 +438,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
 							{
 								AvailableConnections.Remove(Connection);
 							}
-							else if (OldState != EDbsConnectionState.eInitialized)
+							else if (OldState != EDbsConnectionState.eNull)
 							{
 								UnavailableConnections.Remove(Connection);
 							}

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng.Database.Dbs.Private
 {

@@ -3,6 +3,7 @@ using System.Data.Common;
 using System.Diagnostics;
 
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng.Database.Dbs.Private
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Nest;
-using cynotor.ng;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng.Database.Elastic.Query;
 using Cynotor.Ng.Database.Elastic.Query.Private;
@@ -42,7 +41,7 @@ namespace Cynotor.Ng.Database.Elastic.Private
                 // down and requests report "Missing configuration".
                 if (cynotor.InitParameters.ConnectToManagementService)
                 {
-                    cynotor.ng.configurationV2.subscribe.Start<ElasticConfiguration>(this, null, out SystemReferenceConfig, out var configList, EConfigLocation.MACHINE_SYSTEM, @"database\elastic");
+                    cynotor.ng.configurationV2.subscribe.Start<ElasticConfiguration>(this, null, out SystemReferenceConfig, out IEnumerable<ElasticConfiguration> configList, EConfigLocation.MACHINE_SYSTEM, @"database\elastic");
 
                     cynotor.ng.logtrace.FwTrace(LogActivity.Elastic, "Found {0} config entries", configList.Count());
                     foreach (var configListEntry in configList)

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using Nest;
-using cynotor.ng;
 using Cynotor.Ng.Database.Elastic.Query;
 using Cynotor.Ng.Database.Elastic.Query.Private;
-using Cynotor.Ng.ExceptionHandling;
 using Cynotor.Ng.LogTrace;
 using Index = Cynotor.Ng.Database.Elastic.Query.Index;
 
@@ -123,7 +121,12 @@ namespace Cynotor.Ng.Database.Elastic.Private
 
                     var settings = new ConnectionSettings(connectionPool);
                     if (MapDefaultTypes != null)
-                        settings.MapDefaultTypeNames(MapDefaultTypes);
+                    {
+                        // NEST 7 has no type names; the name given per type becomes its default index.
+                        var map = new FluentDictionary<Type, string>();
+                        MapDefaultTypes(map);
+                        settings.DefaultMappingFor(map.Select((m) => new ClrTypeMapping(m.Key) { IndexName = m.Value }));
+                    }
 
                     // Credentials are applied if either one is set, so a username with an empty
                     // password still sends basic authentication.

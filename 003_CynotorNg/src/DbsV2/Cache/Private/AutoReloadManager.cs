@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
-using connectionpool = cynotor.ng.dbsV2.connectionpool;
-using query = cynotor.ng.dbsV2.query;
-using dependency = cynotor.ng.dependency;
-using timersv2 = cynotor.ng.timersv2;
 using Cynotor.Ng.TimersV2;
-using cynotor;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Fcr;
 using Cynotor.Ng.DbsV2.ConnectionPool;
@@ -90,7 +85,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 		public void Start()
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Cache, null))
-				connectionpool.AddInterface(SystemReferenceConnectionPool, this);
+				cynotor.ng.dbsV2.connectionpool.AddInterface(SystemReferenceConnectionPool, this);
 		}
 
 		// =======================================================================
@@ -100,13 +95,13 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 			{
 				if (SystemReferenceQueryTimer is object)
 				{
-					timersv2.Cancel(SystemReferenceQueryTimer);
+					cynotor.ng.timersv2.Cancel(SystemReferenceQueryTimer);
 					SystemReferenceQueryTimer = null;
 				}
 
 				if (SystemReferenceQuery is object)
 				{
-					query.Cancel(SystemReferenceQuery);
+					cynotor.ng.dbsV2.query.Cancel(SystemReferenceQuery);
 					SystemReferenceQuery = null;
 				}
 			}
@@ -166,7 +161,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 				// removed, so what is left at end of data is missing.
 				TablesRegistered.Clear();
 				TablesRegistered.AddRange(Caches.Keys);
-				query.StartReader(SystemReferenceConnectionPool, this, null, out SystemReferenceQuery, "SELECT tabschema, tabname, " +
+				cynotor.ng.dbsV2.query.StartReader(SystemReferenceConnectionPool, this, null, out SystemReferenceQuery, "SELECT tabschema, tabname, " +
 					"SUM(rows_read) AS total_rows_read, " +
 					"SUM(rows_inserted) AS total_rows_inserted, " +
 					"SUM(rows_updated) AS total_rows_updated, " +
@@ -202,7 +197,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 				SystemReferenceQuery = null;
 				// No new query is started while the pool is down. On retry, StartReloadCheckQuery
 				// just returns, and a later IConnectionPoolUp restarts polling.
-				timersv2.Start(60000, this, null, out SystemReferenceQueryTimer);
+				cynotor.ng.timersv2.Start(60000, this, null, out SystemReferenceQueryTimer);
 			}
 		}
 
@@ -288,7 +283,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 					}
 
 					// wait 60s and check tables again
-					timersv2.Start(60000, this, null, out SystemReferenceQueryTimer);
+					cynotor.ng.timersv2.Start(60000, this, null, out SystemReferenceQueryTimer);
 				}
 			}
 		}

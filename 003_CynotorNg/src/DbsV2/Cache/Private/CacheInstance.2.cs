@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using cynotor;
-using connectionpool = cynotor.ng.dbsV2.connectionpool;
-using query = cynotor.ng.dbsV2.query;
-using dependency = cynotor.ng.dependency;
-using dependencyV2 = cynotor.ng.dependencyV2;
-using timersv2 = cynotor.ng.timersv2;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.DbsV2.ConnectionPool.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
@@ -69,15 +63,15 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 					query.IsCancelled = true;
 
 				if (this.SystemReferenceReloadTimer != null)
-					timersv2.Cancel(ref this.SystemReferenceReloadTimer);
+					cynotor.ng.timersv2.Cancel(ref this.SystemReferenceReloadTimer);
 
 				if (this.SystemReferenceGeneralInfoQuery != null)
-					query.Cancel(ref this.SystemReferenceGeneralInfoQuery);
+					cynotor.ng.dbsV2.query.Cancel(ref this.SystemReferenceGeneralInfoQuery);
 
 				if (this.SystemReferenceDependencyV1 != null)
-					dependency.Cancel(ref this.SystemReferenceDependencyV1);
+					cynotor.ng.dependency.Cancel(ref this.SystemReferenceDependencyV1);
 
-				connectionpool.RemoveInterface(this.SystemReferenceConnectionPoolOrMirror, this);
+				cynotor.ng.dbsV2.connectionpool.RemoveInterface(this.SystemReferenceConnectionPoolOrMirror, this);
 
 				ReloadManager.Instance.StopReload(this);
 
@@ -146,10 +140,10 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 						ICache.ICacheLoaded(this, ClientReference);
 
 					if (this.SystemReferenceDependencyV1 is object)
-						dependency.Up(this.SystemReferenceDependencyV1);
+						cynotor.ng.dependency.Up(this.SystemReferenceDependencyV1);
 
 					if (!string.IsNullOrEmpty(DependencyV2Name))
-						dependencyV2.SignalUp(DependencyV2Name);
+						cynotor.ng.dependencyV2.SignalUp(DependencyV2Name);
 				}
 				else
 				{
@@ -511,10 +505,10 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 			}
 
 			if (!string.IsNullOrEmpty(DependencyV1Name))
-				dependency.Create(DependencyV1Name, null, out SystemReferenceDependencyV1);
+				cynotor.ng.dependency.Create(DependencyV1Name, null, out SystemReferenceDependencyV1);
 
 			if (!string.IsNullOrEmpty(DependencyV2Name))
-				dependencyV2.Created(DependencyV2Name, this, DependencyV2ConfigurationName ?? string.Empty);
+				cynotor.ng.dependencyV2.Created(DependencyV2Name, this, DependencyV2ConfigurationName ?? string.Empty);
 		}
 
 		protected readonly CacheInstance<TValue> Cache;
@@ -553,10 +547,10 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 					ICache.ICacheLoaded(this, ClientReference);
 
 				if (this.SystemReferenceDependencyV1 is object)
-					dependency.Up(this.SystemReferenceDependencyV1);
+					cynotor.ng.dependency.Up(this.SystemReferenceDependencyV1);
 
 				if (!string.IsNullOrEmpty(DependencyV2Name))
-					dependencyV2.SignalUp(DependencyV2Name);
+					cynotor.ng.dependencyV2.SignalUp(DependencyV2Name);
 			}
 		}
 	}

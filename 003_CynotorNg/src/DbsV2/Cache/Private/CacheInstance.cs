@@ -187,7 +187,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 			}
         }
 
-        internal void QueueForReload(Tuple<string, string> Table, TableData TableData)
+        internal void QueueForReload(Tuple<string, string> Table = null, TableData TableData = null)
         {
 			using (CLogTrace.FwFunctionEntry(Activity.Cache, this))
 			{
@@ -242,6 +242,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 					{
 						case ConnectionType.DB2:
 						case ConnectionType.SQLClient:
+						case ConnectionType.PostgreSQL:
 							//Default to DB2 and SQLClient syntax
 							sql = String.Format(@"SELECT timestamp FROM {0} WHERE id = @id", GeneralInfoTable);
 							parameterName = @"id";

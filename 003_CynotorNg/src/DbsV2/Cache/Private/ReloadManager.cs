@@ -8,15 +8,10 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 	using System.ComponentModel;
 	using System.Linq;
 	using System.Threading;
-	using Cynotor.Ng.BaseTypes.Data;
 	using Cynotor.Ng.LogTrace;
-	using Cynotor.Ng.DbsV2.AdoNet.Client;
-	using Cynotor.Ng.DbsV2.AdoNet.Server;
-	using Cynotor.Ng.DbsV2.AdoNet.Shared;
+	using Activity = Cynotor.Ng.LogTrace.Activity;
 	using Cynotor.Ng.DbsV2.ConnectionPool;
 	using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-	using Cynotor.Ng.Protocol.Serializer;
-	using Cynotor.Ng.Serializer;
 	using Cynotor.Ng.Stoppable;
 	using Cynotor.Ng.Stoppable.Private;
 
@@ -92,8 +87,8 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 		{
 			Running = true;
 
-			WaitHandle[] QueueHandles = { StopWaitHandle, QueueWaitHandle };
-			WaitHandle[] QueryHandles = { StopWaitHandle, QueryWaitHandle };
+			ManualResetEvent[] QueueHandles = { StopWaitHandle, QueueWaitHandle };
+			ManualResetEvent[] QueryHandles = { StopWaitHandle, QueryWaitHandle };
 
 			while (true)
 			{

@@ -224,6 +224,9 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Private
                 case "Cassandra.Data.CqlConnection":
                     _ConnectionType = ConnectionType.Cassandra;
                     break;
+                case "Npgsql.NpgsqlConnection":
+                    _ConnectionType = ConnectionType.PostgreSQL;
+                    break;
             }
         }
 
@@ -987,7 +990,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Private
                     {
                         _DatabaseType = DatabaseType.Impala;
                     }
-                    else if (ProductName.StartsWith("PostgreSQL"))
+                    else if (ProductName.StartsWith("PostgreSQL") || ProductName.Equals("Npgsql"))
                     {
                         _DatabaseType = DatabaseType.PostgreSQL;
                     }

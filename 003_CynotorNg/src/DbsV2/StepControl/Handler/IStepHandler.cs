@@ -25,7 +25,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Handler
         // Callback from the step control.
         void IStepHandler_Execute    (object systemReferenceHandler, 
                                       object clientReference, 
-                                      Step.Step<MyStepMessage> step);
+                                      Step<MyStepMessage> step);
         /// <summary>
         /// Sets, through the out parameter, the step the step control runs when the stored message
         /// cannot be decoded into MyStepMessage.
@@ -48,7 +48,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Handler
         // Callback from the step control.
         void IStepHandler_Execute    (object systemReferenceHandler, 
                                       object clientReference, 
-                                      Step.Step<MyStepMessage, MySubStepMessage> step);
+                                      Step<MyStepMessage, MySubStepMessage> step);
         /// <summary>
         /// Sets the step to run when either message fails to decode.
         /// </summary>

@@ -21,7 +21,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Handler
     {
         void ISubStepHandler_Execute    (object systemReferenceHandler, 
                                          object clientReference,  
-                                         Step.SubStep<MySubStepMessage> subStep);
+                                         SubStep<MySubStepMessage> subStep);
         /// <summary>
         /// Sets the step to run when the sub-step message cannot be decoded.
         /// </summary>

@@ -1,8 +1,6 @@
 using System;
-using cynotor.ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-using Cynotor.Ng.DbsV2.ConnectionPool.Database;
 using Cynotor.Ng.DbsV2.StepControl.Handler;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private

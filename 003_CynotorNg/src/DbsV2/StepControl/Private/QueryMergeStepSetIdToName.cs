@@ -1,10 +1,8 @@
 using System;
-using cynotor.ng;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-using Cynotor.Ng.DbsV2.ConnectionPool.Database;
 using System.Diagnostics;
-using System.Windows.Media.TextFormatting;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private
 {
@@ -41,7 +39,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 // The casts give the values clause fixed column types for the merge. The statement
                 // ends with a semicolon, which SQL Server requires for MERGE.
                 string liteQuery = string.Format("merge into {0} n using (values (cast( @stepsetid as smallint),cast(@stepname as varchar(40))))t(stepsetid,description) on t.stepsetid=n.stepsetid when matched then update set description = t.description when not matched then insert values (t.stepsetid,t.description);", tables.StepSetIdToNameTableName);
-                cynotor.ng.dbsV2.query.StartNonQuery(databaseObject, this, clientReference, out _QueryRef, liteQuery, parameterBindings, CCommandTypeBitMask.Text, false);
+                cynotor.ng.dbsV2.query.StartNonQuery(databaseObject, this, clientReference, out _QueryRef, liteQuery, parameterBindings);
             }
         }
         #region Public members

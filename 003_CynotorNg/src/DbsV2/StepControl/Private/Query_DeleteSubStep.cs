@@ -1,8 +1,7 @@
 using System;
-using cynotor.ng;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-using Cynotor.Ng.DbsV2.ConnectionPool.Database;
 using System.Diagnostics;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private
@@ -45,7 +44,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
 
                 string liteQuery = string.Format("delete from {0} where hash1=@hash1 and hash2=@hash2 and orgstepsetId=@origstepsetid and utctimestamp=@utc", stepControlTables.SubStepTableName);
 
-                cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, liteQuery, parameterBindings, CCommandTypeBitMask.Text, false);
+                cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, liteQuery, parameterBindings);
 
             }
         }
@@ -82,7 +81,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                     String message = string.Format("Error:{0} while deleting substep hash1:{1} hash2:{2}", description, _Hash1, _Hash2);
                     CLogTrace.Instance.FwTrace(Activity.StepControl, message);
                     
-                    guard.SendMailToProgrammer(message);
+                    cynotor.ng.guard.SendMailToProgrammer(message);
                     _ItfResult.IDeleteSubStep_Error(this, clientReferenceQuery, message);
                 }
             }
@@ -106,7 +105,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                         String message = string.Format("No row found for deleting substep for hash1:{0} hash2:{1}", _Hash1, _Hash2);
                         CLogTrace.Instance.FwTrace(Activity.StepControl, message);
                         
-                        guard.SendMailToProgrammer(message);
+                        cynotor.ng.guard.SendMailToProgrammer(message);
                         _ItfResult.IDeleteSubStep_Error(this, clientReferenceQuery, message);
 
                     }

@@ -1,10 +1,8 @@
 using System;
-using cynotor.ng;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-using Cynotor.Ng.DbsV2.ConnectionPool.Database;
 using System.Diagnostics;
-using System.Windows.Media.TextFormatting;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private
 {
@@ -34,7 +32,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 };
 
                 String liteQuery = string.Format("insert into {0} (stepsetid,stephash) values (@stepsetid,@step)", tables.StepSetIdHashTableName);
-                cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, liteQuery, parameterBindings, CCommandTypeBitMask.Text, false);
+                cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, liteQuery, parameterBindings);
             }
         }
 

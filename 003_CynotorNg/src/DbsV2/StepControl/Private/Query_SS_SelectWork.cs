@@ -180,6 +180,8 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             querybuilder.AppendFormat("update {0} set inuse=1 output inserted.utctimestamp, inserted.stepsetid,inserted.hash1,inserted.hash2,inserted.step,inserted.userinfo,inserted.state,inserted.fromsub,inserted.substepsetid,inserted.sequence where (stepsetid = (select stepsetid from topselection) and hash1 = (select hash1 from topselection) and hash2 = (select hash2 from topselection))", stepControlTables.ControlTableName);
 
             _Query = querybuilder.ToString();
+            if (PostgreSqlDialect.IsPostgreSql(databaseOrTransactionSystemReference))
+                _Query = PostgreSqlDialect.FromTSql(_Query);
 
             CLogTrace.Instance.FwTrace(Activity.StepControlGetWork, "start query:{0}", _Query);
 

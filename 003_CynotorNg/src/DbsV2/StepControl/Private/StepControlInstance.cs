@@ -4,7 +4,6 @@ using Cynotor.Ng.DbsV2.StepControl.Step.Private;
 using Cynotor.Ng.DbsV2.StepControl.Handler;
 using Cynotor.Ng.TimersV2;
 using Cynotor.Ng.DbsV2.StepControl.Private.CrashProtection;
-using Cynotor.Ng.DbsV2.TransactionOrMirror.Transaction.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Stoppable.Private;

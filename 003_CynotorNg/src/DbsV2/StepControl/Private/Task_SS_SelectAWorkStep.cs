@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static cynotor.ng;
 using Cynotor.Ng.LogTrace;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private
@@ -40,14 +39,14 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 // Guards against a second Start while a result is still pending.
                 if (_InUse)
                 {
-                    guard.SendMailToProgrammer("Start was called twice before an actual result was returned, statemachine error");
+                    cynotor.ng.guard.SendMailToProgrammer("Start was called twice before an actual result was returned, statemachine error");
                     return;
                 }
                 // _InUse is never set to true here, so the guard above cannot trigger through this
                 // method.
                 _Handlers = new List<HandlerInstance>(handlersToUse);
                 Object xtr;
-                dbsV2.transaction.Start(_PoolOrMirrorObject, _ClientReference, out xtr, System.Data.IsolationLevel.ReadCommitted);
+                cynotor.ng.dbsV2.transaction.Start(_PoolOrMirrorObject, _ClientReference, out xtr, System.Data.IsolationLevel.ReadCommitted);
                 _QuerySelectWork = new Query_SS_SelectWork();
                 // The transaction goes both as the query's transaction and as its client
                 // reference, so the callbacks below receive it back as clientReference.
@@ -89,7 +88,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             {
                 _InUse = false;
                 // With no step found, the transaction opened in Start is no longer needed.
-                dbsV2.transaction.CancelAndRollback(clientReference);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(clientReference);
                 _Itf.ITask_SelectAWorkStep_Failed(this, _ClientReference, "No work");
             }
         }
@@ -98,7 +97,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             using (CLogTrace.FwFunctionEntry(Activity.StepControlGetWork, this))
             {
                 _InUse = false;
-                dbsV2.transaction.CancelAndRollback(clientReference);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(clientReference);
                 _Itf.ITask_SelectAWorkStep_Failed(this, _ClientReference, description);
             }
         }
@@ -113,9 +112,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 _InUse = false;
                 string error = string.Format("{0} Program logic error, we should be capable of reading the state data? Error:{1}",
                     CLogTrace.Instance.Function, description);
-                logtrace.Log(error);
-                guard.SendMailToProgrammer(error);
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.logtrace.Log(error);
+                cynotor.ng.guard.SendMailToProgrammer(error);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 _Itf.ITask_SelectAWorkStep_Failed(this, _ClientReference, description);
             }
         }
@@ -141,9 +140,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 _InUse = false;
                 string error = string.Format("{0} Program logic error, we should be capable of reading the state data? Error:{1}",
                     CLogTrace.Instance.Function, description);
-                logtrace.Log(error);
-                guard.SendMailToProgrammer(error);
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.logtrace.Log(error);
+                cynotor.ng.guard.SendMailToProgrammer(error);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 workSet.Transaction = null;
                 _Itf.ITask_SelectAWorkStep_Failed(this, _ClientReference, description);
             }
@@ -173,9 +172,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 _InUse = false;
                 string error = string.Format("{0} Program logic error, we should be capable of deleting the substep? Error:{1}",
                     CLogTrace.Instance.Function, description);
-                logtrace.Log(error);
-                guard.SendMailToProgrammer(error);
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.logtrace.Log(error);
+                cynotor.ng.guard.SendMailToProgrammer(error);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 _Itf.ITask_SelectAWorkStep_Failed(this, _ClientReference, description);
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static cynotor.ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.ThreadPool;
 
@@ -61,7 +60,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             _handlers = handlersToUse;
             if (_SearchActive)
             {
-                guard.SendMailToProgrammer("Program logic error, attempt to fetch more work when already a fetch work in is in action");
+                cynotor.ng.guard.SendMailToProgrammer("Program logic error, attempt to fetch more work when already a fetch work in is in action");
                 return;
             }
             using (CLogTrace.FwFunctionEntry(Activity.StepControl, this))
@@ -86,7 +85,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             {
                 SelectedWorkSet set = _WorkQueue.Dequeue();
                 if (set.Transaction != null)
-                    dbsV2.transaction.CancelAndRollback(set.Transaction);
+                    cynotor.ng.dbsV2.transaction.CancelAndRollback(set.Transaction);
             }
             _SearchActive = false;
             if (_Itf != null)
@@ -104,7 +103,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 // From TryNext the failure is raised on another thread, so the owner is not called
                 // back before its own call returns.
                 if (useThread)
-                    threadpool.StartThread("notify no work left", NoWorkThreadNotify);
+                    cynotor.ng.threadpool.StartThread("notify no work left", NoWorkThreadNotify);
                 else
                     NoWorkThreadNotify();
                 return;
@@ -112,14 +111,14 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             SelectedWorkSet workSet = _WorkQueue.Dequeue();
             // The transaction is kept on the set, and every later query and rollback for this step
             // uses it.
-            dbsV2.transaction.Start(_PoolOrMirrorObject, null, out workSet.Transaction, System.Data.IsolationLevel.ReadCommitted);
+            cynotor.ng.dbsV2.transaction.Start(_PoolOrMirrorObject, null, out workSet.Transaction, System.Data.IsolationLevel.ReadCommitted);
             _QueryUpdateStep.Start(this, workSet, _StepControlTables, workSet);
         }
         void NoWorkThreadNotify()
         {
             // Runs under the shared lock, because it may be on a pool thread while other callbacks
             // touch _SearchActive and _Itf.
-            lock (synchronization)
+            lock (cynotor.ng.synchronization)
             {
                 _SearchActive = false;
                 if (_Itf != null)
@@ -150,7 +149,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.StepControl, this))
             {
-                guard.SendMailToProgrammer("Stepcontrol - Could not query for work, reason:{0}", description);
+                cynotor.ng.guard.SendMailToProgrammer("Stepcontrol - Could not query for work, reason:{0}", description);
                 _SearchActive = false;
                 if (_Itf != null)
                     _Itf.ITask_SelectAWorkStep_Failed(this, _ClientReference, description);
@@ -205,7 +204,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             using (CLogTrace.FwFunctionEntry(Activity.StepControl, this))
             {
                 SelectedWorkSet workSet = clientReference as SelectedWorkSet;
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 DoWork();
             }
         }
@@ -219,9 +218,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 SelectedWorkSet workSet = clientReference as SelectedWorkSet;
                 string error = string.Format("{0} Program logic error, we should be capable of reading the state data? Error:{1}",
                     CLogTrace.Instance.Function, description);
-                logtrace.Log(error);
-                guard.SendMailToProgrammer(error);
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.logtrace.Log(error);
+                cynotor.ng.guard.SendMailToProgrammer(error);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 // The set is dropped, so the reference to its rolled-back transaction is cleared.
                 workSet.Transaction = null;
                 DoWork();
@@ -251,9 +250,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 SelectedWorkSet workSet = clientReference as SelectedWorkSet;
                 string error = string.Format("{0} Program logic error, we should be capable of reading the state data? Error:{1}",
                     CLogTrace.Instance.Function, description);
-                logtrace.Log(error);
-                guard.SendMailToProgrammer(error);
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.logtrace.Log(error);
+                cynotor.ng.guard.SendMailToProgrammer(error);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 // After a failure while restoring, the next queued set is tried rather than ending
                 // the search.
                 DoWork();
@@ -284,9 +283,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 SelectedWorkSet workSet = clientReference as SelectedWorkSet;
                 string error = string.Format("{0} Program logic error, we should be capable of deleting the substep? Error:{1}",
                     CLogTrace.Instance.Function, description);
-                logtrace.Log(error);
-                guard.SendMailToProgrammer(error);
-                dbsV2.transaction.CancelAndRollback(workSet.Transaction);
+                cynotor.ng.logtrace.Log(error);
+                cynotor.ng.guard.SendMailToProgrammer(error);
+                cynotor.ng.dbsV2.transaction.CancelAndRollback(workSet.Transaction);
                 DoWork();
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static cynotor.ng;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private
 {
@@ -249,7 +248,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                     //sqlserver...
                     && sqlState.CompareTo("2627") != 0
                     && sqlState.CompareTo("2601") != 0) //Expected duplocate, its the whole point of this thing.
-                    logtrace.Log("Failed stepcontrol maintenance query, reason {0}", errorDescription);
+                    cynotor.ng.logtrace.Log("Failed stepcontrol maintenance query, reason {0}", errorDescription);
                 if (job.QueryHashToStep != null) //sql insert of stepinformation was done
                 {
                     _StepCache.Add(job.StepNameJobs[job.IndexOfJob].StepHash, job.StepNameJobs[job.IndexOfJob].StepName);

@@ -6,7 +6,7 @@ namespace Cynotor.Ng.DbsV2.Transaction.Private
 	/// <summary>
 	/// Implementation for transactions
 	/// </summary>
-	internal class TransactionImplementation : Transaction
+	internal class TransactionImplementation : Cynotor.Ng.DbsV2.Transaction.Transaction
 	{
 		/// <summary>
 		/// Single shared instance; the class holds no state, so every call is forwarded with the

@@ -38,7 +38,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
 					cynotor.ng.configurationV2.get.Integer(EConfigLocation.MACHINE_SYSTEM, "kafka\\zookeeper", "port", -1);
 
 					// subscribe to topics:
-					IEnumerable<SubScribe.Config<TopicBinding>> initialTopics;
+					IEnumerable<ConfigurationV2.SubScribe.Config<TopicBinding>> initialTopics;
 					// Topics that already exist when the subscription starts come back in
 					// initialTopics. Changes after that are delivered through the ISubScribe
 					// callback on this object.

@@ -16,6 +16,7 @@ using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Stoppable;
 using Cynotor.Ng.Stoppable.Private;
 using Cynotor.Ng.TimersV2;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng.Kafka.Consumer.Private
 {
@@ -92,7 +93,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
             get { return string.Format("Kafka Consumer ({0})", Name); }
         }
 
-        internal void SetTopic(string topic, string consumerGroup)
+        public void SetTopic(string topic, string consumerGroup)
         {
             using (CLogTrace.FwFunctionEntry(Activity.Kafka, this))
             {
@@ -317,7 +318,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
                     catch (Exception e)
                         when (e is ZkTimeoutException || e is TimeoutException)
                     {
-                        Trace.TraceError("Creating KafkaConsumer threw an exception: {0}", e);
+                        System.Diagnostics.Trace.TraceError("Creating KafkaConsumer threw an exception: {0}", e);
                         lock (cynotor.ng.synchronization)
                         using (CLogTrace.FwFunctionEntry(Activity.Kafka, this))
                         {
@@ -478,7 +479,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
                 }
                 catch (ConsumerTimeoutException e)
                 {
-                    Trace.TraceError("Handle stream threw an exception: {0}", e);
+                    System.Diagnostics.Trace.TraceError("Handle stream threw an exception: {0}", e);
                     if (lastCommit != messagesRead)
                     {
                         lastCommit = messagesRead;
@@ -527,7 +528,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
             {
                 lock (cynotor.ng.synchronization)
                     cynotor.ng.logtrace.Log(string.Format("CommitOffsets threw an exception: {0}", e));
-                Trace.TraceError("CommitOffsets threw an exception: {0}", e);
+                System.Diagnostics.Trace.TraceError("CommitOffsets threw an exception: {0}", e);
             }
         }
 
@@ -568,7 +569,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
             }
             catch (Exception theException)
             {
-                Trace.TraceError("DecodeMessage threw an exception: {0}", theException);
+                System.Diagnostics.Trace.TraceError("DecodeMessage threw an exception: {0}", theException);
             }
             output = default(T);
             return false;

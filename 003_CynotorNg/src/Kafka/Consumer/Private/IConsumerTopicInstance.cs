@@ -26,6 +26,7 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
         /// Start, Cancel, Pause and Resume mirror the public consumer calls for this instance.
         /// </summary>
         void Start();
+        void SetTopic(string topic, string consumerGroup);
         void Cancel();
         void Pause();
         void Resume();

@@ -1,4 +1,3 @@
-using Cynotor.Ng.Processtimings;
 
 namespace Cynotor.Ng.Kafka.Message.Private
 {

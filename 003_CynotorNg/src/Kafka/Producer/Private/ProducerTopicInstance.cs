@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Kafka.Client.ZooKeeperIntegration.Listeners;
 using Kafka.Client.Cfg;
 using Kafka.Client.Serializers;
 using Kafka.Client.Producers;

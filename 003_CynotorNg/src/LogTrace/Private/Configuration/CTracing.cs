@@ -1,3 +1,4 @@
+using System;
 using log4net;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,7 @@
 using System;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Fcr;
-using Cynotor.Ng.Fcr.StatusInterfaceData;
+using static Cynotor.Ng.Fcr.StatusInterfaceData;
 using Cynotor.Ng.Connections.Configured;
 using Cynotor.Ng.Messaging;
 

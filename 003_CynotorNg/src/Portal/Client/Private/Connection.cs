@@ -22,7 +22,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
         public Connection(Object systemReferenceConnection, IConnection itf, Messaging.CMessage UserMessage, int iMyDistribution, int iMyDistributionSize) {
             _cInfo = new PortalInfo();
             _SystemReferenceConnection = systemReferenceConnection;
-            RemoteEndpoint = Ng.Connections.Configured.Connection.RemoteEndPoint(systemReferenceConnection);
+            RemoteEndpoint = cynotor.ng.connections.configured.connection.RemoteEndPoint(systemReferenceConnection);
             _RxMes = new PortalMessage();
             _TxMes = new PortalMessage();
             _itf = itf;
@@ -35,12 +35,12 @@ namespace Cynotor.Ng.Portal.Client.Private {
             _TxMes.CMessageType.Present = true;
             _TxMes.CMessageType.eMesType.Value = PortalMessage.EMessageType.mtIdentification;
             _TxMes.CProcessInfo.Present = true;
-            _TxMes.CProcessInfo.sName = Ng.ApplicationName;
+            _TxMes.CProcessInfo.sName = cynotor.ng.ApplicationName;
             _TxMes.CProcessInfo.iDistribution = iMyDistribution;
             _TxMes.CProcessInfo.iDistributionSize = iMyDistributionSize;
-            _TxMes.CProcessInfo.iInstanceNumber = Ng.ApplicationInstanceNumber;
-            _TxMes.CProcessInfo.sInstanceString = Ng.ApplicationInstance;
-            _TxMes.CProcessInfo.sVersion = Ng.ApplicationVersion;
+            _TxMes.CProcessInfo.iInstanceNumber = cynotor.ng.ApplicationInstanceNumber;
+            _TxMes.CProcessInfo.sInstanceString = cynotor.ng.ApplicationInstance;
+            _TxMes.CProcessInfo.sVersion = cynotor.ng.ApplicationVersion;
             _TxMes.CProcessInfo.sComputerName = System.Environment.MachineName;
 
             // Send stamps portal version 2 onto this message, so the server learns this side's
@@ -59,7 +59,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
                 // Requests are sent only in stUp. In stGoingDown new work is refused so the
                 // pending sessions can drain.
                 if (_cInfo.State != PortalInfo.EConnectionState.stUp) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Request not send because state is not Up", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Request not send because state is not Up", this);
                     return false;
                 }
 
@@ -90,12 +90,12 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (_cInfo.State != PortalInfo.EConnectionState.stUp) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Request not send because state is not Up", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Request not send because state is not Up", this);
                     return false;
                 }
 
                 if (_dbsSession.Fetch(i64Ref) == null) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Request not send because no session is present with id{{{1}}}", this, i64Ref);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Request not send because no session is present with id{{{1}}}", this, i64Ref);
                     return false;
                 }
 
@@ -119,13 +119,13 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (!_dbsSession.Exists(request)) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} mtCancelRequest not send because no request with id {{{1}}} is pending", this, request.RequestRef);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} mtCancelRequest not send because no request with id {{{1}}} is pending", this, request.RequestRef);
                     return false;
                 }
 
                 _dbsSession.Remove(request.RequestRef);
 
-                Ng.LogTrace.FwTrace(Activity.Portal, "{0} Successfully sent mtCancelRequest", this);
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Successfully sent mtCancelRequest", this);
 
                 return true;
             }
@@ -138,7 +138,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (_cInfo.State != PortalInfo.EConnectionState.stUp) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Notification not send because state is not Up", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Notification not send because state is not Up", this);
                     return false;
                 }
 
@@ -163,9 +163,9 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (_dbsSession.Remove(_i64RequestRef)) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Removed session:{{{1}}}", this, _i64RequestRef);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Removed session:{{{1}}}", this, _i64RequestRef);
                     if (_cInfo.State == PortalInfo.EConnectionState.stDown) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} mtCancelRequest not send because state is Down", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} mtCancelRequest not send because state is Down", this);
                         return;
                     }
                     _TxMes.Clear();
@@ -177,12 +177,12 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     if (message != null) {
                         // Encode must run before EncodedBuffer and EncodedBufferSize are read.
                         message.Encode();
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} prepare to send with message", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} prepare to send with message", this);
                         _TxMes.CEndPointMsg.Present = true;
                         _TxMes.CEndPointMsg.binMessage.Set(message.EncodedBuffer, message.EncodedBufferSize);
                     }
                     else {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} prepare to send without message", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} prepare to send without message", this);
                     }
 
                     Send(_TxMes);
@@ -198,7 +198,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     }
                 }
                 else {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Not removed request:{{{1}}} because it did not exist", this, _i64RequestRef);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Not removed request:{{{1}}} because it did not exist", this, _i64RequestRef);
                 }
             }
         }
@@ -213,13 +213,13 @@ namespace Cynotor.Ng.Portal.Client.Private {
         void Ng.Connections.IConnection.Data(Object systemReference, Object clientReference, byte[] data, int offset, int count) {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
-                Ng.LogTrace.TraceFunctionParameter(0, "iLength", count - offset);
+                cynotor.ng.logtrace.TraceFunctionParameter(0, "iLength", count - offset);
 
                 if (!_RxMes.Decode(data, offset, count) ) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Error decoding data received", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Error decoding data received", this);
                     return;
                 }
-                Ng.LogTrace.TraceMultiLineFunctionParameter(0, "message", _RxMes);
+                cynotor.ng.logtrace.TraceMultiLineFunctionParameter(0, "message", _RxMes);
                 handleMessage();
             }
         }
@@ -232,7 +232,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 ReportInflightMessagesFailed(true, string.Format("{0} Lost connection", this));
-                Ng.LogTrace.FwTrace(Activity.Portal, "{0} Notify connection down (Disconnected)", this);
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Notify connection down (Disconnected)", this);
                 _itf.ConnectionDown(this);
                 _itf.Disconnected(this);
                 Clear();
@@ -245,14 +245,14 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (_RxMes.CMessageType.Present == false) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Message type not present in message", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Message type not present in message", this);
                     return;
                 }
                 // Server notifications are handled the same in every state, even before
                 // identification, and never touch the state machine.
                 if (_RxMes.CMessageType.eMesType.Value == PortalMessage.EMessageType.mtNotificationForClient) {
                     if (!_RxMes.CEndPointMsg.Present) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Notification does not contain an endpoint message??, so ignored", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Notification does not contain an endpoint message??, so ignored", this);
                         return;
                     }
                     _itf.ClientNotificationReceived(this, _RxMes.CEndPointMsg.binMessage.Value, _RxMes.CEndPointMsg.binMessage.BufferLength);
@@ -282,14 +282,14 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (_RxMes.CMessageType.Present == false) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} No message type present??", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} No message type present??", this);
                     return;
                 }
 
                 switch (_RxMes.CMessageType.eMesType.Value) {
                 case PortalMessage.EMessageType.mtIdentification:
                     if (_RxMes.CProcessInfo.Present == false) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Identification received but no process info present", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Identification received but no process info present", this);
                         return;
                     }
                     // The server's identification is taken only here. Once the state leaves
@@ -311,18 +311,18 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     // A size of 0 is treated as 1, so the owner is never given zero. The check
                     // just below is therefore always true, unless a negative size arrives.
                     if (_cInfo.ServerDistributionSize == 0) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Default value of serverdistribution changed to 1", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Default value of serverdistribution changed to 1", this);
                         _cInfo.ServerDistributionSize = 1;
                     }
                     if (_cInfo.ServerDistributionSize > 0) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Notify distribution size of {{{1}}} received", this, _cInfo.ServerDistributionSize);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Notify distribution size of {{{1}}} received", this, _cInfo.ServerDistributionSize);
                         _itf.SetDistributionSize(_cInfo.ServerDistributionSize);
                     }
 
                     // An identification without state leaves the link stDown. It comes back up
                     // only on a later mtUp state change.
                     if (_RxMes.CState.Present == false) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} No state information present in the Identification message", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} No state information present in the Identification message", this);
                         SetNewState(PortalInfo.EConnectionState.stDown);
                         return;
                     }
@@ -330,27 +330,27 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     // stWaitingOnDistribution.
                     switch(_RxMes.CState.eState.Value) {
                     case PortalMessage.EState.mtDown:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} received down state", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} received down state", this);
                         SetNewState(PortalInfo.EConnectionState.stDown);
                         break;
                     case PortalMessage.EState.mtUp:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} received up state", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} received up state", this);
                         SetNewState(PortalInfo.EConnectionState.stUp);
                         break;
                     }
                     break;
                 case PortalMessage.EMessageType.mtStateChange:
                     if (_RxMes.CState.Present == false) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} No state information present in stateChange message??", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} No state information present in stateChange message??", this);
                         return;
                     }
                     switch (_RxMes.CState.eState.Value) {
                     case PortalMessage.EState.mtDown:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} received down state", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} received down state", this);
                         SetNewState(PortalInfo.EConnectionState.stDown);
                         break;
                     case PortalMessage.EState.mtUp:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} received up state", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} received up state", this);
                         SetNewState(PortalInfo.EConnectionState.stUp);
                         break;
                     }
@@ -366,19 +366,19 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (_RxMes.CMessageType.eMesType.Value != PortalMessage.EMessageType.mtStateChange) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Message type {{{1}}} ignored receiving message", this, _RxMes.CMessageType.eMesType.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Message type {{{1}}} ignored receiving message", this, _RxMes.CMessageType.eMesType.Value);
                 }
                 if (_RxMes.CState.Present == false) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Missing CState IE when receiving message", this, _RxMes.CMessageType.eMesType.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Missing CState IE when receiving message", this, _RxMes.CMessageType.eMesType.Value);
                 }
 
                 switch(_RxMes.CState.eState.Value) {
                 case PortalMessage.EState.mtUp:
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Received state is UP notification", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Received state is UP notification", this);
                     SetNewState(PortalInfo.EConnectionState.stUp);
                     break;
                 default:
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Ignored state {{{1}}} notification", this, _RxMes.CState.eState.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Ignored state {{{1}}} notification", this, _RxMes.CState.eState.Value);
                     break;
                 }
             }
@@ -396,43 +396,43 @@ namespace Cynotor.Ng.Portal.Client.Private {
                 case PortalMessage.EMessageType.mtServerFailed:
                     {
                         if (!_RxMes.CQuery.Present) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CQuery is missing so ignored QueryFailed message from", this);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CQuery is missing so ignored QueryFailed message from", this);
                             return;
                         }
                         if (!_RxMes.CReason.Present) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CReason is missing so ignored QueryFailed message", this);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CReason is missing so ignored QueryFailed message", this);
                             return;
                         }
                         ClientSession cs;
                         cs = _dbsSession.Fetch(_RxMes.CQuery.i64QueryId);
                         if (cs == null) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} Ignored, no pending query for this QueryFailed message id:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Ignored, no pending query for this QueryFailed message id:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
                             return;
                         }
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Delivered failed response:{{{1}}} to distribution", this, _RxMes.CQuery.i64QueryId.Value);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Delivered failed response:{{{1}}} to distribution", this, _RxMes.CQuery.i64QueryId.Value);
                         // The session is removed before RequestFailed runs, so the owner may start
                         // new work without meeting the failed id.
                         _dbsSession.Remove(_RxMes.CQuery.i64QueryId.Value);
                         _itf.RequestFailed(false, cs, _RxMes.CReason.sReason);
                         // The last failure acks the down request in place of a stop.
                         if (_dbsSession.IsEmpty) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} We have no pending requests anymore, send ackDown request", this);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} We have no pending requests anymore, send ackDown request", this);
                             SendAckDown();
                             SetNewState(PortalInfo.EConnectionState.stDown);
                         }
                     } break;
                 case PortalMessage.EMessageType.mtStateChange:
                     if (!_RxMes.CState.Present) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CState is missing so ignored statechange message", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CState is missing so ignored statechange message", this);
                         return;
                     }
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Received state is {{{1}}}", this, _RxMes.CState.eState.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Received state is {{{1}}}", this, _RxMes.CState.eState.Value);
                     switch (_RxMes.CState.eState.Value) {
                     case PortalMessage.EState.mtUp:
                         SetNewState(PortalInfo.EConnectionState.stUp);
                         break;
                     case PortalMessage.EState.mtDown:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Remote server reports it is down", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Remote server reports it is down", this);
                         // A hard down while draining fails every pending session with
                         // bConnectionLost false, because the socket is still open. No ack is sent.
                         ReportInflightMessagesFailed(false, string.Format("Remote server {0} suddenly down", this));
@@ -440,12 +440,12 @@ namespace Cynotor.Ng.Portal.Client.Private {
                         SetNewState(PortalInfo.EConnectionState.stDown);
                         break;
                     default:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Unexpected state ignored", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Unexpected state ignored", this);
                         break;
                     }
                     break;
                 default:
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Ignored unexpected message type {{{1}}}", this, _RxMes.CMessageType.eMesType.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Ignored unexpected message type {{{1}}}", this, _RxMes.CMessageType.eMesType.Value);
                     break;
                 }
             }
@@ -462,30 +462,30 @@ namespace Cynotor.Ng.Portal.Client.Private {
                 case PortalMessage.EMessageType.mtServerFailed:
                     {
                         if (!_RxMes.CQuery.Present) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CQuery is missing so ignored QueryFailed message", this);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CQuery is missing so ignored QueryFailed message", this);
                             return;
                         }
                         if (!_RxMes.CReason.Present) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CReason is missing so ignored QueryFailed message", this);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CReason is missing so ignored QueryFailed message", this);
                             return;
                         }
                         ClientSession cs;
                         cs = _dbsSession.Fetch(_RxMes.CQuery.i64QueryId);
                         if (cs == null) {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} Ignored, no pending query for this QueryFailed message id:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Ignored, no pending query for this QueryFailed message id:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
                             return;
                         }
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Delivered failed response:{{{1}}} to distribution", this, _RxMes.CQuery.i64QueryId.Value);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Delivered failed response:{{{1}}} to distribution", this, _RxMes.CQuery.i64QueryId.Value);
                         _dbsSession.Remove(_RxMes.CQuery.i64QueryId.Value);
                         _itf.RequestFailed(false, cs, _RxMes.CReason.sReason);
                     }
                     break;
                 case PortalMessage.EMessageType.mtStateChange:
                     if (!_RxMes.CState.Present) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CState is missing so ignored statechange message from", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CState is missing so ignored statechange message from", this);
                         return;
                     }
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Received state is {{{1}}}", this, _RxMes.CState.eState.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Received state is {{{1}}}", this, _RxMes.CState.eState.Value);
                     switch(_RxMes.CState.eState.Value) {
                     case PortalMessage.EState.mtDown:
                         // A server that sends portal version below 2 is treated like a down
@@ -501,7 +501,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
                             }
                         }
                         else {
-                            Ng.LogTrace.FwTrace(Activity.Portal, "{0} Remote server reports it is down", this);
+                            cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Remote server reports it is down", this);
                             if (_dbsSession.IsEmpty) {
                                 SendAckDown();
                                 SetNewState(PortalInfo.EConnectionState.stDown);
@@ -517,7 +517,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     // goes out at once and the link is down. Otherwise stGoingDown waits for the
                     // remaining sessions.
                     case PortalMessage.EState.mtRequestDown:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Report to distribution we are down", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Report to distribution we are down", this);
                         // Connection is not yet down, wait for the last requests to complete
                         if (_dbsSession.IsEmpty) {
                             SendAckDown();
@@ -529,12 +529,12 @@ namespace Cynotor.Ng.Portal.Client.Private {
 
                         break;
                     default:
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Unexpected state ignored", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Unexpected state ignored", this);
                         break;
                     }
                     break;
                 default:
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Ignored unexpected message type {{{1}}}", this, _RxMes.CMessageType.eMesType.Value);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Ignored unexpected message type {{{1}}}", this, _RxMes.CMessageType.eMesType.Value);
                     break;
                 }
             }
@@ -548,17 +548,17 @@ namespace Cynotor.Ng.Portal.Client.Private {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
                 if (!_RxMes.CQuery.Present) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} IE Element CQuery is missing so ignored QueryResponse message", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} IE Element CQuery is missing so ignored QueryResponse message", this);
                     return;
                 }
                 ClientSession cs;
                 cs = _dbsSession.Fetch(_RxMes.CQuery.i64QueryId);
                 if (cs == null) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Ignored, no pending session for this session id:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Ignored, no pending session for this session id:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
                     return;
                 }
                 if (!_RxMes.CEndPointMsg.Present) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Session end received for session:{{{1}}} without message", this, _RxMes.CQuery.i64QueryId);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Session end received for session:{{{1}}} without message", this, _RxMes.CQuery.i64QueryId);
 
                     // First remove session then handle result, result triggers usage of PortalCon and that may do any kind of stuff
                     // also sending requests ..
@@ -570,7 +570,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     _dbsSession.Remove(_RxMes.CQuery.i64QueryId.Value);
                 }
                 else if (!_UserMessage.Decode(_RxMes.CEndPointMsg.binMessage.Value, _RxMes.CEndPointMsg.binMessage.BufferLength)) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Failed to decode endpoint message for session:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Failed to decode endpoint message for session:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
 
                     // First remove session then handle result, result triggers usage of PortalCon and that may do any kind of stuff
                     // also sending requests ..
@@ -580,16 +580,16 @@ namespace Cynotor.Ng.Portal.Client.Private {
                     _dbsSession.Remove(_RxMes.CQuery.i64QueryId.Value);
                 }
                 else {
-                    Ng.LogTrace.TraceMultiLineFunctionParameter(0, "message", _UserMessage);
+                    cynotor.ng.logtrace.TraceMultiLineFunctionParameter(0, "message", _UserMessage);
 
                     // _UserMessage is shared and is decoded again on the next reply, so a Message
                     // handler must not keep it.
                     if (_RxMes.CNotTheLastResponse.Present) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Delivered received message for session:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Delivered received message for session:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
                         cs.Itf.Message(cs, _UserMessage);
                     }
                     else {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} Stop session received with message for session:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Stop session received with message for session:{{{1}}}", this, _RxMes.CQuery.i64QueryId);
                         // First remove session then handle result, result triggers usage of PortalCon and that may do any kind of stuff
                         // also sending requests ..
                         cs.SetCompletedTime();
@@ -602,7 +602,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
                 // was, ack and go down.
                 if (_cInfo.State == PortalInfo.EConnectionState.stGoingDown) {
                     if (_dbsSession.IsEmpty) {
-                        Ng.LogTrace.FwTrace(Activity.Portal, "{0} We have no pending requests anymore, send ackDown request", this);
+                        cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} We have no pending requests anymore, send ackDown request", this);
                         SendAckDown();
                         SetNewState(PortalInfo.EConnectionState.stDown);
                     }
@@ -619,11 +619,11 @@ namespace Cynotor.Ng.Portal.Client.Private {
                 ClientSession[] css = _dbsSession.FetchAll;
 
                 if (css == null) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} No messages are pending", this);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} No messages are pending", this);
                     return;
                 }
                 foreach (ClientSession cs in css) {
-                    Ng.LogTrace.FwTrace(Activity.Portal, "{0} Notify request:{{{1}}} has failed", this, cs);
+                    cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Notify request:{{{1}}} has failed", this, cs);
                     _dbsSession.Remove(cs.RequestRef);
                     _itf.RequestFailed(bConnectionLost, cs, sReason);
                 }
@@ -639,10 +639,10 @@ namespace Cynotor.Ng.Portal.Client.Private {
 
                 Message.iePortalVersion.Present = true;
                 Message.iePortalVersion.iVersion = 2;
-                Ng.LogTrace.TraceMultiLineFunctionParameter(0, "message", Message);
+                cynotor.ng.logtrace.TraceMultiLineFunctionParameter(0, "message", Message);
                 Message.Encode();
-                Ng.Connections.Configured.Connection.Send(_SystemReferenceConnection, Message.EncodedBuffer, 0, Message.EncodedBufferSize);
-                Ng.LogTrace.FwTrace(Activity.Portal, "{0} Successfully sent message", this);
+                cynotor.ng.connections.configured.connection.Send(_SystemReferenceConnection, Message.EncodedBuffer, 0, Message.EncodedBufferSize);
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Successfully sent message", this);
                 return true;
             }
         }
@@ -667,7 +667,7 @@ namespace Cynotor.Ng.Portal.Client.Private {
         private void SetNewState(PortalInfo.EConnectionState newState) {
             using (CLogTrace.FwFunctionEntry(Activity.Portal)) {
 
-                Ng.LogTrace.FwTrace(Activity.Portal, "{0} State change {1} -> {2}", this, _cInfo.State, newState);
+                cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} State change {1} -> {2}", this, _cInfo.State, newState);
 
                 if (_cInfo.State != newState) {
                     switch (newState) {

@@ -1,9 +1,7 @@
 using System.Diagnostics.Eventing.Reader;
 using System.Security.Cryptography.X509Certificates;
 using System.Timers;
-using Cynotor.Ng.Instrumentation;
 using Cynotor.Ng.Messaging;
-using Cynotor.NgMessages;
 namespace Cynotor.Ng.Portal.Server.Private
 {
     /// <summary>

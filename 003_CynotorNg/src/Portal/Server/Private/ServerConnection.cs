@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.LogTrace;

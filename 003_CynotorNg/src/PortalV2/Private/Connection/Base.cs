@@ -1,5 +1,4 @@
 using Cynotor.Sockets.Parsers;
-using Cynotor.Threading;
 
 namespace Cynotor.Ng.PortalV2.Private.Connection
 {

@@ -1,8 +1,6 @@
 using log4net;
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Timers;
-using Cynotor.Ng.Instrumentation;
 using Cynotor.Ng.Storage.SureStore.Reader;
 
 

@@ -1,14 +1,11 @@
 using log4net;
 using Cynotor.Ng.ThreadPool;
 using Cynotor.Ng.Timers;
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Storage.SureStore.Reader;
 using Cynotor.Ng.Storage.SureStore.Reader.Private;
 using Cynotor.Ng.Storage.SureStore.Writer;
-using Cynotor.Ng.Instrumentation;
 using Cynotor.Ng.Stoppable;
-using Cynotor.Ng.Global;
 
 namespace Cynotor.Ng.Storage.SureStore.Private
 {

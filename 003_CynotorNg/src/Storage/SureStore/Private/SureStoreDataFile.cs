@@ -8,7 +8,7 @@ namespace Cynotor.Ng.Storage.SureStore.Private
 {
     class SureStoreDataFile : ITimers, ISureDataFileReader
     {
-        public const string constFileDirectory = @"D:\SureStoreData";
+        public static readonly string constFileDirectory = System.Configuration.ConfigurationManager.AppSettings["SureStoreDataDirectory"] ?? (System.Environment.OSVersion.Platform == System.PlatformID.Unix ? Path.Combine(Path.GetTempPath(), "SureStoreData") : @"D:\SureStoreData");
         /// <summary>
         /// When a write leaves the file past this size, later writes go to the next numbered file.
         /// </summary>

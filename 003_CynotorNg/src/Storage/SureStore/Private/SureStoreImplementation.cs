@@ -8,7 +8,6 @@ using Cynotor.Ng.Storage.SureStore.Reader.Private;
 using Cynotor.Ng.Storage.SureStore.Writer;
 using Cynotor.Ng.Storage.SureStore.Writer.Private;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.ThrowExceptions;
 
 namespace Cynotor.Ng.Storage.SureStore.Private
 {
@@ -30,7 +29,16 @@ namespace Cynotor.Ng.Storage.SureStore.Private
         {
             failReason = string.Empty;
             // The service named "MSMQ" must be installed and running.
-            ServiceController mqService = ServiceController.GetServices().ToList().Find( o => o.ServiceName == "MSMQ" );
+            ServiceController mqService;
+            try
+            {
+                mqService = ServiceController.GetServices().ToList().Find( o => o.ServiceName == "MSMQ" );
+            }
+            catch( NotImplementedException )
+            {
+                // No service manager (Mono): the queues are those of the System.Messaging stand-in, always there.
+                return true;
+            }
             if( mqService == null )
             {
                 failReason = "MS MessageQueue service is not installed,\ninstall using CtrlPanel/Programs/Programs and features/Turn Windows features on or off";

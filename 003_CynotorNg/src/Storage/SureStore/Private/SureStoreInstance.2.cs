@@ -440,7 +440,16 @@ namespace Cynotor.Ng.Storage.SureStore.Private // ReSharper restore CheckNamespa
                 error = string.Empty;
 
                 // Any state other than Running, such as Stopped or StartPending, fails the check.
-                var service = ServiceController.GetServices().ToList().Find(o => o.ServiceName == "MSMQ");
+                ServiceController service;
+                try
+                {
+                    service = ServiceController.GetServices().ToList().Find(o => o.ServiceName == "MSMQ");
+                }
+                catch (NotImplementedException)
+                {
+                    // No service manager (Mono): the queues are those of the System.Messaging stand-in, always there.
+                    return true;
+                }
 
                 if (service == null)
                 {

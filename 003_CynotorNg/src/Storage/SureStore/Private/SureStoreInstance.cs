@@ -4,7 +4,6 @@ using Cynotor.Ng.Storage.SureStore.Reader;
 using Cynotor.Ng.Storage.SureStore.Writer;
 using Cynotor.Ng.ThreadPool;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.ThrowExceptions;
 
 namespace Cynotor.Ng.Storage.SureStore.Private
 {

@@ -1,4 +1,3 @@
-using Cynotor.Ng.LocalMessaging;
 using Cynotor.Ng.Messaging;
 
 namespace Cynotor.Ng.Storage.SureStore.Reader

@@ -1,5 +1,4 @@
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.LocalMessaging;
 using log4net;
 
 namespace Cynotor.Ng.Storage.SureStore.Reader

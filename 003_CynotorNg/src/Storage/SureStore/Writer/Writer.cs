@@ -1,5 +1,4 @@
 using Cynotor.Ng.Messaging;
-using Cynotor.Ng.LocalMessaging;
 
 namespace Cynotor.Ng.Storage.SureStore.Writer
 {

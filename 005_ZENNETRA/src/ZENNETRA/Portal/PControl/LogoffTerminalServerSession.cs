@@ -52,7 +52,7 @@ namespace ZENNETRA.Portal.PControl
             {
                 _Message.Clear();
                 _Message.ieMessageType.Present = true;
-                _Message.ieMessageType.eMessageType.Value = Messages.PControlMessage.MessageType.EMessageType.Logoff;
+                _Message.ieMessageType.eMessageType.Value = Messages.PControlMessage.MessageType.EMessageType.LogoffTerminalServerSession;
                 _Message.ieLogoffInfo.Present = true;
                 _Message.ieLogoffInfo.SessionId.Value = _SessionID;
                 cynotor.ng.portalV2.StartSession(_SystemReferencePortal, _Message, this, ClientReference, ref _SystemReferencePortalSession);

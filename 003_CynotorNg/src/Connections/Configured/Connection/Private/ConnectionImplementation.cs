@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 
 using Cynotor.Ng.Connections.Configured.Connection;

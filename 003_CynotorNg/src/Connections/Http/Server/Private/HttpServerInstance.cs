@@ -14,7 +14,7 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
     /// Accepts connections in one of three modes chosen at Start and hands each one to a
     /// Connection; the mode recorded there decides which layer Stop and Cancel call into.
     /// </summary>
-    public class HttpServerInstance : StoppableBase, Cynotor.Ng.Connections.Ssl.IServer, Cynotor.Ng.Connections.Tcp.IServer, IConfigured, Private.IConnection
+    public class HttpServerInstance : StoppableBase, Cynotor.Ng.Connections.Ssl.IServer, Cynotor.Ng.Connections.Tcp.IServer, IConfigured, Cynotor.Ng.Connections.Http.Server.IConnection
     {
         IHttpServer _ItfServer;
         Object _ClientReference;
@@ -202,12 +202,12 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
         /// Increment and decrement come from Connection and must be balanced, or IsStopped never
         /// becomes true.
         /// </summary>
-        void Private.IConnection.IConnection_Decrement()
+        void Cynotor.Ng.Connections.Http.Server.IConnection.IConnection_Decrement()
         {
             _ConnectionCounter--;
         }
 
-        void Private.IConnection.IConnection_Increment()
+        void Cynotor.Ng.Connections.Http.Server.IConnection.IConnection_Increment()
         {
             _ConnectionCounter++;
         }
@@ -215,7 +215,7 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
         /// <summary>
         /// Removing a reference that is not in the list does nothing.
         /// </summary>
-        void Private.IConnection.IConnection_Stopped(object systemRefConnection)
+        void Cynotor.Ng.Connections.Http.Server.IConnection.IConnection_Stopped(object systemRefConnection)
         {
             _Connections.Remove(systemRefConnection);
         }

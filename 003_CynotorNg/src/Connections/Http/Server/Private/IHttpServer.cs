@@ -1,5 +1,4 @@
 using System.Net.Sockets; // first sync test
-using Cynotor.Ng.LoggerV2;
 using System.Security.Cryptography.X509Certificates; // Http Post
 
 using System.Collections; // queue

@@ -254,7 +254,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
         {
             using (var LTraceFuncMgr = CLogTrace.FwFunctionEntry(Activity.SureStore, this))
             {
-                var msg = new Fcr.StatusMessage(bAlarmOn ? Fcr.StatusInterfaceData.EErrorType.eErrorAlarm : Fcr.StatusInterfaceData.EErrorType.eNoError,
+                var msg = new Fcr.StatusMessage(bAlarmOn ? Fcr.StatusInterfaceData.EErrorType.eError : Fcr.StatusInterfaceData.EErrorType.eOk,
                                                             Fcr.StatusInterfaceData.EError.eErrorConfigurationError);
                 msg.AddKeyField(Fcr.StatusInterfaceData.EField.eFieldSureStoreName, _Name);
                 if (bAlarmOn)
@@ -270,7 +270,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
         {
             using (var LTraceFuncMgr = CLogTrace.FwFunctionEntry(Activity.SureStoreClient, this))
             {
-                var msg = new Fcr.StatusMessage(bClientDown ? Fcr.StatusInterfaceData.EErrorType.eErrorAlarm : Fcr.StatusInterfaceData.EErrorType.eNoError,
+                var msg = new Fcr.StatusMessage(bClientDown ? Fcr.StatusInterfaceData.EErrorType.eError : Fcr.StatusInterfaceData.EErrorType.eOk,
                     Fcr.StatusInterfaceData.EError.eErrorSureStoreClient);
                 msg.AddKeyField(Fcr.StatusInterfaceData.EField.eFieldSureStoreName, _Name);
                 if (bClientDown)

@@ -1,5 +1,3 @@
-using System.Management;
-using Cynotor.Ng.LoggerV2;
 using Cynotor.Ng.ConfigurationV2;
 using System.Net.Sockets;
 

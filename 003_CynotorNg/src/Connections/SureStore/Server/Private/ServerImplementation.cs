@@ -278,7 +278,7 @@ namespace Cynotor.Ng.Connections.SureStore.Server.Private
         ServerInstance,
         Storage.SureStore.Writer.IWriter<TMessage>, 
         IConnection,
-        Connections.Configured.IConfigured
+        Ng.Connections.Configured.IConfigured
         where TMessage : CMessage, new() 
     {
         /// <summary>
@@ -492,7 +492,7 @@ namespace Cynotor.Ng.Connections.SureStore.Server.Private
         /// <param name="systemReferenceConnection">SystemReferenceConnection</param>
         /// <param name="interfaceConnection">InterfaceConnection</param>
         /// <param name="clientReferenceConnection">ClientReferenceConnection</param>
-        void Connections.Configured.IConfigured.Connected(object systemReferenceConfigured, object clientReferenceServer,
+        void Ng.Connections.Configured.IConfigured.Connected(object systemReferenceConfigured, object clientReferenceServer,
       object systemReferenceConnection, out IConnection interfaceConnection,
       ref object clientReferenceConnection)
         {
@@ -556,7 +556,7 @@ namespace Cynotor.Ng.Connections.SureStore.Server.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.SureStoreServer, this)) {
                 // A configuration error, raised when bAlarmOn is true and closed otherwise.
-                Cynotor.Ng.Fcr.StatusMessage message = new Cynotor.Ng.Fcr.StatusMessage((bAlarmOn ? Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eErrorTypeActive : Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eErrorTypeClose), Cynotor.Ng.Fcr.StatusInterfaceData.EError.eErrorConfigurationError);
+                Cynotor.Ng.Fcr.StatusMessage message = new Cynotor.Ng.Fcr.StatusMessage((bAlarmOn ? Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eError : Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eOk), Cynotor.Ng.Fcr.StatusInterfaceData.EError.eErrorConfigurationError);
                 // The store name is the key field, so the close matches the earlier raise.
                 message.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldSureStoreName, _Name);
                 if (bAlarmOn) {

@@ -1,6 +1,5 @@
 using System.Linq;
-using System.Management;
-using Cynotor.Ng.LoggerV2;
+using Cynotor.Ng.Storage.SureStore.Reader;
 using Cynotor.Ng.ConfigurationV2;
 using System.Net.Sockets;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Nipt;
 
 namespace Cynotor.Ng.Connections.Vtp.Private.Statistics
 {

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Cynotor.Ng.LogTrace;
 
 namespace Cynotor.Ng.Connections.Vtp.proxy.emergency

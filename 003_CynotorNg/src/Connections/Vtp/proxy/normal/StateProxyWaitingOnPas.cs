@@ -38,7 +38,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Vtp, Name))
 			{
-				CLogTrace.FwTrace(Activity.Vtp, "Reason: {0}", reason);
+				cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Reason: {0}", reason);
 				Context.stopPasResponseTimer();
 				Context.reportDisconnectDuringPas(reason);
 				Context.disconnectFromProxy(reason);
@@ -110,7 +110,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
 				else
 				{
 					//we are not able to create PAS sessions with normal proxy so continue to operational state
-					CLogTrace.FwTrace(Activity.Vtp, "Maximum number of PAS connect attempts retried");
+					cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Maximum number of PAS connect attempts retried");
 					// The transition is made through Context directly, unlike the other states,
 					// which call setState.
 					Context.setState(StateProxyOperational.Instance);

@@ -113,11 +113,11 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
                     //refresh after the full bulk has been indexed. 
                     var bulkRequest = new BulkRequest
                     {
-                        Refresh = true,
-                        Consistency = Elasticsearch.Net.Consistency.One,
+                        Refresh = Elasticsearch.Net.Refresh.True,
+                        WaitForActiveShards = "1",
                         Operations = new System.Collections.Generic.List<IBulkOperation>(Operations)
                     };
-                    IBulkResponse bulkResult;
+                    BulkResponse bulkResult;
                     try
                     {
                         bulkResult = ElasticClient.Bulk(bulkRequest);

@@ -20,7 +20,7 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
         private IndexImplementation()
         { }
 
-        public void Start<T>(Object systemReferenceElastic, IElasticIndex itf, object clientReference, out Object systemReference, T @object, Func<IndexDescriptor<T>, IIndexRequest> selector) where T : class
+        public void Start<T>(Object systemReferenceElastic, IElasticIndex itf, object clientReference, out Object systemReference, T @object, Func<IndexDescriptor<T>, IIndexRequest<T>> selector) where T : class
         {
             using (CLogTrace.FwFunctionEntry(Activity.Elastic))
             {
@@ -53,9 +53,9 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
         private IElasticIndex Interface;
         private object ClientReference;
         private T Object;
-        Func<IndexDescriptor<T>, IIndexRequest> Selector;
+        Func<IndexDescriptor<T>, IIndexRequest<T>> Selector;
 
-        public IndexInstance(ElasticInstance parent, IElasticIndex itf, object clientReference, T @object, Func<IndexDescriptor<T>, IIndexRequest> selector)
+        public IndexInstance(ElasticInstance parent, IElasticIndex itf, object clientReference, T @object, Func<IndexDescriptor<T>, IIndexRequest<T>> selector)
         {
             Parent = parent;
             Interface = itf;
@@ -112,7 +112,7 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
                             {
                                 // Only Created counts as success, so a document that already
                                 // existed and was overwritten is reported as an error.
-                                if (result.Created)
+                                if (result.Result == Result.Created)
                                 {
                                     Interface.IElasticIndexSuccess(this, ClientReference, result.Id);
                                 }

@@ -25,7 +25,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query.Private
                               string CommandText,
                               IEnumerable<ParameterBinding> Parameters,
                               int CommandTimeout,
-                              int? ArrayBindCount) :
+                              int? ArrayBindCount = null) :
       base(ConnectionPool, Transaction, DatabaseConnection, ClientReference, CommandText, Parameters,
            CommandTimeout, false, ArrayBindCount)
     {

@@ -8,6 +8,7 @@ using Cynotor.Ng.DbsV2.ConnectionPool.Transaction.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool.Private;
 using Cynotor.Ng.Fcr;
 using Cynotor.Ng.LogTrace;
+using Activity = Cynotor.Ng.LogTrace.Activity;
 
 namespace Cynotor.Ng.DbsV2.ConnectionPool.Query.Private
 {
@@ -62,7 +63,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query.Private
 
         protected abstract void QueryFailedCallback(string Message, string SqlState = null);
 
-        internal QueryInstance(IConnectionPoolInstance ConnectionPool, TransactionInstance Transaction, IDatabaseConnection DatabaseConnection, object ClientReference, string CommandText, IEnumerable<ParameterBinding> Parameters, int CommandTimeout, bool DisableLockTimeout, int? ArrayBindCount)
+        internal QueryInstance(IConnectionPoolInstance ConnectionPool, TransactionInstance Transaction, IDatabaseConnection DatabaseConnection, object ClientReference, string CommandText = null, IEnumerable<ParameterBinding> Parameters = null, int CommandTimeout = 30, bool DisableLockTimeout = false, int? ArrayBindCount = null)
         {
             this.ConnectionPool = ConnectionPool;
             this.Transaction = Transaction;
@@ -85,7 +86,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query.Private
         /// Start a query if there was no connection OR start a query using the existing connection
         /// </summary>
         /// <param name="Error">If this or the connection has an error then we cannot start this query. Fail now</param>
-        internal void Start(string Error)
+        internal void Start(string Error = null)
         {
             using (CLogTrace.FwFunctionEntry(DatabaseConnection == null ? Activity.Database : DatabaseConnection.TraceActivity, this))
             {

@@ -16,7 +16,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query.Private
     {
         private IQueryScalar<TOut> IQueryScalar;
 
-        internal ScalarQuery(IConnectionPoolInstance ConnectionPool, TransactionInstance Transaction, IDatabaseConnection DatabaseConnection, object ClientReference, string CommandText, IEnumerable<ParameterBinding> Parameters, int CommandTimeout, IQueryScalar<TOut> IQueryScalar, Boolean DisableLockTimeout, int? ArrayBindCount) :
+        internal ScalarQuery(IConnectionPoolInstance ConnectionPool, TransactionInstance Transaction, IDatabaseConnection DatabaseConnection, object ClientReference, string CommandText, IEnumerable<ParameterBinding> Parameters, int CommandTimeout, IQueryScalar<TOut> IQueryScalar, Boolean DisableLockTimeout = false, int? ArrayBindCount = null) :
             base(ConnectionPool, Transaction, DatabaseConnection, ClientReference, CommandText, Parameters, CommandTimeout, DisableLockTimeout, ArrayBindCount)
         {
             this.IQueryScalar = IQueryScalar;

@@ -51,6 +51,8 @@ namespace Cynotor.Ng.DbsV2.StepControl.Create.Private
                                                        "values (@stepsetid,@hash1,@hash2)", stepControlTables.StepControlUnique, stepControlTables.ControlTableName,
                                                 (short)stepSetId, hash1, hash2);
 
+                    if (PostgreSqlDialect.IsPostgreSql(transactionObject))
+                        queryInsert = PostgreSqlDialect.FromTSql(queryInsert);
                     cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, queryInsert, parameters, 16);
                 }
         }

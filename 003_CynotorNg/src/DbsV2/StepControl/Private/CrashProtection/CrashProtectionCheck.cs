@@ -1,5 +1,4 @@
 using System;
-using static cynotor.ng;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Private.CrashProtection
 {
@@ -41,7 +40,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private.CrashProtection
         }
         void IQuery_SelectAllCrashedSteps.IQuery_SelectAllCrashedSteps_Failed(object systemReferenceQuery, object clientReference, string description, string sqlState)
         {
-            guard.SendMailToProgrammer("Could not query crashed entries? error:{0}",description);
+            cynotor.ng.guard.SendMailToProgrammer("Could not query crashed entries? error:{0}",description);
             // The load is reported as completed even when it failed. Checks then find only entries
             // loaded earlier, if any.
             _Itf.ICrashProtectionCheck_LoadCompleted();

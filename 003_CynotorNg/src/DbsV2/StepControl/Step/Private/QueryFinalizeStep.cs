@@ -4,7 +4,6 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 	using Cynotor.Ng.DbsV2.ConnectionPool;
 	using Cynotor.Ng.DbsV2.ConnectionPool.Query;
 	using Cynotor.Ng.DbsV2.StepControl.Private;
-	using Cynotor.Ng.Logging;
 	using Cynotor.Ng.LogTrace;
 
 	/// <summary>

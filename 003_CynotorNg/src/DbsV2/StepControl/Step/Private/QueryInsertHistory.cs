@@ -4,7 +4,6 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 	using Cynotor.Ng.DbsV2.ConnectionPool;
 	using Cynotor.Ng.DbsV2.ConnectionPool.Query;
 	using Cynotor.Ng.DbsV2.StepControl.Private;
-	using Cynotor.Ng.Logging;
 	using Cynotor.Ng.LogTrace;
 
 	/// <summary>
@@ -88,8 +87,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 					clientReference,
 					out _QueryRef,
 					SqlString,
-					ParameterList,
-					(int)DbsQueryOptions.DontReleaseConnection
+					ParameterList
 				);
 			}
 		} // QueryInsertHistory.Start

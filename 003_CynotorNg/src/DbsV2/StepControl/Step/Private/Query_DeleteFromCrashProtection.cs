@@ -4,7 +4,6 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 	using Cynotor.Ng.DbsV2.ConnectionPool;
 	using Cynotor.Ng.DbsV2.ConnectionPool.Query;
 	using Cynotor.Ng.DbsV2.StepControl.Private;
-	using Cynotor.Ng.Logging;
 	using Cynotor.Ng.LogTrace;
 	using Cynotor.Ng.DbsV2.StepControl.Private.CrashProtection;
 
@@ -69,8 +68,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 				this,
 				clientReference,
 				out _SystemRefQuery,
-				QueryText, ParameterList,
-				(int)DbsQueryOptions.DontReleaseConnection);
+				QueryText, ParameterList);
 		}
 
 

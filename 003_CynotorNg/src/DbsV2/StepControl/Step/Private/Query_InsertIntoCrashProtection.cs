@@ -75,8 +75,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 				this,							// i_QueryCallback,
 				clientReference,				// i_QueryReference,
 				out _SystemRefQuery,			// Query, returned from prog.sys.
-				SqlString, ParameterList,		// Sql
-				(int)DbsQueryOptions.DontReleaseConnection);
+				SqlString, ParameterList);		// Sql
 		} // Query_InsertIntoCrashProtection.Start
 
 

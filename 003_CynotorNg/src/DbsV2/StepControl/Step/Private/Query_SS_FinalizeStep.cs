@@ -57,6 +57,8 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                     // STEPSETID and the hashes come from the deleted row, and INUSE is always
                     // written as 0.
                     string sqlMoveAndUpdateRecords = string.Format(@"delete from {0} output @utc_time,deleted.PRIORITY,deleted.STEPSETID,deleted.HASH1,deleted.HASH2,@userinfo,@nextstephashed,0,@statetosave,@steptype,@substepsetid,@sequence into {1} (UTCTIMESTAMP,PRIORITY,STEPSETID,HASH1,HASH2,USERINFO,STEP,INUSE,STATE,FROMSUB,SUBSTEPSETID,SEQUENCE)where STEPSETID=@currentstepsetid and HASH1=@hash1 and hash2 = @hash2", stepControlTables.ControlTableName, stepControlTables.StepControlPassive);
+                    if (PostgreSqlDialect.IsPostgreSql(transactionObject))
+                        sqlMoveAndUpdateRecords = PostgreSqlDialect.FromTSql(sqlMoveAndUpdateRecords);
                     cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference,
                                             out _QueryRef, sqlMoveAndUpdateRecords, parameterBits, 5, false);
                 }
@@ -77,6 +79,8 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                     // The only difference from the state branch is deleted.state in place of
                     // @statetosave.
                     string sqlMoveAndUpdateRecords = string.Format(@"delete from {0} output @utc_time,deleted.PRIORITY,deleted.STEPSETID,deleted.HASH1,deleted.HASH2,@userinfo,@nextstephashed,0,deleted.state,@steptype,@substepsetid,@sequence into {1} (UTCTIMESTAMP,PRIORITY,STEPSETID,HASH1,HASH2,USERINFO,STEP,INUSE,STATE,FROMSUB,SUBSTEPSETID,SEQUENCE)where STEPSETID=@currentstepsetid and HASH1=@hash1 and hash2 = @hash2", stepControlTables.ControlTableName, stepControlTables.StepControlPassive);
+                    if (PostgreSqlDialect.IsPostgreSql(transactionObject))
+                        sqlMoveAndUpdateRecords = PostgreSqlDialect.FromTSql(sqlMoveAndUpdateRecords);
                     cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference,
                                             out _QueryRef, sqlMoveAndUpdateRecords, parameterBits, 5, false);
                 }

@@ -2,7 +2,6 @@ using System;
 using Cynotor.Ng.DbsV2.StepControl.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
 using Cynotor.Ng.LogTrace;
-using cynotor.ng;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 {
@@ -46,7 +45,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 // text while every value goes through a bound variable.
                 String sql = String.Format("update {0} set fromsub=@steptype where stepsetid=@stepsetid and hash1=@hash1 and hash2=@hash2", stepTables.ControlTableName);
 
-                cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, sql, parameters, NQueryFlag.BindVariables, false);
+                cynotor.ng.dbsV2.query.StartNonQuery(transactionObject, this, clientReference, out _QueryRef, sql, parameters);
             }
         }
 
@@ -84,7 +83,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 {
                     String errString = String.Format("Update step set fromsub error:{0} state:{1} for hash1:{2} hash2:{3}", description, sqlState, _Hash1, _Hash2);
                     CLogTrace.Instance.FwTrace(Activity.StepControl, errString);
-                    guard.SendMailToProgrammer(errString);
+                    cynotor.ng.guard.SendMailToProgrammer(errString);
                     _ItfResult.IQueryResult_Error(this, clientReferenceQuery, description, sqlState);
                 }
             }
@@ -105,7 +104,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                     {
                         String errString = String.Format("Update step set fromsub, no row found to update hash1:{0} hash2:{1}", _Hash1, _Hash2);
                         CLogTrace.Instance.FwTrace(Activity.StepControl, errString);
-                        guard.SendMailToProgrammer(errString);
+                        cynotor.ng.guard.SendMailToProgrammer(errString);
                         _ItfResult.IQueryResult_Error(this, clientReferenceQuery, errString, "notfound");
                     }
                     // Return so that a missing row never also reports success to the caller.

@@ -2,9 +2,6 @@
 using System;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Configuration;
-using Cynotor.Ng.Exceptions;
-using Cynotor.Ng.Collections;
-using Cynotor.Ng.AceSystemDB;
 using Cynotor.Ng.DbsV2.StepControl.Private;
 #endregion
 

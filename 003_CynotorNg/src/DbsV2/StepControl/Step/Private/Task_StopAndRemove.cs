@@ -2,12 +2,8 @@
 using System;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Configuration;
-using Cynotor.Ng.Exceptions;
-using Cynotor.Ng.Collections;
-using Cynotor.Ng.AceSystemDB;
 using Cynotor.Ng.DbsV2.StepControl.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool;
-using Cynotor.Ng.Configuration.Embedded.Compute.Encryption;
 #endregion
 
 namespace Cynotor.Ng.DbsV2.StepControl.Step.Private

@@ -1,9 +1,7 @@
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.DbsV2.StepControl.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-using Cynotor.Ng.DbsV2.ConnectionPool.Database;
 using Cynotor.Ng.DbsV2.ConnectionPool.Transaction;
-using cynotor.ng;
 using System;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
@@ -111,7 +109,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 }
                 else
                 {
-                    guard.SendMailToProgrammer("In function {0} an illegal flow was detected", CLogTrace.Instance.Function);
+                    cynotor.ng.guard.SendMailToProgrammer("In function {0} an illegal flow was detected", CLogTrace.Instance.Function);
                 }
             }
         }
@@ -127,11 +125,11 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 if (systemReferenceQuery is QuerySetNextStep)
                 {
                     _QuerySetNextStep = null;
-                    guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QuerySetNextStep resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
+                    cynotor.ng.guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QuerySetNextStep resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
                 }
                 else if (systemReferenceQuery is QueryInsertHistory)
                 {
-                    guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QueryInsertHistory resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
+                    cynotor.ng.guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QueryInsertHistory resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
                     _QueryInsertHistory = null;
                 }
 

@@ -1,9 +1,7 @@
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.DbsV2.StepControl.Private;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
-using Cynotor.Ng.DbsV2.ConnectionPool.Database;
 using Cynotor.Ng.DbsV2.ConnectionPool.Transaction;
-using cynotor.ng;
 using System;
 
 namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
@@ -148,7 +146,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 {
                     // Reached only when a callback arrives from a query type this task never
                     // starts.
-                    guard.SendMailToProgrammer("In function {0} an illegal flow was detected", CLogTrace.Instance.Function);
+                    cynotor.ng.guard.SendMailToProgrammer("In function {0} an illegal flow was detected", CLogTrace.Instance.Function);
                 }
             }
         }
@@ -164,17 +162,17 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 if (systemReferenceQuery is QuerySetNextStep)
                 {
                     _QuerySetNextStep = null;
-                    guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QuerySetNextStep resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
+                    cynotor.ng.guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QuerySetNextStep resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
                 }
                 if (systemReferenceQuery is QueryInsertHistory)
                 {
                     _QueryInsertHistory = null;
-                    guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QueryInsertHistory resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
+                    cynotor.ng.guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QueryInsertHistory resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
                 }
                 if (systemReferenceQuery is Query_InsertSubStep)
                 {
                     _QueryInsertSubStep = null;
-                    guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QueryInsertSubStep resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
+                    cynotor.ng.guard.SendMailToProgrammer("StepControlFlowProblem in function {0} QueryInsertSubStep resulted in error:{1}", CLogTrace.Instance.Function, errorDescription);
                 }
 
                 // The caller is told of the error whatever query type failed, including an unknown

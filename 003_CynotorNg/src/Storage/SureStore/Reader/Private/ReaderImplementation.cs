@@ -4,8 +4,6 @@ using System.Messaging;
 using System.IO;
 using Cynotor.Ng.Messaging;
 using System.Collections.Concurrent;
-using Cynotor.Ng.DBAccess;
-using Cynotor.Ng.StreamProcessing;
 using Cynotor.Ng.Storage.SureStore.Private;
 using Microsoft.Win32;
 

@@ -7,8 +7,6 @@ using Cynotor.Ng.LogTrace;
 using System.Messaging;
 using System.Threading;
 using Cynotor.Ng.Synchronization1;
-using Cynotor.Ng.ExecutionThread;
-using Cynotor.Ng.Timer1;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.Storage.SureStore.Private;
 using Cynotor.Ng.Storage.SureStore.Reader.Private;

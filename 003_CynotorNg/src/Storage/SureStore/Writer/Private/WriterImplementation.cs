@@ -1,7 +1,6 @@
 using System;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Storage.SureStore.Private;
-using Cynotor.Ng.StreamProcessing;
 
 namespace Cynotor.Ng.Storage.SureStore.Writer.Private
 {

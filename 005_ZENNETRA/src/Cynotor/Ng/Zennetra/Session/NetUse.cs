@@ -68,7 +68,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         Object t;
                         // This class is passed as the INetUse callback, so the result comes back
                         // through INetUseSuccess or INetUseError.
-                        zennetra.core.netuse.Start((ZENNETRA.Core.INetUse)this, null, out t, NameOrIpAddress, username, password);
+                        NetUseHub.NetUseRegistry.netuse.Start((ZENNETRA.Core.INetUse)this, null, out t, NameOrIpAddress, username, password);
 
                     }
                     else

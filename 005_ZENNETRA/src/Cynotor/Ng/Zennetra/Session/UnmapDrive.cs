@@ -43,7 +43,7 @@ namespace Cynotor.Ng.Zennetra.Session
                 Object o;
                 // null and the out value are passed through as the call requires; the out value is
                 // not used afterwards.
-                zennetra.core.deltenetuse.Start(i, null, out o, _NameOrIpAddress);
+                NetUseHub.NetUseRegistry.deltenetuse.Start(i, null, out o, _NameOrIpAddress);
             }
         }
 

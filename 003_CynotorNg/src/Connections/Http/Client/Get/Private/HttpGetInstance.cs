@@ -28,7 +28,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         /// </summary>
         public void Start(IHttpGet interfaceHttpGet, Object clientReference, string uriRequest, string contentType = "text/html", string useClientCertificate = "")
         {
-            using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+            using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
             {
                 CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpPost, "Get request to:{0}", uriRequest);
                 _Interface = interfaceHttpGet;
@@ -52,7 +52,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         /// </summary>
         public void Cancel()
         {
-            using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+            using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
             {
                 _Interface = null;
             }
@@ -78,7 +78,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                 {
                     if (_Interface != null)
                     {
-                        using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                        using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
                         {
                             CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpGet, "Get returned error:{0}", e.Message);
                             _Interface.IHttpGet_Fail(this, _ClientReference, e.Message);
@@ -156,7 +156,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                             {
                                 if (_Interface != null)
                                 {
-                                    using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                                    using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
                                     {
                                         _Interface.IHttpGet_Fail(this, _ClientReference, "Missing location header for redirect");
                                     }
@@ -170,7 +170,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                     {
                         if (_Interface != null)
                         {
-                            using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                            using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
                             {
                                 _Interface.IHttpGet_Fail(this, _ClientReference, "Maximum redirects reached");
                             }
@@ -216,7 +216,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                 {
                     if (_Interface != null)
                     {
-                        using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                        using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
                         {
                             vv.LogTrace.CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpGet, "Get returned error:{0}", e.Message);
                             _Interface.IHttpGet_Fail(this, _ClientReference, e.Message);
@@ -237,7 +237,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
             {
                 if (_Interface != null)
                 {
-                    using (CAutoLogEnter logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                    using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
                     {
                         CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpPost, "Get returned success");
                         _Interface.IHttpGet_Success(this, _ClientReference, responseContent, response.Headers);

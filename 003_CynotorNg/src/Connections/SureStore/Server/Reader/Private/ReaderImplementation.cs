@@ -1,6 +1,7 @@
 using System;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.LogTrace;
+using Cynotor.Ng.Storage.SureStore.Reader;
 
 namespace Cynotor.Ng.Connections.SureStore.Server.Reader.Private
 {

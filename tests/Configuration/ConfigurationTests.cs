@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Cynotor.Ng.Configuration;
+using Cynotor.Ng.ConfigurationV2;
+using Cynotor.Ng.LogTrace;
+using Cynotor.Stubs.ManagementService;
+using Xunit;
+
+namespace Cynotor.Tests
+    {
+    public class ItemBinding
+        {
+        [ConfigNameValue("name")]
+        public string Name { get; set; }
+        [ConfigNameValue("size", DefaultValue = "1")]
+        public int Size { get; set; }
+        }
+
+    /// <summary>A tree binding: one object per child key, with a list of its "nodes" children.</summary>
+    public class ClusterBinding
+        {
+        [ConfigNameValue("name")]
+        public string Name { get; set; }
+        [ConfigTreeNodes("nodes")]
+        public List<ItemBinding> Nodes { get; set; }
+        }
+
+    /// <summary>A configuration V1 bind set: a mandatory string and a dword with a default.</summary>
+    public class ItemBindingV1 : ConfigBinding
+        {
+        public StringBind Name = new StringBind();
+        public DwordBind Size = new DwordBind();
+        public ItemBindingV1()
+            {
+            SetValueBinding(true, Name, "name");
+            SetValueBinding(Size, "size", 1);
+            }
+        }
+
+    /// <summary>
+    /// A second framework, started with ConnectToManagementService on, in an AppDomain of its own
+    /// (the test process's framework runs with the servers off). It records what its subscriptions
+    /// are told, as "event key name size" lines.
+    /// </summary>
+    public class ConfiguredProcess : MarshalByRefObject, ISubScribe<ItemBinding>, ISubScribe<ClusterBinding>, IConfigBindSet
+        {
+        private readonly List<string> _events = new List<string>();
+        private object _subscription;
+
+        public bool Start(string traceDirectory)
+            {
+            cynotor.InitParameters.ConnectToLSR = false;
+            cynotor.InitParameters.ConnectToManagementService = true;
+            cynotor.InitParameters.RegisterWithVersionServer = false;
+            cynotor.InitParameters.OnlyStartWhenRequiredVersion = false;
+            cynotor.InitParameters.AllowDuplicateInstancesToStart = true;
+            return cynotor.InitCynotorFramework("CynotorConfigTests", "0", 1, 0, 0);
+            }
+
+        public void Exit() { cynotor.ExitCynotorFramework(); }
+
+        public string[] Events { get { lock (_events) return _events.ToArray(); } }
+
+        public string GetString(string key, string name) { return cynotor.ng.configurationV2.get.String(Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, "none"); }
+
+        public bool TraceEnabled(ApplicationPart part, Activity activity) { return Trace.Enabled(part, activity); }
+
+        /// <summary>Subscribes V2 and returns the bindings Start hands back at once.</summary>
+        public string[] Subscribe(string key)
+            {
+            IEnumerable<ItemBinding> items;
+            cynotor.ng.configurationV2.subscribe.Start<ItemBinding>(this, null, out _subscription, out items, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key);
+            return items.Select(i => i.Name + " " + i.Size).ToArray();
+            }
+
+        public string[] SubscribeTree(string key)
+            {
+            object subscription;
+            IEnumerable<ClusterBinding> clusters;
+            cynotor.ng.configurationV2.subscribe.Start<ClusterBinding>(this, null, out subscription, out clusters, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key);
+            return clusters.Select(c => c.Name + " " + string.Join(",", c.Nodes.Select(n => n.Name))).ToArray();
+            }
+
+        public void Unsubscribe() { cynotor.ng.configurationV2.subscribe.Cancel(ref _subscription); }
+
+#pragma warning disable 618
+        public void RegisterV1(string key) { cynotor.ng.configuration.Register(Cynotor.Ng.Configuration.EConfigLocation.SYSTEM_MACHINES, key, this); }
+#pragma warning restore 618
+
+        private void Record(string what, string key, string name, object size) { lock (_events) _events.Add(string.Format("{0} {1} {2} {3}", what, key, name, size)); }
+
+        void ISubScribe<ItemBinding>.ISubScribe_New(object s, object c, Cynotor.Ng.ConfigurationV2.EConfigLocation l, string key, ItemBinding n) { Record("new", key, n.Name, n.Size); }
+        void ISubScribe<ItemBinding>.ISubScribe_Changed(object s, object c, Cynotor.Ng.ConfigurationV2.EConfigLocation l, string key, ItemBinding o, ItemBinding n) { Record("changed", key, n.Name, n.Size); }
+        void ISubScribe<ItemBinding>.ISubScribe_Deleted(object s, object c, Cynotor.Ng.ConfigurationV2.EConfigLocation l, string key, ItemBinding d) { Record("deleted", key, d.Name, d.Size); }
+
+        void ISubScribe<ClusterBinding>.ISubScribe_New(object s, object c, Cynotor.Ng.ConfigurationV2.EConfigLocation l, string key, ClusterBinding n) { Record("newtree", key, n.Name, n.Nodes.Count); }
+        void ISubScribe<ClusterBinding>.ISubScribe_Changed(object s, object c, Cynotor.Ng.ConfigurationV2.EConfigLocation l, string key, ClusterBinding o, ClusterBinding n) { Record("changedtree", key, n.Name, n.Nodes.Count); }
+        void ISubScribe<ClusterBinding>.ISubScribe_Deleted(object s, object c, Cynotor.Ng.ConfigurationV2.EConfigLocation l, string key, ClusterBinding d) { Record("deletedtree", key, d.Name, d.Nodes.Count); }
+
+        ConfigBinding IConfigBindSet.Construct(Cynotor.Ng.Configuration.EConfigLocation l, string key) { return new ItemBindingV1(); }
+        void IConfigBindSet.InitialData(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding n) { Record("v1initial", key, ((ItemBindingV1)n).Name.Value, ((ItemBindingV1)n).Size.Value); }
+        void IConfigBindSet.Changed(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding o, ConfigBinding n) { Record("v1changed", key, ((ItemBindingV1)n).Name.Value, ((ItemBindingV1)n).Size.Value); }
+        void IConfigBindSet.Deleted(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding d) { Record("v1deleted", key, ((ItemBindingV1)d).Name.Value, ((ItemBindingV1)d).Size.Value); }
+        }
+
+    /// <summary>
+    /// The management-service stand-in (stubs/ManagementService) runs on the test process's
+    /// framework; the configured framework in its own AppDomain connects to it on 127.0.0.1:16103.
+    /// </summary>
+    public class ManagementServiceFixture : IDisposable
+        {
+        public readonly string Machine = @"\machines\" + Environment.MachineName.ToLowerInvariant() + @"\cynotorconfigtests\0\system\";
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "cynotor-config-" + Guid.NewGuid().ToString("N"));
+        public readonly ConfigurationStore Store;
+        public readonly Agent Agent;
+        public readonly AppDomain Domain;
+        public readonly ConfiguredProcess Process;
+        public readonly bool Started;
+
+        public ManagementServiceFixture()
+            {
+            Framework.Start();
+            Directory.CreateDirectory(Folder);
+            File.WriteAllLines(Path.Combine(Folder, "configuration.txt"), new[]
+                {
+                "[" + Machine + @"storage\trace\local]", "directory = \"" + Folder + "\"",
+                "[" + Machine + @"storage\trace\activities\applicationpart\framework]", "applicationpart = 2", "enable = 1",
+                "[" + Machine + @"storage\trace\activities\activity\fw30]", "activity = 30", "applicationpart = 2", "enable = 1",
+                "[" + Machine + @"cfgtest\items\one]", "name = \"first\"", "size = 3",
+                "[" + Machine + @"cfgtest\items\two]", "name = \"second\"",
+                "[" + Machine + @"cfgtest\clusters\a]", "name = \"a\"",
+                "[" + Machine + @"cfgtest\clusters\a\nodes\n1]", "name = \"h1\"",
+                "[" + Machine + @"cfgtest\clusters\a\nodes\n2]", "name = \"h2\"",
+                "[" + Machine + @"cfgtest\v1]", "name = \"old\"", "size = 7",
+                });
+            Store = new ConfigurationStore(Path.Combine(Folder, "configuration.txt"));
+            Agent = new Agent(Store);
+            Agent.Start();
+            Domain = AppDomain.CreateDomain("ConfiguredProcess", null, AppDomain.CurrentDomain.SetupInformation);
+            Process = (ConfiguredProcess)Domain.CreateInstanceAndUnwrap(typeof(ConfiguredProcess).Assembly.FullName, typeof(ConfiguredProcess).FullName);
+            // Init blocks until both configuration clients have their initial answer.
+            var start = Task.Run(() => Process.Start(Folder));
+            Started = start.Wait(TimeSpan.FromSeconds(60)) && start.Result;
+            }
+
+        public void Set(string key, string name, ConfigurationValue value)
+            {
+            lock (cynotor.ng.synchronization)
+                Store.Set(Machine + key, name, value);
+            }
+
+        /// <summary>Waits up to 20 s for an event line the configured process recorded.</summary>
+        public bool WaitFor(string line)
+            {
+            for (int i = 0; i < 200; i++)
+                {
+                if (Process.Events.Contains(line))
+                    return true;
+                Thread.Sleep(100);
+                }
+            return false;
+            }
+
+        public void Dispose()
+            {
+            if (Started)
+                Process.Exit();
+            try { AppDomain.Unload(Domain); } catch (CannotUnloadAppDomainException) { }
+            Agent.Cancel();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+            }
+        }
+
+    public class ConfigurationTests : IClassFixture<ManagementServiceFixture>
+        {
+        private readonly ManagementServiceFixture f;
+
+        public ConfigurationTests(ManagementServiceFixture fixture) { f = fixture; }
+
+        [Fact]
+        public void InitReturnsWithTheInitialConfiguration()
+            {
+            Assert.True(f.Started);
+            Assert.Equal("first", f.Process.GetString(@"cfgtest\items\one", "name"));
+            }
+
+        [Fact]
+        public void SubscriberGetsValuesAndChanges()
+            {
+            Assert.Equal(new[] { "first 3", "second 1" }, f.Process.Subscribe(@"cfgtest\items"));
+            f.Set(@"cfgtest\items\one", "size", ConfigurationValue.FromInteger(5));
+            Assert.True(f.WaitFor(@"changed cfgtest\items\one first 5"));
+            f.Set(@"cfgtest\items\two", "name", null);
+            Assert.True(f.WaitFor(@"deleted cfgtest\items\two second 1"));
+            f.Process.Unsubscribe();
+            }
+
+        [Fact]
+        public void TreeSubscriberGetsNodesAndNewChildren()
+            {
+            Assert.Equal(new[] { "a h1,h2" }, f.Process.SubscribeTree(@"cfgtest\clusters"));
+            f.Set(@"cfgtest\clusters\b", "name", ConfigurationValue.FromString("b"));
+            Assert.True(f.WaitFor(@"newtree cfgtest\clusters\b b 0"));
+            f.Set(@"cfgtest\clusters\a\nodes\n2", "name", null);
+            Assert.True(f.WaitFor(@"changedtree cfgtest\clusters\a a 1"));
+            }
+
+        [Fact]
+        public void V1BindSetTakesTheValues()
+            {
+            f.Process.RegisterV1(@"cfgtest\v1");
+            Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 7"));
+            f.Set(@"cfgtest\v1", "name", ConfigurationValue.FromString("new"));
+            Assert.True(f.WaitFor(@"v1changed cfgtest\v1 new 7"));
+            }
+
+        [Fact]
+        public void TraceSettingsSwitchTracePartsOn()
+            {
+            Assert.True(f.Process.TraceEnabled(ApplicationPart.Framework, Activity.Vtp));
+            f.Set(@"storage\trace\activities\activity\fw30", "enable", ConfigurationValue.FromInteger(0));
+            for (int i = 0; i < 200 && f.Process.TraceEnabled(ApplicationPart.Framework, Activity.Vtp); i++)
+                Thread.Sleep(100);
+            Assert.False(f.Process.TraceEnabled(ApplicationPart.Framework, Activity.Vtp));
+            }
+        }
+    }

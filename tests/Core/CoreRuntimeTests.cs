@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.Security;
+using System.Threading;
+using Cynotor.Ng.MemQueue;
+using Xunit;
+
+namespace Cynotor.Tests.Core
+    {
+    /// <summary>
+    /// Timers, thread pool, in-memory queues, dependencies and encryption of the running framework.
+    /// </summary>
+    public class CoreRuntimeTests : Cynotor.Ng.Timers.ITimers, Cynotor.Ng.Dependency.IDependency, Cynotor.Ng.DependencyV2.IDependency, IMemQueueReader<string>
+        {
+        private readonly List<string> events = new List<string>();
+        private readonly AutoResetEvent signal = new AutoResetEvent(false);
+
+        public CoreRuntimeTests()
+            {
+            Framework.Start();
+            }
+
+        private void Record(string what)
+            {
+            lock (events)
+                events.Add(what);
+            signal.Set();
+            }
+
+        private string[] Events()
+            {
+            lock (events)
+                return events.ToArray();
+            }
+
+        void Cynotor.Ng.Timers.ITimers.ITimersExpiry(object ClientReference) { Record("v1 " + ClientReference); }
+        void Cynotor.Ng.Dependency.IDependency.IDependencyUp(object SystemReference, object ClientReference) { Record("up " + ClientReference); }
+        void Cynotor.Ng.Dependency.IDependency.IDependencyDown(object SystemReference, object ClientReference) { Record("down " + ClientReference); }
+        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Created(object systemReferenceDependency, object clientReference, Dictionary<string, object> dependenciesAndSystemReferences)
+            { Record("created " + clientReference + " " + string.Join(",", dependenciesAndSystemReferences.Values)); }
+        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Up(object systemReferenceDependency, object clientReference) { Record("up " + clientReference); }
+        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Down(object systemReferenceDependency, object clientReference) { Record("down " + clientReference); }
+        void IMemQueueReader<string>.Data(object SystemReference, object ClientReference, string element) { Record("data " + element); }
+        void IMemQueueReader<string>.Stopped(object SystemReference, object ClientReference) { Record("stopped " + ClientReference); }
+
+        private void WaitFor(string what, int timeoutMs = 5000)
+            {
+            for (int waited = 0; waited < timeoutMs && Array.IndexOf(Events(), what) < 0; waited += 50)
+                signal.WaitOne(50);
+            Assert.Contains(what, Events());
+            }
+
+        [Fact]
+        public void TimersV2_FireAndCancel()
+            {
+            object fired, cancelled;
+            var expired = new Cynotor.Ng.TimersV2.ExpiredAction((s, c) => Record("v2 " + c));
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.timersv2.Start(100, expired, "fired", out fired);
+                cynotor.ng.timersv2.Start(150, expired, "cancelled", out cancelled);
+                cynotor.ng.timersv2.Cancel(cancelled);
+                }
+            WaitFor("v2 fired");
+            Thread.Sleep(300);
+            Assert.DoesNotContain("v2 cancelled", Events());
+            }
+
+        [Fact]
+        public void TimersV2_RepeatingTimer_FiresUntilCancelled()
+            {
+            object repeating;
+            int count = 0;
+            var expired = new Cynotor.Ng.TimersV2.ExpiredAction((s, c) => { if (Interlocked.Increment(ref count) == 3) signal.Set(); });
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.timersv2.Start(50, true, expired, null, out repeating);
+            for (int waited = 0; waited < 5000 && count < 3; waited += 50)
+                signal.WaitOne(50);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.timersv2.Cancel(repeating);
+            int atCancel = count;
+            Thread.Sleep(200);
+            Assert.True(atCancel >= 3);
+            Assert.Equal(atCancel, count);
+            }
+
+        [Fact]
+        public void TimersV1_FireAndStop()
+            {
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.timers.StartTimer(this, "fired", 100);
+                cynotor.ng.timers.StartTimer(this, "stopped", 150);
+                cynotor.ng.timers.StopTimer("stopped");
+                }
+            WaitFor("v1 fired");
+            Thread.Sleep(300);
+            Assert.DoesNotContain("v1 stopped", Events());
+            }
+
+        [Fact]
+        public void ThreadPool_RunsQueuedWork()
+            {
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.threadpool.StartThread("CoreTest", () => Record("ran on " + Thread.CurrentThread.Name));
+            WaitFor("ran on NG ThreadPool");
+            }
+
+        [Fact]
+        public void MemQueue_PassesItems_AndRefusesWritesAfterStop()
+            {
+            object queue, read;
+            string element;
+            cynotor.ng.memqueue.Create<string>(out queue);
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.memqueue.writer.Write(queue, "first");
+                Assert.Equal(EReadResult.ElementRead, cynotor.ng.memqueue.reader.Read(queue, out element));
+                Assert.Equal("first", element);
+                Assert.Equal(EReadResult.NoElements, cynotor.ng.memqueue.reader.Read(queue, out element));
+                cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
+                cynotor.ng.memqueue.writer.Write(queue, "second");
+                }
+            WaitFor("data second");
+
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
+                cynotor.ng.memqueue.Stop<string>(queue);
+                Assert.Throws<Exception>(() => cynotor.ng.memqueue.writer.Write(queue, "late"));
+                }
+            WaitFor("stopped reader");
+            }
+
+        [Fact]
+        public void DependencyV1_ReportsAllUpAndDownToSubscribers()
+            {
+            object a, b, subscription;
+            string name = Guid.NewGuid().ToString("N");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependency.Create(name + "a", null, out a);
+                cynotor.ng.dependency.Create(name + "b", null, out b);
+                // Names are unique regardless of case.
+                Assert.Throws<Exception>(() => { object c; cynotor.ng.dependency.Create(name.ToUpper() + "A", null, out c); });
+                cynotor.ng.dependency.Subscribe(this, "v1", out subscription);
+                cynotor.ng.dependency.Up(a);
+                Assert.Empty(Events());
+                cynotor.ng.dependency.Up(b);
+                cynotor.ng.dependency.Down(a);
+                cynotor.ng.dependency.Unsubscribe(subscription);
+                cynotor.ng.dependency.Cancel(a);
+                cynotor.ng.dependency.Cancel(b);
+                }
+            Assert.Equal(new[] { "up v1", "down v1" }, Events());
+            }
+
+        [Fact]
+        public void DependencyV2_ReportsCreatedUpAndDownToSubscribers()
+            {
+            object subscription;
+            string name = Guid.NewGuid().ToString("N");
+            lock (cynotor.ng.synchronization)
+                {
+                Assert.Throws<ArgumentException>(() => cynotor.ng.dependencyV2.SignalUp(name));
+                cynotor.ng.dependencyV2.Subscribe(this, "v2", out subscription, name);
+                cynotor.ng.dependencyV2.Created(name, "sysref");
+                }
+            WaitFor("created v2 sysref");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.SignalUp(name);
+            WaitFor("up v2");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.SignalDown(name);
+            WaitFor("down v2");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.Unsubscribe(subscription);
+            }
+
+        [Fact]
+        public void Md5_OfAString_IsThePlainDigest()
+            {
+            var result = cynotor.ng.encryption.md5.Get("abc");
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", result.Hash);
+            Assert.Equal(0x900150983cd24fb0UL, result.UHash1);
+            }
+
+        [Fact]
+        public void Aes_RoundTrips_WithBuiltInKeyAndWithPassword()
+            {
+            var password = new SecureString();
+            foreach (char c in "another key")
+                password.AppendChar(c);
+
+            string cipher = cynotor.ng.encryption.aes.Encrypt("db password");
+            Assert.Matches("^[0-9A-F]+$", cipher);
+            Assert.Equal("db password", cynotor.ng.encryption.aes.Decrypt(cipher));
+            string cipherWithPassword = cynotor.ng.encryption.aes.Encrypt("db password", password);
+            Assert.NotEqual(cipher, cipherWithPassword);
+            Assert.Equal("db password", cynotor.ng.encryption.aes.Decrypt(cipherWithPassword, password));
+            Assert.Equal("field value", cynotor.ng.encryption.aesV2.Decrypt(cynotor.ng.encryption.aesV2.Encrypt("field value")));
+            }
+
+        [Fact]
+        public void Aes_Decrypt_OfNoHexCipher_ThrowsCryptoException()
+            {
+            Assert.Throws<Cynotor.Ng.Encryption.CryptoException>(() => cynotor.ng.encryption.aes.Decrypt("ABC"));
+            }
+        }
+    }

@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Cynotor.Ng.DbsV2.Cache;
+using Cynotor.Ng.DbsV2.ConnectionPool;
+using Npgsql;
+using Xunit;
+
+namespace Cynotor.Tests.Database
+    {
+    /// <summary>
+    /// DbsV2 cache of query rows on PostgreSQL: loads, keeps a dictionary view and reloads on demand.
+    /// </summary>
+    public class CacheTests : IConnectionPool, ICache
+        {
+        private readonly ManualResetEvent poolUp = new ManualResetEvent(false);
+        private readonly AutoResetEvent loaded = new AutoResetEvent(false);
+        private string failure;
+
+        public CacheTests()
+            {
+            Framework.Start();
+            }
+
+        public void IConnectionPoolUp(object s, object c) { poolUp.Set(); }
+        public void IConnectionPoolDown(object s, object c) { }
+        public void ICacheLoaded(object s, object c)
+            {
+            // The dictionary view reports its own load; only the cache's own counts here.
+            if ((string)c == "cache")
+                loaded.Set();
+            }
+        public void ICacheLoadFailed(object s, object c, string description) { failure = description; loaded.Set(); }
+
+        [Fact]
+        public void CacheLoadsAndReloads()
+            {
+            Db.Sql("drop table if exists v2cache; create table v2cache (id integer, name varchar(20)); insert into v2cache values (1, 'one'), (2, 'two')");
+            object pool, cache, byId;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "cachetest", 1, Db.Server, Db.User, Db.Password);
+            Db.Wait(poolUp, "pool up");
+
+            // The framework's API is called under its lock, as from its own callbacks.
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dbsV2.cache.Start<Tuple<int, string>>(pool, this, "cache", out cache, "v2cache", "select id, name from v2cache", 3600, false,
+                                                                  row => Tuple.Create((int)row[0], (string)row[1]));
+                cynotor.ng.dbsV2.cache.RegisterDictionary<int, Tuple<int, string>>(cache, this, "dictionary", out byId, v => v.Item1);
+                }
+            Db.Wait(loaded, "first load");
+            Assert.Null(failure);
+            lock (cynotor.ng.synchronization)
+                Assert.Equal(2, cynotor.ng.dbsV2.cache.GetIEnumerable<Tuple<int, string>>(cache).Count());
+
+            Db.Sql("insert into v2cache values (3, 'three')");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.ForceReload(cache);
+            Db.Wait(loaded, "reload");
+            Assert.Null(failure);
+            lock (cynotor.ng.synchronization)
+                Assert.Equal("three", cynotor.ng.dbsV2.cache.GetDictionary<int, Tuple<int, string>>(byId)[3].Item2);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Cancel(cache);
+            }
+        }
+    }
+
+namespace Cynotor.Tests.Database
+    {
+    using System.Data;
+    using Cynotor.Ng.Database.Dbs;
+
+    /// <summary>
+    /// The obsolete Dbs V1 cache (a DataTable loaded through ODBC) with a primary-key lookup and a reload.
+    /// </summary>
+    public class V1CacheTests : Cynotor.Ng.Database.Dbs.ICache, ICacheQuery
+        {
+        private readonly AutoResetEvent done = new AutoResetEvent(false);
+        private DataRow[] found;
+        private string failure;
+
+        public V1CacheTests()
+            {
+            Framework.Start();
+            }
+
+        public void ICacheDataLoadSuccess(object c, object f) { done.Set(); }
+        public void ICacheDataLoadSuccessNoData(object c, object f) { done.Set(); }
+        public void ICacheDataLoadFailed(object c, object f, string e) { failure = e; done.Set(); }
+        public void ICacheStopped(object c, object f) { }
+        public void ICacheQueryError(object c, object f, string e) { failure = e; done.Set(); }
+        public void ICacheQueryNoData(object c, object f) { found = new DataRow[0]; done.Set(); }
+        public void ICacheQueryData(object c, object f, DataRow[] rows) { found = rows; done.Set(); }
+
+        private DataRow[] Lookup(object cache, int id)
+            {
+            object query;
+            var caches = cynotor.ng.dbs.cache;
+            Assert.True(caches.PrepareQueryPrimaryKey(cache, this, null, out query), caches.GetLastError());
+            Assert.True(caches.SetQueryPrimaryKeyValues(query, id), caches.GetLastError());
+            Assert.True(caches.ExecuteQuery(query), caches.GetLastError());
+            Db.Wait(done, "cache query");
+            return found;
+            }
+
+        [Fact]
+        public void CacheLoadsLooksUpAndReloads()
+            {
+            Db.Sql("drop table if exists v1cache; create table v1cache (id integer, name varchar(20)); insert into v1cache values (1, 'one')");
+            object cache;
+            var caches = cynotor.ng.dbs.cache;
+            Assert.True(caches.CreateCache(null, out cache, this, "v1cache", false, Db.Dsn, Db.User, Db.Password, "select id, name from v1cache", 3600, "id"), caches.GetLastError());
+            Assert.True(caches.Start(cache), caches.GetLastError());
+            Db.Wait(done, "first load");
+            Assert.Null(failure);
+            Assert.Equal("one", Lookup(cache, 1)[0]["name"]);
+            Assert.Empty(Lookup(cache, 2));
+
+            Db.Sql("insert into v1cache values (2, 'two')");
+            Assert.True(caches.ForceReload(cache), caches.GetLastError());
+            Db.Wait(done, "reload");
+            Assert.Null(failure);
+            Assert.Equal("two", Lookup(cache, 2)[0]["name"]);
+            caches.Stop(cache);
+            }
+        }
+    }

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using Cynotor.Ng.DbsV2.ConnectionPool;
+using Cynotor.Ng.DbsV2.ConnectionPool.Query;
+using Cynotor.Ng.DbsV2.ConnectionPool.Transaction;
+using Npgsql;
+using Xunit;
+
+namespace Cynotor.Tests.Database
+    {
+    /// <summary>
+    /// DbsV2 pools on PostgreSQL: the default ODBC pool (DSN cynotor_test, "?" parameters) and an
+    /// Npgsql pool ("@name" parameters, as StepControl needs).
+    /// </summary>
+    public class DbsV2Tests : IConnectionPool, INonQuery, IQueryReader, IQueryScalar, IQueryDataTable, ITransactionStop
+        {
+        private static readonly ManualResetEvent odbcUp = new ManualResetEvent(false);
+        private static readonly ManualResetEvent npgsqlUp = new ManualResetEvent(false);
+        private static object odbcPool, npgsqlPool;
+        private readonly AutoResetEvent done = new AutoResetEvent(false);
+        private readonly List<object[]> rows = new List<object[]>();
+        private string error, sqlState;
+        private object scalar;
+        private DataTable table;
+
+        public DbsV2Tests()
+            {
+            Framework.Start();
+            lock (odbcUp)
+                {
+                if (odbcPool == null)
+                    {
+                    lock (cynotor.ng.synchronization)
+                        cynotor.ng.dbsV2.connectionpool.Start(this, odbcUp, out odbcPool, "v2odbc", 2, Db.Dsn, Db.User, Db.Password);
+                    lock (cynotor.ng.synchronization)
+                        cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, npgsqlUp, out npgsqlPool, "v2npgsql", 2, Db.Server, Db.User, Db.Password);
+                    }
+                }
+            Db.Wait(odbcUp, "ODBC pool up");
+            Db.Wait(npgsqlUp, "Npgsql pool up");
+            Db.Sql("create table if not exists v2test (id integer, name varchar(20))");
+            }
+
+        public void IConnectionPoolUp(object s, object c) { ((ManualResetEvent)c).Set(); }
+        public void IConnectionPoolDown(object s, object c) { }
+        public void INonQueryError(object s, object c, string d, string state) { error = d; sqlState = state; done.Set(); }
+        public void INonQuerySuccess(object s, object c, int n) { scalar = n; done.Set(); }
+        public void IQueryReaderError(object s, object c, string d, string state) { error = d; sqlState = state; done.Set(); }
+        public void IQueryReaderData(object s, object c, IEnumerable<object[]> data, bool endOfData)
+            {
+            rows.AddRange(data);
+            if (endOfData)
+                done.Set();
+            }
+        public void IQueryScalarError(object s, object c, string d, string state) { error = d; sqlState = state; done.Set(); }
+        public void IQueryScalarData(object s, object c, object data) { scalar = data; done.Set(); }
+        public void IQueryDataTableError(object s, object c, string d, string state) { error = d; sqlState = state; done.Set(); }
+        public void IQueryDataTableData(object s, object c, DataTable data, ref bool disposeData) { table = data; disposeData = false; done.Set(); }
+        public void ITransactionStopSuccess(object s, object c) { done.Set(); }
+        public void ITransactionStopFailed(object s, object c, string d, string state) { error = d; done.Set(); }
+
+        private void NonQuery(object poolOrTransaction, string sql, params ParameterBinding[] parameters)
+            {
+            object query;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartNonQuery(poolOrTransaction, this, null, out query, sql, parameters);
+            Db.Wait(done, sql);
+            Assert.Null(error);
+            }
+
+        [Fact]
+        public void OdbcPoolQueriesWithPositionalParameters()
+            {
+            Assert.Equal(ConnectionType.ODBC, cynotor.ng.dbsV2.connectionpool.GetConnectionType(odbcPool));
+            Db.Sql("delete from v2test");
+            NonQuery(odbcPool, "insert into v2test values (?, ?)", new ParameterBindingInteger(1), new ParameterBindingString("one"));
+            NonQuery(odbcPool, "insert into v2test values (?, ?)", new ParameterBindingInteger(2), new ParameterBindingString("two"));
+            Assert.Equal(1, scalar);
+
+            object query;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartReader(odbcPool, this, null, out query, "select id, name from v2test order by id", 1);
+            Db.Wait(done, "reader");
+            Assert.Equal(new[] { "one", "two" }, rows.Select(r => (string)r[1]));
+
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartScalar(odbcPool, (IQueryScalar)this, null, out query, "select name from v2test where id = ?", new[] { new ParameterBindingInteger(2) });
+            Db.Wait(done, "scalar");
+            Assert.Equal("two", scalar);
+
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartDataTable(odbcPool, (IQueryDataTable)this, null, out query, "select id from v2test");
+            Db.Wait(done, "data table");
+            Assert.Equal(2, table.Rows.Count);
+            }
+
+        [Fact]
+        public void TransactionRollbackThenCommit()
+            {
+            Db.Sql("delete from v2test");
+            foreach (bool commit in new[] { false, true })
+                {
+                object transaction;
+                lock (cynotor.ng.synchronization)
+                    cynotor.ng.dbsV2.transaction.Start(odbcPool, null, out transaction);
+                NonQuery(transaction, "insert into v2test values (?, 'tx')", new ParameterBindingInteger(commit ? 2 : 1));
+                if (commit)
+                    {
+                    lock (cynotor.ng.synchronization)
+                        cynotor.ng.dbsV2.transaction.StopAndCommit(transaction, this);
+                    Db.Wait(done, "commit");
+                    Assert.Null(error);
+                    }
+                else
+                    lock (cynotor.ng.synchronization)
+                        cynotor.ng.dbsV2.transaction.CancelAndRollback(transaction);
+                }
+            Assert.Equal(2L, Db.Sql("select sum(id) from v2test"));
+            }
+
+        [Fact]
+        public void NpgsqlPoolIsRecognisedAsPostgreSql()
+            {
+            // Start<NpgsqlConnection> with a data source builds an Npgsql connection string.
+            Assert.Equal(DatabaseType.PostgreSQL, cynotor.ng.dbsV2.connectionpool.GetDatabaseType(npgsqlPool));
+            Assert.Equal(ConnectionType.PostgreSQL, cynotor.ng.dbsV2.connectionpool.GetConnectionType(npgsqlPool));
+            object query;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartScalar(npgsqlPool, (IQueryScalar)this, null, out query, "select count(*) from v2test where id > @id", new[] { new ParameterBindingInteger(-1, "@id") });
+            Db.Wait(done, "scalar");
+            Assert.Null(error);
+            }
+
+        [Fact]
+        public void BadQueryReachesErrorCallbackWithSqlState()
+            {
+            object query;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartReader(npgsqlPool, this, null, out query, "select * from no_such_table");
+            Db.Wait(done, "error");
+            Assert.Contains("no_such_table", error);
+            Assert.Equal("42P01", sqlState);
+            }
+        }
+    }

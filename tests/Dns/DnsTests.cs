@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Cynotor.Ng.Dns;
+using Cynotor.Stubs.DnsServer;
+using Xunit;
+
+namespace Cynotor.Tests
+    {
+    /// <summary>
+    /// cynotor.ng.dns against the DNS stand-in on 127.0.0.1:15353 (App.config "DnsServers").
+    /// </summary>
+    public class DnsTests
+        {
+        private static DnsServer server;
+
+        private class Answer : IDns
+            {
+            public List<IPAddress> Addresses;
+            public List<string> Strings;
+            public bool Failed;
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+
+            void IDns.HostResolved(List<IPAddress> Addresses, object UserRef) { this.Addresses = Addresses; Done.Set(); }
+            void IDns.Results(List<string> ResultStrings, object UserRef) { Strings = ResultStrings; Done.Set(); }
+            void IDns.Failed(object UserRef) { Failed = true; Done.Set(); }
+            }
+
+        public DnsTests()
+            {
+            Framework.Start();
+            lock (typeof(DnsTests))
+                {
+                if (server != null)
+                    return;
+                string zone = Path.GetTempFileName();
+                File.WriteAllLines(zone, new[]
+                    {
+                    "versionserver.example A 127.0.0.1",
+                    "MasterManagementServer.management.example TXT \"10.1.2.3 10.1.2.4\" \"127.0.0.1 127.0.0.1\"",
+                    });
+                server = new DnsServer();
+                server.Start(15353, zone);
+                }
+            }
+
+        [Fact]
+        public void ResolveHostGivesTheARecord()
+            {
+            var answer = new Answer();
+            DnsRequest request;
+            cynotor.ng.dns.ResolveHost("versionserver.example", null, answer, out request);
+            Assert.True(answer.Done.WaitOne(10000));
+            Assert.Equal(new[] { IPAddress.Loopback }, answer.Addresses);
+            }
+
+        [Fact]
+        public void ResolveTxtGivesEveryStringOfTheRecord()
+            {
+            var answer = new Answer();
+            cynotor.ng.dns.ResolveTxt("mastermanagementserver.management.example", null, answer);
+            Assert.True(answer.Done.WaitOne(10000));
+            Assert.Equal(new[] { "10.1.2.3 10.1.2.4", "127.0.0.1 127.0.0.1" }, answer.Strings);
+            }
+
+        [Fact]
+        public void UnknownNameIsReportedAsFailed()
+            {
+            var answer = new Answer();
+            DnsRequest request;
+            cynotor.ng.dns.ResolveHost("nowhere.example", null, answer, out request);
+            Assert.True(answer.Done.WaitOne(10000));
+            Assert.True(answer.Failed);
+            }
+
+        [Fact]
+        public void CancelledRequestReportsNothing()
+            {
+            var answer = new Answer();
+            DnsRequest request;
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dns.ResolveHost("versionserver.example", null, answer, out request);
+                request.Cancel();
+                }
+            Assert.False(answer.Done.WaitOne(1000));
+            }
+        }
+    }

@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Cynotor.Ng.Messaging;
+using Cynotor.Ng.PortalV2;
+using Cynotor.Ng.PortalV2.Signaling;
+using Xunit;
+
+namespace Cynotor.Tests
+    {
+    public class PortalTestMessage : CMessage
+        {
+        public class Text : CIE
+            {
+            public CStringField m_sText;
+            }
+
+        public Text m_cText;
+
+        public static PortalTestMessage With(string text)
+            {
+            var message = new PortalTestMessage();
+            message.m_cText.Present = true;
+            message.m_cText.m_sText = text;
+            return message;
+            }
+        }
+
+    /// <summary>
+    /// PortalV2 server and client portals in this process, joined over 127.0.0.1.
+    /// </summary>
+    public class PortalV2Tests : ISessionAccepter, ISession, IRemoteStatus
+        {
+        private object serverPortal, clientPortal, serverSignal, clientSignal;
+        private readonly ManualResetEvent serverSeesUp = new ManualResetEvent(false);
+        private readonly ManualResetEvent clientSeesUp = new ManualResetEvent(false);
+        private readonly ManualResetEvent clientDone = new ManualResetEvent(false);
+        private readonly ManualResetEvent serverGotSession = new ManualResetEvent(false);
+        private bool answerRequests = true;
+        private string receivedText, reply, failure;
+
+        public PortalV2Tests()
+            {
+            Framework.Start();
+            }
+
+        internal static int FreePort()
+            {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+            }
+
+        /// <summary>
+        /// Starts a server portal (with an instance specifier if given) on serverPort and a client portal dialling clientPort, both
+        /// accepting sessions, and waits until each sees the other up.
+        /// </summary>
+        private void Connect(int serverPort, int clientPort, string serverSpecifier = null)
+            {
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.portalV2.Start(null, serverSpecifier, "server", out serverPortal);
+                cynotor.ng.portalV2.signaling.Start(serverPortal, (IRemoteStatus)this, "server", out serverSignal);
+                cynotor.ng.portalV2.StartAcceptingSessions(serverPortal, this);
+                cynotor.ng.portalV2.AddTcpServer(serverPortal, serverPort, "127.0.0.1");
+                cynotor.ng.portalV2.Start(null, "client", out clientPortal);
+                cynotor.ng.portalV2.signaling.Start(clientPortal, (IRemoteStatus)this, "client", out clientSignal);
+                cynotor.ng.portalV2.StartAcceptingSessions(clientPortal, this);
+                cynotor.ng.portalV2.AddTcpClient(clientPortal, "127.0.0.1", clientPort);
+                }
+            Assert.True(clientSeesUp.WaitOne(15000), "client sees the server up");
+            Assert.True(serverSeesUp.WaitOne(15000), "server sees the client up");
+            }
+
+        /// <summary>
+        /// Passes one TCP connection from Port to target; Dispose drops it, as a server that goes
+        /// away would.
+        /// </summary>
+        private sealed class Relay : IDisposable
+            {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly List<Socket> sockets = new List<Socket>();
+            public readonly int Port;
+
+            public Relay(int target)
+                {
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                new Thread(() =>
+                    {
+                    Socket a = listener.AcceptSocket();
+                    var b = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    b.Connect(IPAddress.Loopback, target);
+                    lock (sockets)
+                        sockets.AddRange(new[] { a, b });
+                    Pump(a, b);
+                    Pump(b, a);
+                    }) { IsBackground = true }.Start();
+                }
+
+            private static void Pump(Socket from, Socket to)
+                {
+                new Thread(() =>
+                    {
+                    var buffer = new byte[8192];
+                    int n;
+                    try
+                        {
+                        while ((n = from.Receive(buffer)) > 0)
+                            to.Send(buffer, n, SocketFlags.None);
+                        }
+                    catch (Exception) { }
+                    }) { IsBackground = true }.Start();
+                }
+
+            public void Dispose()
+                {
+                listener.Stop();
+                lock (sockets)
+                    foreach (Socket socket in sockets)
+                        socket.Close();
+                }
+            }
+
+        private void Close()
+            {
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.portalV2.signaling.Cancel(ref clientSignal);
+                cynotor.ng.portalV2.signaling.Cancel(ref serverSignal);
+                cynotor.ng.portalV2.Cancel(ref clientPortal);
+                cynotor.ng.portalV2.Cancel(ref serverPortal);
+                }
+            }
+
+        [Fact]
+        public void SessionGetsTheServersReply()
+            {
+            int port = FreePort();
+            Connect(port, port);
+            object session;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.portalV2.StartSessionV2(clientPortal, PortalTestMessage.With("ping"), this, null, out session);
+            Assert.True(clientDone.WaitOne(15000));
+            Close();
+            Assert.Equal("ping", receivedText);
+            Assert.Null(failure);
+            Assert.Equal("pong to ping", reply);
+            }
+
+        [Fact]
+        public void SyncSessionRunReturnsTheReply()
+            {
+            int port = FreePort();
+            Connect(port, port);
+            var message = PortalTestMessage.With("sync");
+            bool ok = SyncSession.Run(clientPortal, message);
+            Close();
+            Assert.True(ok);
+            Assert.Equal("pong to sync", message.m_cText.m_sText.Value);
+            }
+
+        [Fact]
+        public void SyncSessionByInstanceSpecifierReachesOnlyThatInstance()
+            {
+            int port = FreePort();
+            Connect(port, port, "site-a");
+            bool other = SyncSession.Run(clientPortal, "site-b", PortalTestMessage.With("b"));
+            var message = PortalTestMessage.With("a");
+            bool ok = SyncSession.Run(clientPortal, "site-a", message);
+            Close();
+            Assert.False(other);
+            Assert.True(ok);
+            Assert.Equal("pong to a", message.m_cText.m_sText.Value);
+            }
+
+        [Fact]
+        public void ServerGoingAwayFailsOpenSessions()
+            {
+            answerRequests = false;
+            int port = FreePort();
+            var relay = new Relay(port);
+            Connect(port, relay.Port);
+            object session;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.portalV2.StartSessionV2(clientPortal, PortalTestMessage.With("hold"), this, null, out session);
+            Assert.True(serverGotSession.WaitOne(15000));
+            relay.Dispose();
+            Assert.True(clientDone.WaitOne(15000));
+            Close();
+            Assert.NotNull(failure);
+            Assert.Null(reply);
+            }
+
+        void ISessionAccepter.ISessionAccepterNewSession(object SystemReferencePortal, object ClientReferencePortal, object SystemReferenceSession, CBinaryField Message, out ISession ISession, ref object ClientReferenceSession)
+            {
+            var request = new PortalTestMessage();
+            request.Decode(Message);
+            receivedText = request.m_cText.m_sText.Value;
+            ISession = new ServerSide();
+            serverGotSession.Set();
+            if (answerRequests)
+                cynotor.ng.portalV2.session.Stop(SystemReferenceSession, PortalTestMessage.With("pong to " + receivedText));
+            }
+
+        private class ServerSide : ISession
+            {
+            void ISession.ISessionFailed(object SystemReference, object ClientReference, string sError) { }
+            void ISession.ISessionStopped(object SystemReference, object ClientReference, CBinaryField Message) { }
+            void ISession.ISessionMessage(object SystemReference, object ClientReference, CBinaryField Message) { }
+            }
+
+        void ISession.ISessionFailed(object SystemReference, object ClientReference, string sError)
+            {
+            failure = sError;
+            clientDone.Set();
+            }
+
+        void ISession.ISessionStopped(object SystemReference, object ClientReference, CBinaryField Message)
+            {
+            var answer = new PortalTestMessage();
+            answer.Decode(Message);
+            reply = answer.m_cText.m_sText.Value;
+            clientDone.Set();
+            }
+
+        void ISession.ISessionMessage(object SystemReference, object ClientReference, CBinaryField Message)
+            {
+            }
+
+        void IRemoteStatus.IRemoteStatusUp(object SystemReference, object ClientReference)
+            {
+            (ClientReference as string == "server" ? serverSeesUp : clientSeesUp).Set();
+            }
+
+        void IRemoteStatus.IRemoteStatusDown(object SystemReference, object ClientReference)
+            {
+            }
+        }
+    }
