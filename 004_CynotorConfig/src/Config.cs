@@ -21,8 +21,10 @@ namespace Cynotor.Config
             {
                 if (_Inited == false)
                 {
-                    ServerList.Instance.Add("Test 2", "test-master.mgmt.example", 502);
-                    ServerList.Instance.Add("Live 2", "master.mgmt.example", 502);
+                    // The appSetting "ManagementServicePort" may move the service off the fixed 502.
+                    int port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["ManagementServicePort"] ?? "502");
+                    ServerList.Instance.Add("Test 2", "test-master.mgmt.example", port);
+                    ServerList.Instance.Add("Live 2", "master.mgmt.example", port);
                     _Inited = true;
                 }
                 else

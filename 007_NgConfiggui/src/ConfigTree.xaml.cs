@@ -235,12 +235,12 @@ namespace NgConfig.gui
                 // callers get no error back.
                 if (value.Equals(""))
                 {
-                    MessageBox.Show("Empty keys are not allowed");
+                    GuiPrompts.ShowMessage("Empty keys are not allowed");
                     return;
                 }
                 if (value.Contains("\\"))
                 {
-                    MessageBox.Show("Backslash keys are not allowed");
+                    GuiPrompts.ShowMessage("Backslash keys are not allowed");
                     return;
                 }
                 if (Parent != null)
@@ -251,7 +251,7 @@ namespace NgConfig.gui
                         // type; duplicateAllowed lets replace and clone paths bypass this check.
                         if(Parent.SubNodes.ContainsNodeWithKey(value.ToLower(), ValueType) && !duplicateAllowed)
                         {
-                            MessageBox.Show("Duplicate keys are not allowed!");
+                            GuiPrompts.ShowMessage("Duplicate keys are not allowed!");
                             return;
                         }
                     }
@@ -274,7 +274,7 @@ namespace NgConfig.gui
                     }
                     if (found && !duplicateAllowed)
                     {
-                        MessageBox.Show("Duplicate keys are not allowed!");
+                        GuiPrompts.ShowMessage("Duplicate keys are not allowed!");
                         return;
                     }
                 }
@@ -291,7 +291,7 @@ namespace NgConfig.gui
                     if (HasBeenInitialized)
                     {
                         if(!Init && !isExternalChange)
-                            DoubleConfigBase.parentTree._Parent.CommitControl.UpdateCommitList();
+                            DoubleConfigBase.parentTree.UpdateCommitList();
                         // A node matching the stored config shows the default colour; anything
                         // else is marked as edited for committing.
                         if (DoubleConfigBase.ActualConfig.NodeExists(Key, Value, KeyPath, ValueType))
@@ -369,7 +369,7 @@ namespace NgConfig.gui
                             if (HasBeenInitialized)
                             {
                                 if (!Init && !isExternalChange)
-                                    DoubleConfigBase.parentTree._Parent.CommitControl.UpdateCommitList();
+                                    DoubleConfigBase.parentTree.UpdateCommitList();
                                 if (DoubleConfigBase.ActualConfig.NodeExists(Key, Value, KeyPath, ValueType))
                                 {
                                     TextColor = TextColors.Default;
@@ -386,7 +386,7 @@ namespace NgConfig.gui
                     }
                     else
                     {
-                        System.Windows.MessageBox.Show("Wrong valuetype for entered value");
+                        GuiPrompts.ShowMessage("Wrong valuetype for entered value");
                     }
                 }
                 else
@@ -419,7 +419,7 @@ namespace NgConfig.gui
                         {
                             // Unlike Key and Value, this refreshes the commit list even for
                             // external changes and needs DoubleConfigBase to be set.
-                            DoubleConfigBase.parentTree._Parent.CommitControl.UpdateCommitList();
+                            DoubleConfigBase.parentTree.UpdateCommitList();
                             if(DoubleConfigBase.ActualConfig.NodeExists(Key, Value, KeyPath, ValueType))
                             {
                                 TextColor = TextColors.Default;
@@ -432,7 +432,7 @@ namespace NgConfig.gui
                     }
                     else
                     {
-                        System.Windows.MessageBox.Show("Wrong valuetype for entered value");
+                        GuiPrompts.ShowMessage("Wrong valuetype for entered value");
                     }
                 }
                 else
@@ -533,7 +533,7 @@ namespace NgConfig.gui
 
         }
 
-        public void InsertNodeAndSubnodes(GuiNode Node, bool isExternalUpdate, ref Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult IgnoreMessageBox)
+        public void InsertNodeAndSubnodes(GuiNode Node, bool isExternalUpdate, ref Windows.PasteOverwriteMessageWindowResult IgnoreMessageBox)
         {
             // A node holding a value acts as a leaf, so pasting onto it inserts beside it under
             // its parent.
@@ -554,14 +554,14 @@ namespace NgConfig.gui
             else
             {
                 
-                Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult result;
+                Windows.PasteOverwriteMessageWindowResult result;
                 // The prompt is shown until the user picks a "to all" answer; that answer is then
                 // written back through the ref parameter and reused for the rest of the paste.
-                if (IgnoreMessageBox != Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll && IgnoreMessageBox != Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll)
+                if (IgnoreMessageBox != Windows.PasteOverwriteMessageWindowResult.NoToAll && IgnoreMessageBox != Windows.PasteOverwriteMessageWindowResult.YesToAll)
                 {
                     // The shown path is the parent chain plus the key, since FullCommitKeyPath
                     // leaves out the node's own key.
-                    result = Windows.PasteOverwriteMessageWindow.ShowBox("Node:\n" + Duplicate.FullCommitKeyPath + '\\' + Duplicate.Key + "\nalready exists, do you want to overwrite?");
+                    result = GuiPrompts.AskOverwrite("Node:\n" + Duplicate.FullCommitKeyPath + '\\' + Duplicate.Key + "\nalready exists, do you want to overwrite?");
                 }else
                 {
                     result = IgnoreMessageBox;
@@ -570,11 +570,11 @@ namespace NgConfig.gui
 
                 switch (result)
                 {
-                    case Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Yes:
+                    case Windows.PasteOverwriteMessageWindowResult.Yes:
                         Duplicate.ReplaceNode(Clone);
                         TempNode = Duplicate;
                         break;
-                    case Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.No:
+                    case Windows.PasteOverwriteMessageWindowResult.No:
                         // isExternalChange is raised so renaming the clone does not refresh the
                         // commit list on its own.
                         Clone.isExternalChange = true;
@@ -583,21 +583,21 @@ namespace NgConfig.gui
                         Temp.SubNodes.Add(Clone);
                         TempNode = Clone;
                         break;
-                    case Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll:
+                    case Windows.PasteOverwriteMessageWindowResult.YesToAll:
                         Duplicate.ReplaceNode(Clone);
                         TempNode = Duplicate;
-                        IgnoreMessageBox = Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll;
+                        IgnoreMessageBox = Windows.PasteOverwriteMessageWindowResult.YesToAll;
                         break;
-                    case Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll:
+                    case Windows.PasteOverwriteMessageWindowResult.NoToAll:
                         Clone.isExternalChange = true;
                         Clone.Key = GenerateAlternativeKey(Clone.Key, Temp.SubNodes);
                         Clone.isExternalChange = false;
                         Temp.SubNodes.Add(Clone);
                         TempNode = Clone;
-                        IgnoreMessageBox = Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll;
+                        IgnoreMessageBox = Windows.PasteOverwriteMessageWindowResult.NoToAll;
                         break;
-                    case Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel:
-                        IgnoreMessageBox = Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel;
+                    case Windows.PasteOverwriteMessageWindowResult.Cancel:
+                        IgnoreMessageBox = Windows.PasteOverwriteMessageWindowResult.Cancel;
                         return;
                       
                 }
@@ -607,7 +607,7 @@ namespace NgConfig.gui
                 {
                     foreach (GuiNode subnode in Node.SubNodes)
                     {
-                        if (IgnoreMessageBox != Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel)
+                        if (IgnoreMessageBox != Windows.PasteOverwriteMessageWindowResult.Cancel)
                         {
                             TempNode.InsertNodeAndSubnodes(subnode, isExternalUpdate, ref IgnoreMessageBox);
                         }else
@@ -622,11 +622,11 @@ namespace NgConfig.gui
         public void OverwriteNodeAndSubnodes(GuiNode Node)
         {
             // Ignore is the start value so the first duplicate still prompts.
-            Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult result = Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Ignore;
+            Windows.PasteOverwriteMessageWindowResult result = Windows.PasteOverwriteMessageWindowResult.Ignore;
 
             foreach (GuiNode subnode in Node.SubNodes)
             {
-                if(result != Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel)
+                if(result != Windows.PasteOverwriteMessageWindowResult.Cancel)
                 {
                     InsertNodeAndSubnodes(subnode, false, ref result);
                 }
@@ -684,7 +684,7 @@ namespace NgConfig.gui
             }
         }
 
-        public GuiNode CloneNodeAsRoot(NgConfig.gui.Controls.ConfigTree pTree)
+        public GuiNode CloneNodeAsRoot(IConfigTree pTree)
         {
             GuiNode Temp = new GuiNode();
             Temp.duplicateAllowed = true;

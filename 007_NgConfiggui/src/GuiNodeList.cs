@@ -578,7 +578,7 @@ namespace NgConfig.gui
             return returnList;
         }
 
-        public GuiNode InsertNewNode(ConfigTree ptree, CommitAction action = null)
+        public GuiNode InsertNewNode(IConfigTree ptree, CommitAction action = null)
         {
             var i = 0;
             var newNode = new GuiNode();
@@ -650,7 +650,7 @@ namespace NgConfig.gui
             else
             {
                 // Requires _Rootkey to hold at least two entries; a shorter array throws here.
-                var node = new Node {Key = _Rootkey[1].ToLower()};
+                var node = new Node(null) {Key = _Rootkey[1].ToLower()};
                 for (var j = 2; j < _Rootkey.Length; j++)
                 {
                     if (_Rootkey[j] != "")
@@ -665,7 +665,7 @@ namespace NgConfig.gui
             return newNode;
         }
 
-        public void InsertNode(GuiNode Node, ConfigTree pTree, ref PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult IgnoreMessageBox)
+        public void InsertNode(GuiNode Node, IConfigTree pTree, ref PasteOverwriteMessageWindowResult IgnoreMessageBox)
         {
             var node = Node.CloneNodeAsRoot(pTree);
             var existingNode = GetNodeWithKey(node.Key);
@@ -678,7 +678,7 @@ namespace NgConfig.gui
                 {
                     foreach (var gNode in Node.SubNodes)
                     {
-                        var ignoreWindowResult2 = PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Ignore;
+                        var ignoreWindowResult2 = PasteOverwriteMessageWindowResult.Ignore;
                         node.InsertNodeAndSubnodes(gNode, true, ref ignoreWindowResult2);
                     }
                 }
@@ -686,27 +686,27 @@ namespace NgConfig.gui
             }
             else
             {
-                PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult ignoreWindowResult;
+                PasteOverwriteMessageWindowResult ignoreWindowResult;
                 // Once the user picks an "all" answer, it is reused without showing the box again
                 // for the rest of the paste.
-                if (IgnoreMessageBox == PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll ||
-                    IgnoreMessageBox == PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll)
+                if (IgnoreMessageBox == PasteOverwriteMessageWindowResult.NoToAll ||
+                    IgnoreMessageBox == PasteOverwriteMessageWindowResult.YesToAll)
                 {
                     ignoreWindowResult = IgnoreMessageBox;
                 }
                 else
                 {
-                    ignoreWindowResult = PasteOverwriteMessageWindow.ShowBox("Node:\n" + existingNode.FullCommitKeyPath + "\\" + existingNode.Key + "\nalready exists, do you want to overwrite?");
+                    ignoreWindowResult = GuiPrompts.AskOverwrite("Node:\n" + existingNode.FullCommitKeyPath + "\\" + existingNode.Key + "\nalready exists, do you want to overwrite?");
                 }
                 GuiNode returnedNode;
                 switch (ignoreWindowResult)
                 {
-                    case PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Yes:
+                    case PasteOverwriteMessageWindowResult.Yes:
 
                         existingNode.ReplaceNode(node);
                         returnedNode = existingNode;
                         break;
-                    case PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.No:
+                    case PasteOverwriteMessageWindowResult.No:
                         // The flag is raised only while the key is renamed and lowered right
                         // after.
                         node.isExternalChange = true;
@@ -715,21 +715,21 @@ namespace NgConfig.gui
                         Add(node);
                         returnedNode = node;
                         break;
-                    case PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll:
+                    case PasteOverwriteMessageWindowResult.YesToAll:
                         existingNode.ReplaceNode(node);
                         returnedNode = existingNode;
-                        IgnoreMessageBox = PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll;
+                        IgnoreMessageBox = PasteOverwriteMessageWindowResult.YesToAll;
                         break;
-                    case PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll:
+                    case PasteOverwriteMessageWindowResult.NoToAll:
                         node.isExternalChange = true;
                         node.Key = GenerateAlternativeKey(node.Key, this);
                         node.isExternalChange = false;
                         Add(node);
                         returnedNode = node;
-                        IgnoreMessageBox = PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll;
+                        IgnoreMessageBox = PasteOverwriteMessageWindowResult.NoToAll;
                         break;
-                    case PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel:
-                        IgnoreMessageBox = PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel;
+                    case PasteOverwriteMessageWindowResult.Cancel:
+                        IgnoreMessageBox = PasteOverwriteMessageWindowResult.Cancel;
                         return;
                     default:
                         // Ignore is never offered by the box; the children then go into a detached
@@ -744,7 +744,7 @@ namespace NgConfig.gui
                 {
                     foreach (var gNode in Node.SubNodes)
                     {
-                        if (ignoreWindowResult != PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Cancel)
+                        if (ignoreWindowResult != PasteOverwriteMessageWindowResult.Cancel)
                         {
                             returnedNode.InsertNodeAndSubnodes(gNode, true, ref ignoreWindowResult);
                         }

@@ -122,6 +122,18 @@ namespace Cynotor.Stubs.ManagementService
 		}
 
 		/// <summary>
+		/// Applies a whole commit (each change: NewValue inserts or overwrites, null deletes) with
+		/// one save and one Changed report.
+		/// </summary>
+		public void Apply(IEnumerable<ConfigurationChange> changes)
+		{
+			var newTree = Copy(_Tree);
+			foreach (ConfigurationChange change in changes)
+				Put(newTree, NormalizeKey(change.Key), change.Name, change.NewValue);
+			Replace(newTree);
+		}
+
+		/// <summary>
 		/// Reads the file again (after it was edited by hand) and reports what differs.
 		/// </summary>
 		public void Reload()

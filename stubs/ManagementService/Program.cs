@@ -1,6 +1,7 @@
 // Stands in for the Cynotor management service on this machine: runs the local agent
 // (127.0.0.1:16103) over a configuration tree kept in a text file.
 // Usage: ManagementService.exe [configurationfile] (default configuration.txt beside the program).
+// With a second argument [masterport] it also runs the master side (Master.cs) on 127.0.0.1:masterport (502 is the real one).
 // The file is read again when it changes, and the differences are pushed to the clients.
 using System;
 using System.IO;
@@ -22,6 +23,9 @@ namespace Cynotor.Stubs.ManagementService
 			ConfigurationStore store = new ConfigurationStore(file);
 			Agent agent = new Agent(store);
 			agent.Start();
+			Master master = args.Length > 1 ? new Master(store) : null;
+			if (master != null)
+				master.Start("127.0.0.1", int.Parse(args[1]));
 			Console.WriteLine("Management-service stand-in: agent on 127.0.0.1:{0}, configuration {1}; Enter stops it.", Agent.Port, file);
 			DateTime written = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
 			using (new Timer(_ =>
@@ -47,6 +51,8 @@ namespace Cynotor.Stubs.ManagementService
 					Thread.Sleep(Timeout.Infinite);
 			}
 			agent.Cancel();
+			if (master != null)
+				master.Cancel();
 			cynotor.ExitCynotorFramework();
 			return 0;
 		}

@@ -51,7 +51,7 @@ namespace Cynotor.Tests
         private readonly List<string> _events = new List<string>();
         private object _subscription;
 
-        public bool Start(string traceDirectory)
+        public bool Start()
             {
             cynotor.InitParameters.ConnectToLSR = false;
             cynotor.InitParameters.ConnectToManagementService = true;
@@ -132,6 +132,8 @@ namespace Cynotor.Tests
                 "[" + Machine + @"storage\trace\activities\activity\fw30]", "activity = 30", "applicationpart = 2", "enable = 1",
                 "[" + Machine + @"cfgtest\items\one]", "name = \"first\"", "size = 3",
                 "[" + Machine + @"cfgtest\items\two]", "name = \"second\"",
+                // No name: a binding without its mandatory value is left out.
+                "[" + Machine + @"cfgtest\items\three]", "size = 4",
                 "[" + Machine + @"cfgtest\clusters\a]", "name = \"a\"",
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n1]", "name = \"h1\"",
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n2]", "name = \"h2\"",
@@ -143,7 +145,7 @@ namespace Cynotor.Tests
             Domain = AppDomain.CreateDomain("ConfiguredProcess", null, AppDomain.CurrentDomain.SetupInformation);
             Process = (ConfiguredProcess)Domain.CreateInstanceAndUnwrap(typeof(ConfiguredProcess).Assembly.FullName, typeof(ConfiguredProcess).FullName);
             // Init blocks until both configuration clients have their initial answer.
-            var start = Task.Run(() => Process.Start(Folder));
+            var start = Task.Run(() => Process.Start());
             Started = start.Wait(TimeSpan.FromSeconds(60)) && start.Result;
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -15,6 +16,7 @@ namespace Cynotor.Tests.Connections
     internal class Peer : Ng.Connections.Tcp.IServer, Ng.Connections.Tcp.IClient, Ng.Connections.Ssl.IServer, Ng.Connections.Ssl.IClient, IConnection
         {
         private readonly BlockingCollection<string> events = new BlockingCollection<string>();
+        private readonly List<string> seen = new List<string>();
         public object ServerConnection;
         public object ClientConnection;
 
@@ -27,14 +29,19 @@ namespace Cynotor.Tests.Connections
             return port;
             }
 
-        /// <summary>Waits for the first event starting with prefix; events before it are dropped.</summary>
+        /// <summary>Takes the first event starting with prefix, in whatever order the events came.</summary>
         public string WaitFor(string prefix, int seconds = 10)
             {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            string e;
+            string e = seen.Find(x => x.StartsWith(prefix));
+            if (e != null && seen.Remove(e))
+                return e;
             while (events.TryTake(out e, (int)Math.Max(0, (end - DateTime.UtcNow).TotalMilliseconds)))
+                {
                 if (e.StartsWith(prefix))
                     return e;
+                seen.Add(e);
+                }
             Assert.Fail("no event " + prefix);
             return null;
             }

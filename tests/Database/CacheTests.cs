@@ -30,7 +30,7 @@ namespace Cynotor.Tests.Database
             if ((string)c == "cache")
                 loaded.Set();
             }
-        public void ICacheLoadFailed(object s, object c, string description) { failure = description; loaded.Set(); }
+        public void ICacheLoadFailed(object s, object c, string description) { failure = description; }
 
         [Fact]
         public void CacheLoadsAndReloads()
@@ -41,19 +41,21 @@ namespace Cynotor.Tests.Database
                 cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "cachetest", 1, Db.Server, Db.User, Db.Password);
             Db.Wait(poolUp, "pool up");
 
-            // The framework's API is called under its lock, as from its own callbacks.
+            // The framework's API is called under its lock, as from its own callbacks. The first
+            // load waits for the pool to be seen up; a new view reloads the whole cache.
             lock (cynotor.ng.synchronization)
-                {
                 cynotor.ng.dbsV2.cache.Start<Tuple<int, string>>(pool, this, "cache", out cache, "v2cache", "select id, name from v2cache", 3600, false,
                                                                   row => Tuple.Create((int)row[0], (string)row[1]));
-                cynotor.ng.dbsV2.cache.RegisterDictionary<int, Tuple<int, string>>(cache, this, "dictionary", out byId, v => v.Item1);
-                }
             Db.Wait(loaded, "first load");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.RegisterDictionary<int, Tuple<int, string>>(cache, this, "dictionary", out byId, v => v.Item1);
+            Db.Wait(loaded, "load for the dictionary");
             Assert.Null(failure);
             lock (cynotor.ng.synchronization)
                 Assert.Equal(2, cynotor.ng.dbsV2.cache.GetIEnumerable<Tuple<int, string>>(cache).Count());
 
             Db.Sql("insert into v2cache values (3, 'three')");
+            failure = null;
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbsV2.cache.ForceReload(cache);
             Db.Wait(loaded, "reload");
@@ -76,6 +78,7 @@ namespace Cynotor.Tests.Database
     /// </summary>
     public class V1CacheTests : Cynotor.Ng.Database.Dbs.ICache, ICacheQuery
         {
+        private readonly AutoResetEvent loaded = new AutoResetEvent(false);
         private readonly AutoResetEvent done = new AutoResetEvent(false);
         private DataRow[] found;
         private string failure;
@@ -85,9 +88,9 @@ namespace Cynotor.Tests.Database
             Framework.Start();
             }
 
-        public void ICacheDataLoadSuccess(object c, object f) { done.Set(); }
-        public void ICacheDataLoadSuccessNoData(object c, object f) { done.Set(); }
-        public void ICacheDataLoadFailed(object c, object f, string e) { failure = e; done.Set(); }
+        public void ICacheDataLoadSuccess(object c, object f) { loaded.Set(); }
+        public void ICacheDataLoadSuccessNoData(object c, object f) { loaded.Set(); }
+        public void ICacheDataLoadFailed(object c, object f, string e) { failure = e; loaded.Set(); }
         public void ICacheStopped(object c, object f) { }
         public void ICacheQueryError(object c, object f, string e) { failure = e; done.Set(); }
         public void ICacheQueryNoData(object c, object f) { found = new DataRow[0]; done.Set(); }
@@ -100,7 +103,16 @@ namespace Cynotor.Tests.Database
             Assert.True(caches.PrepareQueryPrimaryKey(cache, this, null, out query), caches.GetLastError());
             Assert.True(caches.SetQueryPrimaryKeyValues(query, id), caches.GetLastError());
             Assert.True(caches.ExecuteQuery(query), caches.GetLastError());
-            Db.Wait(done, "cache query");
+            if (!done.WaitOne(20000))
+                {
+                var t = cache.GetType();
+                var bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance;
+                var q = (System.Collections.ICollection)t.GetProperty("RequestQueue", bf).GetValue(cache);
+                var threads = (System.Collections.IEnumerable)t.GetProperty("RequestThreads", bf)?.GetValue(cache) ?? (System.Collections.IEnumerable)t.GetField("RequestThreads", bf)?.GetValue(cache);
+                string info = "queue=" + q.Count;
+                foreach (var tc in threads) { var th = (Thread)tc.GetType().GetProperty("Thread").GetValue(tc); info += " thread " + th.Name + " " + th.ThreadState; }
+                Assert.True(false, info);
+                }
             return found;
             }
 
@@ -112,14 +124,14 @@ namespace Cynotor.Tests.Database
             var caches = cynotor.ng.dbs.cache;
             Assert.True(caches.CreateCache(null, out cache, this, "v1cache", false, Db.Dsn, Db.User, Db.Password, "select id, name from v1cache", 3600, "id"), caches.GetLastError());
             Assert.True(caches.Start(cache), caches.GetLastError());
-            Db.Wait(done, "first load");
+            Db.Wait(loaded, "first load");
             Assert.Null(failure);
             Assert.Equal("one", Lookup(cache, 1)[0]["name"]);
             Assert.Empty(Lookup(cache, 2));
 
             Db.Sql("insert into v1cache values (2, 'two')");
             Assert.True(caches.ForceReload(cache), caches.GetLastError());
-            Db.Wait(done, "reload");
+            Db.Wait(loaded, "reload");
             Assert.Null(failure);
             Assert.Equal("two", Lookup(cache, 2)[0]["name"]);
             caches.Stop(cache);

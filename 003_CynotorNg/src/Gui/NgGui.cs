@@ -67,7 +67,8 @@ namespace Cynotor.Ng.Gui
         }
 
         /// <summary>
-        /// Closes the window from any thread; force is used when the framework exits.
+        /// Closes the window from any thread; the framework's Exit passes force = true. The window
+        /// always closes.
         /// </summary>
         public void Close(bool force)
         {

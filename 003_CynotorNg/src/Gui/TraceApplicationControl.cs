@@ -26,7 +26,7 @@ namespace Cynotor.Ng.Gui
             lock (cynotor.ng.synchronization)
             {
                 // The handler is subscribed so changes made elsewhere update these boxes. It is
-                // never unsubscribed in Dispose.
+                // unsubscribed in Dispose.
                 Trace.TracingChanged += new EventHandler<TraceChangedEventArgs>(Trace_TracingChanged);
             }
 
@@ -301,6 +301,11 @@ namespace Cynotor.Ng.Gui
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                lock (cynotor.ng.synchronization)
+                    Trace.TracingChanged -= new EventHandler<TraceChangedEventArgs>(Trace_TracingChanged);
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -334,6 +334,11 @@ namespace Cynotor.Ng.gui
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                lock (cynotor.ng.synchronization)
+                    Trace.TracingChanged -= Trace_TracingChanged;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -13,6 +13,14 @@ namespace Cynotor.Ng.Gui
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                lock (cynotor.ng.synchronization)
+                {
+                    Cynotor.Ng.LogTrace.Trace.TracingChanged -= new System.EventHandler<Cynotor.Ng.LogTrace.TraceChangedEventArgs>(Trace_TracingChanged);
+                    cynotor.ng.logtrace.TraceStatusChanged -= new System.EventHandler<Cynotor.Ng.LogTrace.CLogTrace.TraceStatusChangedEventArgs>(TraceStatusChanged);
+                }
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

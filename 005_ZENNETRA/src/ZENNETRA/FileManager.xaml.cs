@@ -18,8 +18,6 @@ namespace ZENNETRA
     using Cynotor.Ng.Zennetra.Session;
     using Cynotor.Ng.LogTrace;
 
-    using cynotor.net;
-
     /// <summary>
     /// Interaction logic for FileManager.xaml
     /// </summary>
@@ -1441,7 +1439,7 @@ namespace ZENNETRA
             var active = (MainWindow.MachineListTabs)parentWindow.TabControl_ServerLists.SelectedIndex;
             switch (active)
             {
-                case MainWindow.MachineListTabs.MachineList:
+                case MainWindow.MachineListTabs.ServerList:
                     foreach (TagsByMachine SelectedMachine in parentWindow.ServerList.SelectedItems)
                     {
                         this.Servers.Add(MachineFolder.Instance.Machines.FirstOrDefault(x => x.Name == SelectedMachine.MachineName).Name);
@@ -1464,19 +1462,5 @@ namespace ZENNETRA
         }
         #endregion
         #endregion
-
-        /// <summary>
-        /// State of a file copy or fetch session
-        /// </summary>
-        public enum FileSessionStatus
-        {
-            FILECOPY_NULL = 0,
-            BUSY = 1,
-            SUCCESS = 2,
-            FAILED = 3,
-            CANCELLED = 4,
-            FINISHED_FAILED = 5,
-            FINISHED_SUCCESS = 6,
-        }
     }
 }

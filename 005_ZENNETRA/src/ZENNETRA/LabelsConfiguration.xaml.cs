@@ -1,5 +1,4 @@
 using ZENNETRA.Data;
-using ZENNETRA.Data.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -7,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using cynotor.ng;
 using Cynotor.Ng.LogTrace;
 using static ZENNETRA.Data.IFMGUIOptions;
 
@@ -116,7 +114,7 @@ namespace ZENNETRA
                 //check to make sure there are items in the selecteditems list:
                 if (listbox_selectedlabels.Items.Count <= 0)
                 {
-                    logtrace.Trace(TraceLevel.ALWAYS, "No labels selected");
+                    cynotor.ng.logtrace.Trace(TraceLevel.ALWAYS, "No labels selected");
                     MessageBox.Show("Please select at least one label.", "Labels", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
                 }
@@ -125,7 +123,7 @@ namespace ZENNETRA
                 // typed.
                 if (String.IsNullOrEmpty(name))
                 {
-                    logtrace.Trace(TraceLevel.ALWAYS, "No preset name entered");
+                    cynotor.ng.logtrace.Trace(TraceLevel.ALWAYS, "No preset name entered");
                     MessageBox.Show("Please enter a preset name.", "Preset name", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
                 }
@@ -134,13 +132,13 @@ namespace ZENNETRA
                     //check presest name already in use
                     if (GetPresetLabelByName(name) != null)
                     {
-                        logtrace.Trace(TraceLevel.ALWAYS, "Preset already exists");
+                        cynotor.ng.logtrace.Trace(TraceLevel.ALWAYS, "Preset already exists");
                         MessageBox.Show("Name already in use, please choose another name", "Preset name", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;
                     }
                 }
 
-                logtrace.Trace(TraceLevel.ALWAYS, "Saving preset with name '%s'", name);
+                cynotor.ng.logtrace.Trace(TraceLevel.ALWAYS, "Saving preset with name '%s'", name);
 
                 ServerLabel label = new ServerLabel();
                 label.name = name;

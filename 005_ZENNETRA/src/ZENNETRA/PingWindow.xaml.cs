@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using cynotor.ng;
 using ZENNETRA.Data;
 using Cynotor.Ng.Zennetra.Session;
 using Cynotor.Ng.LogTrace;
@@ -90,7 +89,7 @@ namespace ZENNETRA
         {
             lock (cynotor.ng.synchronization)
             {
-                using (CLogTrace.FunctionEntry(status))
+                using (CLogTrace.FunctionEntry(0, "{0}", status))
                 {
                     PingStatus ps = ClientReference as PingStatus;
                     // Row updates are made through App.ExecuteOrInvoke because the bound

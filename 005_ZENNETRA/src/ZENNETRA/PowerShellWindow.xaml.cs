@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Management.Automation;
 using System.Windows;
 using System.Windows.Controls;
-using Cynotor.Gui.WPF.Utils.Imaging;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Zennetra.Session;
 using Cynotor.Ng.Connections;

@@ -14,6 +14,9 @@ namespace ZENNETRA
     }
     public static class SingleInstance
     {
+        // The first copy's event, held open while the process runs so that later copies find it.
+        private static EventWaitHandle firstInstanceEvent;
+
         /// <summary>
         /// The first caller creates the named event. Any later caller signals it and ends its
         /// process straight away, without normal WPF shutdown.
@@ -48,9 +51,9 @@ namespace ZENNETRA
                         GlobalZENNETRAMessage GlobalMsg = new GlobalZENNETRAMessage();
                         GlobalMsg.Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                         GlobalMsg.app = app;
-                        // The handle is closed right after it is created. Once it is closed,
-                        // OpenExisting cannot find it unless another process has it open.
-                        eventWaitHandle.Close();
+                        // The handle stays open (it was closed right after creation, so OpenExisting
+                        // never found it and no second copy was detected).
+                        firstInstanceEvent = eventWaitHandle;
                     }
                     else 
                     {

@@ -1,4 +1,3 @@
-using ZENNETRA.Resources;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Cynotor.Ng.LogTrace;
 using netoaster;
-using ZENNETRA.Data.ThreadsThatAreBusy;
+using static ZENNETRA.Data.ThreadsThatAreBusyWindow;
 using ZENNETRA.Data;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,17 +1,13 @@
 using CSBase;
 using Cynotor.Ng.Zennetra.Session;
 using ZENNETRA.Data;
-using ZENNETRA.Data.MachineFolder;
 using System;
 using System.Collections.Generic;
 using Cynotor.Ng.LogTrace;
-using ZENNETRA.Data.RepositoryFolder;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Management.Automation;
-using Cynotor.Ng.Messages.Events;
-using Cynotor.Ng.Messages;
 
 namespace ZENNETRA
 { 

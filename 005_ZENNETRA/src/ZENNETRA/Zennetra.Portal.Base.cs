@@ -16,7 +16,7 @@ namespace Portal
     {
       using (CLogTrace.FunctionEntry(0, this))
       {
-         cynotor.ng.timersv2.Start(300000u, this, null, ref _systemReferenceTimer);
+         cynotor.ng.timersv2.Start(300000u, this, null, out _systemReferenceTimer);
       }
     }
 

@@ -35,9 +35,9 @@ namespace Portal
           GetTerminalServerStatus v = new GetTerminalServerStatus();
 
           v._Interface = itf;
-          cynotor.ng.portalV2.Start("PControl", null, ref v._SystemReferencePortal);
-          cynotor.ng.portalV2.signaling.Start(v._SystemReferencePortal, v, clientReference, ref v._SystemReferencePortalSignaling);
-          cynotor.ng.portalV2.AddTcpClient(v._SystemReferencePortal, endpoint, 20000, "");
+          cynotor.ng.portalV2.Start("PControl", null, out v._SystemReferencePortal);
+          cynotor.ng.portalV2.signaling.Start(v._SystemReferencePortal, v, clientReference, out v._SystemReferencePortalSignaling);
+          cynotor.ng.portalV2.AddTcpClient(v._SystemReferencePortal, System.Configuration.ConfigurationManager.AppSettings["PControlAddress"] ?? endpoint, int.Parse(System.Configuration.ConfigurationManager.AppSettings["PControlPort"] ?? "20000"), "");
           systemReference = v;
         } //Function
       } //Start
@@ -69,7 +69,7 @@ namespace Portal
           _Message.Clear();
           _Message.ieMessageType.Present = true;
           _Message.ieMessageType.eMessageType.Value = PControlMessage.MessageType.EMessageType.GetTerminalServerStatus;
-          cynotor.ng.portalV2.StartSession(_SystemReferencePortal, _Message, this,ClientReference, ref _SystemReferencePortalSession);
+          cynotor.ng.portalV2.StartSession(_SystemReferencePortal, _Message, this,ClientReference, out _SystemReferencePortalSession);
         } //Function
       } //IRemoteStatusUp
 

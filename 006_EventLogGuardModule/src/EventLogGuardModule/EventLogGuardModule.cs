@@ -31,7 +31,7 @@ namespace EventLogGuardModule
 
     internal readonly EventLogGuardPortal Portal;
 
-    private ModuleWindow Window;
+    private IModuleWindow Window;
 
     internal string CurrentFile;
 
@@ -103,9 +103,8 @@ namespace EventLogGuardModule
     {
       // WPF controls may only be touched on the dispatcher thread. A call from any other thread
       // re-posts itself there and returns at once.
-      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+      if (Ui.Elsewhere(new Action<bool>(EnableWindow), Enabled))
       {
-        Application.Current.Dispatcher.BeginInvoke(new Action<bool>(EnableWindow), Enabled);
         return;
       }
 
@@ -128,7 +127,7 @@ namespace EventLogGuardModule
         // here, so the portal warning can only follow a successful database load.
         Portal.Start();
 
-        cynotor.ng.timersv2.Start(5000, this, null, ref PortalTimerSystemReference);
+        cynotor.ng.timersv2.Start(5000, this, null, out PortalTimerSystemReference);
       }
     }
 
@@ -144,11 +143,11 @@ namespace EventLogGuardModule
 
           // The database watchdog runs for 5000 ms. SrConfigStore_StoreLoaded cancels it when the
           // settings store finishes loading.
-          cynotor.ng.timersv2.Start(5000, this, null, ref DbsTimerSystemReference);
+          cynotor.ng.timersv2.Start(5000, this, null, out DbsTimerSystemReference);
         }
       }
 
-      ShowWindow();
+      if (Ui.Running) ShowWindow(); else Window = new NoWindow();
     }
 
     private bool Stopping;
@@ -165,6 +164,7 @@ namespace EventLogGuardModule
         }
 
         Stopping = true;
+        ThreadStopped = true;
 
         SrConfigStore.Stop();
 
@@ -265,9 +265,8 @@ namespace EventLogGuardModule
 
     internal void NewConfig()
     {
-      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+      if (Ui.Elsewhere(new Action(NewConfig)))
       {
-        Application.Current.Dispatcher.BeginInvoke(new Action(NewConfig));
         return;
       }
 
@@ -299,9 +298,8 @@ namespace EventLogGuardModule
 
     internal void SaveConfig(string FilePath)
     {
-      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+      if (Ui.Elsewhere(new Action<string>(SaveConfig), FilePath))
       {
-        Application.Current.Dispatcher.BeginInvoke(new Action<string>(SaveConfig), FilePath);
         return;
       }
 
@@ -328,7 +326,7 @@ namespace EventLogGuardModule
       }
       catch (Exception Exception)
       {
-        CYNOTOR.CustomControls.MessageBox.Show(string.Format("Exception occured while saving: {0}", Exception.GetBaseException().Message), "Could not save configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
+        ShowErrorBox(string.Format("Exception occured while saving: {0}", Exception.GetBaseException().Message), "Could not save configuration");
       }
     }
 
@@ -351,9 +349,8 @@ namespace EventLogGuardModule
         // The dispatcher check comes after the share check so that parking happens on the calling
         // thread. The re-invoked call passes the share check again and clears TmpFilePath a second
         // time, which has no effect.
-        if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+        if (Ui.Elsewhere(new Action<string>(LoadConfig), FilePath))
         {
-          Application.Current.Dispatcher.BeginInvoke(new Action<string>(LoadConfig), FilePath);
           return;
         }
 
@@ -369,7 +366,7 @@ namespace EventLogGuardModule
 
           if (Config == null)
           {
-            CYNOTOR.CustomControls.MessageBox.Show(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
+            ShowErrorBox(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration");
 
             return;
           }
@@ -387,7 +384,7 @@ namespace EventLogGuardModule
         }
         catch (Exception Exception)
         {
-          CYNOTOR.CustomControls.MessageBox.Show(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
+          ShowErrorBox(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration");
 
           Console.WriteLine(Exception.ToString());
         }
@@ -400,9 +397,8 @@ namespace EventLogGuardModule
       {
         TmpFilePath = null;
 
-        if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+        if (Ui.Elsewhere(new Action<string>(ReadConfig), Data))
         {
-          Application.Current.Dispatcher.BeginInvoke(new Action<string>(ReadConfig), Data);
           return;
         }
 
@@ -416,7 +412,7 @@ namespace EventLogGuardModule
 
           if (Config == null)
           {
-            CYNOTOR.CustomControls.MessageBox.Show(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
+            ShowErrorBox(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration");
 
             return;
           }
@@ -431,7 +427,7 @@ namespace EventLogGuardModule
         }
         catch (Exception Exception)
         {
-          CYNOTOR.CustomControls.MessageBox.Show(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
+          ShowErrorBox(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration");
 
           Console.WriteLine(Exception.ToString());
         }
@@ -541,13 +537,12 @@ namespace EventLogGuardModule
 
     private void ShowErrorBox(string Message, string Caption)
     {
-      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+      if (Ui.Elsewhere(new Action<string, string>(ShowErrorBox), Message, Caption))
       {
-        Application.Current.Dispatcher.BeginInvoke(new Action<string, string>(ShowErrorBox), Message, Caption);
         return;
       }
 
-      CYNOTOR.CustomControls.MessageBox.Show(Message, Caption, CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
+      Ui.ShowMessage(Message, Caption, Window);
     }
   }
 

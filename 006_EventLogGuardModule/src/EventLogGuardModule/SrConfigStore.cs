@@ -10,7 +10,6 @@ using Cynotor.Ng.DbsV2.ConnectionPool;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
 using Cynotor.Ng.LogTrace;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 
 namespace EventLogGuardModule
@@ -37,7 +36,7 @@ namespace EventLogGuardModule
 			{
 				// The load is deferred until the pool reports up; LoadConfig runs from
 				// IConnectionPoolUp, not here.
-				cynotor.ng.dbsV2.connectionpool.Start(this, null, ref SystemReferenceConnectionPool, "SR", 2u, "SR", "query", "queryit", 1u, (string)null, (object)null, (string)null);
+				cynotor.ng.dbsV2.connectionpool.Start(this, null, out SystemReferenceConnectionPool, "SR", 2u, "SR", "query", "queryit", 1u, (string)null, (object)null, (string)null);
 				LoadConfigOnPoolUp = true;
 			}
 		}
@@ -183,10 +182,10 @@ namespace EventLogGuardModule
 			{
 				// Each batch is processed synchronously on the UI thread before the end-of-data
 				// check, so the rows are in place before completion is reported.
-				System.Windows.Application.Current.Dispatcher.Invoke(new Action<object, object, IEnumerable<Object[]>>(ReaderData), clientReferenceQuery, systemReferenceQuery, data);
+				Ui.Invoke(new Action<object, object, IEnumerable<Object[]>>(ReaderData), clientReferenceQuery, systemReferenceQuery, data);
 
 				if (!endOfData) return;
-				System.Windows.Application.Current.Dispatcher.Invoke(new Action<object, object>(ReaderEndOfData), clientReferenceQuery, systemReferenceQuery);
+				Ui.Invoke(new Action<object, object>(ReaderEndOfData), clientReferenceQuery, systemReferenceQuery);
 				// Success is set only after the end-of-data handler has run, so QueryCompleted
 				// sees the finished lists.
 				Success = true;
@@ -210,8 +209,8 @@ namespace EventLogGuardModule
 			{
 				// Only processes whose description starts with EV_ are loaded; links to any other
 				// process are dropped later because the lookup finds no match.
-				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, ref SystemReferenceQuery,
-					"SELECT processnr, description FROM config.processdesc WHERE description like 'EV_%' WITH UR",
+				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
+					"SELECT processnr, description FROM config.processdesc WHERE description like 'EV_%'",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -259,8 +258,8 @@ namespace EventLogGuardModule
 
 			public override bool StartQuery()
 			{
-				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, ref SystemReferenceQuery,
-					"SELECT errornr, description FROM config.optionerrordesc WITH UR",
+				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
+					"SELECT errornr, description FROM config.optionerrordesc",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -303,8 +302,8 @@ namespace EventLogGuardModule
 
 			public override bool StartQuery()
 			{
-				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, ref SystemReferenceQuery,
-					"SELECT fieldnr, description FROM config.optionfielddesc WITH UR",
+				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
+					"SELECT fieldnr, description FROM config.optionfielddesc",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -345,8 +344,8 @@ namespace EventLogGuardModule
 
 			public override bool StartQuery()
 			{
-				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, ref SystemReferenceQuery,
-					"SELECT processnr, fieldnr FROM config.fieldjoin WITH UR",
+				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
+					"SELECT processnr, fieldnr FROM config.fieldjoin",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -392,8 +391,8 @@ namespace EventLogGuardModule
 
 			public override bool StartQuery()
 			{
-				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, ref SystemReferenceQuery,
-					"SELECT processnr, errornr FROM config.fcrdesc WITH UR",
+				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
+					"SELECT processnr, errornr FROM config.fcrdesc",
 					50, null, false, 30, false);
 					return true;
 			}

@@ -10,8 +10,8 @@ namespace NgConfig.gui.Code
 	/// </summary>
 	public class DoubleConfig
 	{
-		public ConfigTree parentTree;
-		public DoubleConfig(NodeList nodes,ConfigTree Tree, string[] rootkey)
+		public IConfigTree parentTree;
+		public DoubleConfig(NodeList nodes,IConfigTree Tree, string[] rootkey)
 		{
 			parentTree = Tree;
 			ActualConfig = nodes;
@@ -100,7 +100,7 @@ namespace NgConfig.gui.Code
 				{
 					var changedVal = new CommitAction
 					{
-						Action = CommitAction.EActionType.Replace,
+						Action = CommitAction.EActionType.Update,
 						Name = gooey.Key,
 						Path = actual.TrimmedCommitKeyPath,
 						Type = GuiNode.ActionType.GetStringValue(gooey.ValueType),

@@ -8,8 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Cynotor.Config;
-using Cynotor.Config.Gui;
 using Cynotor.Config.Set;
+using NgConfig.gui.Code;
 using Cynotor.Ng;
 using Cynotor.Ng.Config.Gui.Windows;
 
@@ -43,7 +43,7 @@ namespace NgConfig.gui.Controls
         }
         public void UpdateOnlyNewAndModifiedCommitList()
         {
-            using (LogTrace.CLogTrace.FunctionEntry(LogTrace.ELogLevel.Debug, "{0}", this.GetHashCode()))
+            using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
             {
                 if (this._Parent.TheTree.DataSource == null)
                 {
@@ -67,7 +67,7 @@ namespace NgConfig.gui.Controls
 
             lock (cynotor.ng.synchronization)
             {
-                using (LogTrace.CLogTrace.FunctionEntry(LogTrace.ELogLevel.Debug, "{0}", this.GetHashCode()))
+                using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
                 {
                     List<CommitAction> Deleted = this._Parent.TheTree.DataSource.GetDeletedNodes();
                     List<CommitAction> NewAndModified = this._Parent.TheTree.DataSource.GetNewAndModifiedNodes();
@@ -93,7 +93,7 @@ namespace NgConfig.gui.Controls
                             _SetSession = null;
                         }
 
-                        commituButtonIsAvailable = vsnconfig.config.set.Start(this._Parent.TheTree.ManagementService, NewAndModified, Deleted, this, null, ref _SetSession);
+                        commituButtonIsAvailable = vsnconfig.config.set.Start(this._Parent.TheTree.ManagementService, NewAndModified, Deleted, this, null, out _SetSession);
                     }
                 }
             }
@@ -122,7 +122,7 @@ namespace NgConfig.gui.Controls
         {
             lock (cynotor.ng.synchronization)
             {
-                using (LogTrace.CLogTrace.FunctionEntry(LogTrace.ELogLevel.Debug, "{0}", this.GetHashCode()))
+                using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
                 {
                     foreach (CommitAction item in this.dgItemsToCommit.Items)
                     {
@@ -180,7 +180,7 @@ namespace NgConfig.gui.Controls
         {
             lock (cynotor.ng.synchronization)
             {
-                using (LogTrace.CLogTrace.FunctionEntry(LogTrace.ELogLevel.Debug, "{0}", this.GetHashCode()))
+                using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
                 {
                     if (e.Key == Key.Delete)
                     {
@@ -221,87 +221,7 @@ namespace NgConfig.gui.Controls
         /// </summary>
         private void DeleteCommitItem(CommitAction item)
         {
-            lock(cynotor.ng.synchronization)
-            {
-                switch (item.Action)
-                {
-                    case CommitAction.EActionType.Value:
-                        {
-                            GuiNode Node = this._Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(item.Path + "\\" + item.Name, item.Value, item.Type);
-                            
-                            if (item.OldValue != Node.Value)
-                            {
-                                // isExternalChange is set around each write so the change is
-                                // treated as an external change rather than a user edit.
-                                Node.isExternalChange = true;
-                                Node.Value = item.OldValue;
-                                Node.isExternalChange = false;
-                            }
-
-                            if (item.OldValueType != Node.ValueType)
-                            {
-                                Node.isExternalChange = true;
-                                Node.ValueType = item.OldValueType;
-                                Node.isExternalChange = false;
-                            }
-                        }
-                        break;
-
-                    case CommitAction.EActionType.DeletedNode:
-                        {
-                            GuiNode node = this._Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(item.Path + "\\" + item.Name, item.Value, item.Type);
-
-                            if (node != null)
-                            {
-                                if (node.SubNodes != null)
-                                {
-                                    node.SubNodes.Clear();
-                                    node.SubNodes = null;
-                                }
-
-                                if (node.Parent != null)
-                                {
-                                    node.Parent.SubNodes.Remove(node);
-                                }
-                                else
-                                {
-                                    this._Parent.TheTree.DataSource.GuiWorkingConfig.Remove(node);
-                                }
-                            }
-                        }
-                        break;
-
-                    case CommitAction.EActionType.NewNode:
-                        {
-                            GuiNode node = this._Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(item.Path);
-                            if (node != null)
-                            {
-                                node.isExternalChange = true;
-                                node.InsertNodeByCommitAction(item);
-                                node.isExternalChange = false;
-                            }
-                            else
-                            {
-                                // With no node at the path, the first segment and one segment per
-                                // non-empty root key are dropped, leaving the path below the root
-                                // for InsertNodeByPath.
-                                List<string> items = item.Path.Split('\\').ToList();
-                                items.RemoveAt(0);
-
-                                foreach (string key in this._Parent.TheTree.DataSource.GuiWorkingConfig._Rootkey)
-                                {
-                                    if (key != "")
-                                    {
-                                        items.RemoveAt(0);
-                                    }
-                                }
-
-                                this._Parent.TheTree.DataSource.GuiWorkingConfig.InsertNodeByPath(item, items);
-                            }
-                        }
-                        break;
-                }
-            }
+            PendingChanges.Undo(this._Parent.TheTree.DataSource, item);
         }
         /// <summary>
         /// A column gets a fixed width equal to the wider of its header text and its widest cell
@@ -395,7 +315,7 @@ namespace NgConfig.gui.Controls
             this._Parent.TheTree.ReferenceDoubleConfig = this._Parent.TheTree.DataSource;
             lock (cynotor.ng.synchronization)
             {
-                using (LogTrace.CLogTrace.FunctionEntry(LogTrace.ELogLevel.Debug, "{0}", this.GetHashCode()))
+                using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
                 {
                     this._Parent.TheTree.Refresh();
                 }

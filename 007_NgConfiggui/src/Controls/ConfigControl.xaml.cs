@@ -56,7 +56,7 @@ namespace NgConfig.gui.Controls
         {
             lock (cynotor.ng.synchronization)
             {
-                using (LogTrace.CLogTrace.FunctionEntry(LogTrace.ELogLevel.Debug, "{0}", this.GetHashCode()))
+                using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
                 {
                     if (this.tbCloseButton.Tag != null)
                     {

@@ -20,7 +20,8 @@ namespace NgConfig.gui.Controls
 {
     public partial class ConfigTree : UserControl, Cynotor.Config.Get.IGet,
                                       Cynotor.Ng.TimersV2.ITimers,
-                                      Cynotor.Config.Session.ApplicationLanguage.IGet
+                                      Cynotor.Config.Session.ApplicationLanguage.IGet,
+                                      IConfigTree
     {
         object _GetSession = null;//config get session
         public ConfigControl _Parent;//the ConfigControl container (NgConfig controls)
@@ -270,6 +271,12 @@ namespace NgConfig.gui.Controls
             ContextMenuItemPaste.Click += new RoutedEventHandler(PasteMenuItem_Click);
             OptionsContextMenu.Items.Add(ContextMenuItemPaste);
 
+            MenuItem ContextMenuItemOverwrite = new MenuItem();
+            ContextMenuItemOverwrite.Header = "Paste into (overwrite)";
+            ContextMenuItemOverwrite.IsCheckable = false;
+            ContextMenuItemOverwrite.Click += new RoutedEventHandler(OverwriteMenuItem_Click);
+            OptionsContextMenu.Items.Add(ContextMenuItemOverwrite);
+
             Sep1 = new System.Windows.Controls.Separator();
             OptionsContextMenu.Items.Add(Sep1);
 
@@ -406,7 +413,7 @@ namespace NgConfig.gui.Controls
                             _GetSession = null;
                         }
 
-                        GetStat = vsnconfig.config.get.Start(ManagementService, Keys, this, null, ref _GetSession);
+                        GetStat = vsnconfig.config.get.Start(ManagementService, Keys, this, null, out _GetSession);
                     }
                 }
 
@@ -416,6 +423,16 @@ namespace NgConfig.gui.Controls
                     Error = "Unable to get Config";
                 }
             }
+        }
+
+        void IConfigTree.UpdateCommitList()
+        {
+            _Parent.CommitControl.UpdateCommitList();
+        }
+
+        DoubleConfig IConfigTree.DataSource
+        {
+            get { return DataSource; }
         }
 
         private string Error
@@ -466,163 +483,9 @@ namespace NgConfig.gui.Controls
                 //Check the temporary tree
                 if (referenceDoubleConfig != null)
                 {
-
-
-                    // Cross check the removed nodes with the not saved nodes from the previews time commit list
-                    CrossCheckWithOldNodes(DataSource.GuiWorkingConfig, referenceDoubleConfig.GuiWorkingConfig);
-
-                    // Deleted actions from the previous working tree are split in two. Those whose
-                    // path\name still exists in the new tree stay in RemoveNodes and are
-                    // re-applied. Those already gone on the server are dropped, because deleting
-                    // them again has no target.
-                    List<Cynotor.Config.CommitAction> RemoveNodes = referenceDoubleConfig.GetDeletedNodes();
-                    List<Cynotor.Config.CommitAction> CreateRemoveList = new List<Cynotor.Config.CommitAction>();
-
-                    // Cross check the deleted nodes with the not saved nodes from the previews time commit list
-                    foreach (Cynotor.Config.CommitAction dN in RemoveNodes)
-                    {
-                        if (!CrossCheckWithDeletedNodes(DataSource.GuiWorkingConfig, dN))
-                            CreateRemoveList.Add(dN);
-                    }
-
-                    // Make the differ between the commit list and deleted nodes
-                    foreach (Cynotor.Config.CommitAction cRL in CreateRemoveList)
-                    {
-                        RemoveNodes.Remove(cRL);
-                    }
-
-                    // remove the deleted nodes
-                    foreach (Cynotor.Config.CommitAction rN in RemoveNodes)
-                    {
-                        
-                        // Replays pending deletes: each action surviving the cross-check names a
-                        // node that the fresh server tree still holds, so it is located by path
-                        // and name and removed again. A lookup that finds nothing yields null, and
-                        // Remove is then called with null.
-                        GuiNode FoundNode = DataSource.GuiWorkingConfig.TravelTree(rN.Path + @"\" + rN.Name);
-                        DataSource.GuiWorkingConfig.Remove(FoundNode);
-                    }
-
-
-                    // New or modified
-
-                    // Saved the new and modified configuration into a list
-                    List<Cynotor.Config.CommitAction> NewOrModList = new List<Cynotor.Config.CommitAction>();
-                    List<Cynotor.Config.CommitAction> NewOrModListForRemove = new List<Cynotor.Config.CommitAction>();
-
-                    // Both loops read GetNewAndModifiedNodes separately. Only entries whose
-                    // path\name is absent from the reloaded tree survive the difference below and
-                    // get replayed. An entry that already exists on the server is left as the
-                    // server sent it.
-                    foreach (Cynotor.Config.CommitAction nAMN in referenceDoubleConfig.GetNewAndModifiedNodes())
-                    {
-                        NewOrModListForRemove.Add(nAMN);
-                    }
-
-                    // Make a cross check with the commit list to the newly reseted configuration
-                    foreach (Cynotor.Config.CommitAction nAMN in referenceDoubleConfig.GetNewAndModifiedNodes())
-                    {
-                        if (DataSource.GuiWorkingConfig.TravelTree(nAMN.Path + @"\" + nAMN.Name) != null)
-                        {
-                            NewOrModList.Add(nAMN);
-                        }
-                    }
-
-                    //Make the differ between the commit list and the new nodes
-                    foreach (Cynotor.Config.CommitAction nMNFR in NewOrModList)
-                    {
-                        NewOrModListForRemove.Remove(nMNFR);
-                    }
-
-                    // insert the new nodes to the configuration
-                    foreach (Cynotor.Config.CommitAction nMNFR in NewOrModListForRemove)
-                    {
-                        switch (nMNFR.Action)
-                        {
-                            // A Modify only reaches this point when its path\name was not found in
-                            // the new tree, so the TravelTree result here can be null. Setting
-                            // Value on it would then throw.
-                            case Cynotor.Config.CommitAction.EActionType.Modify:
-                            {
-                                GuiNode Node = DataSource.GuiWorkingConfig.TravelTree(nMNFR.Path + @"\" + nMNFR.Name);
-                                Node.Value = nMNFR.Value;
-                                Node.ValueType = GuiNode.ActionType.GetIntValue(nMNFR.Type);
-                                break;
-
-                            }
-                            // Create looks up the parent path in the tree owned by
-                            // _Parent.TheTree, not in this control's DataSource. The two are the
-                            // same tree only when this control is that TheTree.
-                            case Cynotor.Config.CommitAction.EActionType.Create:
-                            {
-                                    GuiNode Node = _Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(nMNFR.Path);
-                                    if (Node != null)
-                                    {
-                                        //if the path exist - write the new node
-                                        Node.InsertNodeByCommitAction(nMNFR);
-                                    }
-                                    else
-                                    {
-                                        //is it a existing site?
-                                        string[] PathArray = nMNFR.Path.Split('\\');
-                                        List<string> PathList = new List<string>();
-                                        foreach (string s in PathArray)
-                                            PathList.Add(s);
-                                        PathList.RemoveAt(0);                                                                       // remove the root key
-
-                                        if (_Parent.TheTree.DataSource.GuiWorkingConfig.Count > 0)
-                                        {
-                                            _Parent.TheTree.DataSource.GuiWorkingConfig.InsertNewNode(this, nMNFR);
-                                        }
-                                        else
-                                        {
-                                            _Parent.TheTree.DataSource.GuiWorkingConfig.InsertNewNode(this, nMNFR);                                                
-
-                                        }
-                                    }
-                                
-                                    
-                                    break;
-
-                                }
-
-                        }
-                      }
-                    // Runs only when a reference configuration exists, so the commit list is
-                    // refreshed once after every replayed delete, modify and create has been
-                    // applied.
-                    _Parent.CommitControl.UpdateCommitList();
+                    PendingChanges.Replay(this, referenceDoubleConfig);
                 }
             }), null);
-        }
-
-        //Forwarding the saved information to the new reseted configuration
-        private void CrossCheckWithOldNodes(IEnumerable<GuiNode> gNewList, GuiNodeList gOldList)
-        {
-            foreach (GuiNode gN in gNewList)
-            {
-                foreach (GuiNode gO in gOldList)
-                {
-                    // Nodes are matched on FullCommitKeyPath plus "\" plus Key. Only the expanded
-                    // state is carried over, and recursion continues only when both matched nodes
-                    // have children. The scan is every new node against every old node at each
-                    // level, so a level with n nodes costs n² comparisons.
-                    if (gN.FullCommitKeyPath + @"\" + gN.Key == gO.FullCommitKeyPath + @"\" + gO.Key)
-                    {
-                        gN.IsExpanded = gO.IsExpanded;
-                        if (gN.SubNodes.Count > 0 && gO.SubNodes.Count > 0)
-                        {
-                            CrossCheckWithOldNodes(gN.SubNodes, gO.SubNodes);
-                        }
-                    }
-                }
-            }
-        }
-
-        //Make the cross check with the un-saved configuration
-        private bool CrossCheckWithDeletedNodes(GuiNodeList gNodeList, Cynotor.Config.CommitAction deletedNode)
-        {
-            return (gNodeList.TravelTree(deletedNode.Path + @"\" + deletedNode.Name) != null);
         }
 
         void Cynotor.Config.Get.IGet.Failed(object SystemReference, object ClientReference, string Description)
@@ -760,15 +623,15 @@ namespace NgConfig.gui.Controls
 
                     switch (SelectedNode.ValueType)
                     {
-                        case (int)GuiNode.EValueType.Integer:
+                        case GuiNode.ActionType.Integer:
                             ContextMenuItemInteger.IsChecked = true;
                             break;
 
-                        case (int)GuiNode.EValueType.String:
+                        case GuiNode.ActionType.String:
                             ContextMenuItemString.IsChecked = true;
                             break;
 
-                        case (int)GuiNode.EValueType.EncryptedString:
+                        case GuiNode.ActionType.EncryptedString:
                             ContextMenuItemEncryptedString.IsChecked = true;
                             break;
                     }
@@ -806,7 +669,7 @@ namespace NgConfig.gui.Controls
                 //Set it as a integer
                 using (CLogTrace.FunctionEntry(1000, "{0}", GetHashCode()))
                 {
-                    ((GuiNode)treeConfig.SelectedItem).ValueType = (int)GuiNode.EValueType.Integer;
+                    ((GuiNode)treeConfig.SelectedItem).ValueType = GuiNode.ActionType.Integer;
                     treeConfig.Focus();
                 }
             }
@@ -819,7 +682,7 @@ namespace NgConfig.gui.Controls
                 //Set it as a string
                 using (CLogTrace.FunctionEntry(1000, "{0}", GetHashCode()))
                 {
-                    ((GuiNode)treeConfig.SelectedItem).ValueType = (int)GuiNode.EValueType.String;
+                    ((GuiNode)treeConfig.SelectedItem).ValueType = GuiNode.ActionType.String;
                     treeConfig.Focus();
                 }
             }
@@ -832,7 +695,7 @@ namespace NgConfig.gui.Controls
                 //Set it as an encrypted string
                 using (CLogTrace.FunctionEntry(1000, "{0}", GetHashCode()))
                 {
-                    ((GuiNode)treeConfig.SelectedItem).ValueType = (int)GuiNode.EValueType.EncryptedString;
+                    ((GuiNode)treeConfig.SelectedItem).ValueType = GuiNode.ActionType.EncryptedString;
                     treeConfig.Focus();
                 }
             }
@@ -991,7 +854,7 @@ namespace NgConfig.gui.Controls
                     GuiNode TargetNode = new GuiNode();
                     foreach (GuiNode Node in treeConfig.SelectedNodes )
                     {
-                        TargetNode = Node.InsertNewNode("newkey", 0, (int)GuiNode.EValueType.Integer, false);
+                        TargetNode = Node.InsertNewNode("newkey", 0, GuiNode.ActionType.Integer, false);
                     }
                     object Dummy;
                     // The 100 ms timer defers selection until WPF has generated a container for
@@ -1014,7 +877,7 @@ namespace NgConfig.gui.Controls
                     GuiNode TargetNode = new GuiNode();
                     foreach (GuiNode Node in treeConfig.SelectedNodes)
                     {
-                        TargetNode = Node.InsertNewNode("newkey", "value", (int)GuiNode.EValueType.String, false);
+                        TargetNode = Node.InsertNewNode("newkey", "value", GuiNode.ActionType.String, false);
                     }
                     object Dummy;
                     Cynotor.Ng.TimersV2.CTimers.Instance.Start(100, this, TargetNode, out Dummy);
@@ -1034,7 +897,7 @@ namespace NgConfig.gui.Controls
                     GuiNode TargetNode = new GuiNode();
                     foreach (GuiNode Node in treeConfig.SelectedNodes)
                     {
-                        TargetNode = Node.InsertNewNode("newkey", "value", (int)GuiNode.EValueType.EncryptedString, false);
+                        TargetNode = Node.InsertNewNode("newkey", "value", GuiNode.ActionType.EncryptedString, false);
                     }
                     object Dummy;
                     Cynotor.Ng.TimersV2.CTimers.Instance.Start(100, this, TargetNode, out Dummy);
@@ -1054,7 +917,7 @@ namespace NgConfig.gui.Controls
                     GuiNode TargetNode = new GuiNode();
                     foreach (GuiNode Node in treeConfig.SelectedNodes)
                     {
-                        TargetNode = Node.InsertNewNode("folder", null, (int)GuiNode.EValueType.NoKeyValue, true);
+                        TargetNode = Node.InsertNewNode("folder", null, GuiNode.ActionType.None, true);
                     }
                     object Dummy;
                     Cynotor.Ng.TimersV2.CTimers.Instance.Start(100, this, TargetNode, out Dummy);
@@ -1294,10 +1157,10 @@ namespace NgConfig.gui.Controls
                 {
                     switch (Language)
                     {
-                        case Cynotor.Ng.Configuration.Private.ManagementServiceMessage.EApplicationLanguage.igeCpp:
+                        case Cynotor.Ng.Configuration.Private.ManagementServiceMessage.EApplicationLanguage.eCplusplus:
                             tw.CPlusPlusTraceActivityGrid.Visibility = Visibility.Visible;
                             break;
-                        case Cynotor.Ng.Configuration.Private.ManagementServiceMessage.EApplicationLanguage.igeCSharp:
+                        case Cynotor.Ng.Configuration.Private.ManagementServiceMessage.EApplicationLanguage.eCsharp:
                             tw.CSharpTraceActivityGrid.Visibility = Visibility.Visible;
                             break;
                     }
@@ -1804,8 +1667,8 @@ namespace NgConfig.gui.Controls
                         }
 
                         bool UseCurOverwriteState = false;
-                        Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult CurOverwriteState =
-                            Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Ignore;
+                        Windows.PasteOverwriteMessageWindowResult CurOverwriteState =
+                            Windows.PasteOverwriteMessageWindowResult.Ignore;
 
                         // Every clipboard node is inserted under every selected node. With 2
                         // selected and 3 copied nodes, that makes 6 insertions, and the overwrite
@@ -1825,12 +1688,12 @@ namespace NgConfig.gui.Controls
                                 // so the overwrite question is asked again.
                                 if (!UseCurOverwriteState)
                                 {
-                                    CurOverwriteState = Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Ignore;
+                                    CurOverwriteState = Windows.PasteOverwriteMessageWindowResult.Ignore;
                                 }
                                 selectedNode.InsertNodeAndSubnodes(node, true, ref CurOverwriteState);
 
-                                UseCurOverwriteState = (CurOverwriteState == Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll ||
-                                                        CurOverwriteState == Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll);
+                                UseCurOverwriteState = (CurOverwriteState == Windows.PasteOverwriteMessageWindowResult.YesToAll ||
+                                                        CurOverwriteState == Windows.PasteOverwriteMessageWindowResult.NoToAll);
                             }
                         }
 
@@ -1853,19 +1716,19 @@ namespace NgConfig.gui.Controls
                                   NgConfigClipboard.Instance.Nodes[0].Value);
 
                         bool UseCurOverwriteState = false;
-                        Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult CurOverwriteState =
-                            Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Ignore;
+                        Windows.PasteOverwriteMessageWindowResult CurOverwriteState =
+                            Windows.PasteOverwriteMessageWindowResult.Ignore;
 
                         foreach (GuiNode node in NgConfigClipboard.Instance.Nodes)
                         {
                             if (!UseCurOverwriteState)
                             {
-                                CurOverwriteState = Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.Ignore;
+                                CurOverwriteState = Windows.PasteOverwriteMessageWindowResult.Ignore;
                             }
                             ((GuiNodeList)(treeConfig.ItemsSource)).InsertNode(node, this, ref CurOverwriteState);
 
-                            UseCurOverwriteState = (CurOverwriteState == Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.YesToAll ||
-                                                    CurOverwriteState == Windows.PasteOverwriteMessageWindow.PasteOverwriteMessageWindowResult.NoToAll);
+                            UseCurOverwriteState = (CurOverwriteState == Windows.PasteOverwriteMessageWindowResult.YesToAll ||
+                                                    CurOverwriteState == Windows.PasteOverwriteMessageWindowResult.NoToAll);
                         }
 
                         _Parent.CommitControl.UpdateCommitList();

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using NgConfig.Extensions;
 using NgConfig.gui.Code;
 using NgConfig.gui.Windows;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using NgConfig.Extensions;
 using NgConfig.gui.Code;
 using NgConfig.gui.Windows;
 using Cynotor.Ng.TimersV2;

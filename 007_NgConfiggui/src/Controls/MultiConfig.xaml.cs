@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using NgConfig.gui.ViewContracts;
 
 namespace NgConfig.gui.Controls
 {
@@ -26,6 +25,24 @@ namespace NgConfig.gui.Controls
         {
             InitializeComponent();
             _TheItems.ItemsSource = _ConfigItems;
+        }
+
+        /// <summary>
+        /// Hands each opened configuration to the ConfigControl the item template made for it: the title, the Id the
+        /// close button reports back, and the management service and keys that start the tree's Refresh.
+        /// </summary>
+        private void ConfigControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            ConfigControl control = (ConfigControl)sender;
+            ConfigItem item = control.DataContext as ConfigItem;
+            if (item == null)
+            {
+                return;
+            }
+            control.tbTitle.Text = item.Title;
+            control.tbCloseButton.Tag = item.Id;
+            control.TheTree.Keys = item.Keys;
+            control.TheTree.ManagementService = item.ManagementService;
         }
 
         public class ConfigItem

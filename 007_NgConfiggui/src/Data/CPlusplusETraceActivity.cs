@@ -28,6 +28,7 @@ namespace NgConfig.gui.Data
         EventAnalysis = 106,
         Encryption = 107,
         KafkaActivity = 108,
+        KafkaLibrary = 109,
         Message2KafkaActivity = 110,
         IpcLinkActivity = 111,
         Timers = 201,

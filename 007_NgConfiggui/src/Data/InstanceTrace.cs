@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using NgConfig.gui.Code;
-using Cynotor.Ng.Configuration.Private.ManagementServiceMessage;
+using static Cynotor.Ng.Configuration.Private.ManagementServiceMessage;
 
 namespace NgConfig.gui.Data
 {
@@ -822,7 +822,7 @@ namespace NgConfig.gui.Data
 		{
 			switch (LanguageType)
 			{
-				case EApplicationLanguage.CPlusPlus:
+				case EApplicationLanguage.eCplusplus:
 					switch (activity)
 					{
 						// The C++ map. Properties that appear only in the C# map, such as
@@ -836,13 +836,13 @@ namespace NgConfig.gui.Data
 							return ItemoperationsActivity;
 						case (int)CPlusplusETraceActivity.ResourceController:
 							return ResourceControllerActivity;
-						case (int)CPlusplusETraceActivity.Threadpool:
+						case (int)CPlusplusETraceActivity.ThreadPool:
 							return ThreadPoolActivity;
 						case (int)CPlusplusETraceActivity.ConditionTracing:
 							return ConditionTracingActivity;
-						case (int)CPlusplusETraceActivity.FCR:
+						case (int)CPlusplusETraceActivity.Fcr:
 							return FcrActivity;
-						case (int)CPlusplusETraceActivity.DBS:
+						case (int)CPlusplusETraceActivity.Dbs:
 							return DbsActivity;
 						case (int)CPlusplusETraceActivity.Portal:
 							return PortalActivity;
@@ -858,11 +858,11 @@ namespace NgConfig.gui.Data
 							return MemQueueActivity;
 						case (int)CPlusplusETraceActivity.Mail:
 							return MailActivity;
-						case (int)CPlusplusETraceActivity.UDP:
+						case (int)CPlusplusETraceActivity.Udp:
 							return UdpActivity;
-						case (int)CPlusplusETraceActivity.ConfiguredConnection:
+						case (int)CPlusplusETraceActivity.ConfiguredConnectionActivity:
 							return ConfiguredConnectionActivity;
-						case (int)CPlusplusETraceActivity.TCP:
+						case (int)CPlusplusETraceActivity.TcpActivity:
 							return TcpActivity;
 						case (int)CPlusplusETraceActivity.Synchronization:
 							return SynchronizationActivity;
@@ -870,13 +870,13 @@ namespace NgConfig.gui.Data
 							return EventAnalysisActivity;
 						case (int) CPlusplusETraceActivity.Encryption:
 							return Encryption;
-						case (int)CPlusplusETraceActivity.Kafka:
+						case (int)CPlusplusETraceActivity.KafkaActivity:
 							return KafkaActivity;
 						case (int)CPlusplusETraceActivity.KafkaLibrary:
 							return KafkaLibraryActivity;
-						case (int)CPlusplusETraceActivity.Message2Kafka:
+						case (int)CPlusplusETraceActivity.Message2KafkaActivity:
 							return Message2KafkaActivity;
-						case (int)CPlusplusETraceActivity.IpcLink:
+						case (int)CPlusplusETraceActivity.IpcLinkActivity:
 							return IpcLinkActivity;
 						case (int)CPlusplusETraceActivity.Timers:
 							return TimersActivity;
@@ -888,7 +888,7 @@ namespace NgConfig.gui.Data
 					// Codes not in the C++ enum leave the inner switch and fall through to the
 					// false return.
 					break;
-				case EApplicationLanguage.CSharp:
+				case EApplicationLanguage.eCsharp:
 					switch (activity)
 					{
 						// The C# map. Several switches, for example Timers, UDP, Portal and
@@ -898,17 +898,17 @@ namespace NgConfig.gui.Data
 							return GeneralActivity;
 						case (int)CSharpETraceActivity.Timers:
 							return TimersActivity;
-						case (int)CSharpETraceActivity.UDP:
+						case (int)CSharpETraceActivity.Udp:
 							return UdpActivity;
 						case (int) CSharpETraceActivity.TcpClient:
 							return TcpClientActivity;
 						case (int) CSharpETraceActivity.TcpConnection:
 							return TcpConnectionActivity;
-						case (int) CSharpETraceActivity.SSLClient:
+						case (int) CSharpETraceActivity.SslClient:
 							return SslClientActivity;
-						case (int) CSharpETraceActivity.SSLConnection:
+						case (int) CSharpETraceActivity.SslConnection:
 							return SslConnectionActivity;
-						case (int) CSharpETraceActivity.FCR:
+						case (int) CSharpETraceActivity.Fcr:
 							return FcrActivity;
 						case (int) CSharpETraceActivity.Portal:
 							return PortalActivity;
@@ -956,9 +956,9 @@ namespace NgConfig.gui.Data
 							return HttpServerActivity;
 						case (int) CSharpETraceActivity.Vtp:
 							return VtpActivity;
-						case (int) CSharpETraceActivity.Threadpool:
+						case (int) CSharpETraceActivity.ThreadPool:
 							return ThreadPoolActivity;
-						case (int) CSharpETraceActivity.DNS:
+						case (int) CSharpETraceActivity.Dns:
 							return DnsActivity;
 						case (int) CSharpETraceActivity.ConfiguredConnection:
 							return ConfiguredConnectionActivity;
@@ -972,7 +972,7 @@ namespace NgConfig.gui.Data
 							return Encryption;
 						case (int) CSharpETraceActivity.Kafka:
 							return KafkaActivity;
-						case (int) CSharpETraceActivity.KafkaLibrary:
+						case (int) CSharpETraceActivity.KafkaNet:
 							return KafkaLibraryActivity;
 						case (int) CSharpETraceActivity.Couchbase:
 							return CouchbaseActivity;
@@ -995,7 +995,7 @@ namespace NgConfig.gui.Data
 		{
 			switch (LanguageType)
 			{
-				case EApplicationLanguage.CPlusPlus:
+				case EApplicationLanguage.eCplusplus:
 					// Each assignment goes through the property setter, so every change raises
 					// PropertyChanged.
 					switch (activity)
@@ -1012,16 +1012,16 @@ namespace NgConfig.gui.Data
 						case (int)CPlusplusETraceActivity.ResourceController:
 							ResourceControllerActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.Threadpool:
+						case (int)CPlusplusETraceActivity.ThreadPool:
 							ThreadPoolActivity = value;
 							break;
 						case (int)CPlusplusETraceActivity.ConditionTracing:
 							ConditionTracingActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.FCR:
+						case (int)CPlusplusETraceActivity.Fcr:
 							FcrActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.DBS:
+						case (int)CPlusplusETraceActivity.Dbs:
 							DbsActivity = value;
 							break;
 						case (int)CPlusplusETraceActivity.Portal:
@@ -1045,13 +1045,13 @@ namespace NgConfig.gui.Data
 						case (int)CPlusplusETraceActivity.Mail:
 							MailActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.UDP:
+						case (int)CPlusplusETraceActivity.Udp:
 							UdpActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.ConfiguredConnection:
+						case (int)CPlusplusETraceActivity.ConfiguredConnectionActivity:
 							ConfiguredConnectionActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.TCP:
+						case (int)CPlusplusETraceActivity.TcpActivity:
 							TcpActivity = value;
 							break;
 						case (int)CPlusplusETraceActivity.Synchronization:
@@ -1063,16 +1063,16 @@ namespace NgConfig.gui.Data
 						case (int)CPlusplusETraceActivity.Encryption:
 							Encryption = value;
 							break;
-						case (int)CPlusplusETraceActivity.Kafka:
+						case (int)CPlusplusETraceActivity.KafkaActivity:
 							KafkaActivity = value;
 							break;
 						case (int)CPlusplusETraceActivity.KafkaLibrary:
 							KafkaLibraryActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.Message2Kafka:
+						case (int)CPlusplusETraceActivity.Message2KafkaActivity:
 							Message2KafkaActivity = value;
 							break;
-						case (int)CPlusplusETraceActivity.IpcLink:
+						case (int)CPlusplusETraceActivity.IpcLinkActivity:
 							IpcLinkActivity = value;
 							break;
 						case (int)CPlusplusETraceActivity.Timers:
@@ -1086,7 +1086,7 @@ namespace NgConfig.gui.Data
 							break;
 					}
 					break;
-				case EApplicationLanguage.CSharp:
+				case EApplicationLanguage.eCsharp:
 					switch (activity)
 					{
 						case (int)CSharpETraceActivity.General:
@@ -1095,7 +1095,7 @@ namespace NgConfig.gui.Data
 						case (int) CSharpETraceActivity.Timers:
 							TimersActivity = value;
 							break;
-						case (int)CSharpETraceActivity.UDP:
+						case (int)CSharpETraceActivity.Udp:
 							UdpActivity = value;
 							break;
 						case (int)CSharpETraceActivity.TcpClient:
@@ -1104,13 +1104,13 @@ namespace NgConfig.gui.Data
 						case (int)CSharpETraceActivity.TcpConnection:
 							TcpConnectionActivity = value;
 							break;
-						case (int)CSharpETraceActivity.SSLClient:
+						case (int)CSharpETraceActivity.SslClient:
 							SslClientActivity = value;
 							break;
-						case (int)CSharpETraceActivity.SSLConnection:
+						case (int)CSharpETraceActivity.SslConnection:
 							SslConnectionActivity = value;
 							break;
-						case (int)CSharpETraceActivity.FCR:
+						case (int)CSharpETraceActivity.Fcr:
 							FcrActivity = value;
 							break;
 						case (int)CSharpETraceActivity.Portal:
@@ -1182,10 +1182,10 @@ namespace NgConfig.gui.Data
 						case (int)CSharpETraceActivity.Vtp:
 							VtpActivity = value;
 							break;
-						case (int)CSharpETraceActivity.Threadpool:
+						case (int)CSharpETraceActivity.ThreadPool:
 							ThreadPoolActivity = value;
 							break;
-						case (int)CSharpETraceActivity.DNS:
+						case (int)CSharpETraceActivity.Dns:
 							DnsActivity = value;
 							break;
 						case (int)CSharpETraceActivity.ConfiguredConnection:
@@ -1206,7 +1206,7 @@ namespace NgConfig.gui.Data
 						case (int)CSharpETraceActivity.Kafka:
 							KafkaActivity = value;
 							break;
-						case (int)CSharpETraceActivity.KafkaLibrary:
+						case (int)CSharpETraceActivity.KafkaNet:
 							KafkaLibraryActivity = value;
 							break;
 						case (int)CSharpETraceActivity.Couchbase:
@@ -1231,7 +1231,7 @@ namespace NgConfig.gui.Data
 		public void SetAll(bool value)
 		{
 			// Any LanguageType other than CPlusPlus takes the C# enum.
-			if(LanguageType == EApplicationLanguage.CPlusPlus)
+			if(LanguageType == EApplicationLanguage.eCplusplus)
 				foreach (var activityValue in (CPlusplusETraceActivity[]) Enum.GetValues(typeof (CPlusplusETraceActivity)))
 				{
 					SetActivityValue((int)activityValue, value);
@@ -1248,20 +1248,20 @@ namespace NgConfig.gui.Data
 			// Casting the Enum.GetValues array to int[] works only while both enums have int as
 			// their underlying type. If one had 5 members, the result would be those 5 codes in
 			// ascending value order.
-			return LanguageType == EApplicationLanguage.CPlusPlus ? (int[]) Enum.GetValues(typeof (CPlusplusETraceActivity)) : (int[]) Enum.GetValues(typeof (CSharpETraceActivity));
+			return LanguageType == EApplicationLanguage.eCplusplus ? (int[]) Enum.GetValues(typeof (CPlusplusETraceActivity)) : (int[]) Enum.GetValues(typeof (CSharpETraceActivity));
 		}
 
 		public string GetActivityName(int value)
 		{
 			// Returns null if the code is not defined in the enum for the current language.
-			return LanguageType == EApplicationLanguage.CPlusPlus ? Enum.GetName(typeof (CPlusplusETraceActivity), value) : Enum.GetName(typeof (CSharpETraceActivity), value);
+			return LanguageType == EApplicationLanguage.eCplusplus ? Enum.GetName(typeof (CPlusplusETraceActivity), value) : Enum.GetName(typeof (CSharpETraceActivity), value);
 		}
 
 		public int GetActivityByName(string value)
 		{
 			// Enum.Parse is case-sensitive here and throws ArgumentException for an unknown name.
 			// A numeric string is accepted and returned as that number, even if it is not defined.
-			return LanguageType == EApplicationLanguage.CPlusPlus ? (int) ((CPlusplusETraceActivity) Enum.Parse(typeof (CPlusplusETraceActivity), value)) : (int) ((CSharpETraceActivity) Enum.Parse(typeof (CSharpETraceActivity), value));
+			return LanguageType == EApplicationLanguage.eCplusplus ? (int) ((CPlusplusETraceActivity) Enum.Parse(typeof (CPlusplusETraceActivity), value)) : (int) ((CSharpETraceActivity) Enum.Parse(typeof (CSharpETraceActivity), value));
 		}
 		/// <summary>
 		/// Raises the event only when a handler is attached. Setting a property before anything

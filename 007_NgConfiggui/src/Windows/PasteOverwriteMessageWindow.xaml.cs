@@ -12,17 +12,6 @@ namespace NgConfig.gui.Windows
         /// </summary>
         private static PasteOverwriteMessageWindowResult Result;
 
-        public enum PasteOverwriteMessageWindowResult
-        {
-            Ignore = 00,
-            Yes = 1,
-            No = 2,
-            YesToAll = 3,
-            NoToAll = 4,
-            Cancel = 5
-
-        }
-
         public PasteOverwriteMessageWindow()
         {
             InitializeComponent();

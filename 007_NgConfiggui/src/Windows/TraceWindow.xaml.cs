@@ -7,14 +7,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Cynotor;
 using Cynotor.Config;
-using Cynotor.Symbols;
 using Cynotor.Ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Configuration;
-using Cynotor.Ng.Configuration.Private.ManagementServiceMessage;
-using Cynotor.Ng.Configuration.AxGui;
+using static Cynotor.Ng.Configuration.Private.ManagementServiceMessage;
 using Cynotor.Config.Set;
-using cynotor.ng.gui;
 using MahApps.Metro.Controls;
 using NgConfig.gui.Controls;
 using NgConfig.gui.Data;
@@ -54,7 +51,7 @@ namespace NgConfig.gui.Windows
         public TraceWindow()
         {
             InitializeComponent();
-            windowPosition.LoadWindowSettingsWpf(this);
+            cynotor.ng.gui.windowPosition.LoadWindowSettingsWpf(this);
 
             CPlusPlusTraceActivityGrid.DataContext = theData;
             CSharpTraceActivityGrid.DataContext = theData;
@@ -72,7 +69,7 @@ namespace NgConfig.gui.Windows
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
-            windowPosition.SaveWindowSettingsWpf(this);
+            cynotor.ng.gui.windowPosition.SaveWindowSettingsWpf(this);
             base.OnClosing(e);
         }
 
@@ -89,14 +86,14 @@ namespace NgConfig.gui.Windows
                 CheckBox cb = (CheckBox)sender;
                 switch(theData.Items[0].LanguageType)
                 {
-                    case EApplicationLanguage.e_ApplicationLanguage_cpp:
+                    case EApplicationLanguage.eCplusplus:
                         if (theData.Items[CPlusPlusTraceActivityGrid.SelectedIndex].FrameworkDisabled)
                         {
                             theData.Items[CPlusPlusTraceActivityGrid.SelectedIndex].SetAll(cb.IsChecked.Value);
                             CommitChanges();
                         } 
                         break;
-                    case EApplicationLanguage.e_ApplicationLanguage_csharp:
+                    case EApplicationLanguage.eCsharp:
                         if (theData.Items[CSharpTraceActivityGrid.SelectedIndex].FrameworkDisabled)
                         {
                             theData.Items[CSharpTraceActivityGrid.SelectedIndex].SetAll(cb.IsChecked.Value);
@@ -191,10 +188,10 @@ namespace NgConfig.gui.Windows
                 // one starts, so the latest full state wins.
                 if (_SetSession != null)
                 {
-                    CConfig.Set.Cancel(_SetSession);
+                    vsnconfig.config.set.Cancel(_SetSession);
                     _SetSession = null;
                 }
-                if (!(CConfig.Set.Start(_Parent.TheTree.ManagementService, newAndModifiedNodes, deletedNodes,
+                if (!(vsnconfig.config.set.Start(_Parent.TheTree.ManagementService, newAndModifiedNodes, deletedNodes,
                                         this, null, out _SetSession))) //NOPMD
                     MessageBox.Show("Unable to commit changes");
             }

@@ -19,7 +19,7 @@ namespace ZENNETRA.Data
         /// </summary>
         public bool Failed = false;
 
-        public FileCopyStatus(string _FileName, string _Source, string _RelativePath, double _progress)
+        public FileCopyStatus(string _FileName, string _Source, string _RelativePath, double _progress = 0)
         {
             FileName = _FileName;
             Source = _Source;

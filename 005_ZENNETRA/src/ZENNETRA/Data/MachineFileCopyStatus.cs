@@ -15,7 +15,7 @@ namespace ZENNETRA.Data
         /// <summary>
         /// Public field, so changes here are never announced to bindings.
         /// </summary>
-        public FileManager.FileSessionStatus overallstatus;
+        public FileSessionStatus overallstatus;
         private double overallprogress;
 
         private ObservableCollection<FileCopyStatus> status;
@@ -28,7 +28,7 @@ namespace ZENNETRA.Data
         /// <summary>
         /// Status and Messages start null and must be assigned before the UI reads them.
         /// </summary>
-        public MachineFileCopyStatus(string Machine, string IP,  StatusImages Image, FileManager.FileSessionStatus Overallstatus)
+        public MachineFileCopyStatus(string Machine, string IP,  StatusImages Image, FileSessionStatus Overallstatus)
         {
             machine = Machine;
             ip = IP;            

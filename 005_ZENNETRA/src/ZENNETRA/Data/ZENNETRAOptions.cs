@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Forms;
 using ZENNETRA.kernel.Connections;
-using ZENNETRA.Backend;
 using Cynotor.Ng.LogTrace;
 
 namespace ZENNETRA.Data
@@ -24,7 +23,7 @@ namespace ZENNETRA.Data
         /// Loads options, fills any missing values with defaults, orders screens left to right and
         /// copies helper tools from the share.
         /// </summary>
-        public static void InitializeSettings(MainWindow window)
+        public static void InitializeSettings(IThreadsThatAreBusy window)
         {
             using (CLogTrace.FunctionEntry(0))
             {
@@ -121,6 +120,8 @@ namespace ZENNETRA.Data
                     options.MinimizeToSystemTray = "true";
                 if (options.MiddleClickNgConfig == null)
                     options.MiddleClickNgConfig = "false";
+                if (options.Bookmarks == null)
+                    options.Bookmarks = new ObservableCollection<IFMGUIOptions.Bookmark>();
 
                 // An old share path is redirected to the current default share.
                 if (options.NetworkXMLPath == @"\\legacyfs.example\Usr\Data\IFMv2\ZENNETRA.xml")
@@ -132,7 +133,6 @@ namespace ZENNETRA.Data
                 // Sized to the screen count now; filled below in left-to-right order.
                 allScreens = new Screen[System.Windows.Forms.Screen.AllScreens.Length];            
                 ThreadsThatAreBusy.BusyThreads = new System.Collections.Generic.List<Cynotor.Ng.Zennetra.Session.Session>();
-                ThreadsThatAreBusy.ZENNETRAMainWindow = window;
 
                 // Screens are sorted by left edge, e.g. lefts 1920, 0 and -1280 give order -1280,
                 // 0, 1920.

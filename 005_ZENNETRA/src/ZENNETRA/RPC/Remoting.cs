@@ -22,7 +22,8 @@ namespace ZENNETRA.RPC {
         /// </summary>
         private ZENNETRARpcServer() {
             this.serverChannel = new IpcChannel(ZENNETRARpcServer.CHANNELNAME);
-            ChannelServices.RegisterChannel(this.serverChannel, true);
+            // Mono cannot secure an ipc channel (RegisterChannel throws), so security is asked for only on .NET.
+            ChannelServices.RegisterChannel(this.serverChannel, Type.GetType("Mono.Runtime") == null);
         }
         public static ZENNETRARpcServer GetInstance() {
             // Double-checked locking. The volatile field keeps other threads from seeing a
@@ -75,7 +76,7 @@ namespace ZENNETRA.RPC {
             this.clientChannel = new IpcClientChannel();
             // Only one client channel may be registered, which is why this class is a singleton as
             // well.
-            ChannelServices.RegisterChannel(this.clientChannel, true);
+            ChannelServices.RegisterChannel(this.clientChannel, Type.GetType("Mono.Runtime") == null);
         }
 
         public static ZENNETRARpcClient GetInstance() {

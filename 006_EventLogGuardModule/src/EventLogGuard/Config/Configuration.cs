@@ -78,7 +78,7 @@ namespace EventLogGuard.Config
             using (CLogTrace.FunctionEntry())
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Config.Configuration));
-                StatusMessage fcr = new StatusMessage(StatusInterfaceData.EErrorType.UiIoError, StatusInterfaceData.EError.EventLogGuardModule_EventFilterErrorInConfigFile);
+                StatusMessage fcr = new StatusMessage(StatusInterfaceData.EErrorType.eError, StatusInterfaceData.EError.eErrorConfigurationInvalid);
                 try
                 {
                     if (System.IO.File.Exists(FilePath))
@@ -96,7 +96,7 @@ namespace EventLogGuard.Config
                                     // The return inside try still runs the finally, so the Cleared
                                     // status is sent before the caller gets the object.
                                     Configuration Cfg = (Config.Configuration)serializer.Deserialize(fileStream);
-                                    fcr.ErrorType = StatusInterfaceData.EErrorType.Cleared;
+                                    fcr.ErrorType = StatusInterfaceData.EErrorType.eOk;
                                     return Cfg;
                                 }
                                 catch (Exception ex2)
@@ -106,7 +106,7 @@ namespace EventLogGuard.Config
                                     // than the generic wrapper text.
                                     Error = string.Format("Config file is invalid: {0}", ex2.GetBaseException().Message);
                                     cynotor.ng.logtrace.Log(Error);
-                                    fcr.AddField(StatusInterfaceData.EField.Event, Error);
+                                    fcr.AddField(StatusInterfaceData.EField.eFieldErrorDescription, Error);
                                 }
                             }
                         }
@@ -114,14 +114,14 @@ namespace EventLogGuard.Config
                         {
                             Error = string.Format("Cannot open config file: {0}", ex.GetBaseException().Message);
                             cynotor.ng.logtrace.Log(Error);
-                            fcr.AddField(StatusInterfaceData.EField.Event, Error);
+                            fcr.AddField(StatusInterfaceData.EField.eFieldErrorDescription, Error);
                         }
                     }
                     else
                     {
                         Error = string.Format("Could not find config file at {0}", FilePath);
                         cynotor.ng.logtrace.Log(Error);
-                        fcr.AddField(StatusInterfaceData.EField.Event, Error);
+                        fcr.AddField(StatusInterfaceData.EField.eFieldErrorDescription, Error);
                     }
                 }
                 finally
@@ -147,21 +147,21 @@ namespace EventLogGuard.Config
                 XmlSerializer serializer = new XmlSerializer(typeof(Config.Configuration));
                 // This status message is built and updated but never passed to Send, unlike in
                 // Load.
-                StatusMessage fcr = new StatusMessage(StatusInterfaceData.EErrorType.UiIoError, StatusInterfaceData.EError.EventLogGuardModule_EventFilterErrorInConfigFile);
+                StatusMessage fcr = new StatusMessage(StatusInterfaceData.EErrorType.eError, StatusInterfaceData.EError.eErrorConfigurationInvalid);
                 cynotor.ng.logtrace.Trace("Reading XML data");
 
                 try
                 {
                     System.IO.StringReader reader = new System.IO.StringReader(Data);
                     Config.Configuration Cfg = (Config.Configuration)serializer.Deserialize(reader);
-                    fcr.ErrorType = StatusInterfaceData.EErrorType.Cleared;
+                    fcr.ErrorType = StatusInterfaceData.EErrorType.eOk;
                     return Cfg;
                 }
                 catch (Exception ex2)
                 {
                     Error = string.Format("Data invalid: {0}", ex2.GetBaseException().Message);
                     cynotor.ng.logtrace.Log(Error);
-                    fcr.AddField(StatusInterfaceData.EField.Event, Error);
+                    fcr.AddField(StatusInterfaceData.EField.eFieldErrorDescription, Error);
                 }
                 return null;
             }

@@ -50,6 +50,7 @@ namespace EventLogGuardModule.GUI
 		internal AddEventFcrWindow(EventLogGuardModule Module, ViewSource ViewSource, ViewEvent ViewEvent, ViewEventFcr ViewEventFcr, bool ShowCancelButton)
 		{
 			InitializeComponent();
+			((DuplicateFieldsValidator)FindResource("DuplicateFieldsValidator")).Validator = ValidateField;
 
 			this.Module = Module;
 			this.ViewSource = ViewSource;

@@ -15,7 +15,7 @@ namespace EventLogGuardModule.GUI {
     /// <summary>
     /// ModuleWindow
     /// </summary>
-    public class ModuleWindow : global::MahApps.Metro.Controls.MetroWindow, global::System.Windows.Markup.IComponentConnector {
+    public class ModuleWindow : global::MahApps.Metro.Controls.MetroWindow, global::System.Windows.Markup.IComponentConnector, IModuleWindow {
         
         private readonly CollectionViewSource EventLogsViewSource;
         private readonly CollectionViewSource SourcesViewSource;
@@ -527,7 +527,7 @@ namespace EventLogGuardModule.GUI {
         /// cynotor.ng.synchronization returns.
         /// </summary>
         private void CommandSave_Executed(object sender, ExecutedRoutedEventArgs e) {
-            lock (cynotor.ng.synchronization()) {
+            lock (cynotor.ng.synchronization) {
                 Module.SaveConfig();
                 if (e != null) {
                     e.Handled = true;
@@ -550,7 +550,7 @@ namespace EventLogGuardModule.GUI {
             dialog.InitialDirectory = GetDefaultPath();
             dialog.FileName = "EventLogGuard.xml";
             if (dialog.ShowDialog() == true) {
-                lock (cynotor.ng.synchronization()) {
+                lock (cynotor.ng.synchronization) {
                     Cursor previousCursor = Cursor;
                     Cursor = Cursors.AppStarting;
                     Module.SaveConfig(dialog.FileName);
@@ -988,6 +988,7 @@ namespace EventLogGuardModule.GUI {
             
             #line 634 "../../../../GUI/ModuleWindow.xaml"
             this.cbFcrs.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.cbFcrs_SelectionChanged);
+            this.cbFcrs.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.FcrDoubleClickedHandler);
             
             #line default
             #line hidden

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using Cynotor.Ng.Dns;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.PortalV2.Client;
 using Cynotor.Ng.PortalV2.Signaling;
 
 namespace EventLogGuardModule.Portal
@@ -34,8 +33,8 @@ namespace EventLogGuardModule.Portal
 		{
 			using (CLogTrace.FunctionEntry())
 			{
-				cynotor.ng.portalV2.Start(ConnectionName, null, ref _SystemReferencePortal);
-				cynotor.ng.portalV2.signaling.Start(SystemReferencePortal, this, null, ref _SystemReferenceRemoteStatus);
+				cynotor.ng.portalV2.Start(ConnectionName, null, out _SystemReferencePortal);
+				cynotor.ng.portalV2.signaling.Start(SystemReferencePortal, this, null, out _SystemReferenceRemoteStatus);
 				// Connects straight to the given IP address; the DNS handlers below add a client
 				// from a resolved address instead.
 				cynotor.ng.portalV2.AddTcpClient(SystemReferencePortal, IpAdress, 10301, ConnectionName);
@@ -112,13 +111,13 @@ namespace EventLogGuardModule.Portal
 				{
 					// resolve by looking in the second domain
 					var dns = string.Format("{0}.zone-b.example", MachineName);
-					cynotor.ng.dns.ResolveHost(dns, "zone-b.example", this, ref DnsRequest);
+					cynotor.ng.dns.ResolveHost(dns, "zone-b.example", this, out DnsRequest);
 				}
 				else if (UserRef as string == "zone-b.example")
 				{
 					// resolve by looking in the third domain
 					var dns = string.Format("{0}.zone-c.example", MachineName);
-					cynotor.ng.dns.ResolveHost(dns, "zone-c.example", this, ref DnsRequest);
+					cynotor.ng.dns.ResolveHost(dns, "zone-c.example", this, out DnsRequest);
 				}
 			}
 		}

@@ -30,7 +30,7 @@ namespace Cynotor.Ng.Connections
                 {
                     // Only in windowed mode, a machine name that resolves replaces the IP address
                     // as the target.
-                    if ((Dns.GetHostEntry(MachineName) != null) && (screenSettings.Mode == ZENNETRA.RDP.Enumerations.ScreenMode.Windowed))
+                    if ((System.Net.Dns.GetHostEntry(MachineName) != null) && (screenSettings.Mode == ZENNETRA.RDP.Connection.ScreenMode.Windowed))
                     {
                         IPAddress = MachineName;
                     }

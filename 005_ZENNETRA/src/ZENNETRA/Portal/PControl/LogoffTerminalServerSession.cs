@@ -31,11 +31,11 @@ namespace ZENNETRA.Portal.PControl
                 var session = new LogoffTerminalServerSession();
                 session._Interface = itf;
                 session._SessionID = sessionID;
-                cynotor.ng.portalV2.Start("PControl", null, ref session._SystemReferencePortal);
-                cynotor.ng.portalV2.signaling.Start(session._SystemReferencePortal, session, clientReference, ref session._SystemReferencePortalSignaling);
+                cynotor.ng.portalV2.Start("PControl", null, out session._SystemReferencePortal);
+                cynotor.ng.portalV2.signaling.Start(session._SystemReferencePortal, session, clientReference, out session._SystemReferencePortalSignaling);
                 // 20000 is the value passed to the TCP client for this endpoint, with an empty
                 // extra string.
-                cynotor.ng.portalV2.AddTcpClient(session._SystemReferencePortal, endpoint, 20000, "");
+                cynotor.ng.portalV2.AddTcpClient(session._SystemReferencePortal, System.Configuration.ConfigurationManager.AppSettings["PControlAddress"] ?? endpoint, int.Parse(System.Configuration.ConfigurationManager.AppSettings["PControlPort"] ?? "20000"), "");
                 // The caller gets the session object as its handle while the connection is still
                 // being set up.
                 systemReference = session;
@@ -55,7 +55,7 @@ namespace ZENNETRA.Portal.PControl
                 _Message.ieMessageType.eMessageType.Value = Messages.PControlMessage.MessageType.EMessageType.LogoffTerminalServerSession;
                 _Message.ieLogoffInfo.Present = true;
                 _Message.ieLogoffInfo.SessionId.Value = _SessionID;
-                cynotor.ng.portalV2.StartSession(_SystemReferencePortal, _Message, this, ClientReference, ref _SystemReferencePortalSession);
+                cynotor.ng.portalV2.StartSession(_SystemReferencePortal, _Message, this, ClientReference, out _SystemReferencePortalSession);
             }
         }
 

@@ -29,7 +29,7 @@ namespace EventLogGuardModule.GUI.ViewObjects {
         /// bindings by name and the change notice raised by the setter use "Disabled".
         /// </summary>
         public static readonly DependencyProperty DisabledProperty =
-            DependencyProperty.Register("ViewFcr", typeof(bool),
+            DependencyProperty.Register("Disabled", typeof(bool),
             typeof(ViewEventFcr), new PropertyMetadata(false));
 
         public static readonly DependencyProperty EventTypeProperty =

@@ -78,7 +78,7 @@ namespace EventLogGuardModule.Portal.Sessions
 			}
 		}
 
-		public override void ISessionStopped(object SystemReference, object ClientReference, cynotor.ng.Messaging.CBinaryField Message)
+		public override void ISessionStopped(object SystemReference, object ClientReference, Cynotor.Ng.Messaging.CBinaryField Message)
 		{
 			using (cynotor.ng.logtrace.entry())
 			{
@@ -120,7 +120,7 @@ namespace EventLogGuardModule.Portal.Sessions
 		/// Intermediate messages deliver entries in batches; the final stop message may carry a
 		/// last batch before Success.
 		/// </summary>
-		public override void ISessionMessage(object SystemReference, object ClientReference, cynotor.ng.Messaging.CBinaryField Message)
+		public override void ISessionMessage(object SystemReference, object ClientReference, Cynotor.Ng.Messaging.CBinaryField Message)
 		{
 			using (cynotor.ng.logtrace.entry())
 			{

@@ -52,7 +52,7 @@ namespace EventLogGuardModule.Portal.Sessions
 			}
 		}
 
-		public override void ISessionStopped(object SystemReference, object ClientReference, cynotor.ng.Messaging.CBinaryField Message)
+		public override void ISessionStopped(object SystemReference, object ClientReference, Cynotor.Ng.Messaging.CBinaryField Message)
 		{
 			using (cynotor.ng.logtrace.entry())
 			{
@@ -64,7 +64,7 @@ namespace EventLogGuardModule.Portal.Sessions
 			}
 		}
 
-		public override void ISessionMessage(object SystemReference, object ClientReference, cynotor.ng.Messaging.CBinaryField Message)
+		public override void ISessionMessage(object SystemReference, object ClientReference, Cynotor.Ng.Messaging.CBinaryField Message)
 		{
 		}
 	}

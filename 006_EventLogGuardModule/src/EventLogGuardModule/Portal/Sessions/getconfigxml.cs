@@ -24,7 +24,7 @@ namespace EventLogGuardModule.Portal.Sessions
 				TxMessage.Clear();
 				TxMessage.MessageType.Present = true;
 				TxMessage.MessageType.Type = S.MessageType.GetConfigurationXML;
-				if (!cynotor.ng.portalV2.StartSession(Module.Portal.SystemReferencePortal, TxMessage, this, null, ref SystemReferenceSession))
+				if (!cynotor.ng.portalV2.StartSession(Module.Portal.SystemReferencePortal, TxMessage, this, null, out SystemReferenceSession))
 				{
 					Module.NewConfig();
 					return false;

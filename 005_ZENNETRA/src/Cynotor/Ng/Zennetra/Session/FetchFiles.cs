@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using cynotor.ng;
-using zennetra.data;
 using ZENNETRA.Data;
 using System.Security;
 using System.IO;
 using Cynotor.Ng.LogTrace;
 using Microsoft.Win32.SafeHandles;
-using ZENNETRA.FileManager;
 using Cynotor.Ng.Connections;
 
 
@@ -19,7 +16,7 @@ namespace Cynotor.Ng.Zennetra.Session
     /// each one in order and then unmaps the share. Each step is started from the callback of the
     /// step before it, so the order of the stages is fixed by these handlers.
     /// </summary>
-    class FetchFiles : Session, IPing, IMapDrive, IUMapDrive, IFileCopyEx, IGetFileList
+    class FetchFiles : Session, Connections.IPing, IMapDrive, IUMapDrive, IFileCopyEx, IGetFileList
     {
         /// <summary>
         /// Opaque value handed back to the client on every status, progress and error call.
@@ -27,7 +24,7 @@ namespace Cynotor.Ng.Zennetra.Session
         private object _ClientReference;        // The client reference
         private readonly IFetchFiles _iFetchFiles;               // The client interface
 
-        private Ping _Ping = new Ping();
+        private Connections.Ping _Ping = new Connections.Ping();
         private MapDrive _MapDrive = new MapDrive();
         private UMapDrive _UMapDrive = new UMapDrive();
         private FileCopyEx _FileCopyEx = new FileCopyEx();
@@ -106,7 +103,7 @@ namespace Cynotor.Ng.Zennetra.Session
         }
 
         // Ping callback
-        void IPing.IPing_Done(bool Success, System.Net.NetworkInformation.PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {                
@@ -149,7 +146,7 @@ namespace Cynotor.Ng.Zennetra.Session
         /// Unlike the other callbacks, this one takes no lock and does not set finished when the
         /// session was not canceled.
         /// </summary>
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             if (!_Canceled)
             {
@@ -346,7 +343,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Status(System.Net.NetworkInformation.PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {

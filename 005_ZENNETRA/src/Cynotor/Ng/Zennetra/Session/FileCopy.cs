@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using cynotor.ng;
-using zennetra.data;
 using ZENNETRA.Data;
 using System.Security;
 using Cynotor.Ng.LogTrace;
 using Microsoft.Win32.SafeHandles;
-using ZENNETRA.FileManager;
 using Cynotor.Ng.Connections;
 
 namespace Cynotor.Ng.Zennetra.Session
@@ -17,12 +14,12 @@ namespace Cynotor.Ng.Zennetra.Session
     /// destination's UNC path; IPC$ is mapped, the queue is worked through in order, and the share
     /// is then unmapped.
     /// </summary>
-    class FileCopy : Session, IPing, IMapDrive, IUMapDrive, IFileCopyEx, ICreateDirectory
+    class FileCopy : Session, Connections.IPing, IMapDrive, IUMapDrive, IFileCopyEx, ICreateDirectory
     {
         private object _ClientReference;        // The client reference
         private IFileCopy _iFileCopy;           // The client interface
 
-        private Ping _Ping = new Ping();
+        private Connections.Ping _Ping = new Connections.Ping();
         private MapDrive _MapDrive = new MapDrive();
         private UMapDrive _UMapDrive = new UMapDrive();
         private FileCopyEx _FileCopyEx = new FileCopyEx();
@@ -102,7 +99,7 @@ namespace Cynotor.Ng.Zennetra.Session
         }
 
         // Ping callback
-        void IPing.IPing_Done(bool Success, System.Net.NetworkInformation.PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {                
@@ -136,7 +133,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             if (!_Canceled)
             {
@@ -364,7 +361,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Status(System.Net.NetworkInformation.PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {

@@ -1,6 +1,4 @@
 using System.Linq;
-using cynotor.ng;
-using zennetra.data;
 using ZENNETRA.Data;
 using System.Security;
 using Cynotor.Ng.LogTrace;

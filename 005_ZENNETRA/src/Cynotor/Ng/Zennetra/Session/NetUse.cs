@@ -1,6 +1,4 @@
 using System;
-using cynotor.ng;
-using zennetra.data;
 using ZENNETRA.Data;
 using System.Security;
 using Cynotor.Ng.LogTrace;
@@ -15,12 +13,12 @@ namespace Cynotor.Ng.Zennetra.Session
     /// Session that pings a host, opens a net use connection with the given credentials, and then
     /// opens the drive.
     /// </summary>
-    class NetUse : Session, IPing, ZENNETRA.Core.INetUse, IOpenDrive
+    class NetUse : Session, Connections.IPing, ZENNETRA.Core.INetUse, IOpenDrive
     {
         private object _ClientReference;        // The client reference
         private INetUse _iNetUse;               // The client interface
 
-        private Ping _Ping = new Ping();
+        private Connections.Ping _Ping = new Connections.Ping();
         private OpenDrive _OpenDrive = new OpenDrive();
 
         private int _sessionId = 0;
@@ -57,7 +55,7 @@ namespace Cynotor.Ng.Zennetra.Session
         #endregion
 
         // Ping callback
-        void IPing.IPing_Done(bool Success, System.Net.NetworkInformation.PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
             using (CLogTrace.FunctionEntry(0))
             {
@@ -87,7 +85,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             using (CLogTrace.FunctionEntry(0))
             {
@@ -152,7 +150,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Status(System.Net.NetworkInformation.PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
             using (CLogTrace.FunctionEntry(0))
             {

@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using cynotor.ng;
 using ZENNETRA;
 using Cynotor.Ng.Connections;
 using ZENNETRA.Portal.PControl;
 using System.Windows.Forms;
 using System.Management.Automation.Runspaces;
-using ZENNETRA.Controls;
 using System.Management.Automation;
 using Cynotor.Ng.TimersV2;
 using Cynotor.Ng.LogTrace;
@@ -21,7 +19,7 @@ namespace Cynotor.Ng.Zennetra.Session
 	/// callback is forwarded to the current State object, so a callback arriving in a state that
 	/// does not override it throws NotImplementedException.
 	/// </summary>
-	class RemoteDesktopV2 : Session, IPingV2, IRemoteDesktop, IInitPowerShell, IGetRDPUserIP, IGetRDPUserName, IKickRDPUser, IRDPConnectionWindow, ITimers, IGetTerminalServerStatus, ILogoffTerminalServerSession
+	class RemoteDesktopV2 : Session, IPingV2, Connections.IRemoteDesktop, IInitPowerShell, IGetRDPUserIP, IGetRDPUserName, IKickRDPUser, IRDPConnectionWindow, ITimers, IGetTerminalServerStatus, ILogoffTerminalServerSession
 	{
 		private object _ClientReference;
 		private IRemoteDesktop _iRemoteDesktop;
@@ -43,7 +41,7 @@ namespace Cynotor.Ng.Zennetra.Session
 		/// </summary>
 		private State _State = StateNull.Instance;
 
-		private RemoteDesktop _RemoteDesktop = new RemoteDesktop();
+		private Connections.RemoteDesktop _RemoteDesktop = new Connections.RemoteDesktop();
 		private InitPowerShell _InitPowerShell;
 		private GetRDPUserIP _GetRDPUserIP;
 		private GetRDPUserName _GetRDPUserName;
@@ -87,8 +85,8 @@ namespace Cynotor.Ng.Zennetra.Session
 
 			set
 			{
-				logtrace.TraceFunctionParameter(0, "Old state   ", _State);
-				logtrace.TraceFunctionParameter(0, "New state   ", value);
+				cynotor.ng.logtrace.TraceFunctionParameter(0, "Old state   ", _State);
+				cynotor.ng.logtrace.TraceFunctionParameter(0, "New state   ", value);
 
 				if (!ReferenceEquals(_State, value))
 				{
@@ -350,7 +348,7 @@ namespace Cynotor.Ng.Zennetra.Session
 
 		#region cynotor.ng.zennetra.IRemoteDesktop
 
-		void IRemoteDesktop.IRemoteDesktop_Done(string status)
+		void Connections.IRemoteDesktop.IRemoteDesktop_Done(string status)
 		{
             using (CLogTrace.FunctionEntry(0, this))
             {
@@ -643,7 +641,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     // The status query and its timeout timer start together. Whichever finishes
                     // first decides whether the PowerShell fallback is needed.
                     GetTerminalServerStatus.Start(context, null, out context._SystemReferenceGetTerminalServerStatus, context._HostAddress);
-                    cynotor.ng.timersv2.Start(portalTimeout, context, null, ref context.systemReferenceTimer);
+                    cynotor.ng.timersv2.Start(portalTimeout, context, null, out context.systemReferenceTimer);
 
                     context.state = StateStartRDPTest.Instance;
                 }
@@ -696,7 +694,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     {
                         if (context._UserMustBeKicked)
                         {
-                            logtrace.Trace(0, "The user has indicated via the UI that the current session must be kicked");
+                            cynotor.ng.logtrace.Trace(0, "The user has indicated via the UI that the current session must be kicked");
                             context._KickRDPUser = new KickRDPUser();
                             context._KickRDPUser.Start(context._remoteRunspace, context);
                         }
@@ -706,7 +704,7 @@ namespace Cynotor.Ng.Zennetra.Session
                             // dialog has been shown already, so nothing more is queried here.
                             if (!string.IsNullOrEmpty(context._RemoteConnectedClientName))
                             {
-                                logtrace.Trace(0, "Clientname is not empty, probably already retrieved by the pControl portal");
+                                cynotor.ng.logtrace.Trace(0, "Clientname is not empty, probably already retrieved by the pControl portal");
                                 return;
                             }
 
@@ -820,7 +818,7 @@ namespace Cynotor.Ng.Zennetra.Session
 
                         if (IP == "")
                         {
-                            logtrace.Trace(0, "It looks like there is nobody connected");
+                            cynotor.ng.logtrace.Trace(0, "It looks like there is nobody connected");
 
                             // A failure while closing is only logged, so it cannot stop the
                             // connection from starting.
@@ -834,7 +832,7 @@ namespace Cynotor.Ng.Zennetra.Session
                             }
                             catch (Exception ex)
                             {
-                                logtrace.Log("Could not close the runspace: {0}", ex.ToString());
+                                cynotor.ng.logtrace.Log("Could not close the runspace: {0}", ex.ToString());
                             }
 
                             if (context._SystemReferenceGetTerminalServerStatus != null)
@@ -907,7 +905,7 @@ namespace Cynotor.Ng.Zennetra.Session
 
                         // The dialog is passed an empty host name, unlike the status query path,
                         // which passes the target host.
-                        logtrace.Trace("All info is present and a dialog will be shown");
+                        cynotor.ng.logtrace.Trace("All info is present and a dialog will be shown");
                         // 4. continue w/ the RDP session => show the dialog and wait. It's also possible to setup rdp w/ module specific client config
                         if (context._SystemReferenceGetTerminalServerStatus != null)
                         {
@@ -941,7 +939,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     if (!context.finished)
                     {
                         // this can happen if we are able to query it from the remote machine but for somerason the name isn't readable. we don't care. 
-                        logtrace.Log("Could not determine of other user is already logged in, trying to connect anyway");
+                        cynotor.ng.logtrace.Log("Could not determine of other user is already logged in, trying to connect anyway");
 
                         context._KickRDPUser = null;
                         try
@@ -954,7 +952,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         catch (Exception ex)
                         {
-                            logtrace.Log("Could not close the runspace: {0}", ex.ToString());
+                            cynotor.ng.logtrace.Log("Could not close the runspace: {0}", ex.ToString());
                         }
 
                         context._RemoteDesktop.Start(context._HostName, context._HostAddress, context._Username, context._Password, context._Screen, context);
@@ -991,7 +989,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         // If PShell does work start kick otherwise use pControl
                         if (context._remoteRunspace != null)
                         {
-                            logtrace.Trace(0, "Use Powershell to kick remote session");
+                            cynotor.ng.logtrace.Trace(0, "Use Powershell to kick remote session");
                             // 3a. run kick command
                             context._KickRDPUser = new KickRDPUser();
                             context._KickRDPUser.Start(context._remoteRunspace, context);
@@ -999,7 +997,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         else
                         {
-                            logtrace.Trace(0, "Use PControll to kick remote session");
+                            cynotor.ng.logtrace.Trace(0, "Use PControll to kick remote session");
                             // 3b. Call portal remote call to logout session
                             LogoffTerminalServerSession.Start(context, null, out context._SystemReferenceLogoffTerminalServerSession, context._HostAddress, context._RemoteConnectedClientSessionID);
                             // The portal path also uses StateKickUser, because that state handles
@@ -1020,7 +1018,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         catch (Exception ex)
                         {
-                            logtrace.Log("Could not close the runspace: {0}", ex.ToString());
+                            cynotor.ng.logtrace.Log("Could not close the runspace: {0}", ex.ToString());
                         }
 
                         if (context._InitPowerShell != null)
@@ -1093,7 +1091,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     catch (Exception ex)
                     {
-                        logtrace.Log("Could not close the runspace: {0}", ex.ToString());
+                        cynotor.ng.logtrace.Log("Could not close the runspace: {0}", ex.ToString());
                     }
 
                     // 4. Start remote Desktop

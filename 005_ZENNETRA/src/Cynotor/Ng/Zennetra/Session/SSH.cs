@@ -3,6 +3,7 @@ namespace Cynotor.Ng.Zennetra.Session
     using System;
     using System.Net.NetworkInformation;
     using Cynotor.Ng.Connections;
+    using Connections = Cynotor.Ng.Connections;
     using Cynotor.Ng.Zennetra;
     using Cynotor.Ng.LogTrace;
 
@@ -10,7 +11,7 @@ namespace Cynotor.Ng.Zennetra.Session
     /// Pings the host, then starts a PuTTY SSH session with the credentials, using the program at
     /// puttylocation.
     /// </summary>
-    internal class SSH : Session, IPing, IPuttySSH
+    internal class SSH : Session, Connections.IPing, IPuttySSH
     {
         private object _ClientReference;
         private ISSH _iSSH;
@@ -81,7 +82,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Canceled = true;
         }
 
-        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {
@@ -109,7 +110,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             // Returns when the job is not cancelled, so the ping is only cancelled here for a
             // cancelled job.
@@ -119,7 +120,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Ping.Cancel();
         }
 
-        void IPing.IPing_Status(PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {

@@ -3,6 +3,7 @@ namespace Cynotor.Ng.Zennetra.Session
     using System;
     using System.Net.NetworkInformation;
     using Cynotor.Ng.Connections;
+    using Connections = Cynotor.Ng.Connections;
     using Cynotor.Ng.Zennetra;
     using ZENNETRA.Data;
     using Cynotor.Ng.LogTrace;
@@ -74,7 +75,7 @@ namespace Cynotor.Ng.Zennetra.Session
     /// Chain: ping, map IPC$ with the credentials, read the file details, then unmap IPC$. Each
     /// step starts only from the previous step's success callback, and only while not cancelled.
     /// </summary>
-    internal class GetFileInfo : Session, IPing, IMapDrive, IUMapDrive, Connections.IGetFileInfo
+    internal class GetFileInfo : Session, Connections.IPing, IMapDrive, IUMapDrive, Connections.IGetFileInfo
     {
         private object _ClientReference;
         private IGetFileInfo _iGetFileInfo;
@@ -127,7 +128,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _iGetFileInfo.Status(_ClientReference, s);
         }
 
-        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
         {
             // Callbacks can arrive on other threads, so every state change is made under the
             // shared synchronization lock.
@@ -165,7 +166,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             // Returns when the job is not cancelled, so the ping is only cancelled here for a
             // cancelled job.
@@ -286,7 +287,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Status(PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {
@@ -314,6 +315,14 @@ namespace Cynotor.Ng.Zennetra.Session
         private int _nrPendingSessions;
         private bool _canceled = false;
         private uint _timeout;
+
+        /// <summary>
+        /// Window 0 and no pacing.
+        /// </summary>
+        public void start(Object ClientReference, int maxSessions, ISessionList iSessionList)
+        {
+            start(ClientReference, maxSessions, iSessionList, 0, 0);
+        }
 
         public void start(Object ClientReference, int maxSessions, ISessionList iSessionList, int WindowID, int timeout)
         {
@@ -390,7 +399,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         {
                             // Returning skips the immediate restart; ITimers.Expired performs it
                             // once the timer fires.
-                            CTimers.Instance.Start(_timeout, this, id, ref _timerReference);
+                            CTimers.Instance.Start(_timeout, this, id, out _timerReference);
                             return;
                         }
                         else
@@ -408,7 +417,7 @@ namespace Cynotor.Ng.Zennetra.Session
                 // whatever the timeout.
                 if (this.Count > 0)
                 {
-                    CTimers.Instance.Start(_timeout, this, id, ref _timerReference);
+                    CTimers.Instance.Start(_timeout, this, id, out _timerReference);
                     return;
                 }
                 else

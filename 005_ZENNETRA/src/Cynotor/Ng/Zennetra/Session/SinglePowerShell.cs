@@ -3,6 +3,7 @@ namespace Cynotor.Ng.Zennetra.Session
     using System;
     using System.Net.NetworkInformation;
     using Cynotor.Ng.Connections;
+    using Connections = Cynotor.Ng.Connections;
     using Cynotor.Ng.Zennetra;
     using Cynotor.Ng.LogTrace;
 
@@ -10,7 +11,7 @@ namespace Cynotor.Ng.Zennetra.Session
     /// Pings the host, then opens a PowerShell session with the stored credentials. The job ends
     /// when that session reports Done.
     /// </summary>
-    internal class SinglePowerShell : Session, IPing, Connections.ISinglePowerShell
+    internal class SinglePowerShell : Session, Connections.IPing, Connections.ISinglePowerShell
     {
         private object _ClientReference;
         private ISinglePowerShell _iSinglePowerShell;
@@ -74,7 +75,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Canceled = true;
         }
 
-        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {
@@ -103,7 +104,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             // Returns when the job is not cancelled, so the ping is only cancelled here for a
             // cancelled job.
@@ -113,7 +114,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Ping.Cancel();
         }
 
-        void IPing.IPing_Status(PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(PingCompletedEventArgs e)
         {
             using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
             {

@@ -3,13 +3,14 @@ namespace Cynotor.Ng.Zennetra.Session
     using System;
     using System.Net.NetworkInformation;
     using Cynotor.Ng.Connections;
+    using Connections = Cynotor.Ng.Connections;
     using Cynotor.Ng.Zennetra;
     using Cynotor.Ng.LogTrace;
 
     /// <summary>
     /// Pings the host, then starts a PuTTY Telnet session using the program at puttylocation.
     /// </summary>
-    internal class Telnet : Session, IPing, IPuttyTelnet
+    internal class Telnet : Session, Connections.IPing, IPuttyTelnet
     {
         private object _ClientReference;
         private ITelnet _iTelnet;
@@ -63,7 +64,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Canceled = true;
         }
 
-        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {
@@ -91,7 +92,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             // Returns when the job is not cancelled, so the ping is only cancelled here for a
             // cancelled job.
@@ -101,7 +102,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Ping.Cancel();
         }
 
-        void IPing.IPing_Status(PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {

@@ -3,13 +3,14 @@ namespace Cynotor.Ng.Zennetra.Session
     using System;
     using System.Net.NetworkInformation;
     using Cynotor.Ng.Connections;
+    using Connections = Cynotor.Ng.Connections;
     using Cynotor.Ng.Zennetra;
     using Cynotor.Ng.LogTrace;
 
     /// <summary>
     /// Pings the host, then starts TightVNC with the password and the viewer path in vnclocation.
     /// </summary>
-    internal class VNC : Session, IPing, ITightVNC
+    internal class VNC : Session, Connections.IPing, ITightVNC
     {
         private readonly Object _ClientReference;
         private readonly IVNC _iVNC;
@@ -49,7 +50,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Canceled = true;
         }
 
-        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {
@@ -77,7 +78,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             // Returns when the job is not cancelled, so the ping is only cancelled here for a
             // cancelled job.
@@ -87,7 +88,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Ping.Cancel();
         }
 
-        void IPing.IPing_Status(PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {

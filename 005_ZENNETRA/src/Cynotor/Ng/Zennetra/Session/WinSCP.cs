@@ -3,6 +3,7 @@ namespace Cynotor.Ng.Zennetra.Session
     using System;
     using System.Net.NetworkInformation;
     using Cynotor.Ng.Connections;
+    using Connections = Cynotor.Ng.Connections;
     using Cynotor.Ng.Zennetra;
     using Cynotor.Ng.LogTrace;
 
@@ -10,7 +11,7 @@ namespace Cynotor.Ng.Zennetra.Session
     /// Pings the host, then starts WinSCP with the credentials, using the program at
     /// winscplocation.
     /// </summary>
-    internal class WinSCP : Session, IPing, Connections.IWinSCP
+    internal class WinSCP : Session, Connections.IPing, Connections.IWinSCP
     {
         private readonly Object _ClientReference;
         private readonly IWinSCP _iWinSCP;
@@ -83,7 +84,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Canceled = true;
         }
 
-        void IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Done(bool Success, PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {
@@ -111,7 +112,7 @@ namespace Cynotor.Ng.Zennetra.Session
             }
         }
 
-        void IPing.IPing_Error()
+        void Connections.IPing.IPing_Error()
         {
             // Returns when the job is not cancelled, so the ping is only cancelled here for a
             // cancelled job.
@@ -121,7 +122,7 @@ namespace Cynotor.Ng.Zennetra.Session
             _Ping.Cancel();
         }
 
-        void IPing.IPing_Status(PingCompletedEventArgs e)
+        void Connections.IPing.IPing_Status(PingCompletedEventArgs e)
         {
             lock (cynotor.ng.synchronization)
             {

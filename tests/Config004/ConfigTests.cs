@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Cynotor.Config;
+using Cynotor.Config.Machines;
+using Cynotor.Ng.Configuration.Private;
+using Cynotor.Stubs.DnsServer;
+using Cynotor.Stubs.ManagementService;
+using Xunit;
+
+namespace Cynotor.Tests.Config004
+    {
+    /// <summary>
+    /// 004's vsnconfig.config against the master stand-in (stubs/ManagementService/Master.cs): "Test 2" on
+    /// 127.0.0.1 and "Live 2" on 127.0.0.2, found through the DNS stand-in by their TXT records.
+    /// </summary>
+    public class ConfigTests : IClassFixture<ConfigTests.Setup>
+        {
+        private readonly Setup setup;
+
+        public ConfigTests(Setup setup)
+            {
+            this.setup = setup;
+            }
+
+        /// <summary>
+        /// Init runs once per process: both masters, the DNS stand-in, and the machine list as Subscribe reports it.
+        /// </summary>
+        public class Setup : IMachineList
+            {
+            public readonly string TestFile;
+            public readonly Master TestMaster, LiveMaster;
+            public readonly int Port = FreePort();
+            public readonly List<Machine> Added = new List<Machine>();
+
+            public Setup()
+                {
+                Framework.Start();
+                string folder = Path.Combine(Path.GetTempPath(), "config004-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                TestFile = Path.Combine(folder, "test.txt");
+                File.WriteAllLines(TestFile, new[]
+                    {
+                    @"[\Tooling\Machines\alpha]", "Address = \"10.0.0.1\"",
+                    @"[\Tooling\Machines\beta]", "Address = \"10.0.0.2\"",
+                    @"[\Applications\Zennetra]", "language = \"C#\"",
+                    @"[\Applications\Zennetra\System\Storage\Trace]", "Enable = 1", "Target = \"file\"",
+                    @"[\Applications\Velocity]", "language = \"C++\"",
+                    @"[\Applications\Kafka\System\Brokers]", "Host = \"a\"", "Port = 9092",
+                    });
+                string liveFile = Path.Combine(folder, "live.txt");
+                File.WriteAllLines(liveFile, new[] { @"[\Tooling\Machines\gamma]", "Address = \"10.0.0.3\"" });
+                string zone = Path.Combine(folder, "zone.txt");
+                File.WriteAllLines(zone, new[]
+                    {
+                    "test-master.mgmt.example TXT \"127.0.0.1 127.0.0.1\"",
+                    "master.mgmt.example TXT \"10.9.9.1 10.9.9.2\" \"127.0.0.1 127.0.0.2\"",
+                    });
+                TestMaster = new Master(new ConfigurationStore(TestFile));
+                TestMaster.Start("127.0.0.1", Port);
+                LiveMaster = new Master(new ConfigurationStore(liveFile));
+                LiveMaster.Start("127.0.0.2", Port);
+                var dns = new DnsServer();
+                dns.Start(0, zone);
+                vsnconfig.config.machinelist.Subscribe(this);
+                string DIAG;
+                // Init reads both settings at once; the shared ones come back right after.
+                string dnsServers = ConfigurationManager.AppSettings["DnsServers"];
+                SetAppSetting("DnsServers", "127.0.0.1:" + dns.Port);
+                SetAppSetting("ManagementServicePort", Port.ToString());
+                DIAG = ConfigurationManager.AppSettings["DnsServers"] + " " + AppDomain.CurrentDomain.SetupInformation.ConfigurationFile + " " + ConfigurationManager.AppSettings["ManagementServicePort"];
+                try
+                    {
+                    lock (cynotor.ng.synchronization)
+                        vsnconfig.config.Init();
+                    }
+                finally
+                    {
+                    SetAppSetting("DnsServers", dnsServers);
+                    SetAppSetting("ManagementServicePort", null);
+                    }
+                Assert.True(WaitFor(() => Has("alpha", "Test 2") && Has("beta", "Test 2") && Has("gamma", "Live 2")), "machine lists of both servers " + DIAG + " q=" + dns.Queries + " n=" + Added.Count + string.Join(",", cynotor.ng.dns.GetLocalAdapters));
+                dns.Dispose();
+                }
+
+            private static int FreePort()
+                {
+                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return port;
+                }
+
+            private static void SetAppSetting(string key, string value)
+                {
+                string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+                var config = ConfigurationManager.OpenExeConfiguration(file.Substring(0, file.Length - ".config".Length));
+                config.AppSettings.Settings.Remove(key);
+                if (value != null)
+                    config.AppSettings.Settings.Add(key, value);
+                config.Save(ConfigurationSaveMode.Modified);
+                ConfigurationManager.RefreshSection("appSettings");
+                }
+
+            public bool Has(string name, string server)
+                {
+                lock (Added)
+                    return Added.Any(m => m.Name == name && m.ManagementService == server);
+                }
+
+            void IMachineList.Added(Machine machine)
+                {
+                lock (Added)
+                    Added.Add(machine);
+                }
+            }
+
+        internal static bool WaitFor(Func<bool> condition)
+            {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+            }
+
+        /// <summary>
+        /// The caller's side of get, set and getApplicationLanguage.
+        /// </summary>
+        private class Reply : Cynotor.Config.Get.IGet, Cynotor.Config.Set.ISet, Cynotor.Config.Session.ApplicationLanguage.IGet
+            {
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public object ClientReference;
+            public NodeList Nodes;
+            public string[] RootKey;
+            public string Failure;
+            public ManagementServiceMessage.EApplicationLanguage Language;
+
+            void Cynotor.Config.Get.IGet.Success(object SystemReference, object ClientReference, NodeList Nodes, string[] RootKey)
+                {
+                this.ClientReference = ClientReference;
+                this.Nodes = Nodes;
+                this.RootKey = RootKey;
+                Done.Set();
+                }
+
+            void Cynotor.Config.Set.ISet.Success(object SystemReference, object ClientReference)
+                {
+                this.ClientReference = ClientReference;
+                Done.Set();
+                }
+
+            void Cynotor.Config.Session.ApplicationLanguage.IGet.Success(object SystemReference, object ClientReference, ManagementServiceMessage.EApplicationLanguage Language)
+                {
+                this.Language = Language;
+                Done.Set();
+                }
+
+            public void Failed(object SystemReference, object ClientReference, string Description)
+                {
+                Failure = Description;
+                Done.Set();
+                }
+
+            public Reply Wait()
+                {
+                Assert.True(Done.WaitOne(15000), "answer");
+                return this;
+                }
+            }
+
+        private static Reply Get(string server, string key)
+            {
+            var reply = new Reply();
+            object session;
+            lock (cynotor.ng.synchronization)
+                Assert.True(vsnconfig.config.get.Start(server, key, reply, "get", out session));
+            return reply.Wait();
+            }
+
+        private static Reply Set(List<CommitAction> inserts, List<CommitAction> deletes)
+            {
+            var reply = new Reply();
+            object session;
+            lock (cynotor.ng.synchronization)
+                Assert.True(vsnconfig.config.set.Start("Test 2", inserts, deletes, reply, "set", out session));
+            return reply.Wait();
+            }
+
+        [Fact]
+        public void Get_HandsTheLevelUnderTheKeyToTheCaller()
+            {
+            Reply reply = Get("Test 2", @"\Applications\Zennetra\");
+            Assert.Null(reply.Failure);
+            Assert.Equal("get", reply.ClientReference);
+            Assert.Equal(new[] { "", "Applications", "Zennetra", "" }, reply.RootKey);
+            Assert.Equal(new[] { "system", "language" }, reply.Nodes.Select(n => n.Key));
+            Assert.Equal("C#", reply.Nodes[1].Value);
+            NodeList trace = reply.Nodes[0].SubNodes.Single().SubNodes.Single().SubNodes;
+            Assert.Equal(new object[] { 1, "file" }, trace.Select(n => n.Value));
+            }
+
+        [Fact]
+        public void Set_CommitOfInsertsAndDeletes_ChangesTheStoredTree()
+            {
+            const string brokers = @"\applications\kafka\system\brokers";
+            Reply reply = Set(
+                new List<CommitAction>
+                    {
+                    new CommitAction { Path = brokers, Name = "Host", Type = "String", Value = "b" },
+                    new CommitAction { Path = brokers, Name = "Retries", Type = "Integer", Value = 3 },
+                    },
+                new List<CommitAction> { new CommitAction { Path = brokers, Name = "Port", Type = "Integer", Value = 9092 } });
+            Assert.Null(reply.Failure);
+            Assert.Contains("Retries = 3", File.ReadAllText(setup.TestFile));
+            Reply again = Get("Test 2", @"\Applications\Kafka\System\Brokers");
+            Assert.Equal(new[] { "Host=b", "Retries=3" }, again.Nodes.Select(n => n.Key + "=" + n.Value));
+            }
+
+        /// <summary>
+        /// The list is asked for on each connection-up, so the added machine shows after the master restarts.
+        /// </summary>
+        [Fact]
+        public void MachineList_SubscribeGetsEveryMachine_AndOneAddedBySetIsReportedAdded()
+            {
+            Assert.True(setup.Has("alpha", "Test 2") && setup.Has("beta", "Test 2") && setup.Has("gamma", "Live 2"));
+            Assert.Null(Set(new List<CommitAction> { new CommitAction { Path = @"\tooling\machines\delta", Name = "Address", Type = "String", Value = "10.0.0.4" } },
+                new List<CommitAction>()).Failure);
+            setup.TestMaster.Cancel();
+            setup.TestMaster.Start("127.0.0.1", setup.Port);
+            Assert.True(WaitFor(() => setup.Has("delta", "Test 2")));
+            }
+
+        [Fact]
+        public void GetApplicationLanguage_AnswersForAConfiguredApplication()
+            {
+            var reply = new Reply();
+            object session;
+            lock (cynotor.ng.synchronization)
+                Assert.True(vsnconfig.config.getApplicationLanguage.Start("Test 2", "Velocity", reply, null, out session));
+            Assert.Null(reply.Wait().Failure);
+            Assert.Equal(ManagementServiceMessage.EApplicationLanguage.eCplusplus, reply.Language);
+            }
+
+        [Fact]
+        public void UnknownKeyAndAServerGoingDown_ReachTheErrorCallback()
+            {
+            Assert.Equal(@"Key not found: \No\Such\Key", Get("Test 2", @"\No\Such\Key").Failure);
+
+            var reply = new Reply();
+            object session;
+            lock (cynotor.ng.synchronization)
+                {
+                Assert.True(vsnconfig.config.get.Start("Live 2", @"\Tooling\Machines\", reply, null, out session));
+                setup.LiveMaster.Cancel();
+                }
+            Assert.NotNull(reply.Wait().Failure);
+            }
+
+        /// <summary>
+        /// A key-list answer and the helpers 007 builds its tree and commits from.
+        /// </summary>
+        [Fact]
+        public void TreeHelpers_OnAKeyListAnswer()
+            {
+            var reply = new Reply();
+            object session;
+            lock (cynotor.ng.synchronization)
+                Assert.True(vsnconfig.config.get.Start("Test 2", new List<string> { @"\Tooling\Machines\alpha", @"\Applications\Zennetra\System" }, reply, null, out session));
+            NodeList tree = reply.Wait().Nodes;
+            Assert.Equal(new[] { "applications", "tooling" }, tree.Select(n => n.Key));
+            Assert.True(tree.NodeExists("Enable", 1, new List<string> { "applications", "zennetra", "system", "storage", "trace", "Enable" }, Node.ActionType.Integer));
+            Assert.False(tree.NodeExists("Enable", 2, new List<string> { "applications", "zennetra", "system", "storage", "trace", "Enable" }, Node.ActionType.Integer));
+            Node enable = tree[0].SubNodes[0].SubNodes[0].SubNodes[0].SubNodes[0].SubNodes.GetNodeIfExists("Enable", 1);
+            Assert.Equal(@"\applications\zennetra\system\storage\trace", enable.TrimmedCommitKeyPath);
+            Assert.Equal("Integer", Node.ActionType.GetStringValue(enable.ValueType));
+            Assert.Equal(1, ObjectClone.Clone(enable.Value));
+            }
+        }
+    }

@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Net;
+using Cynotor.Ng.Messaging;
+using Messages;
+using Xunit;
+
+namespace Cynotor.Tests.Messages
+    {
+    /// <summary>
+    /// 002_Messages: its message classes on the 003 wire format.
+    /// </summary>
+    public class MessagesTests
+        {
+        private static T RoundTrip<T>(T message) where T : CMessage, new()
+            {
+            message.Encode();
+            var decoded = (T)Activator.CreateInstance(message.GetType());
+            Assert.True(decoded.Decode(message.EncodedBuffer, message.EncodedBufferSize), message.GetType().Name);
+            return decoded;
+            }
+
+        [Fact]
+        public void EveryMessageClassEncodesAndDecodesBackEqual()
+            {
+            var types = typeof(PControlMessage).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(CMessage)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
+            Assert.True(types.Count >= 80);
+            foreach (var type in types)
+                {
+                var message = (CMessage)Activator.CreateInstance(type);
+                foreach (var field in type.GetFields().Where(f => typeof(CIE).IsAssignableFrom(f.FieldType)))
+                    ((CIE)field.GetValue(message)).Present = true;
+                message.Encode();
+                byte[] encoded = message.EncodedBuffer.Take(message.EncodedBufferSize).ToArray();
+                var decoded = RoundTrip(message);
+                decoded.Encode();
+                Assert.Equal(encoded, decoded.EncodedBuffer.Take(decoded.EncodedBufferSize).ToArray());
+                }
+            }
+
+        [Fact]
+        public void PControlStatusAndLogoffRoundTrip()
+            {
+            var message = new PControlMessage();
+            message.ieMessageType.Present = true;
+            message.ieMessageType.eMessageType.Value = PControlMessage.MessageType.EMessageType.LogoffTerminalServerSession;
+            message.ieResult.Present = true;
+            message.ieResult.Success = true;
+            message.ieResult.Description = "done";
+            message.ieTSInfo.Present = true;
+            message.ieTSInfo.SessionId = 7;
+            message.ieTSInfo.Username = "admin";
+            message.ieTSInfo.ClientAddress = IPAddress.Parse("127.0.0.1");
+            message.ieLogoffInfo.Present = true;
+            message.ieLogoffInfo.SessionId = 7;
+
+            var decoded = RoundTrip(message);
+
+            Assert.Equal(PControlMessage.MessageType.EMessageType.LogoffTerminalServerSession, decoded.ieMessageType.eMessageType.Value);
+            Assert.True(decoded.ieResult.Success);
+            Assert.Equal("done", (string)decoded.ieResult.Description);
+            Assert.Equal(7u, (uint)decoded.ieTSInfo.SessionId);
+            Assert.Equal("admin", (string)decoded.ieTSInfo.Username);
+            Assert.Equal(IPAddress.Parse("127.0.0.1"), (IPAddress)decoded.ieTSInfo.ClientAddress);
+            Assert.Equal(7u, (uint)decoded.ieLogoffInfo.SessionId);
+            }
+        }
+    }

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Cynotor.Ng.Zennetra.Session;
+using ZENNETRA.Data;
+using Xunit;
+
+namespace Cynotor.Tests.Sessions
+    {
+    /// <summary>
+    /// ZENNETRA's remote jobs through the session engine (SessionList and the Session classes) and the
+    /// Cynotor.Ng.Connections workers, against the stand-ins of Stand.
+    /// </summary>
+    public class SessionTests
+        {
+        public SessionTests()
+            {
+            Stand.ToolRuns();
+            }
+
+        class PingClient : Client, IPing
+            {
+            void IPing.Status(object ClientReference, string status) { Report(ClientReference, "status " + status); }
+            void IPing.Success(object ClientReference, string result) { Report(ClientReference, "success"); }
+            void IPing.Error(object ClientReference) { Report(ClientReference, "error"); }
+            }
+
+        [Fact]
+        public void PingSessionsReportStatusAndSuccessOneAfterTheOther()
+            {
+            var client = new PingClient();
+            var list = new SessionList();
+            foreach (string machine in new[] { "127.0.0.1", "127.0.0.2" })
+                list.Add(new Ping(machine, client) { NameOrIpAddress = machine, MaxRetries = 2 });
+            // One slot: the second ping starts only after the first has finished.
+            client.Run(list, 1);
+            Assert.Equal(new[] { "127.0.0.1: status Pinging..", "127.0.0.1: success", "127.0.0.2: status Pinging..", "127.0.0.2: success", "test: list finished" }, client.Reports);
+            }
+
+        class NetUseClient : Client, INetUse, IUnmapDrive
+            {
+            void INetUse.Success(object ClientReference) { Report(ClientReference, "net use"); }
+            void INetUse.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            void IUnmapDrive.Success(object ClientReference) { Report(ClientReference, "unmapped"); }
+            }
+
+        [Fact]
+        public void NetUseOpensTheShareAndUnmapDriveRemovesIt()
+            {
+            File.Delete(Stand.NetLog);
+            var client = new NetUseClient();
+            var list = new SessionList();
+            list.Add(new Cynotor.Ng.Zennetra.Session.NetUse("m1", client) { NameOrIpAddress = "127.0.0.1", username = "admin", password = "secret", sharename = "C$", path = "logs\\" });
+            client.Run(list, 1);
+            Assert.Contains("m1: net use", client.Reports);
+            Assert.Contains("127.0.0.1", ThreadsThatAreBusy.OpenendNetuseList);
+
+            client = new NetUseClient();
+            list = new SessionList();
+            list.Add(new UnmapDrive("m1", client) { NameOrIpAddress = "127.0.0.1" });
+            client.Run(list, 1);
+            Assert.Contains("m1: unmapped", client.Reports);
+            string[] net = File.ReadAllLines(Stand.NetLog);
+            Assert.Equal(new[] { "use", "127.0.0.1", "/user:admin", "secret", "--", "use", "127.0.0.1", "/delete", "--" }, net.Select(a => a.TrimStart('\\')));
+            // OpenDrive showed the share in Explorer once net use had succeeded.
+            Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Any(r => r.StartsWith("explorer.exe|")), 5000));
+            Assert.EndsWith("127.0.0.1\\C$\\logs\\", Stand.ToolRuns().Last(r => r.StartsWith("explorer.exe|")));
+            }
+
+        class FileClient : Client, IFileCopy, IFetchFiles
+            {
+            public readonly Dictionary<object, FileSessionStatus> Final = new Dictionary<object, FileSessionStatus>();
+
+            void Status(object ClientReference, string status, FileSessionStatus state)
+                {
+                if (state == FileSessionStatus.FINISHED_SUCCESS || state == FileSessionStatus.FINISHED_FAILED)
+                    lock (Final)
+                        Final[ClientReference] = state;
+                }
+
+            void IFileCopy.Status(object SystemReference, object ClientReference, string status, FileSessionStatus state) { Status(ClientReference, status, state); }
+            void IFileCopy.Error(object SystemReference, object ClientReference, string error) { Report(ClientReference, error); }
+            void IFileCopy.Progress(object SystemReference, object ClientReference) { }
+            void IFetchFiles.Status(object SystemReference, object ClientReference, string status, FileSessionStatus state) { Status(ClientReference, status, state); }
+            void IFetchFiles.Error(object SystemReference, object ClientReference, string error) { Report(ClientReference, error); }
+            void IFetchFiles.Progress(object SystemReference, object ClientReference) { }
+            void IFetchFiles.GetFileListStatus(object SystemReference, object ClientReference, List<FetchFiles.FileToCopy> Files) { Report(ClientReference, Files.Count + " to fetch"); }
+            }
+
+        [Fact]
+        public void FilesAreCopiedToAndFetchedFromSeveralMachinesInParallel()
+            {
+            string[] machines = { "127.0.0.2", "127.0.0.3", "127.0.0.4" };
+            string source = Path.Combine(Stand.Dir, "app.config");
+            File.WriteAllText(source, "setting=1");
+            var client = new FileClient();
+            var list = new SessionList();
+            foreach (string machine in machines)
+                {
+                string share = Stand.Share(machine);
+                Directory.CreateDirectory(Path.Combine(share, "logs"));
+                File.WriteAllText(Path.Combine(share, "logs", "app.log"), machine);
+                File.WriteAllText(Path.Combine(share, "logs", "app.txt"), "not fetched");
+                var copy = new FileCopy(client, machine);
+                copy.SetCredentials("admin", "");
+                copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Destination = @"\\" + machine + @"\C$\deploy", RelativePath = "deploy", IsDirectory = true });
+                copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Source = source, Destination = @"\\" + machine + @"\C$\deploy\app.config", RelativePath = @"deploy\app.config" });
+                list.Add(copy);
+                }
+            client.Run(list, 3, 7);
+            foreach (string machine in machines)
+                {
+                Assert.Equal(FileSessionStatus.FINISHED_SUCCESS, client.Final[machine]);
+                Assert.Equal("setting=1", File.ReadAllText(Path.Combine(Stand.Dir, machine, "C$", "deploy", "app.config")));
+                }
+
+            client = new FileClient();
+            list = new SessionList();
+            foreach (string machine in machines)
+                {
+                string destination = Path.Combine(Stand.Dir, "fetched", machine);
+                Directory.CreateDirectory(destination);
+                list.Add(new FetchFiles(client, machine) { RemoteAddress = machine, Path = @"\\" + machine + @"\C$\logs", Destination = destination, Filter = "*.log" });
+                }
+            client.Run(list, 3, 8);
+            foreach (string machine in machines)
+                {
+                Assert.Equal(FileSessionStatus.FINISHED_SUCCESS, client.Final[machine]);
+                Assert.Contains(machine + ": 1 to fetch", client.Reports);
+                Assert.Equal(new[] { "app.log" }, Directory.GetFiles(Path.Combine(Stand.Dir, "fetched", machine)).Select(Path.GetFileName));
+                Assert.Equal(machine, File.ReadAllText(Path.Combine(Stand.Dir, "fetched", machine, "app.log")));
+                }
+            }
+
+        class FileInfoClient : Client, IGetFileInfo
+            {
+            public readonly List<FileInfoEx> Results = new List<FileInfoEx>();
+            void IGetFileInfo.Status(object ClientReference, Status status) { }
+            void IGetFileInfo.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            void IGetFileInfo.Success(object ClientReference, FileInfoEx result) { lock (Results) Results.Add(result); }
+            }
+
+        [Fact]
+        public void FileInfoOfOneFileIsReadOnEachMachineForComparison()
+            {
+            string[] machines = { "127.0.0.5", "127.0.0.6", "127.0.0.7" };
+            string file = @"C$\Opentsp\bin\pControl.exe";
+            var client = new FileInfoClient();
+            var list = new SessionList();
+            foreach (string machine in machines)
+                {
+                string bin = Path.Combine(Stand.Share(machine), "Opentsp", "bin");
+                Directory.CreateDirectory(bin);
+                if (machine != "127.0.0.7")
+                    File.WriteAllText(Path.Combine(bin, "pControl.exe"), machine == "127.0.0.5" ? "v1" : "v1.1");
+                list.Add(new GetFileInfo(machine, client) { NameOrIpAddress = machine, file = file, username = "admin", password = "" });
+                }
+            client.Run(list, 3);
+            // Sorted back into the order of the machines by session id; the third has no such file.
+            client.Results.Sort();
+            Assert.Equal(new[] { "127.0.0.5", "127.0.0.6" }, client.Results.Select(r => r.ip));
+            Assert.Equal(new long[] { 2, 4 }, client.Results.Select(r => r.info.Length));
+            Assert.Contains("127.0.0.7: File does not exist", client.Reports);
+            }
+
+        class ToolClient : Client, ISSH, ITelnet, IVNC, IWinSCP, ISinglePowerShell
+            {
+            void ISSH.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            void ITelnet.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            void IVNC.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            void IWinSCP.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            void ISinglePowerShell.Error(object ClientReference, string error) { Report(ClientReference, error); }
+            }
+
+        [Fact]
+        public void ToolsAreStartedWithCommandLinesBuiltFromTheMachine()
+            {
+            var client = new ToolClient();
+            var list = new SessionList();
+            list.Add(new SSH("m1", client) { NameOrIpAddress = "127.0.0.1", username = "root", password = "p w", puttylocation = Stand.Tool("putty.exe") });
+            list.Add(new Telnet("m1", client) { NameOrIpAddress = "127.0.0.1", puttylocation = Stand.Tool("putty.exe") });
+            list.Add(new VNC("m1", client) { NameOrIpAddress = "127.0.0.1", password = "", vnclocation = Stand.Tool("vncviewer.exe") });
+            list.Add(new WinSCP("m1", client) { NameOrIpAddress = "m1", username = "root", password = "p@ss", winscplocation = Stand.Tool("WinSCP.exe") });
+            list.Add(new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "dom\\admin", password = "it's" });
+            client.Run(list, 5);
+            Assert.Equal(new[] { "test: list finished" }, client.Reports);
+            Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Length >= 5, 5000));
+            string[] runs = Stand.ToolRuns();
+            Assert.Contains("putty.exe|-ssh|root@127.0.0.1|-pw|p w", runs);
+            Assert.Contains("putty.exe|-telnet|127.0.0.1", runs);
+            Assert.Contains("WinSCP.exe|scp://root:p%40ss@m1.corp.example:22", runs);
+            string vnc = runs.Single(r => r.StartsWith("vncviewer.exe|-config|"));
+            Assert.Contains("host=127.0.0.1", File.ReadAllText(vnc.Split('|')[2]));
+            string ps = runs.Single(r => r.StartsWith("powershell.exe|"));
+            Assert.Contains("Enter-PSSession -ComputerName '127.0.0.1'", ps.Replace('|', ' '));
+            Assert.Contains("@('dom\\admin',(ConvertTo-SecureString -String 'it''s' -AsPlainText -Force))", ps.Replace('|', ' '));
+            }
+        }
+    }

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Cynotor.Ng.Zennetra.Session;
+
+namespace Cynotor.Tests.Sessions
+    {
+    /// <summary>
+    /// What the ZENNETRA jobs reach off Windows: fake tool executables (putty, vncviewer, WinSCP, powershell, mstsc,
+    /// explorer) that log their arguments, the net.exe stand-in (stubs/net) on PATH, and "machines" 127.0.0.x whose
+    /// admin shares \\127.0.0.x\C$ are local folders (with MONO_IOMAP=all the path is /127.0.0.x/C$, a link to a temp
+    /// folder).
+    /// </summary>
+    public static class Stand
+        {
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "zennetra-sessions-" + Process.GetCurrentProcess().Id);
+        public static readonly string ToolLog = Path.Combine(Dir, "tools.log");
+        public static readonly string NetLog = Path.Combine(Dir, "net.log");
+
+        static Stand()
+            {
+            Framework.Start();
+            Directory.CreateDirectory(Path.Combine(Dir, "bin"));
+            foreach (string tool in new[] { "putty.exe", "vncviewer.exe", "WinSCP.exe", "powershell.exe", "mstsc.exe", "explorer.exe" })
+                {
+                string file = Path.Combine(Dir, "bin", tool);
+                File.WriteAllText(file, "#!/bin/sh\n{ printf '%s' \"$(basename \"$0\")\"; for a in \"$@\"; do printf '|%s' \"$a\"; done; echo; } >> '" + ToolLog + "'\n");
+                Process.Start("chmod", "+x " + file).WaitForExit();
+                }
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Dir, "bin") + Path.PathSeparator + Framework.RepoPath("stubs/net") + Path.PathSeparator + path);
+            Environment.SetEnvironmentVariable("NET_STANDIN_LOG", NetLog);
+            }
+
+        public static string Tool(string name)
+            {
+            return Path.Combine(Dir, "bin", name);
+            }
+
+        /// <summary>The C$ share of a machine 127.0.0.x, as a local folder.</summary>
+        public static string Share(string machine)
+            {
+            string root = Path.Combine(Dir, machine);
+            Directory.CreateDirectory(Path.Combine(root, "C$"));
+            string link = "/" + machine;
+            if (Directory.Exists(link) || File.Exists(link))
+                Process.Start("rm", "-f " + link).WaitForExit();
+            Process.Start("ln", "-s " + root + " " + link).WaitForExit();
+            return Path.Combine(root, "C$");
+            }
+
+        /// <summary>Lines the fake tools logged since the start, one per run: name|arg|arg...</summary>
+        public static string[] ToolRuns()
+            {
+            return File.Exists(ToolLog) ? File.ReadAllLines(ToolLog) : new string[0];
+            }
+        }
+
+    /// <summary>
+    /// A SessionList owner that records what the sessions report, keyed by client reference.
+    /// </summary>
+    internal class Client : ISessionList
+        {
+        public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+        public readonly List<string> Reports = new List<string>();
+
+        void ISessionList.Finished(object ClientReference)
+            {
+            Report(ClientReference, "list finished");
+            Done.Set();
+            }
+
+        public void Report(object clientReference, string text)
+            {
+            lock (Reports)
+                Reports.Add(clientReference + ": " + text);
+            }
+
+        public void Run(SessionList list, int maxSessions, int windowID = 0)
+            {
+            lock (cynotor.ng.synchronization)
+                if (windowID == 0)
+                    list.start("test", maxSessions, this);
+                else
+                    list.start("test", maxSessions, this, windowID, 0);
+            Xunit.Assert.True(Done.Wait(30000), "session list did not finish: " + string.Join("; ", Reports));
+            }
+        }
+    }
