@@ -25,7 +25,10 @@ namespace Cynotor.Stubs.ManagementService
 			agent.Start();
 			Master master = args.Length > 1 ? new Master(store) : null;
 			if (master != null)
+			{
 				master.Start("127.0.0.1", int.Parse(args[1]));
+				Console.WriteLine("Management-service stand-in: master on 127.0.0.1:{0}.", args[1]);
+			}
 			Console.WriteLine("Management-service stand-in: agent on 127.0.0.1:{0}, configuration {1}; Enter stops it.", Agent.Port, file);
 			DateTime written = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
 			using (new Timer(_ =>

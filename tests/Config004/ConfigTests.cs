@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Cynotor.Config;
 using Cynotor.Config.Machines;
@@ -32,8 +35,7 @@ namespace Cynotor.Tests.Config004
         public class Setup : IMachineList
             {
             public readonly string TestFile;
-            public readonly Master TestMaster, LiveMaster;
-            public readonly int Port = FreePort();
+            public readonly Relay TestLink, LiveLink;
             public readonly List<Machine> Added = new List<Machine>();
 
             public Setup()
@@ -59,19 +61,19 @@ namespace Cynotor.Tests.Config004
                     "test-master.mgmt.example TXT \"127.0.0.1 127.0.0.1\"",
                     "master.mgmt.example TXT \"10.9.9.1 10.9.9.2\" \"127.0.0.1 127.0.0.2\"",
                     });
-                TestMaster = new Master(new ConfigurationStore(TestFile));
-                TestMaster.Start("127.0.0.1", Port);
-                LiveMaster = new Master(new ConfigurationStore(liveFile));
-                LiveMaster.Start("127.0.0.2", Port);
+                // The clients reach each master through a relay that can drop the link, as a master going away would.
+                int port = FreePort(), testPort = FreePort(), livePort = FreePort();
+                new Master(new ConfigurationStore(TestFile)).Start("127.0.0.1", testPort);
+                TestLink = new Relay("127.0.0.1", port, testPort);
+                new Master(new ConfigurationStore(liveFile)).Start("127.0.0.1", livePort);
+                LiveLink = new Relay("127.0.0.2", port, livePort);
                 var dns = new DnsServer();
                 dns.Start(0, zone);
                 vsnconfig.config.machinelist.Subscribe(this);
-                string DIAG;
                 // Init reads both settings at once; the shared ones come back right after.
                 string dnsServers = ConfigurationManager.AppSettings["DnsServers"];
                 SetAppSetting("DnsServers", "127.0.0.1:" + dns.Port);
-                SetAppSetting("ManagementServicePort", Port.ToString());
-                DIAG = ConfigurationManager.AppSettings["DnsServers"] + " " + AppDomain.CurrentDomain.SetupInformation.ConfigurationFile + " " + ConfigurationManager.AppSettings["ManagementServicePort"];
+                SetAppSetting("ManagementServicePort", port.ToString());
                 try
                     {
                     lock (cynotor.ng.synchronization)
@@ -82,15 +84,15 @@ namespace Cynotor.Tests.Config004
                     SetAppSetting("DnsServers", dnsServers);
                     SetAppSetting("ManagementServicePort", null);
                     }
-                Assert.True(WaitFor(() => Has("alpha", "Test 2") && Has("beta", "Test 2") && Has("gamma", "Live 2")), "machine lists of both servers " + DIAG + " q=" + dns.Queries + " n=" + Added.Count + string.Join(",", cynotor.ng.dns.GetLocalAdapters));
+                Assert.True(WaitFor(() => Has("alpha", "Test 2") && Has("beta", "Test 2") && Has("gamma", "Live 2")), "machine lists of both servers");
                 dns.Dispose();
                 }
 
             private static int FreePort()
                 {
-                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
-                int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 return port;
                 }
@@ -104,6 +106,9 @@ namespace Cynotor.Tests.Config004
                     config.AppSettings.Settings.Add(key, value);
                 config.Save(ConfigurationSaveMode.Modified);
                 ConfigurationManager.RefreshSection("appSettings");
+                // Mono's RefreshSection keeps the file it read in a domain of its own (as xunit's): drop that copy.
+                object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+                system?.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(system, null);
                 }
 
             public bool Has(string name, string server)
@@ -116,6 +121,70 @@ namespace Cynotor.Tests.Config004
                 {
                 lock (Added)
                     Added.Add(machine);
+                }
+            }
+
+        /// <summary>
+        /// Passes TCP connections from address:port to 127.0.0.1:target; Drop closes the open ones, Dispose also stops listening.
+        /// </summary>
+        public sealed class Relay : IDisposable
+            {
+            private readonly TcpListener listener;
+            private readonly List<Socket> sockets = new List<Socket>();
+
+            public Relay(string address, int port, int target)
+                {
+                listener = new TcpListener(IPAddress.Parse(address), port);
+                listener.Start();
+                new Thread(() =>
+                    {
+                    try
+                        {
+                        while (true)
+                            {
+                            Socket a = listener.AcceptSocket();
+                            var b = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            b.Connect(IPAddress.Loopback, target);
+                            lock (sockets)
+                                sockets.AddRange(new[] { a, b });
+                            Pump(a, b);
+                            Pump(b, a);
+                            }
+                        }
+                    catch (Exception) { }
+                    }) { IsBackground = true }.Start();
+                }
+
+            private static void Pump(Socket from, Socket to)
+                {
+                new Thread(() =>
+                    {
+                    var buffer = new byte[8192];
+                    int n;
+                    try
+                        {
+                        while ((n = from.Receive(buffer)) > 0)
+                            to.Send(buffer, n, SocketFlags.None);
+                        }
+                    catch (Exception) { }
+                    to.Close();
+                    }) { IsBackground = true }.Start();
+                }
+
+            public void Drop()
+                {
+                lock (sockets)
+                    {
+                    foreach (Socket socket in sockets)
+                        socket.Close();
+                    sockets.Clear();
+                    }
+                }
+
+            public void Dispose()
+                {
+                listener.Stop();
+                Drop();
                 }
             }
 
@@ -220,7 +289,7 @@ namespace Cynotor.Tests.Config004
             }
 
         /// <summary>
-        /// The list is asked for on each connection-up, so the added machine shows after the master restarts.
+        /// The list is asked for on each connection-up, so the added machine shows once the link comes back.
         /// </summary>
         [Fact]
         public void MachineList_SubscribeGetsEveryMachine_AndOneAddedBySetIsReportedAdded()
@@ -228,8 +297,7 @@ namespace Cynotor.Tests.Config004
             Assert.True(setup.Has("alpha", "Test 2") && setup.Has("beta", "Test 2") && setup.Has("gamma", "Live 2"));
             Assert.Null(Set(new List<CommitAction> { new CommitAction { Path = @"\tooling\machines\delta", Name = "Address", Type = "String", Value = "10.0.0.4" } },
                 new List<CommitAction>()).Failure);
-            setup.TestMaster.Cancel();
-            setup.TestMaster.Start("127.0.0.1", setup.Port);
+            setup.TestLink.Drop();
             Assert.True(WaitFor(() => setup.Has("delta", "Test 2")));
             }
 
@@ -254,7 +322,7 @@ namespace Cynotor.Tests.Config004
             lock (cynotor.ng.synchronization)
                 {
                 Assert.True(vsnconfig.config.get.Start("Live 2", @"\Tooling\Machines\", reply, null, out session));
-                setup.LiveMaster.Cancel();
+                setup.LiveLink.Dispose();
                 }
             Assert.NotNull(reply.Wait().Failure);
             }

@@ -103,16 +103,7 @@ namespace Cynotor.Tests.Database
             Assert.True(caches.PrepareQueryPrimaryKey(cache, this, null, out query), caches.GetLastError());
             Assert.True(caches.SetQueryPrimaryKeyValues(query, id), caches.GetLastError());
             Assert.True(caches.ExecuteQuery(query), caches.GetLastError());
-            if (!done.WaitOne(20000))
-                {
-                var t = cache.GetType();
-                var bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance;
-                var q = (System.Collections.ICollection)t.GetProperty("RequestQueue", bf).GetValue(cache);
-                var threads = (System.Collections.IEnumerable)t.GetProperty("RequestThreads", bf)?.GetValue(cache) ?? (System.Collections.IEnumerable)t.GetField("RequestThreads", bf)?.GetValue(cache);
-                string info = "queue=" + q.Count;
-                foreach (var tc in threads) { var th = (Thread)tc.GetType().GetProperty("Thread").GetValue(tc); info += " thread " + th.Name + " " + th.ThreadState; }
-                Assert.True(false, info);
-                }
+            Db.Wait(done, "cache query");
             return found;
             }
 

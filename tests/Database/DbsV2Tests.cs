@@ -33,10 +33,12 @@ namespace Cynotor.Tests.Database
                 {
                 if (odbcPool == null)
                     {
+                    // The framework's API is called under its lock, as from its own callbacks.
                     lock (cynotor.ng.synchronization)
+                        {
                         cynotor.ng.dbsV2.connectionpool.Start(this, odbcUp, out odbcPool, "v2odbc", 2, Db.Dsn, Db.User, Db.Password);
-                    lock (cynotor.ng.synchronization)
                         cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, npgsqlUp, out npgsqlPool, "v2npgsql", 2, Db.Server, Db.User, Db.Password);
+                        }
                     }
                 }
             Db.Wait(odbcUp, "ODBC pool up");

@@ -77,11 +77,12 @@ namespace Cynotor.Tests.Database
             Assert.Equal(0L, Db.Sql("select count(*) from stepcontrol.stepcontrol" + key));
             Assert.Equal(3L, Db.Sql("select count(*) from stepcontrol.stepcontrol_history" + key));
 
-            // The same key again is refused by the unique table.
+            // The same key again is refused by the unique table and reported as already there.
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbsV2.stepcontrol.create.Start(stepControl, this, null, out create, TestStepSet.Orders, TestStep.Received, hash1, 2);
             Db.Wait(done, "second create");
-            Assert.True(existed || error != null);
+            Assert.Null(error);
+            Assert.True(existed);
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbsV2.stepcontrol.Cancel(stepControl);
             }

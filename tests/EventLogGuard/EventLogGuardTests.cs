@@ -28,6 +28,7 @@ namespace Cynotor.Tests.EventLogGuard
             + "</Fcrs></Event></Events></Source></Sources></EventLog></EventLogs></EventLogGuard>";
         static Service service;
         readonly List<string> netUses = new List<string>();
+        bool answerNetUse = true;
         readonly ManualResetEvent stopped = new ManualResetEvent(false);
 
         public EventLogGuardTests()
@@ -53,7 +54,8 @@ namespace Cynotor.Tests.EventLogGuard
         void IEventLogGuardModule.IEventLogGuardModuleCreateNetUse(Module Module, string MachineName)
             {
             netUses.Add(MachineName);
-            Module.NetUseCreateSuccess();
+            if (answerNetUse)
+                Module.NetUseCreateSuccess();
             }
 
         void IEventLogGuardModule.IEventLogGuardModuleStopped(Module Module)
@@ -187,6 +189,46 @@ namespace Cynotor.Tests.EventLogGuard
                 {
                 module.Stop();
                 File.Delete(file);
+                }
+            }
+
+        [Fact]
+        public void FileOpenedBeforeTheNetUseResultLoadsWhenItArrives()
+            {
+            string file = Path.Combine(Path.GetTempPath(), "EventLogGuard-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, Xml.Replace("EventID=\"1000\"", "EventID=\"3000\""));
+            answerNetUse = false;
+            var module = Open();
+            try
+                {
+                module.LoadConfig(file);
+                Assert.Equal(1000, module.Config.EventLogs[0].Sources[0].Events[0].EventID);
+                module.NetUseCreateFailed();
+                Assert.Equal(file, module.CurrentFile);
+                Assert.Equal(3000, module.Config.EventLogs[0].Sources[0].Events[0].EventID);
+                }
+            finally
+                {
+                module.Stop();
+                File.Delete(file);
+                }
+            }
+
+        [Fact]
+        public void MachineWithoutConfigurationStartsAnEmptyOne()
+            {
+            service.ConfigurationXml = null;
+            try
+                {
+                var module = Open();
+                module.Stop();
+                Assert.Empty(module.Config.EventLogs);
+                Assert.True(module.GetEventLogs(out IEnumerable<string> logs));
+                Assert.Contains("System", logs);
+                }
+            finally
+                {
+                service.ConfigurationXml = Xml;
                 }
             }
 

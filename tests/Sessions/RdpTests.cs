@@ -78,6 +78,7 @@ namespace Cynotor.Tests.Sessions
             // A machine name that resolves is connected by name in windowed mode.
             new Cynotor.Ng.Connections.RemoteDesktop().Start("localhost", "127.0.0.1", "admin", "secret", System.Windows.Forms.Screen.PrimaryScreen, this);
             Assert.Equal("ok", Wait());
+            Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Any(r => r.StartsWith("mstsc.exe|")), 5000));
             string run = Stand.ToolRuns().Last(r => r.StartsWith("mstsc.exe|"));
             string[] rdp = File.ReadAllLines(run.Split('|')[1]);
             Assert.Contains("full address:s:localhost", rdp);

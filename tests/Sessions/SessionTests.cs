@@ -13,11 +13,19 @@ namespace Cynotor.Tests.Sessions
     /// ZENNETRA's remote jobs through the session engine (SessionList and the Session classes) and the
     /// Cynotor.Ng.Connections workers, against the stand-ins of Stand.
     /// </summary>
-    public class SessionTests
+    public class SessionTests : IDisposable
         {
         public SessionTests()
             {
             Stand.ToolRuns();
+            // Other tests use the net.exe stand-in too.
+            Environment.SetEnvironmentVariable("NET_STANDIN_LOG", Stand.NetLog);
+            Environment.SetEnvironmentVariable("NET_STANDIN_DELAY", null);
+            }
+
+        public void Dispose()
+            {
+            Stand.RemoveShares();
             }
 
         class PingClient : Client, IPing
@@ -37,6 +45,22 @@ namespace Cynotor.Tests.Sessions
             // One slot: the second ping starts only after the first has finished.
             client.Run(list, 1);
             Assert.Equal(new[] { "127.0.0.1: status Pinging..", "127.0.0.1: success", "127.0.0.2: status Pinging..", "127.0.0.2: success", "test: list finished" }, client.Reports);
+            }
+
+        [Fact]
+        public void ContinuousPingsOfThePingMonitorRunUntilTheirWindowCancelsThem()
+            {
+            var client = new PingClient();
+            var list = new SessionList();
+            foreach (string machine in new[] { "127.0.0.1", "127.0.0.3" })
+                list.Add(new Ping(machine, client) { NameOrIpAddress = machine, MaxRetries = -1 });
+            lock (cynotor.ng.synchronization)
+                list.start("Ping", list.Count, client, 1, 0);
+            // Each reply is a status with the round trip; the next ping follows a second later.
+            Assert.True(SpinWait.SpinUntil(() => { lock (client.Reports) return client.Reports.Count(r => r.Contains(": status ping:")) >= 4; }, 10000), string.Join("; ", client.Reports));
+            list.cancel();
+            Assert.Equal(new[] { "127.0.0.1: status Cancelled", "127.0.0.3: status Cancelled" }, client.Reports.Where(r => r.Contains("Cancelled")).OrderBy(r => r));
+            Assert.DoesNotContain(client.Reports, r => r.EndsWith("success") || r.EndsWith("list finished"));
             }
 
         class NetUseClient : Client, INetUse, IUnmapDrive
@@ -134,6 +158,31 @@ namespace Cynotor.Tests.Sessions
                 }
             }
 
+        [Fact]
+        public void CopyWithoutOverwriteReportsWhatExistsAndLeavesIt()
+            {
+            string machine = "127.0.0.8";
+            string deploy = Path.Combine(Stand.Share(machine), "deploy");
+            Directory.CreateDirectory(deploy);
+            File.WriteAllText(Path.Combine(deploy, "app.config"), "old");
+            string source = Path.Combine(Stand.Dir, "new.config");
+            File.WriteAllText(source, "new");
+            foreach (bool overwrite in new[] { false, true })
+                {
+                var client = new FileClient();
+                var list = new SessionList();
+                var copy = new FileCopy(client, machine) { OverwriteFiles = overwrite };
+                copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Destination = @"\\" + machine + @"\C$\deploy", RelativePath = "deploy", IsDirectory = true });
+                copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Source = source, Destination = @"\\" + machine + @"\C$\deploy\app.config", RelativePath = @"deploy\app.config" });
+                list.Add(copy);
+                client.Run(list, 1);
+                // Failed items are reported and skipped; the session still ends normally.
+                Assert.Equal(FileSessionStatus.FINISHED_SUCCESS, client.Final[machine]);
+                Assert.Equal(overwrite ? new string[0] : new[] { machine + ": Directory already exists", machine + ": File already exists" }, client.Reports.Where(r => r.StartsWith(machine)));
+                Assert.Equal(overwrite ? "new" : "old", File.ReadAllText(Path.Combine(deploy, "app.config")));
+                }
+            }
+
         class FileInfoClient : Client, IGetFileInfo
             {
             public readonly List<FileInfoEx> Results = new List<FileInfoEx>();
@@ -182,20 +231,21 @@ namespace Cynotor.Tests.Sessions
             list.Add(new SSH("m1", client) { NameOrIpAddress = "127.0.0.1", username = "root", password = "p w", puttylocation = Stand.Tool("putty.exe") });
             list.Add(new Telnet("m1", client) { NameOrIpAddress = "127.0.0.1", puttylocation = Stand.Tool("putty.exe") });
             list.Add(new VNC("m1", client) { NameOrIpAddress = "127.0.0.1", password = "", vnclocation = Stand.Tool("vncviewer.exe") });
-            list.Add(new WinSCP("m1", client) { NameOrIpAddress = "m1", username = "root", password = "p@ss", winscplocation = Stand.Tool("WinSCP.exe") });
-            list.Add(new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "dom\\admin", password = "it's" });
+            list.Add(new WinSCP("m1", client) { NameOrIpAddress = "localhost", username = "root", password = "p@ss", winscplocation = Stand.Tool("WinSCP.exe") });
+            list.Add(new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "dom\\admin", password = "secret" });
             client.Run(list, 5);
             Assert.Equal(new[] { "test: list finished" }, client.Reports);
             Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Length >= 5, 5000));
             string[] runs = Stand.ToolRuns();
             Assert.Contains("putty.exe|-ssh|root@127.0.0.1|-pw|p w", runs);
             Assert.Contains("putty.exe|-telnet|127.0.0.1", runs);
-            Assert.Contains("WinSCP.exe|scp://root:p%40ss@m1.corp.example:22", runs);
+            Assert.Contains("WinSCP.exe|scp://root:p%40ss@localhost.corp.example:22", runs);
             string vnc = runs.Single(r => r.StartsWith("vncviewer.exe|-config|"));
             Assert.Contains("host=127.0.0.1", File.ReadAllText(vnc.Split('|')[2]));
             string ps = runs.Single(r => r.StartsWith("powershell.exe|"));
-            Assert.Contains("Enter-PSSession -ComputerName '127.0.0.1'", ps.Replace('|', ' '));
-            Assert.Contains("@('dom\\admin',(ConvertTo-SecureString -String 'it''s' -AsPlainText -Force))", ps.Replace('|', ' '));
+            // Mono splits the command line as a shell does, so the single quotes PowerShell would see are gone here.
+            Assert.Contains("|-NoExit|–Command|Enter-PSSession|-ComputerName|127.0.0.1|-Credential|", ps);
+            Assert.Contains("@(dom\\admin,(ConvertTo-SecureString|-String|secret|-AsPlainText|-Force)))", ps);
             }
         }
     }

@@ -15,13 +15,15 @@ namespace Cynotor.Tests.Sessions
     /// </summary>
     public static class Stand
         {
-        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "zennetra-sessions-" + Process.GetCurrentProcess().Id);
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "zennetra-sessions");
         public static readonly string ToolLog = Path.Combine(Dir, "tools.log");
         public static readonly string NetLog = Path.Combine(Dir, "net.log");
 
         static Stand()
             {
             Framework.Start();
+            if (Directory.Exists(Dir))
+                Directory.Delete(Dir, true);
             Directory.CreateDirectory(Path.Combine(Dir, "bin"));
             foreach (string tool in new[] { "putty.exe", "vncviewer.exe", "WinSCP.exe", "powershell.exe", "mstsc.exe", "explorer.exe" })
                 {
@@ -33,6 +35,19 @@ namespace Cynotor.Tests.Sessions
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Dir, "bin") + Path.PathSeparator + Framework.RepoPath("stubs/net") + Path.PathSeparator + path);
             Environment.SetEnvironmentVariable("NET_STANDIN_LOG", NetLog);
             }
+
+        /// <summary>Removes the links /127.0.0.x made by Share.</summary>
+        public static void RemoveShares()
+            {
+            lock (links)
+                {
+                foreach (string link in links)
+                    Process.Start("rm", "-f " + link).WaitForExit();
+                links.Clear();
+                }
+            }
+
+        static readonly List<string> links = new List<string>();
 
         public static string Tool(string name)
             {
@@ -48,6 +63,8 @@ namespace Cynotor.Tests.Sessions
             if (Directory.Exists(link) || File.Exists(link))
                 Process.Start("rm", "-f " + link).WaitForExit();
             Process.Start("ln", "-s " + root + " " + link).WaitForExit();
+            lock (links)
+                links.Add(link);
             return Path.Combine(root, "C$");
             }
 

@@ -17,9 +17,10 @@ namespace Cynotor.Tests.Zennetra
     /// credentials and the ping hand-over between two copies. The options folder (ApplicationData) is a temp
     /// folder through XDG_CONFIG_HOME.
     /// </summary>
-    public class ZennetraTests
+    public class ZennetraTests : IDisposable
         {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "zennetra-" + Guid.NewGuid().ToString("N"));
+        private readonly string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         // The sample inventory that ships beside the program (and so beside the tests).
         private static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZENNETRA.xml");
 
@@ -29,6 +30,12 @@ namespace Cynotor.Tests.Zennetra
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             ZENNETRAOptions.GUIOptions = new IFMGUIOptions { NetworkXMLPath = Path.Combine(folder, "missing", "ZENNETRA.xml") };
+            }
+
+        public void Dispose()
+            {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            Directory.Delete(folder, true);
             }
 
         /// <summary>A first start: no local inventory yet, so the shipped sample is taken.</summary>

@@ -147,7 +147,8 @@ namespace EventLogGuardModule
         }
       }
 
-      if (Ui.Running) ShowWindow(); else Window = new NoWindow();
+      // Without WPF (Mono, tests) a NoWindow stands in for the window.
+      if (Ui.Running) ShowWindow(); else { Window = new NoWindow(); Window.Closed += Window_Closed; }
     }
 
     private bool Stopping;

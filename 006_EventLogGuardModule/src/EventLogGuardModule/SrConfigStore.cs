@@ -210,7 +210,7 @@ namespace EventLogGuardModule
 				// Only processes whose description starts with EV_ are loaded; links to any other
 				// process are dropped later because the lookup finds no match.
 				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
-					"SELECT processnr, description FROM config.processdesc WHERE description like 'EV_%'",
+					"SELECT processnr, description FROM config.processdesc WHERE description like 'EV_%' WITH UR",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -259,7 +259,7 @@ namespace EventLogGuardModule
 			public override bool StartQuery()
 			{
 				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
-					"SELECT errornr, description FROM config.optionerrordesc",
+					"SELECT errornr, description FROM config.optionerrordesc WITH UR",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -303,7 +303,7 @@ namespace EventLogGuardModule
 			public override bool StartQuery()
 			{
 				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
-					"SELECT fieldnr, description FROM config.optionfielddesc",
+					"SELECT fieldnr, description FROM config.optionfielddesc WITH UR",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -345,7 +345,7 @@ namespace EventLogGuardModule
 			public override bool StartQuery()
 			{
 				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
-					"SELECT processnr, fieldnr FROM config.fieldjoin",
+					"SELECT processnr, fieldnr FROM config.fieldjoin WITH UR",
 					50, null, false, 30, false);
 					return true;
 			}
@@ -392,7 +392,7 @@ namespace EventLogGuardModule
 			public override bool StartQuery()
 			{
 				cynotor.ng.dbsV2.query.StartReader(SrConfigStore.SystemReferenceConnectionPool, this, null, out SystemReferenceQuery,
-					"SELECT processnr, errornr FROM config.fcrdesc",
+					"SELECT processnr, errornr FROM config.fcrdesc WITH UR",
 					50, null, false, 30, false);
 					return true;
 			}

@@ -651,6 +651,9 @@ namespace Cynotor.Ng.Database.Dbs.Private {
 					}
 				}
 			}
+			// A worker removed by RemoveRequestThread may have reset the shared event without
+			// draining the queue; waking the remaining workers keeps that request from being lost.
+			RequestQueuedEvent.Set();
 		}
 
 		private bool LoadFromDisk(bool CallbackOnFail) {

@@ -124,7 +124,8 @@ namespace Cynotor.Ng.Connections
         {
             lock (cynotor.ng.synchronization)
             {
-                _Ping.SendAsyncCancel();
+                // Mono throws when nothing is pending, where .NET does nothing.
+                try { _Ping.SendAsyncCancel(); } catch (InvalidOperationException) { }
                 _Ping.SendAsync(_HostnameOrAddress, 1000, null);
             }
         }

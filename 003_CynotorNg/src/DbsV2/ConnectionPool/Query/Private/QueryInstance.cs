@@ -182,6 +182,9 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query.Private
 
             Command = DatabaseConnection.DbConnection.CreateCommand();
             Command.CommandText = CommandText;
+            // PostgreSQL (psqlODBC) has no DB2 isolation clause: a trailing WITH UR is dropped there.
+            if (DatabaseConnection.DbConnection is System.Data.Odbc.OdbcConnection odbc && odbc.Driver.StartsWith("psqlodbc"))
+                Command.CommandText = System.Text.RegularExpressions.Regex.Replace(CommandText, @"\s+WITH\s+UR\s*$", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (Transaction != null)
             {
                 // A transaction that is invalid, not yet started or already ended has no usable

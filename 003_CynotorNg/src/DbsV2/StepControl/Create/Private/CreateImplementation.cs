@@ -394,7 +394,8 @@ namespace Cynotor.Ng.DbsV2.StepControl.Create.Private
                     this._SystemRefTransaction  = null;
                     CLogTrace.Instance.FwTraceFunctionParameter(Activity.StepControl, "sqlState", sqlState);
                     //http://stackoverflow.com/questions/7925182/how-to-detect-mssql-2627-duplicate-entry-unique-index-error-in-csharp
-                    if (sqlState.CompareTo("2627") == 0  || sqlState.CompareTo("2601") == 0)
+                    // 23505 is the same duplicate key on PostgreSQL, which takes this branch too.
+                    if (sqlState.CompareTo("2627") == 0  || sqlState.CompareTo("2601") == 0 || sqlState.CompareTo("23505") == 0)
                     {
                         this._ItfCreate.ICreate_Ok(this, clientReference, true);
                     }

@@ -80,7 +80,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Create.Private
                     cynotor.ng.logtrace.FwTrace(LogTrace.Activity.StepControl, _Query);
                     // 2627 and 2601 are the unique key and unique index violation error numbers. A
                     // duplicate step is final, so the retry on connection failure is turned off.
-                    if (sqlState.CompareTo("2627") == 0 || sqlState.CompareTo("2601") == 0)
+                    if (sqlState.CompareTo("2627") == 0 || sqlState.CompareTo("2601") == 0 || sqlState.CompareTo("23505") == 0)
                     {
                         cynotor.ng.dbsV2.query.SendFcrOnError(systemReferenceQuery, false);
                     }
