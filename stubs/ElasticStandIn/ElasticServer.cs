@@ -1,6 +1,6 @@
 // Stands in for an Elasticsearch 7.17 node, as far as the framework's Elastic client (NEST 7.17)
 // talks to it: the product check (GET /), indexing one document (PUT|POST /{index}/_doc[/{id}]),
-// bulk indexing (POST /_bulk) and searching (POST|GET /{index}/_search, which returns every
+// bulk indexing (POST /_bulk; documents whose id is in Reject get a per-item error) and searching (POST|GET /{index}/_search, which returns every
 // document of the index: queries are not evaluated). Documents are kept in memory. It listens on
 // http://127.0.0.1:{port}/ only; use a static pool (sniffingpool = 0), as there is no sniffing.
 using System;
@@ -27,6 +27,9 @@ namespace Cynotor.Stubs.ElasticStandIn
 
 		/// <summary>The requests seen, as "METHOD /path" lines.</summary>
 		public List<string> Requests { get; } = new List<string>();
+
+		/// <summary>Ids of documents a bulk request answers with a per-item error instead of storing them.</summary>
+		public HashSet<string> Reject { get; } = new HashSet<string>();
 
 		public void Start(int port = 0)
 		{
@@ -140,14 +143,22 @@ namespace Cynotor.Stubs.ElasticStandIn
 		private JObject Bulk(string body)
 		{
 			var items = new JArray();
+			bool errors = false;
 			string[] lines = body.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 			for (int i = 0; i + 1 < lines.Length; i += 2)
 			{
 				var action = (JProperty)JObject.Parse(lines[i]).First;
 				var meta = (JObject)action.Value;
+				if (Reject.Contains((string)meta["_id"]))
+				{
+					errors = true;
+					items.Add(new JObject { [action.Name] = new JObject { ["_index"] = meta["_index"], ["_id"] = meta["_id"], ["status"] = 400,
+						["error"] = new JObject { ["type"] = "mapper_parsing_exception", ["reason"] = "rejected by the stand-in" } } });
+					continue;
+				}
 				items.Add(new JObject { [action.Name] = Index((string)meta["_index"], (string)meta["_id"], JToken.Parse(lines[i + 1])) });
 			}
-			return new JObject { ["took"] = 1, ["errors"] = false, ["items"] = items };
+			return new JObject { ["took"] = 1, ["errors"] = errors, ["items"] = items };
 		}
 
 		private JObject Search(string index)

@@ -99,16 +99,14 @@ namespace Cynotor.Tests.Config004
 
             private static void SetAppSetting(string key, string value)
                 {
-                string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-                var config = ConfigurationManager.OpenExeConfiguration(file.Substring(0, file.Length - ".config".Length));
+                // Only the copy of the .config that Mono's ConfigurationManager holds is changed: the file in bin is
+                // shared by every test class and by later runs (the build does not copy App.config over a newer one).
+                Assert.NotNull(ConfigurationManager.AppSettings);
+                object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                var config = (Configuration)system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(system);
                 config.AppSettings.Settings.Remove(key);
                 if (value != null)
                     config.AppSettings.Settings.Add(key, value);
-                config.Save(ConfigurationSaveMode.Modified);
-                ConfigurationManager.RefreshSection("appSettings");
-                // Mono's RefreshSection keeps the file it read in a domain of its own (as xunit's): drop that copy.
-                object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
-                system?.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(system, null);
                 }
 
             public bool Has(string name, string server)

@@ -118,18 +118,21 @@ namespace Cynotor.Tests.Core
                 Assert.Equal(EReadResult.ElementRead, cynotor.ng.memqueue.reader.Read(queue, out element));
                 Assert.Equal("first", element);
                 Assert.Equal(EReadResult.NoElements, cynotor.ng.memqueue.reader.Read(queue, out element));
-                cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
                 cynotor.ng.memqueue.writer.Write(queue, "second");
+                cynotor.ng.memqueue.writer.Write(queue, "third");
+                cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
                 }
             WaitFor("data second");
 
             lock (cynotor.ng.synchronization)
                 {
                 cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
+                cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
                 cynotor.ng.memqueue.Stop<string>(queue);
                 Assert.Throws<Exception>(() => cynotor.ng.memqueue.writer.Write(queue, "late"));
                 }
             WaitFor("stopped reader");
+            Assert.Contains("data third", Events());
             }
 
         [Fact]

@@ -121,6 +121,31 @@ namespace Cynotor.Tests.Database
             return results.ToArray();
             }
 
+        /// <summary>
+        /// One request on a cluster: a bulk of documents "ok" and "bad", or else one index; returns the
+        /// up callback and the answer.
+        /// </summary>
+        public string[] ElasticOnce(string clusterName, bool bulk)
+            {
+            object cluster, query;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbs.elastic.Start(this, null, out cluster, clusterName);
+            var results = new List<string> { Result("Elastic up") };
+            lock (cynotor.ng.synchronization)
+                if (bulk)
+                    cynotor.ng.dbs.elastic.bulk.Start(cluster, this, null, out query, new IBulkOperation[]
+                        {
+                        new BulkIndexOperation<Order>(new Order { Name = "ok" }) { Index = "checked", Id = "ok" },
+                        new BulkIndexOperation<Order>(new Order { Name = "bad" }) { Index = "checked", Id = "bad" },
+                        });
+                else
+                    cynotor.ng.dbs.elastic.index.Start(cluster, this, null, out query, new Order { Name = "lost" }, d => d.Index("orders"));
+            results.Add(Result(bulk ? "bulk" : "index"));
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbs.elastic.Cancel(ref cluster);
+            return results.ToArray();
+            }
+
         void IElastic.IElasticUp(object s, object c) { Done("up"); }
         void IElastic.IElasticDown(object s, object c) { Done("down"); }
         void IElasticIndex.IElasticIndexSuccess(object s, object c, string id) { Done("indexed " + id); }
@@ -132,7 +157,8 @@ namespace Cynotor.Tests.Database
         void IElasticSearch<Order>.IElasticSearchError(object s, object c, string error) { Done(error); }
         void IElasticBulk.IElasticBulkResponse(object s, object c, BulkResponse response)
             {
-            Done(response == null ? "no response" : "bulk " + response.Items.Count + (response.Errors ? " with errors" : ""));
+            Done(response == null ? "no response" : "bulk " + response.Items.Count + (response.Errors ? " with errors:" : "") +
+                 string.Concat(response.ItemsWithErrors.Select(i => " " + i.Id + " " + i.Status + " " + i.Error.Type)));
             }
         }
 
@@ -161,6 +187,8 @@ namespace Cynotor.Tests.Database
                 "datasource = \"" + Db.Dsn + "\"", "username = \"" + Db.User + "\"", "password = \"" + Db.Password + "\"",
                 "[" + machine + @"database\elastic\es]", "name = \"orders\"", "sniffingpool = 0",
                 "[" + machine + @"database\elastic\es\nodes\n1]", "hostname = \"127.0.0.1\"", "port = " + Elastic.Port,
+                "[" + machine + @"database\elastic\gone]", "name = \"gone\"", "sniffingpool = 0",
+                "[" + machine + @"database\elastic\gone\nodes\n1]", "hostname = \"127.0.0.1\"", "port = " + FreePort(),
                 });
             agent = new Agent(new ConfigurationStore(Path.Combine(folder, "configuration.txt")));
             agent.Start();
@@ -168,6 +196,16 @@ namespace Cynotor.Tests.Database
             Process = (DbConfiguredProcess)domain.CreateInstanceAndUnwrap(typeof(DbConfiguredProcess).Assembly.FullName, typeof(DbConfiguredProcess).FullName);
             var start = Task.Run(() => Process.Start());
             Started = start.Wait(TimeSpan.FromSeconds(60)) && start.Result;
+            }
+
+        /// <summary>A port nothing listens on: a server that is down.</summary>
+        private static int FreePort()
+            {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
             }
 
         public void Dispose()
@@ -201,6 +239,24 @@ namespace Cynotor.Tests.Database
             Assert.True(f.Started);
             Assert.Equal(new[] { "up", "indexed 1", "bulk 2", "found first,second,third" }, f.Process.Elastic("orders"));
             Assert.Equal(3, f.Elastic.Documents("orders").Count);
+            }
+
+        [Fact]
+        public void BulkItemErrorsReachTheCaller()
+            {
+            Assert.True(f.Started);
+            f.Elastic.Reject.Add("bad");
+            Assert.Equal(new[] { "up", "bulk 2 with errors: bad 400 mapper_parsing_exception" }, f.Process.ElasticOnce("orders", true));
+            Assert.Equal(new[] { "ok" }, f.Elastic.Documents("checked").Keys);
+            }
+
+        [Fact]
+        public void ServerDownReachesTheErrorCallback()
+            {
+            Assert.True(f.Started);
+            var answer = f.Process.ElasticOnce("gone", false);
+            Assert.Equal("up", answer[0]);
+            Assert.Contains("refused", answer[1]);
             }
         }
     }

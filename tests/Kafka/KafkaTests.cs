@@ -8,6 +8,8 @@ using System.Threading;
 using Cynotor.Ng.Kafka.Consumer;
 using Cynotor.Ng.Kafka.Message;
 using Cynotor.Ng.Kafka.Producer;
+using Cynotor.Ng.Kafka.Consumer.Private;
+using Cynotor.Ng.Kafka.Producer.Private;
 using Kafka.Client.Producers;
 using Xunit;
 
@@ -19,6 +21,15 @@ namespace Cynotor.Tests.Kafka
         public int Partition(object key, int numPartitions)
             {
             return (int)key % numPartitions;
+            }
+        }
+
+    /// <summary>Names a partition the topic does not have.</summary>
+    public class Beyond : IPartitioner
+        {
+        public int Partition(object key, int numPartitions)
+            {
+            return numPartitions;
             }
         }
 
@@ -204,6 +215,55 @@ namespace Cynotor.Tests.Kafka
             cynotor.ng.kafka.producer.CancelTopic(producer);
 
             Assert.Equal(7, Assert.Single(messages).Value.Amount);
+            }
+
+        static IEnumerable<T> Statistics<T>(string implementation)
+            {
+            Type type = typeof(Cynotor.Ng.Kafka.Kafka).Assembly.GetType(implementation, true);
+            object instance = type.GetField("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            lock (cynotor.ng.synchronization)
+                return ((IEnumerable<T>)type.GetMethod("GetStatistics", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(instance, null)).ToList();
+            }
+
+        [Fact]
+        public void ProducerAndConsumerStatisticsCountMessages()
+            {
+            string topic = Unique("counted"), reader = Unique("reader");
+            object producer = StartProducer<ByNumber>(topic);
+            for (int i = 0; i < 3; i++)
+                cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.UTF8.GetBytes("c" + i), i);
+            var consumer = new Received<byte[]>();
+            cynotor.ng.kafka.consumer.Start(consumer, null, out object reference, "127.0.0.1", 2181, reader, topic, "stats");
+            Assert.Equal(3, consumer.WaitFor(3).Count);
+
+            var produced = Statistics<ProducerStatistics>("Cynotor.Ng.Kafka.Producer.Private.ProducerImplementation").Single(s => s.Topic == topic);
+            var read = Statistics<ConsumerStatistics>("Cynotor.Ng.Kafka.Consumer.Private.ConsumerImplementation").Single(s => s.Name == reader);
+            cynotor.ng.kafka.consumer.Cancel(reference);
+            cynotor.ng.kafka.producer.CancelTopic(producer);
+
+            Assert.Equal(3UL, produced.MessagesProduced);
+            Assert.Equal(0UL, produced.MessagesFailed);
+            Assert.Equal(topic, read.Topic);
+            Assert.Equal("stats", read.ConsumerGroup);
+            Assert.Equal(3UL, read.MessagesRead);
+            Assert.False(read.IsPaused);
+            Assert.DoesNotContain(Statistics<ProducerStatistics>("Cynotor.Ng.Kafka.Producer.Private.ProducerImplementation"), s => s.Topic == topic);
+            }
+
+        [Fact]
+        public void RefusedBatchIsCountedAsFailed()
+            {
+            string topic = Unique("refused");
+            object producer = StartProducer<Beyond>(topic);
+            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.UTF8.GetBytes("x"), 0);
+            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.UTF8.GetBytes("y"), 1);
+            var statistics = Statistics<ProducerStatistics>("Cynotor.Ng.Kafka.Producer.Private.ProducerImplementation").Single(s => s.Topic == topic);
+            for (int i = 0; i < 100 && statistics.MessagesFailed < 2; i++)
+                Thread.Sleep(50);
+            cynotor.ng.kafka.producer.CancelTopic(producer);
+
+            Assert.Equal(2UL, statistics.MessagesFailed);
+            Assert.Equal(0UL, statistics.MessagesProduced);
             }
         }
     }

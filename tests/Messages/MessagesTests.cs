@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using Cynotor.Ng.Messaging;
 using Messages;
 using Xunit;
@@ -64,6 +65,17 @@ namespace Cynotor.Tests.Messages
             Assert.Equal("admin", (string)decoded.ieTSInfo.Username);
             Assert.Equal(IPAddress.Parse("127.0.0.1"), (IPAddress)decoded.ieTSInfo.ClientAddress);
             Assert.Equal(7u, (uint)decoded.ieLogoffInfo.SessionId);
+            }
+
+        /// <summary>
+        /// The version server's scan: the program's cynotor* assemblies, each public class VersionInfo.
+        /// </summary>
+        [Fact]
+        public void VersionServerScanFindsTheMessagesVersionInfo()
+            {
+            var messages = Assembly.Load("ZENNETRA").GetSubAssemblies(s => s.StartsWith("cynotor")).Single(a => a.GetName().Name == "cynotor.messages");
+            var info = messages.GetExportedTypes().Single(t => t.IsClass && t.Name == "VersionInfo");
+            Assert.Equal("cynotor.messages", info.GetField("LIBRARY_NAME").GetRawConstantValue());
             }
         }
     }

@@ -233,10 +233,12 @@ namespace Cynotor.Tests.Sessions
             list.Add(new VNC("m1", client) { NameOrIpAddress = "127.0.0.1", password = "", vnclocation = Stand.Tool("vncviewer.exe") });
             list.Add(new WinSCP("m1", client) { NameOrIpAddress = "localhost", username = "root", password = "p@ss", winscplocation = Stand.Tool("WinSCP.exe") });
             list.Add(new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "dom\\admin", password = "secret" });
+            // The log holds the runs of earlier tests too: only the five of this one count.
+            int earlier = Stand.ToolRuns().Length;
             client.Run(list, 5);
             Assert.Equal(new[] { "test: list finished" }, client.Reports);
-            Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Length >= 5, 5000));
-            string[] runs = Stand.ToolRuns();
+            Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Length >= earlier + 5, 5000));
+            string[] runs = Stand.ToolRuns().Skip(earlier).ToArray();
             Assert.Contains("putty.exe|-ssh|root@127.0.0.1|-pw|p w", runs);
             Assert.Contains("putty.exe|-telnet|127.0.0.1", runs);
             Assert.Contains("WinSCP.exe|scp://root:p%40ss@localhost.corp.example:22", runs);

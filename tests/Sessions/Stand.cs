@@ -28,7 +28,7 @@ namespace Cynotor.Tests.Sessions
             foreach (string tool in new[] { "putty.exe", "vncviewer.exe", "WinSCP.exe", "powershell.exe", "mstsc.exe", "explorer.exe" })
                 {
                 string file = Path.Combine(Dir, "bin", tool);
-                File.WriteAllText(file, "#!/bin/sh\n{ printf '%s' \"$(basename \"$0\")\"; for a in \"$@\"; do printf '|%s' \"$a\"; done; echo; } >> '" + ToolLog + "'\n");
+                File.WriteAllText(file, "#!/bin/sh\nline=\"$(basename \"$0\")\"; for a in \"$@\"; do line=\"$line|$a\"; done; printf '%s\\n' \"$line\" >> '" + ToolLog + "'\n");
                 Process.Start("chmod", "+x " + file).WaitForExit();
                 }
             string path = Environment.GetEnvironmentVariable("PATH");

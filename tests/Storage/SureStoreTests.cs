@@ -28,7 +28,7 @@ namespace Cynotor.Tests.Storage
         {
         static SureStoreTests()
             {
-            Environment.SetEnvironmentVariable("MSMQ_QUEUE_DIRECTORY", Path.Combine(Path.GetTempPath(), "cynotor-msmq-" + Guid.NewGuid().ToString("N")));
+            MsMQ.Queues.Use();
             Framework.Start();
             }
 
@@ -38,6 +38,7 @@ namespace Cynotor.Tests.Storage
             public readonly List<string> Read = new List<string>();
             public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
             public int AbortFirst;
+            public bool FailAfterAbort;
 
             public void IWriter_Success(object systemReferenceWriter, object clientReference)
                 {
@@ -54,6 +55,11 @@ namespace Cynotor.Tests.Storage
                     Read.Add(data.Message.ieOrder.Text.Value + "/" + data.Message.ieOrder.Number.Value);
                 if (AbortFirst-- > 0)
                     data.Abort(100);
+                else if (FailAfterAbort)
+                    {
+                    data.CommitToFailedQueue();
+                    Done.Set();
+                    }
                 else
                     {
                     data.Commit();
@@ -71,13 +77,26 @@ namespace Cynotor.Tests.Storage
             return message;
             }
 
-        object Run(Client client, string text, int number)
+        /// <summary>The work queue of a store, as Storage.SureStore names it: store_App[instance].</summary>
+        static string QueueOf(string store)
+            {
+            return store + "_" + cynotor.ng.ApplicationName + "[" + cynotor.ng.ApplicationInstance + "]";
+            }
+
+        object Run(Client client, string text, int number, string name = null, Action written = null)
             {
             var store = cynotor.ng.storage.surestore;
-            store.Start<StoredMessage>("Orders" + Guid.NewGuid().ToString("N").Substring(0, 6), out object reference);
-            store.writer.Start(reference, client, null, out object writer, Order(text, number));
+            object reference, writer, reader;
+            // framework calls are made under its lock, as from its own callbacks
+            lock (cynotor.ng.synchronization)
+                store.Start<StoredMessage>(name ?? "Orders" + Guid.NewGuid().ToString("N").Substring(0, 6), out reference);
+            written?.Invoke();
+            lock (cynotor.ng.synchronization)
+                store.writer.Start(reference, client, null, out writer, Order(text, number));
             Assert.True(client.Written.Wait(10000), "not written");
-            store.reader.Start<StoredMessage>(reference, client, null, out object reader);
+            written?.Invoke();
+            lock (cynotor.ng.synchronization)
+                store.reader.Start<StoredMessage>(reference, client, null, out reader);
             Assert.True(client.Done.Wait(15000), "not read");
             return reference;
             }
@@ -90,7 +109,8 @@ namespace Cynotor.Tests.Storage
             Thread.Sleep(300);
             Assert.Equal(new[] { "first/1" }, client.Read);
             Assert.Equal(0, cynotor.ng.storage.surestore.MessagesInStore(reference));
-            cynotor.ng.storage.surestore.Cancel(reference);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.storage.surestore.Cancel(reference);
             }
 
         [Fact]
@@ -99,7 +119,77 @@ namespace Cynotor.Tests.Storage
             var client = new Client() { AbortFirst = 1 };
             object reference = Run(client, "again", 2);
             Assert.Equal(new[] { "again/2", "again/2" }, client.Read);
-            cynotor.ng.storage.surestore.Cancel(reference);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.storage.surestore.Cancel(reference);
+            }
+
+        [Fact]
+        public void AbortedThenFailedMessageEndsInFailQueue()
+            {
+            var client = new Client() { AbortFirst = 1, FailAfterAbort = true };
+            string name = "Failing" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            object reference = Run(client, "bad", 3, name);
+            string label;
+            var failed = MsMQ.Queues.Receive<StoredMessage>(QueueOf(name) + "$Fail", out label);
+            Assert.Equal("bad", failed.ieOrder.Text.Value);
+            Assert.Equal(new[] { "bad/3", "bad/3" }, client.Read);
+            Assert.Equal(0, cynotor.ng.storage.surestore.MessagesInStore(reference));
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.storage.surestore.Cancel(reference);
+            }
+
+        [Fact]
+        public void MessageWrittenWhileQueueIsGoneIsSpooledAndMovedBack()
+            {
+            var client = new Client();
+            string name = "Spool" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string work = Path.Combine(Environment.GetEnvironmentVariable("MSMQ_QUEUE_DIRECTORY"), QueueOf(name).ToLower());
+            string dataDirectory = (string)typeof(cynotor).Assembly.GetType("Cynotor.Ng.Storage.SureStore.Private.SureStoreDataFile", true).GetField("constFileDirectory").GetValue(null);
+            bool gone = false;
+            object reference = Run(client, "spooled", 4, name, () =>
+                {
+                if (!gone)
+                    {
+                    // the work queue disappears before the write ...
+                    Directory.Delete(work, true);
+                    gone = true;
+                    return;
+                    }
+                // ... so the record went to the data file; the queue comes back
+                var record = new byte[100];
+                using (var file = new FileStream(Path.Combine(dataDirectory, QueueOf(name) + ".00000000"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    Array.Resize(ref record, file.Read(record, 0, record.Length));
+                Assert.Equal(record.Length, BitConverter.ToInt32(record, 0));
+                Assert.Equal(0, record[4]);
+                System.Messaging.MessageQueue.Create(".\\Private$\\" + QueueOf(name), true);
+                });
+            Assert.Equal(new[] { "spooled/4" }, client.Read);
+            Assert.Equal(0, cynotor.ng.storage.surestore.MessagesInStore(reference));
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.storage.surestore.Cancel(reference);
+            }
+
+        [Fact]
+        public void RestartedStoreCountsWhatItsQueuesHold()
+            {
+            var client = new Client();
+            var store = cynotor.ng.storage.surestore;
+            string name = "Kept" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            object first, second, writer;
+            lock (cynotor.ng.synchronization)
+                {
+                store.Start<StoredMessage>(name, out first);
+                store.writer.Start(first, client, null, out writer, Order("kept", 5));
+                }
+            Assert.True(client.Written.Wait(10000), "not written");
+            lock (cynotor.ng.synchronization)
+                {
+                store.Cancel(first);
+                store.Start<StoredMessage>(name, out second);
+                }
+            Assert.Equal(1, store.MessagesInStore(second));
+            lock (cynotor.ng.synchronization)
+                store.Cancel(second);
             }
         }
     }

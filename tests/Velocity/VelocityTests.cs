@@ -43,6 +43,7 @@ namespace Cynotor.Tests.Velocity
         class Status : IRemoteStatus
             {
             public readonly ManualResetEventSlim Up = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Down = new ManualResetEventSlim();
 
             void IRemoteStatus.IRemoteStatusUp(object SystemReference, object ClientReference)
                 {
@@ -51,11 +52,19 @@ namespace Cynotor.Tests.Velocity
 
             void IRemoteStatus.IRemoteStatusDown(object SystemReference, object ClientReference)
                 {
+                Up.Reset();
+                Down.Set();
                 }
             }
 
-        static T Wait<T>(Task<T> task)
+        /// <summary>
+        /// Starts the request under the framework lock, as the framework's thread pool needs, then waits.
+        /// </summary>
+        static T Wait<T>(Func<Task<T>> start)
             {
+            Task<T> task;
+            lock (cynotor.ng.synchronization)
+                task = start();
             Assert.True(task.Wait(15000), "no answer");
             return task.Result;
             }
@@ -70,18 +79,18 @@ namespace Cynotor.Tests.Velocity
             {
             var velocity = cynotor.ng.velocity.awaitable;
             string item = Item();
-            Assert.True(Wait(velocity.SetVelocity(0, item, 3, 10)).Success);
-            Assert.True(Wait(velocity.SetVelocity(0, item, 3, 5, 2)).Success);
+            Assert.True(Wait(() => velocity.SetVelocity(0, item, 3, 10)).Success);
+            Assert.True(Wait(() => velocity.SetVelocity(0, item, 3, 5, 2)).Success);
 
-            var got = Wait(velocity.GetVelocity(0, item, 3));
+            var got = Wait(() => velocity.GetVelocity(0, item, 3));
             Assert.True(got.Success);
             var hour = got.Velocities.Single(v => v.EventType == 3 && v.VelocityType == HourWindow);
             Assert.Equal(3u, hour.Count);
             Assert.Equal(15L, hour.Value);
 
-            Assert.True(Wait(velocity.ResetVelocity(0, item, 3)).Success);
+            Assert.True(Wait(() => velocity.ResetVelocity(0, item, 3)).Success);
             // An unknown event is no failure: it reads as no counters.
-            var after = Wait(velocity.GetVelocity(0, item, 3));
+            var after = Wait(() => velocity.GetVelocity(0, item, 3));
             Assert.True(after.Success);
             Assert.Empty(after.Velocities);
             }
@@ -92,8 +101,8 @@ namespace Cynotor.Tests.Velocity
             var velocity = cynotor.ng.velocity.awaitable;
             string item = Item();
             var limit = new[] { new Condition() { VelocityType = HourWindow, MaxValue = 1 } };
-            var first = Wait(velocity.SetVelocity(0, item, 1, 1, countConditions: limit));
-            var second = Wait(velocity.SetVelocity(0, item, 1, 1, countConditions: limit));
+            var first = Wait(() => velocity.SetVelocity(0, item, 1, 1, countConditions: limit));
+            var second = Wait(() => velocity.SetVelocity(0, item, 1, 1, countConditions: limit));
             Assert.False(first.ConditionHit);
             Assert.True(second.Success);
             Assert.True(second.ConditionHit);
@@ -103,9 +112,12 @@ namespace Cynotor.Tests.Velocity
 
         bool IsLocked(string item)
             {
-            checkedLock = new TaskCompletionSource<bool>();
-            cynotor.ng.velocity.CheckLock(this, null, out object reference, 0, item);
-            return Wait(checkedLock.Task);
+            return Wait(() =>
+                {
+                checkedLock = new TaskCompletionSource<bool>();
+                cynotor.ng.velocity.CheckLock(this, null, out object reference, 0, item);
+                return checkedLock.Task;
+                });
             }
 
         void ICheckLock.ICheckLockVelocitySuccess(object systemReference, object clientReference, bool locked)
@@ -123,13 +135,55 @@ namespace Cynotor.Tests.Velocity
             {
             var velocity = cynotor.ng.velocity.awaitable;
             string item = Item();
-            Assert.True(Wait(velocity.Lock(0, item, 60, true)).Success);
+            Assert.True(Wait(() => velocity.Lock(0, item, 60, true)).Success);
             Assert.True(IsLocked(item));
-            var again = Wait(velocity.Lock(0, item, 60, true));
+            var again = Wait(() => velocity.Lock(0, item, 60, true));
             Assert.False(again.Success);
             Assert.Equal(VelocityMessage.Result.ECode.Locked, again.Failure.Code);
-            Assert.True(Wait(velocity.Unlock(0, item)).Success);
+            Assert.True(Wait(() => velocity.Unlock(0, item)).Success);
             Assert.False(IsLocked(item));
+            }
+
+        [Fact]
+        public void CheckLockTaskReportsLockedItem()
+            {
+            var velocity = cynotor.ng.velocity.awaitable;
+            string item = Item();
+            Assert.True(Wait(() => velocity.CheckLock(0, item)).Success);
+            Assert.True(Wait(() => velocity.Lock(0, item, 60, true)).Success);
+            var check = Wait(() => velocity.CheckLock(0, item));
+            Assert.False(check.Success);
+            Assert.Equal(VelocityMessage.Result.ECode.Locked, check.Failure.Code);
+            }
+
+        [Fact]
+        public void LockWithoutBlockSendsUnlock()
+            {
+            var velocity = cynotor.ng.velocity.awaitable;
+            string item = Item();
+            Assert.True(Wait(() => velocity.Lock(0, item, 60, true)).Success);
+            // SetLock sends an Unlock message when block is false.
+            Assert.True(Wait(() => velocity.Lock(0, item, 60, false)).Success);
+            Assert.False(IsLocked(item));
+            }
+
+        [Fact]
+        public void ServerAwayReportsFailure()
+            {
+            status.Down.Reset();
+            server.Accept(false);
+            try
+                {
+                Assert.True(status.Down.Wait(15000), "velocity server still up");
+                var result = Wait(() => cynotor.ng.velocity.awaitable.SetVelocity(0, Item(), 1, 1));
+                Assert.False(result.Success);
+                Assert.Equal(VelocityMessage.Result.ECode.InnerError, result.Failure.Code);
+                }
+            finally
+                {
+                server.Accept(true);
+                Assert.True(status.Up.Wait(15000), "velocity server not reached again");
+                }
             }
         }
     }

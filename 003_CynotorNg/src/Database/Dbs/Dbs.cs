@@ -257,7 +257,7 @@ namespace Cynotor.Ng.Database.Dbs
 					// message; an SQLSTATE or code that appears anywhere in the text, including in
 					// unrelated wording, triggers it.
 					return (m.Contains("HY000") || m.Contains("HY010") || m.Contains("SQL30081N") || m.Contains("SQL1776N") ||
-							m.Contains("08S01") ||
+							m.Contains("08S01") || m.Contains("57P0") ||
 							m.Contains("An existing connection was forcibly closed by the remote host"));
 				}
 			}

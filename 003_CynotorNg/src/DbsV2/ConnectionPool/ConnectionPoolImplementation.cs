@@ -240,6 +240,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool
             Message.Contains("SQL30081N") ||  // Communication error
             Message.Contains("SQL1776N") ||   // Recoverable connection error (69)
             Message.Contains("08S01") ||      // Communication error (MSSQL)
+            Message.Contains("57P0") ||       // PostgreSQL: the server ended the connection (shutdown, terminated)
             Message.Contains("SQL1224N") ||   // The catalog node is not active (10008)
             Message.Contains("SQL1476N") ||   // The client or application requested a function that is not currently supported when connected to this particular database manager server. (10506)
             Message.Contains("40003") ||      // MySql - driver got unrecoverable error

@@ -201,10 +201,8 @@ namespace Cynotor.Ng.MemQueue.Private
                     } while ( !bOk && _qRequest.Count > 0 );
                     if ( bOk )
                     {
-                        // Background delivery takes from the tail, the most recently written
-                        // element, not from the head.
-                        T Element = _qElements.Last();
-                        _qElements.RemoveLast();
+                        T Element = _qElements.First();
+                        _qElements.RemoveFirst();
 
                         Elem.Itf.Data(this, Elem.ClientReference, Element);
                         // Each request gets one element only; the client must call StartRead again

@@ -61,9 +61,9 @@ namespace Cynotor.Ng.Velocity.Private
                                                   object clientReference,
                                                   bool locked)
             {
-                // The locked flag is dropped; callers only learn whether the check succeeded, not
-                // whether the item is locked.
-                synchronisationResult.SetResult(new ResultSynchronisation(true));
+                // A locked item is reported as a failure with code Locked, as a refused Lock is;
+                // Success means the item is not locked.
+                synchronisationResult.SetResult(new ResultSynchronisation(!locked, new Failure(VelocityMessage.Result.ECode.Locked, "Item is locked")));
             }
 
             public void ICheckLockVelocityFailed(object systemReference,
