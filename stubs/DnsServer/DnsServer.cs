@@ -28,11 +28,6 @@ namespace Cynotor.Stubs.DnsServer
 
 		public int Port { get; private set; }
 
-		/// <summary>
-		/// Questions answered so far, over UDP and TCP together.
-		/// </summary>
-		public int Queries;
-
 		public void Start(int port, string zoneFile)
 		{
 			LoadZone(zoneFile);
@@ -208,7 +203,6 @@ namespace Cynotor.Stubs.DnsServer
 				return null;
 			ushort type = (ushort)(query[pos] << 8 | query[pos + 1]);
 			int questionEnd = pos + 4;
-			Interlocked.Increment(ref Queries);
 
 			List<byte[]> answers = new List<byte[]>();
 			List<KeyValuePair<ushort, byte[]>> records;

@@ -25,9 +25,6 @@ namespace Cynotor.Stubs.ElasticStandIn
 
 		public int Port { get; private set; }
 
-		/// <summary>The requests seen, as "METHOD /path" lines.</summary>
-		public List<string> Requests { get; } = new List<string>();
-
 		/// <summary>Ids of documents a bulk request answers with a per-item error instead of storing them.</summary>
 		public HashSet<string> Reject { get; } = new HashSet<string>();
 
@@ -92,9 +89,6 @@ namespace Cynotor.Stubs.ElasticStandIn
 			string body;
 			using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 				body = reader.ReadToEnd();
-			lock (Requests)
-				Requests.Add(method + " " + (path.Length == 0 ? "/" : path));
-
 			string[] parts = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 			if (parts.Length == 0)
 				Reply(context, 200, new JObject

@@ -7,7 +7,6 @@ namespace Kafka.Client.Cfg
     {
     public enum ProducerTypes
         {
-        Sync,
         Async
         }
 
@@ -37,9 +36,7 @@ namespace Kafka.Client.Messages
     {
     public enum CompressionCodecs
         {
-        NoCompressionCodec,
-        GZIPCompressionCodec,
-        SnappyCompressionCodec
+        NoCompressionCodec
         }
 
     /// <summary>One consumed message with where it came from.</summary>

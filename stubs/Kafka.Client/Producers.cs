@@ -44,11 +44,6 @@ namespace Kafka.Client.Producers
             PartitionKey = partKey;
             Message = message;
             }
-
-        public KeyedMessage(string topic, TKey key, TMessage message)
-            : this(topic, key, key, message)
-            {
-            }
         }
 
     /// <summary>Appends messages to the topic's partition files.</summary>
@@ -91,11 +86,6 @@ namespace Kafka.Client.Producers
                         m.Message == null ? null : encoder.ToBytes(m.Message))));
                     }
                 }
-            }
-
-        public void Send(params KeyedMessage<TKey, TMessage>[] messages)
-            {
-            Send((IEnumerable<KeyedMessage<TKey, TMessage>>)messages);
             }
 
         public void Dispose()

@@ -1,8 +1,8 @@
 // Stands in for the configuration database of the Cynotor management service: the configuration
 // tree of all machines (absolute keys such as \machines\<host>\<app>\<instance>\system\...,
 // each holding named integer or string values), kept in a text file. The local agent (Agent.cs)
-// hands values out of it; a change made through Set/Delete/Reload is saved and reported through
-// Changed, so every side of the service (the agent now, a master side later) sees the same tree.
+// hands values out of it; a change made through Set, Apply or Reload is saved and reported through
+// Changed, so both sides of the service (the agent and the master, Master.cs) see the same tree.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,7 +65,7 @@ namespace Cynotor.Stubs.ManagementService
 		public string FileName { get; private set; }
 
 		/// <summary>
-		/// Raised after each Set, Delete or Reload that changed at least one value.
+		/// Raised after each Set, Apply or Reload that changed at least one value.
 		/// </summary>
 		public event Action<List<ConfigurationChange>> Changed;
 
@@ -114,11 +114,6 @@ namespace Cynotor.Stubs.ManagementService
 			var newTree = Copy(_Tree);
 			Put(newTree, NormalizeKey(key), name, value);
 			Replace(newTree);
-		}
-
-		public void Delete(string key, string name)
-		{
-			Set(key, name, null);
 		}
 
 		/// <summary>

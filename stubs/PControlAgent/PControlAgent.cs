@@ -100,9 +100,6 @@ namespace PControlAgent
                     else
                         Result(reply, true, "Logged off");
                     break;
-                case PControlMessage.MessageType.EMessageType.Test:
-                    Result(reply, true, "OK");
-                    break;
                 default:
                     Result(reply, false, "Unknown message type");
                     break;

@@ -134,11 +134,6 @@ namespace System.Messaging
             Send(obj, null, transactionType);
             }
 
-        public void Send(object obj, string label)
-            {
-            Send(obj, label, MessageQueueTransactionType.None);
-            }
-
         /// <summary>Stores the message; it becomes visible to receivers at once and as a whole.</summary>
         public void Send(object obj, string label, MessageQueueTransactionType transactionType)
             {
@@ -285,19 +280,9 @@ namespace System.Messaging
                 }
             }
 
-        public Message Peek()
-            {
-            return Peek(TimeSpan.MaxValue);
-            }
-
         public Message Peek(TimeSpan timeout)
             {
             return Wait(TryPeek, timeout);
-            }
-
-        public Message Receive()
-            {
-            return Receive(TimeSpan.MaxValue);
             }
 
         public Message Receive(TimeSpan timeout)
@@ -377,11 +362,6 @@ namespace System.Messaging
             thread.Name = "MessageQueue peek " + QueueName;
             thread.Start();
             return result;
-            }
-
-        public IAsyncResult BeginPeek(TimeSpan timeout)
-            {
-            return BeginPeek(timeout, null, null);
             }
 
         public Message EndPeek(IAsyncResult asyncResult)

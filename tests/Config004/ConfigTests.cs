@@ -62,7 +62,7 @@ namespace Cynotor.Tests.Config004
                     "master.mgmt.example TXT \"10.9.9.1 10.9.9.2\" \"127.0.0.1 127.0.0.2\"",
                     });
                 // The clients reach each master through a relay that can drop the link, as a master going away would.
-                int port = FreePort(), testPort = FreePort(), livePort = FreePort();
+                int port = Connections.Peer.FreePort(), testPort = Connections.Peer.FreePort(), livePort = Connections.Peer.FreePort();
                 new Master(new ConfigurationStore(TestFile)).Start("127.0.0.1", testPort);
                 TestLink = new Relay("127.0.0.1", port, testPort);
                 new Master(new ConfigurationStore(liveFile)).Start("127.0.0.1", livePort);
@@ -86,15 +86,6 @@ namespace Cynotor.Tests.Config004
                     }
                 Assert.True(WaitFor(() => Has("alpha", "Test 2") && Has("beta", "Test 2") && Has("gamma", "Live 2")), "machine lists of both servers");
                 dns.Dispose();
-                }
-
-            private static int FreePort()
-                {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                return port;
                 }
 
             private static void SetAppSetting(string key, string value)

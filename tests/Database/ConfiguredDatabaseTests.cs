@@ -188,7 +188,7 @@ namespace Cynotor.Tests.Database
                 "[" + machine + @"database\elastic\es]", "name = \"orders\"", "sniffingpool = 0",
                 "[" + machine + @"database\elastic\es\nodes\n1]", "hostname = \"127.0.0.1\"", "port = " + Elastic.Port,
                 "[" + machine + @"database\elastic\gone]", "name = \"gone\"", "sniffingpool = 0",
-                "[" + machine + @"database\elastic\gone\nodes\n1]", "hostname = \"127.0.0.1\"", "port = " + FreePort(),
+                "[" + machine + @"database\elastic\gone\nodes\n1]", "hostname = \"127.0.0.1\"", "port = " + Connections.Peer.FreePort(),
                 });
             agent = new Agent(new ConfigurationStore(Path.Combine(folder, "configuration.txt")));
             agent.Start();
@@ -196,16 +196,6 @@ namespace Cynotor.Tests.Database
             Process = (DbConfiguredProcess)domain.CreateInstanceAndUnwrap(typeof(DbConfiguredProcess).Assembly.FullName, typeof(DbConfiguredProcess).FullName);
             var start = Task.Run(() => Process.Start());
             Started = start.Wait(TimeSpan.FromSeconds(60)) && start.Result;
-            }
-
-        /// <summary>A port nothing listens on: a server that is down.</summary>
-        private static int FreePort()
-            {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
             }
 
         public void Dispose()

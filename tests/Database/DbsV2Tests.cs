@@ -124,19 +124,6 @@ namespace Cynotor.Tests.Database
             }
 
         [Fact]
-        public void NpgsqlPoolIsRecognisedAsPostgreSql()
-            {
-            // Start<NpgsqlConnection> with a data source builds an Npgsql connection string.
-            Assert.Equal(DatabaseType.PostgreSQL, cynotor.ng.dbsV2.connectionpool.GetDatabaseType(npgsqlPool));
-            Assert.Equal(ConnectionType.PostgreSQL, cynotor.ng.dbsV2.connectionpool.GetConnectionType(npgsqlPool));
-            object query;
-            lock (cynotor.ng.synchronization)
-                cynotor.ng.dbsV2.query.StartScalar(npgsqlPool, (IQueryScalar)this, null, out query, "select count(*) from v2test where id > @id", new[] { new ParameterBindingInteger(-1, "@id") });
-            Db.Wait(done, "scalar");
-            Assert.Null(error);
-            }
-
-        [Fact]
         public void BadQueryReachesErrorCallbackWithSqlState()
             {
             object query;

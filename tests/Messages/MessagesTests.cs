@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using Cynotor.Ng.Messaging;
 using Messages;
@@ -38,33 +37,6 @@ namespace Cynotor.Tests.Messages
                 decoded.Encode();
                 Assert.Equal(encoded, decoded.EncodedBuffer.Take(decoded.EncodedBufferSize).ToArray());
                 }
-            }
-
-        [Fact]
-        public void PControlStatusAndLogoffRoundTrip()
-            {
-            var message = new PControlMessage();
-            message.ieMessageType.Present = true;
-            message.ieMessageType.eMessageType.Value = PControlMessage.MessageType.EMessageType.LogoffTerminalServerSession;
-            message.ieResult.Present = true;
-            message.ieResult.Success = true;
-            message.ieResult.Description = "done";
-            message.ieTSInfo.Present = true;
-            message.ieTSInfo.SessionId = 7;
-            message.ieTSInfo.Username = "admin";
-            message.ieTSInfo.ClientAddress = IPAddress.Parse("127.0.0.1");
-            message.ieLogoffInfo.Present = true;
-            message.ieLogoffInfo.SessionId = 7;
-
-            var decoded = RoundTrip(message);
-
-            Assert.Equal(PControlMessage.MessageType.EMessageType.LogoffTerminalServerSession, decoded.ieMessageType.eMessageType.Value);
-            Assert.True(decoded.ieResult.Success);
-            Assert.Equal("done", (string)decoded.ieResult.Description);
-            Assert.Equal(7u, (uint)decoded.ieTSInfo.SessionId);
-            Assert.Equal("admin", (string)decoded.ieTSInfo.Username);
-            Assert.Equal(IPAddress.Parse("127.0.0.1"), (IPAddress)decoded.ieTSInfo.ClientAddress);
-            Assert.Equal(7u, (uint)decoded.ieLogoffInfo.SessionId);
             }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Cynotor.Tests
         [Fact]
         public void ClientSessionGetsTheServersReply()
             {
-            int port = PortalV2Tests.FreePort();
+            int port = Connections.Peer.FreePort();
             Deliver(cynotor.ng.connections.configured, "connections\\tcp\\server", Internal("Cynotor.Ng.Connections.Configured.Private.ServerBinding", new Dictionary<string, object> {
                 { "RegistrationKey", "v1s" }, { "Name", "portalv1server" }, { "Port", port }, { "EndpointAddress", "127.0.0.1" },
                 { "DataProtocol", DataProtocol.Cynotor }, { "sslServerCertificateName", "" }, { "allowedClientCertificates", "" } }));

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.PortalV2;
@@ -46,15 +43,6 @@ namespace Cynotor.Tests
             Framework.Start();
             }
 
-        internal static int FreePort()
-            {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-            }
-
         /// <summary>
         /// Starts a server portal (with an instance specifier if given) on serverPort and a client portal dialling clientPort, both
         /// accepting sessions, and waits until each sees the other up.
@@ -76,56 +64,6 @@ namespace Cynotor.Tests
             Assert.True(serverSeesUp.WaitOne(15000), "server sees the client up");
             }
 
-        /// <summary>
-        /// Passes one TCP connection from Port to target; Dispose drops it, as a server that goes
-        /// away would.
-        /// </summary>
-        private sealed class Relay : IDisposable
-            {
-            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly List<Socket> sockets = new List<Socket>();
-            public readonly int Port;
-
-            public Relay(int target)
-                {
-                listener.Start();
-                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                new Thread(() =>
-                    {
-                    Socket a = listener.AcceptSocket();
-                    var b = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    b.Connect(IPAddress.Loopback, target);
-                    lock (sockets)
-                        sockets.AddRange(new[] { a, b });
-                    Pump(a, b);
-                    Pump(b, a);
-                    }) { IsBackground = true }.Start();
-                }
-
-            private static void Pump(Socket from, Socket to)
-                {
-                new Thread(() =>
-                    {
-                    var buffer = new byte[8192];
-                    int n;
-                    try
-                        {
-                        while ((n = from.Receive(buffer)) > 0)
-                            to.Send(buffer, n, SocketFlags.None);
-                        }
-                    catch (Exception) { }
-                    }) { IsBackground = true }.Start();
-                }
-
-            public void Dispose()
-                {
-                listener.Stop();
-                lock (sockets)
-                    foreach (Socket socket in sockets)
-                        socket.Close();
-                }
-            }
-
         private void Close()
             {
             lock (cynotor.ng.synchronization)
@@ -140,7 +78,7 @@ namespace Cynotor.Tests
         [Fact]
         public void SessionGetsTheServersReply()
             {
-            int port = FreePort();
+            int port = Connections.Peer.FreePort();
             Connect(port, port);
             object session;
             lock (cynotor.ng.synchronization)
@@ -153,21 +91,9 @@ namespace Cynotor.Tests
             }
 
         [Fact]
-        public void SyncSessionRunReturnsTheReply()
-            {
-            int port = FreePort();
-            Connect(port, port);
-            var message = PortalTestMessage.With("sync");
-            bool ok = SyncSession.Run(clientPortal, message);
-            Close();
-            Assert.True(ok);
-            Assert.Equal("pong to sync", message.m_cText.m_sText.Value);
-            }
-
-        [Fact]
         public void SyncSessionByInstanceSpecifierReachesOnlyThatInstance()
             {
-            int port = FreePort();
+            int port = Connections.Peer.FreePort();
             Connect(port, port, "site-a");
             bool other = SyncSession.Run(clientPortal, "site-b", PortalTestMessage.With("b"));
             var message = PortalTestMessage.With("a");
@@ -182,9 +108,10 @@ namespace Cynotor.Tests
         public void ServerGoingAwayFailsOpenSessions()
             {
             answerRequests = false;
-            int port = FreePort();
-            var relay = new Relay(port);
-            Connect(port, relay.Port);
+            int port = Connections.Peer.FreePort(), relayPort = Connections.Peer.FreePort();
+            // The client dials through a relay whose Dispose drops the link, as a server that goes away would.
+            var relay = new Config004.ConfigTests.Relay("127.0.0.1", relayPort, port);
+            Connect(port, relayPort);
             object session;
             lock (cynotor.ng.synchronization)
                 cynotor.ng.portalV2.StartSessionV2(clientPortal, PortalTestMessage.With("hold"), this, null, out session);

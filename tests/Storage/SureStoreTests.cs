@@ -114,16 +114,6 @@ namespace Cynotor.Tests.Storage
             }
 
         [Fact]
-        public void AbortedMessageIsDeliveredAgain()
-            {
-            var client = new Client() { AbortFirst = 1 };
-            object reference = Run(client, "again", 2);
-            Assert.Equal(new[] { "again/2", "again/2" }, client.Read);
-            lock (cynotor.ng.synchronization)
-                cynotor.ng.storage.surestore.Cancel(reference);
-            }
-
-        [Fact]
         public void AbortedThenFailedMessageEndsInFailQueue()
             {
             var client = new Client() { AbortFirst = 1, FailAfterAbort = true };

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Cynotor.Ng.Velocity;
@@ -23,10 +21,7 @@ namespace Cynotor.Tests.Velocity
         static VelocityTests()
             {
             Framework.Start();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = Connections.Peer.FreePort();
             server.Start(port);
             lock (cynotor.ng.synchronization)
                 {

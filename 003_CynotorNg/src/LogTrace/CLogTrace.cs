@@ -154,10 +154,6 @@ namespace Cynotor.Ng.LogTrace
     }
     #region function entry trace functions
     /// <summary>
-    /// These overloads return null when tracing is off; a using block accepts null, so callers need
-    /// no check.
-    /// </summary>
-    /// <summary>
     /// Levels for FunctionEntry(Level); Min traces as activity 0.
     /// </summary>
     public enum Level
@@ -184,6 +180,10 @@ namespace Cynotor.Ng.LogTrace
         return null;
       return new _Private.FunctionEntry(ApplicationPart.Application, Activity.General);
     }
+    /// <summary>
+    /// These overloads return null when tracing is off; a using block accepts null, so callers need
+    /// no check.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static IDisposable FunctionEntry(Enum activity)
     {

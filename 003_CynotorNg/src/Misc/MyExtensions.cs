@@ -175,8 +175,4 @@ public static class MyExtensions
     {
         return count == 0 ? 0 : values.Take((int)count).Average();
     }
-    public static double Average(this double[] values, int count)
-    {
-        return count == 0 ? 0 : values.Take(count).Average();
-    }
 }

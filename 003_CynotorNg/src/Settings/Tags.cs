@@ -8,8 +8,6 @@ namespace Cynotor.Ng.Settings
     /// </summary>
     public class Tag
     {
-        public string Name;
-        public Tag(string name) { Name = name; }
     }
 
     /// <summary>

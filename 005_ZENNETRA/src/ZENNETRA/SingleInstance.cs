@@ -51,8 +51,8 @@ namespace ZENNETRA
                         GlobalZENNETRAMessage GlobalMsg = new GlobalZENNETRAMessage();
                         GlobalMsg.Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                         GlobalMsg.app = app;
-                        // The handle stays open (it was closed right after creation, so OpenExisting
-                        // never found it and no second copy was detected).
+                        // The handle stays open for the life of the process, so that OpenExisting in a
+                        // later copy finds it.
                         firstInstanceEvent = eventWaitHandle;
                     }
                     else 

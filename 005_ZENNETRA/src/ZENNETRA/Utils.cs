@@ -60,7 +60,7 @@ namespace ZENNETRA
         }
         /// <summary>
         /// The value after the first colon of the first line starting with selector in a pasted fault
-        /// report, without spaces and "[M]" (moved here from MainWindow, so it runs without WPF).
+        /// report, without spaces and "[M]" (outside MainWindow, so it runs without WPF).
         /// </summary>
         internal static string readFcr(string str, string selector)
         {

@@ -148,7 +148,15 @@ namespace EventLogGuardModule
       }
 
       // Without WPF (Mono, tests) a NoWindow stands in for the window.
-      if (Ui.Running) ShowWindow(); else { Window = new NoWindow(); Window.Closed += Window_Closed; }
+      if (Ui.Running)
+      {
+        ShowWindow();
+      }
+      else
+      {
+        Window = new NoWindow();
+        Window.Closed += Window_Closed;
+      }
     }
 
     private bool Stopping;

@@ -27,11 +27,8 @@ namespace EventLogGuardModule
   {
     public string Title { get; set; }
 
-    public bool Enabled { get; private set; }
-
     public void Enable(bool Enabled)
     {
-      this.Enabled = Enabled;
     }
 
     public void Show()

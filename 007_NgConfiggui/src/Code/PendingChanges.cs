@@ -101,9 +101,8 @@ namespace NgConfig.gui.Code
                         break;
 
                     }
-                    // Create looks up the parent path in the tree owned by
-                    // _Parent.TheTree, not in this control's tree.DataSource. The two are the
-                    // same tree only when this control is that TheTree.
+                    // An insert goes under its parent path when the tree has it; otherwise
+                    // InsertNewNode adds it at the top level of the tree.
                     case Cynotor.Config.CommitAction.EActionType.Insert:
                     {
                             GuiNode Node = tree.DataSource.GuiWorkingConfig.TravelTree(nMNFR.Path);

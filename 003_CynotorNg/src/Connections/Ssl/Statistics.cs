@@ -8,8 +8,7 @@ namespace Cynotor.Ng.Connections.Ssl
     public interface Statistics
     {
         /// <summary>
-        /// Returns StatisticsRecord items from the shared Connections namespace, the same type
-        /// Tcp.Statistics returns.
+        /// Returns the Ssl StatisticsRecord items; Tcp.Statistics has a record of its own.
         /// </summary>
         IEnumerable<Cynotor.Ng.Connections.Ssl.StatisticsRecord> Get();
     }

@@ -5,7 +5,7 @@ namespace Cynotor.Ng.Connections.Tcp
     public interface Statistics
     {
         /// <summary>
-        /// Shares StatisticsRecord with Ssl.Statistics.
+        /// Returns the Tcp StatisticsRecord; Ssl.Statistics has a record of its own.
         /// </summary>
         IEnumerable<Cynotor.Ng.Connections.Tcp.StatisticsRecord> Get();
     }

@@ -16,7 +16,7 @@ namespace Cynotor.Ng.Stoppable.Private
         Level200 = 200,
         Level100 = 100,
         /// <summary>
-        /// Older names still used by the SureStore reader: a sensor feeding the system stops with
+        /// Names used by the SureStore reader: a sensor feeding the system stops with
         /// the first level, like the Kafka consumers; a functional unit stops with the portals.
         /// </summary>
         EmbeddedSystemSensor = Level1000,

@@ -1,7 +1,7 @@
 namespace ZENNETRA.Data
 {
         /// <summary>
-        /// State of a file copy or fetch session (moved out of the FileManager window, so the
+        /// State of a file copy or fetch session (outside the FileManager window, so the
         /// sessions load without WPF)
         /// </summary>
         public enum FileSessionStatus

@@ -191,7 +191,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
 					{
 						// Only the difference is started. For example, going from 4 to 6 starts 2
 						// connections. They are not added to StartingConnections, so they reach a
-						// live list only when their state changes from eInitialized.
+						// live list only when their state changes from eNull.
 						for (uint i = 0; i < (PoolSize - this.PoolSize); i++)
 						{
 							DbsConnection<TConnection> Connection;
