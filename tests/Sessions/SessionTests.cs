@@ -10,8 +10,8 @@ using Xunit;
 namespace Cynotor.Tests.Sessions
     {
     /// <summary>
-    /// ZENNETRA's remote jobs through the session engine (SessionList and the Session classes) and the
-    /// Cynotor.Ng.Connections workers, against the stand-ins of Stand.
+    /// ZENNETRA's remote jobs through the Session classes and the Cynotor.Ng.Connections workers, against the
+    /// stand-ins of Stand.
     /// </summary>
     public class SessionTests : IDisposable
         {
@@ -20,7 +20,6 @@ namespace Cynotor.Tests.Sessions
             Stand.ToolRuns();
             // Other tests use the net.exe stand-in too.
             Environment.SetEnvironmentVariable("NET_STANDIN_LOG", Stand.NetLog);
-            Environment.SetEnvironmentVariable("NET_STANDIN_DELAY", null);
             }
 
         public void Dispose()
@@ -36,61 +35,43 @@ namespace Cynotor.Tests.Sessions
             }
 
         [Fact]
-        public void PingSessionsReportStatusAndSuccessOneAfterTheOther()
+        public void PingSessionReportsStatusAndSuccess()
             {
             var client = new PingClient();
-            var list = new SessionList();
-            foreach (string machine in new[] { "127.0.0.1", "127.0.0.2" })
-                list.Add(new Ping(machine, client) { NameOrIpAddress = machine, MaxRetries = 2 });
-            // One slot: the second ping starts only after the first has finished.
-            client.Run(list, 1);
-            Assert.Equal(new[] { "127.0.0.1: status Pinging..", "127.0.0.1: success", "127.0.0.2: status Pinging..", "127.0.0.2: success", "test: list finished" }, client.Reports);
+            client.Run(new Ping("127.0.0.2", client) { NameOrIpAddress = "127.0.0.2", MaxRetries = 2 });
+            Assert.Equal(new[] { "127.0.0.2: status Pinging..", "127.0.0.2: success" }, client.Reports);
             }
 
         [Fact]
-        public void ContinuousPingsOfThePingMonitorRunUntilTheirWindowCancelsThem()
+        public void ContinuousPingsOfThePingMonitorRunUntilCancelled()
             {
             var client = new PingClient();
-            var list = new SessionList();
-            foreach (string machine in new[] { "127.0.0.1", "127.0.0.3" })
-                list.Add(new Ping(machine, client) { NameOrIpAddress = machine, MaxRetries = -1 });
-            lock (cynotor.ng.synchronization)
-                list.start("Ping", list.Count, client, 1, 0);
+            var pings = new[] { "127.0.0.1", "127.0.0.3" }.Select(machine => new Ping(machine, client) { NameOrIpAddress = machine, MaxRetries = -1 }).ToArray();
+            client.Start(pings);
             // Each reply is a status with the round trip; the next ping follows a second later.
             Assert.True(SpinWait.SpinUntil(() => { lock (client.Reports) return client.Reports.Count(r => r.Contains(": status ping:")) >= 4; }, 10000), string.Join("; ", client.Reports));
-            list.cancel();
+            // What the ping window's SessionList.cancel does for its running sessions.
+            lock (cynotor.ng.synchronization)
+                foreach (var ping in pings)
+                    ping.Cancel();
             Assert.Equal(new[] { "127.0.0.1: status Cancelled", "127.0.0.3: status Cancelled" }, client.Reports.Where(r => r.Contains("Cancelled")).OrderBy(r => r));
-            Assert.DoesNotContain(client.Reports, r => r.EndsWith("success") || r.EndsWith("list finished"));
+            Assert.DoesNotContain(client.Reports, r => r.EndsWith("success"));
             }
 
-        class NetUseClient : Client, INetUse, IUnmapDrive
+        class UnmapClient : Client, IUnmapDrive
             {
-            void INetUse.Success(object ClientReference) { Report(ClientReference, "net use"); }
-            void INetUse.Error(object ClientReference, string error) { Report(ClientReference, error); }
             void IUnmapDrive.Success(object ClientReference) { Report(ClientReference, "unmapped"); }
             }
 
+        /// <summary>The net use of a machine is deleted (as at close, for each host ZENNETRA opened one to).</summary>
         [Fact]
-        public void NetUseOpensTheShareAndUnmapDriveRemovesIt()
+        public void UnmapDriveDeletesTheNetUse()
             {
             File.Delete(Stand.NetLog);
-            var client = new NetUseClient();
-            var list = new SessionList();
-            list.Add(new Cynotor.Ng.Zennetra.Session.NetUse("m1", client) { NameOrIpAddress = "127.0.0.1", username = "admin", password = "secret", sharename = "C$", path = "logs\\" });
-            client.Run(list, 1);
-            Assert.Contains("m1: net use", client.Reports);
-            Assert.Contains("127.0.0.1", ThreadsThatAreBusy.OpenendNetuseList);
-
-            client = new NetUseClient();
-            list = new SessionList();
-            list.Add(new UnmapDrive("m1", client) { NameOrIpAddress = "127.0.0.1" });
-            client.Run(list, 1);
-            Assert.Contains("m1: unmapped", client.Reports);
-            string[] net = File.ReadAllLines(Stand.NetLog);
-            Assert.Equal(new[] { "use", "127.0.0.1", "/user:admin", "secret", "--", "use", "127.0.0.1", "/delete", "--" }, net.Select(a => a.TrimStart('\\')));
-            // OpenDrive showed the share in Explorer once net use had succeeded.
-            Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Any(r => r.StartsWith("explorer.exe|")), 5000));
-            Assert.EndsWith("127.0.0.1\\C$\\logs\\", Stand.ToolRuns().Last(r => r.StartsWith("explorer.exe|")));
+            var client = new UnmapClient();
+            client.Run(new UnmapDrive("m1", client) { NameOrIpAddress = "127.0.0.1" });
+            Assert.Equal(new[] { "m1: unmapped" }, client.Reports);
+            Assert.Equal(new[] { "use", "127.0.0.1", "/delete", "--" }, File.ReadAllLines(Stand.NetLog).Select(a => a.TrimStart('\\')));
             }
 
         class FileClient : Client, IFileCopy, IFetchFiles
@@ -120,7 +101,7 @@ namespace Cynotor.Tests.Sessions
             string source = Path.Combine(Stand.Dir, "app.config");
             File.WriteAllText(source, "setting=1");
             var client = new FileClient();
-            var list = new SessionList();
+            var list = new List<Session>();
             foreach (string machine in machines)
                 {
                 string share = Stand.Share(machine);
@@ -133,7 +114,7 @@ namespace Cynotor.Tests.Sessions
                 copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Source = source, Destination = @"\\" + machine + @"\C$\deploy\app.config", RelativePath = @"deploy\app.config" });
                 list.Add(copy);
                 }
-            client.Run(list, 3, 7);
+            client.Run(list.ToArray());
             foreach (string machine in machines)
                 {
                 Assert.Equal(FileSessionStatus.FINISHED_SUCCESS, client.Final[machine]);
@@ -141,14 +122,14 @@ namespace Cynotor.Tests.Sessions
                 }
 
             client = new FileClient();
-            list = new SessionList();
+            list.Clear();
             foreach (string machine in machines)
                 {
                 string destination = Path.Combine(Stand.Dir, "fetched", machine);
                 Directory.CreateDirectory(destination);
                 list.Add(new FetchFiles(client, machine) { RemoteAddress = machine, Path = @"\\" + machine + @"\C$\logs", Destination = destination, Filter = "*.log" });
                 }
-            client.Run(list, 3, 8);
+            client.Run(list.ToArray());
             foreach (string machine in machines)
                 {
                 Assert.Equal(FileSessionStatus.FINISHED_SUCCESS, client.Final[machine]);
@@ -170,12 +151,10 @@ namespace Cynotor.Tests.Sessions
             foreach (bool overwrite in new[] { false, true })
                 {
                 var client = new FileClient();
-                var list = new SessionList();
                 var copy = new FileCopy(client, machine) { OverwriteFiles = overwrite };
                 copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Destination = @"\\" + machine + @"\C$\deploy", RelativePath = "deploy", IsDirectory = true });
                 copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Source = source, Destination = @"\\" + machine + @"\C$\deploy\app.config", RelativePath = @"deploy\app.config" });
-                list.Add(copy);
-                client.Run(list, 1);
+                client.Run(copy);
                 // Failed items are reported and skipped; the session still ends normally.
                 Assert.Equal(FileSessionStatus.FINISHED_SUCCESS, client.Final[machine]);
                 Assert.Equal(overwrite ? new string[0] : new[] { machine + ": Directory already exists", machine + ": File already exists" }, client.Reports.Where(r => r.StartsWith(machine)));
@@ -197,7 +176,7 @@ namespace Cynotor.Tests.Sessions
             string[] machines = { "127.0.0.5", "127.0.0.6", "127.0.0.7" };
             string file = @"C$\Opentsp\bin\pControl.exe";
             var client = new FileInfoClient();
-            var list = new SessionList();
+            var list = new List<Session>();
             foreach (string machine in machines)
                 {
                 string bin = Path.Combine(Stand.Share(machine), "Opentsp", "bin");
@@ -206,7 +185,7 @@ namespace Cynotor.Tests.Sessions
                     File.WriteAllText(Path.Combine(bin, "pControl.exe"), machine == "127.0.0.5" ? "v1" : "v1.1");
                 list.Add(new GetFileInfo(machine, client) { NameOrIpAddress = machine, file = file, username = "admin", password = "" });
                 }
-            client.Run(list, 3);
+            client.Run(list.ToArray());
             // Sorted back into the order of the machines by session id; the third has no such file.
             client.Results.Sort();
             Assert.Equal(new[] { "127.0.0.5", "127.0.0.6" }, client.Results.Select(r => r.ip));
@@ -227,16 +206,15 @@ namespace Cynotor.Tests.Sessions
         public void ToolsAreStartedWithCommandLinesBuiltFromTheMachine()
             {
             var client = new ToolClient();
-            var list = new SessionList();
-            list.Add(new SSH("m1", client) { NameOrIpAddress = "127.0.0.1", username = "root", password = "p w", puttylocation = Stand.Tool("putty.exe") });
-            list.Add(new Telnet("m1", client) { NameOrIpAddress = "127.0.0.1", puttylocation = Stand.Tool("putty.exe") });
-            list.Add(new VNC("m1", client) { NameOrIpAddress = "127.0.0.1", password = "", vnclocation = Stand.Tool("vncviewer.exe") });
-            list.Add(new WinSCP("m1", client) { NameOrIpAddress = "localhost", username = "root", password = "p@ss", winscplocation = Stand.Tool("WinSCP.exe") });
-            list.Add(new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "dom\\admin", password = "secret" });
             // The log holds the runs of earlier tests too: only the five of this one count.
             int earlier = Stand.ToolRuns().Length;
-            client.Run(list, 5);
-            Assert.Equal(new[] { "test: list finished" }, client.Reports);
+            client.Run(
+                new SSH("m1", client) { NameOrIpAddress = "127.0.0.1", username = "root", password = "p w", puttylocation = Stand.Tool("putty.exe") },
+                new Telnet("m1", client) { NameOrIpAddress = "127.0.0.1", puttylocation = Stand.Tool("putty.exe") },
+                new VNC("m1", client) { NameOrIpAddress = "127.0.0.1", password = "", vnclocation = Stand.Tool("vncviewer.exe") },
+                new WinSCP("m1", client) { NameOrIpAddress = "localhost", username = "root", password = "p@ss", winscplocation = Stand.Tool("WinSCP.exe") },
+                new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "dom\\admin", password = "secret" });
+            Assert.Empty(client.Reports);
             Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Length >= earlier + 5, 5000));
             string[] runs = Stand.ToolRuns().Skip(earlier).ToArray();
             Assert.Contains("putty.exe|-ssh|root@127.0.0.1|-pw|p w", runs);

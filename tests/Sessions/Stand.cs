@@ -76,17 +76,17 @@ namespace Cynotor.Tests.Sessions
         }
 
     /// <summary>
-    /// A SessionList owner that records what the sessions report, keyed by client reference.
+    /// Starts sessions as SessionList does (ids from 1, under the lock) and records what they report, keyed by client
+    /// reference. SessionList itself holds ThreadsThatAreBusy, whose main window field needs WPF, so it does not load here.
     /// </summary>
-    internal class Client : ISessionList
+    internal class Client : ISession
         {
-        public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
         public readonly List<string> Reports = new List<string>();
+        int running;
 
-        void ISessionList.Finished(object ClientReference)
+        void ISession.Finished(int id)
             {
-            Report(ClientReference, "list finished");
-            Done.Set();
+            Interlocked.Decrement(ref running);
             }
 
         public void Report(object clientReference, string text)
@@ -95,14 +95,18 @@ namespace Cynotor.Tests.Sessions
                 Reports.Add(clientReference + ": " + text);
             }
 
-        public void Run(SessionList list, int maxSessions, int windowID = 0)
+        public void Start(params Session[] sessions)
             {
+            running = sessions.Length;
             lock (cynotor.ng.synchronization)
-                if (windowID == 0)
-                    list.start("test", maxSessions, this);
-                else
-                    list.start("test", maxSessions, this, windowID, 0);
-            Xunit.Assert.True(Done.Wait(30000), "session list did not finish: " + string.Join("; ", Reports));
+                for (int i = 0; i < sessions.Length; i++)
+                    sessions[i].Start(this, i + 1);
+            }
+
+        public void Run(params Session[] sessions)
+            {
+            Start(sessions);
+            Xunit.Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref running) == 0, 30000), "sessions did not finish: " + string.Join("; ", Reports));
             }
         }
     }

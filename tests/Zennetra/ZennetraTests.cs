@@ -12,10 +12,12 @@ using ZENNETRA.RPC;
 namespace Cynotor.Tests.Zennetra
     {
     /// <summary>
-    /// 005's non-WPF logic as the windows call it: the inventory (the sample that ships with the program), the
-    /// management-service merge, search and filters, options with bookmarks and label presets, the stored
-    /// credentials and the ping hand-over between two copies. The options folder (ApplicationData) is a temp
-    /// folder through XDG_CONFIG_HOME.
+    /// 005's classes outside the windows that load without WPF, as the windows call them: search and label presets
+    /// over the inventory (the sample that ships with the program), options with bookmarks and label presets, the
+    /// stored credentials and the ping hand-over between two copies. The options folder (ApplicationData) is a temp
+    /// folder through XDG_CONFIG_HOME. MachineFolder.LoadMachines and ZENNETRAOptions.InitializeSettings need WPF
+    /// (the tag filter lists' ListCollectionView, the main window in ThreadsThatAreBusy), so the sample is read here
+    /// as LoadMachines reads it.
     /// </summary>
     public class ZennetraTests : IDisposable
         {
@@ -29,7 +31,6 @@ namespace Cynotor.Tests.Zennetra
             Framework.Start();
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-            ZENNETRAOptions.GUIOptions = new IFMGUIOptions { NetworkXMLPath = Path.Combine(folder, "missing", "ZENNETRA.xml") };
             }
 
         public void Dispose()
@@ -38,13 +39,10 @@ namespace Cynotor.Tests.Zennetra
             Directory.Delete(folder, true);
             }
 
-        /// <summary>A first start: no local inventory yet, so the shipped sample is taken.</summary>
-        private string LoadSample()
+        private static void LoadSample()
             {
-            string local = Path.Combine(folder, "IFMv2.XML");
-            lock (cynotor.ng.synchronization)
-                MachineFolder.LoadMachines(local, false);
-            return local;
+            using (var reader = System.Xml.XmlReader.Create(Sample))
+                MachineFolder.Instance = (MachineFolder)new System.Xml.Serialization.XmlSerializer(typeof(MachineFolder)).Deserialize(reader);
             }
 
         private static List<string> Names(List<MachineFolder.Machine> machines)
@@ -69,54 +67,13 @@ namespace Cynotor.Tests.Zennetra
             public void NotifyPing(string sMachine) { Pinged.Add(sMachine); }
             }
 
-        /// <summary>Job 2: the network inventory is synced to the local copy and loaded; the management service's list is merged in.</summary>
+        /// <summary>Job 2: quick search (words ANDed over names and tag values) and label presets.</summary>
         [Fact]
-        public void InventoryIsSyncedLoadedAndMerged()
-            {
-            string network = Path.Combine(folder, "share", "ZENNETRA.xml");
-            Directory.CreateDirectory(Path.GetDirectoryName(network));
-            File.Copy(Sample, network);
-            ZENNETRAOptions.GUIOptions.NetworkXMLPath = network;
-            string local = Path.Combine(folder, "IFMv2.XML");
-            lock (cynotor.ng.synchronization)
-                MachineFolder.LoadMachines(local, true);
-            Assert.True(File.Exists(local));
-            Assert.Equal(new[] { "WEB01", "WEB02", "DB01", "APP10" }, Names(MachineFolder.Instance.Machines));
-            Assert.Equal(new[] { "Application", "Database", "Webserver" },
-                TagValuesFolder.AllTagValues.Single(t => t.TagName == "Function").Items.Select(i => i.Value));
-
-            MachineFolder.Merge(new Cynotor.Config.Machines.Machine { Name = "web01", ManagementService = "Live 2" });
-            MachineFolder.Merge(new Cynotor.Config.Machines.Machine { Name = "MGMT07", ManagementService = "Test 2" });
-            Assert.Equal(5, MachineFolder.Instance.Machines.Count);
-            Assert.Equal("Live 2", MachineFolder.Instance.Machines[0].ManagementService);
-            var added = MachineFolder.Instance.Machines.Last();
-            Assert.Equal(new[] { "MGMT07", "MGMT07", "CynotorMachine" }, new[] { added.Name, added.Address, added.TagValues("Function").Single() });
-            }
-
-        /// <summary>A share that cannot be reached leaves the last local copy in use.</summary>
-        [Fact]
-        public void UnreachableNetworkInventoryKeepsTheLocalCopy()
-            {
-            string local = LoadSample();
-            lock (cynotor.ng.synchronization)
-                MachineFolder.LoadMachines(local, true);
-            Assert.Equal(4, MachineFolder.Instance.Machines.Count);
-            }
-
-        /// <summary>Job 3: quick search (words ANDed over names and tag values), a checked tag value, label presets, a pasted fault report.</summary>
-        [Fact]
-        public void SearchAndFiltersNarrowTheMachines()
+        public void SearchAndLabelPresetsNarrowTheMachines()
             {
             LoadSample();
             Assert.Equal(new[] { "WEB01" }, Names(Filtering.FilterMachines("web prod ", null)));
             Assert.Equal(new[] { "DB01" }, Names(Filtering.FilterMachines("sql", null)));
-
-            var environment = TagValuesFolder.AllTagValues.Single(t => t.TagName == "Environment");
-            environment.CheckedItems.Add(new TagValuesFolder.TagValuesByTag.TagValueItem { Name = "Test" });
-            Assert.Equal(new[] { "WEB02", "APP10" }, Names(Filtering.FilterMachines("", null)));
-            // The tag's own values stay offered while the other filters apply.
-            Assert.Contains("Production", Filtering.GetCurrentUniqueTagValues("Environment", ""));
-            environment.CheckedItems.Clear();
 
             var labels = new List<IFMGUIOptions.ServerLabel>
                 {
@@ -126,20 +83,15 @@ namespace Cynotor.Tests.Zennetra
             Assert.Equal(new[] { "WEB01", "DB01" }, Names(Filtering.FilterMachines("", labels)));
             labels = new List<IFMGUIOptions.ServerLabel> { new IFMGUIOptions.ServerLabel { method = "AND", labels = new List<string> { "web", "test" } } };
             Assert.Equal(new[] { "WEB02" }, Names(Filtering.FilterMachines("", labels)));
-
-            string report = "Fault report 4711\r\nAff. Hostname : app 10\r\nMain System : web 01[M]\r\nPriority : 2\r\n";
-            Assert.Equal("web01", Utils.readFcr(report, "Main System "));
-            Assert.Equal("", Utils.readFcr("Main System : web01", "Main System "));
             }
 
-        /// <summary>Job 4: bookmarks and label presets are saved with the options and read back.</summary>
+        /// <summary>Job 3: bookmarks and label presets are saved with the options and read back.</summary>
         [Fact]
         public void BookmarksAndLabelPresetsAreSavedAndReloaded()
             {
-            LoadSample();
-            lock (cynotor.ng.synchronization)
-                ZENNETRAOptions.InitializeSettings(null);
-            var options = ZENNETRAOptions.GUIOptions;
+            // The folder InitializeSettings makes at the start.
+            Directory.CreateDirectory(Path.Combine(folder, "ZENNETRA"));
+            var options = new IFMGUIOptions { Bookmarks = new ObservableCollection<IFMGUIOptions.Bookmark>(), ServerLabels = new ObservableCollection<IFMGUIOptions.ServerLabel>() };
             options.Bookmarks.Add(new IFMGUIOptions.Bookmark { BookmarkName = "db", Machine = new TagsByMachine { MachineName = "DB01" } });
             options.ServerLabels.Add(new IFMGUIOptions.ServerLabel { name = "live web", method = "AND", labels = new List<string> { "web", "prod" } });
             options.Serialize();
@@ -152,27 +104,7 @@ namespace Cynotor.Tests.Zennetra
             Assert.Equal(new[] { "web", "prod" }, loaded.ServerLabels.Single(l => l.name == "live web").labels);
             }
 
-        /// <summary>Job 5: a fresh install gets the defaults; a saved option is read back at the next start.</summary>
-        [Fact]
-        public void OptionsDefaultOnFreshInstallAndPersist()
-            {
-            lock (cynotor.ng.synchronization)
-                ZENNETRAOptions.InitializeSettings(null);
-            var options = ZENNETRAOptions.GUIOptions;
-            Assert.Empty(options.Bookmarks);
-            Assert.Equal(new[] { "true", "false", "5", "10" }, new[] { options.ShowTags, options.MinimizeToSystemTray, options.NumberParallelPowerShellSessions, options.NumberParallelFileCopySessions });
-            Assert.EndsWith("IFMv2.XML", options.LocalXMLPath);
-
-            options.MinimizeToSystemTray = null;
-            options.FileCopyTimeout = "30";
-            options.Serialize();
-            lock (cynotor.ng.synchronization)
-                ZENNETRAOptions.InitializeSettings(null);
-            // A saved file without the tray setting means "true"; the copy timeout keeps its value.
-            Assert.Equal(new[] { "true", "30" }, new[] { ZENNETRAOptions.GUIOptions.MinimizeToSystemTray, ZENNETRAOptions.GUIOptions.FileCopyTimeout });
-            }
-
-        /// <summary>Job 6: the inventory's Q-AES password decrypts to the clear text, and encrypting gives the stored form again.</summary>
+        /// <summary>Job 4: the inventory's Q-AES password decrypts to the clear text, and encrypting gives the stored form again.</summary>
         [Fact]
         public void InventoryCredentialDecrypts()
             {

@@ -18,9 +18,6 @@ namespace ZENNETRA
         static Mutex mutex;
         protected override void OnStartup(StartupEventArgs e)
         {
-            // The tag filter lists get their WPF view of checked items (the data classes have none).
-            TagValuesFolder.CreateCheckedView = CheckedItemsView.Create;
-
             // The mutex is named after the entry assembly, so createdNew is false only when
             // another copy of this program is already running.
             mutex = new Mutex(true, Assembly.GetEntryAssembly().GetName().Name, out createdNew);

@@ -65,7 +65,6 @@ namespace ZENNETRA
                     // Settings must be initialised before machines load, because the local XML
                     // path and the network flag come from them.
                     ZENNETRAOptions.InitializeSettings(this);
-                    ThreadsThatAreBusyWindow.ZENNETRAMainWindow = this;
                     MachineFolder.LoadMachines(ZENNETRAOptions.GUIOptions.LocalXMLPath, ZENNETRAOptions.GUIOptions.UseNetworkXML);
 
                     // The storyboards can only be looked up after InitializeComponent has created
@@ -150,7 +149,35 @@ namespace ZENNETRA
                     // MachineFolder, matched by name without regard to case.
                     for (int i = 0; i < vsnconfig.config.machinelist.Count; i++)
                     {
-                        MachineFolder.Merge(vsnconfig.config.machinelist.GetAt(i));
+                        Cynotor.Config.Machines.Machine machine1 = vsnconfig.config.machinelist.GetAt(i);
+                        MachineFolder.Machine fm1 = MachineFolder.Instance.Machines
+                                                            .SingleOrDefault(x => string.Compare(x.Name, machine1.Name, true) == 0);
+                        if (fm1 == null)
+                        {
+                            // Machines known only to the configuration list get their name as
+                            // address and a Function=CynotorMachine tag so they can be found by
+                            // tag.
+                            fm1 = new ZENNETRA.Data.MachineFolder.Machine()
+                            {
+                                Name = machine1.Name,
+                                Address = machine1.Name,
+                                ManagementService = machine1.ManagementService
+                            };
+                            fm1.Name = machine1.Name;
+                            fm1.Address = machine1.Name;
+                            fm1.ManagementService = machine1.ManagementService;
+                            ZENNETRA.Data.MachineFolder.Tag t = new MachineFolder.Tag();
+                            t.Key = "Function";
+                            t.Value = "CynotorMachine";
+                            fm1.Tags.Add(t);
+                            MachineFolder.Instance.Machines.Add(fm1);
+                        }
+                        else
+                        {
+                            // Existing entries keep their own data; only the management service is
+                            // taken from the configuration list.
+                            fm1.ManagementService = machine1.ManagementService;
+                        }
                     }
 
                     // Subscribing after the initial copy means later additions arrive through
@@ -1322,10 +1349,10 @@ namespace ZENNETRA
 
             // The clipboard is read directly rather than the pasted data object; the "Main System
             // " selector is tried first and "Aff. Hostname " only when that gives nothing.
-            var main_system_name = Utils.readFcr(Clipboard.GetText(), "Main System ").ToUpper();
+            var main_system_name = readFcr(Clipboard.GetText(), "Main System ").ToUpper();
             if (main_system_name == "")
             {
-                main_system_name = Utils.readFcr(Clipboard.GetText(), "Aff. Hostname ").ToUpper();
+                main_system_name = readFcr(Clipboard.GetText(), "Aff. Hostname ").ToUpper();
             }
             if (!main_system_name.Equals(""))
             {
@@ -1350,6 +1377,38 @@ namespace ZENNETRA
 
             cb.Text = machine_name;
             e.CancelCommand();
+        }
+
+        static string readFcr(string str, string selector)
+        {
+            // We hebben minimaal 30 karakters nodig
+            if (str.Length < 30)
+                return "";
+
+            // Carriage returns are dropped so that splitting on newline alone works for both
+            // Windows and Unix line endings.
+            str = str.Replace("\r", "");
+
+            string[] arr = str.Split('\n');
+            string main_system_name = "";
+            // Scans the lines in order and stops at the first one that starts with the selector,
+            // so only the first matching line counts; the value is whatever follows its first
+            // colon.
+            for (int i = 0; i <= arr.GetUpperBound(0); i++)
+            {
+                if (arr[i].IndexOf(selector) == 0)
+                {
+                    main_system_name = arr[i].Split(new char[] { ':' })[1].TrimStart(new char[] { ' ' });
+                    break;
+                }
+            }
+
+            // All spaces and the "[M]" marker are removed, so "Main System : AB 12[M]" yields
+            // "AB12" before the caller upper-cases it.
+            main_system_name = main_system_name.Replace(" ", "");
+            main_system_name = main_system_name.Replace("[M]", "");
+
+            return main_system_name;
         }
 
         /// <summary>

@@ -1,8 +1,10 @@
+using System.Management.Automation.Runspaces;
 using System.Collections.ObjectModel;
 
 namespace ZENNETRA
 {
     using System.ComponentModel;
+    using System.Windows.Data;
 
     public static class TagValuesFolder
     {
@@ -10,12 +12,6 @@ namespace ZENNETRA
         /// Shared static list of tag filters for the whole process.
         /// </summary>
         public static ObservableCollection<TagValuesByTag> AllTagValues = new ObservableCollection<TagValuesByTag>();
-
-        /// <summary>
-        /// Makes the live view of a collection's checked items and returns its refresh; set by the
-        /// WPF start (App, CheckedItemsView), so the data classes load without WPF and have no view there.
-        /// </summary>
-        public static System.Func<System.Collections.IList, System.Predicate<object>, System.Action> CreateCheckedView;
 
         
         public class TagValuesByTag : INotifyPropertyChanged
@@ -180,14 +176,16 @@ namespace ZENNETRA
         /// </summary>
         public class CheckableObservableCollection<T> : ObservableCollection<CheckWrapper<T>>
         {
-            readonly System.Action _selected;
+            readonly ListCollectionView _selected;
 
             public CheckableObservableCollection()
             {
                 // The view is live over this collection, but the filter is only re-run on Refresh,
                 // which each IsChecked change triggers.
-                if (CreateCheckedView != null)
-                    this._selected = CreateCheckedView(this, checkObject => ((CheckWrapper<T>)checkObject).IsChecked);
+                this._selected = new ListCollectionView(this)
+                {
+                    Filter = checkObject => ((CheckWrapper<T>)checkObject).IsChecked
+                };
             }
 
             public void Add(T item, bool isChecked)
@@ -200,8 +198,7 @@ namespace ZENNETRA
 
             internal void Refresh()
             {
-                if (this._selected != null)
-                    this._selected();
+                this._selected.Refresh();
             }
 
         }

@@ -58,40 +58,5 @@ namespace ZENNETRA
             }
             return returnstring;
         }
-        /// <summary>
-        /// The value after the first colon of the first line starting with selector in a pasted fault
-        /// report, without spaces and "[M]" (outside MainWindow, so it runs without WPF).
-        /// </summary>
-        internal static string readFcr(string str, string selector)
-        {
-            // We hebben minimaal 30 karakters nodig
-            if (str.Length < 30)
-                return "";
-
-            // Carriage returns are dropped so that splitting on newline alone works for both
-            // Windows and Unix line endings.
-            str = str.Replace("\r", "");
-
-            string[] arr = str.Split('\n');
-            string main_system_name = "";
-            // Scans the lines in order and stops at the first one that starts with the selector,
-            // so only the first matching line counts; the value is whatever follows its first
-            // colon.
-            for (int i = 0; i <= arr.GetUpperBound(0); i++)
-            {
-                if (arr[i].IndexOf(selector) == 0)
-                {
-                    main_system_name = arr[i].Split(new char[] { ':' })[1].TrimStart(new char[] { ' ' });
-                    break;
-                }
-            }
-
-            // All spaces and the "[M]" marker are removed, so "Main System : AB 12[M]" yields
-            // "AB12" before the caller upper-cases it.
-            main_system_name = main_system_name.Replace(" ", "");
-            main_system_name = main_system_name.Replace("[M]", "");
-
-            return main_system_name;
-        }
     }
 }

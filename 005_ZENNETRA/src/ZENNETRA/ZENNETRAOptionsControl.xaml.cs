@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Cynotor.Ng.LogTrace;
 using netoaster;
-using static ZENNETRA.Data.ThreadsThatAreBusyWindow;
+using static ZENNETRA.Data.ThreadsThatAreBusy;
 using ZENNETRA.Data;
 using System.Collections.Generic;
 using System.Linq;

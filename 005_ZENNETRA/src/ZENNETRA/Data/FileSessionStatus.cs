@@ -1,8 +1,7 @@
 namespace ZENNETRA.Data
 {
         /// <summary>
-        /// State of a file copy or fetch session (outside the FileManager window, so the
-        /// sessions load without WPF)
+        /// State of a file copy or fetch session
         /// </summary>
         public enum FileSessionStatus
         {

@@ -74,43 +74,6 @@ namespace ZENNETRA.Data
             }
         }
 
-        /// <summary>
-        /// Takes one machine of the management service's machine list into the inventory: a machine
-        /// already known (name compared without case) only gets its management service; an unknown one
-        /// is added with its name as address and the tag Function=CynotorMachine.
-        /// </summary>
-        public static void Merge(Cynotor.Config.Machines.Machine machine1)
-        {
-                        MachineFolder.Machine fm1 = MachineFolder.Instance.Machines
-                                                            .SingleOrDefault(x => string.Compare(x.Name, machine1.Name, true) == 0);
-                        if (fm1 == null)
-                        {
-                            // Machines known only to the configuration list get their name as
-                            // address and a Function=CynotorMachine tag so they can be found by
-                            // tag.
-                            fm1 = new ZENNETRA.Data.MachineFolder.Machine()
-                            {
-                                Name = machine1.Name,
-                                Address = machine1.Name,
-                                ManagementService = machine1.ManagementService
-                            };
-                            fm1.Name = machine1.Name;
-                            fm1.Address = machine1.Name;
-                            fm1.ManagementService = machine1.ManagementService;
-                            ZENNETRA.Data.MachineFolder.Tag t = new MachineFolder.Tag();
-                            t.Key = "Function";
-                            t.Value = "CynotorMachine";
-                            fm1.Tags.Add(t);
-                            MachineFolder.Instance.Machines.Add(fm1);
-                        }
-                        else
-                        {
-                            // Existing entries keep their own data; only the management service is
-                            // taken from the configuration list.
-                            fm1.ManagementService = machine1.ManagementService;
-                        }
-        }
-
         public class Option
         {
             public string Name { get; set; }

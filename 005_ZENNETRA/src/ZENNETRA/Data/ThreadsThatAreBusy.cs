@@ -20,6 +20,7 @@ namespace ZENNETRA.Data
     {
         public static List<Cynotor.Ng.Zennetra.Session.Session> BusyThreads { get; set; } = new List<Cynotor.Ng.Zennetra.Session.Session>();
         public static List<string> OpenendNetuseList = new List<string>();
+        public static MainWindow ZENNETRAMainWindow { get; set; }
 
         /// <summary>
         /// True when every session has finished.
@@ -43,14 +44,5 @@ namespace ZENNETRA.Data
                 t.Empty();
             }) { IsBackground = true }.Start();
         }
-    }
-
-    /// <summary>
-    /// The main window, kept apart from ThreadsThatAreBusy so the data and session code load without
-    /// WPF.
-    /// </summary>
-    public static class ThreadsThatAreBusyWindow
-    {
-        public static MainWindow ZENNETRAMainWindow { get; set; }
     }
 }

@@ -23,7 +23,7 @@ namespace ZENNETRA.Data
         /// Loads options, fills any missing values with defaults, orders screens left to right and
         /// copies helper tools from the share.
         /// </summary>
-        public static void InitializeSettings(IThreadsThatAreBusy window)
+        public static void InitializeSettings(MainWindow window)
         {
             using (CLogTrace.FunctionEntry(0))
             {
@@ -133,6 +133,7 @@ namespace ZENNETRA.Data
                 // Sized to the screen count now; filled below in left-to-right order.
                 allScreens = new Screen[System.Windows.Forms.Screen.AllScreens.Length];            
                 ThreadsThatAreBusy.BusyThreads = new System.Collections.Generic.List<Cynotor.Ng.Zennetra.Session.Session>();
+                ThreadsThatAreBusy.ZENNETRAMainWindow = window;
 
                 // Screens are sorted by left edge, e.g. lefts 1920, 0 and -1280 give order -1280,
                 // 0, 1920.
