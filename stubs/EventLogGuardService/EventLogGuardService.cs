@@ -1,14 +1,19 @@
 // Stands in for the EventLogGuard service that runs on each monitored Windows machine (not in the repository), which
 // 006's EventLogGuardModule reaches through PortalV2 on port 10301. Own small replacement on 003's PortalV2 server API,
-// speaking 006's EventLogGuardMessage; one instance plays one machine. It keeps that machine's EventLogGuard.xml (in
-// memory, and in <folder>/<machine>.EventLogGuard.xml when a folder is given), its event-log/source pairs and a list of
-// event-log entries. GetConfigurationXML answers the XML and the pairs, SendConfigurationXML stores the XML and replies,
-// GetEventLogEntries sends the entries of the asked log (and source) in batches of BatchSize, the last one with the final
-// reply, and GetConfigurationFilePath answers the file path and the pairs.
+// speaking 006's EventLogGuardMessage; one instance plays one machine, with its files in one folder:
+// <folder>/<machine>.EventLogGuard.xml, the machine's EventLogGuard configuration (none while it is missing), and
+// <folder>/<machine>.EventLog.xml, the machine's event logs, read at each request (none while it is missing):
+//   <EventLogs><EventLog Name="Application"><Source Name="Application Error">
+//     <Entry EntryType="Error" EventID="1000" UtcGenerationTime="2024-05-01T08:00:00Z">message text</Entry>
+//   </Source></EventLog></EventLogs>
+// GetConfigurationXML answers the configuration and the event-log/source pairs, SendConfigurationXML writes the
+// configuration file, GetEventLogEntries sends the entries of the asked log (and source) in batches of BatchSize, the
+// last one with the final reply.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.PortalV2;
 using EventLogGuard;
@@ -18,63 +23,37 @@ namespace Cynotor.Stubs.EventLogGuardService
 	{
 	public class EventLogGuardService : ISessionAccepter, ISession
 		{
-		/// <summary>One entry of a machine's event log, as the service reports it.</summary>
-		public class Entry
-			{
-			public string EventLog;
-			public string SourceName;
-			public string EntryType;
-			public int EventID;
-			public string Message;
-			public DateTime UtcGenerationTime = DateTime.UtcNow;
-			}
-
 		public readonly string MachineName;
-		/// <summary>The machine's event logs and their sources (event log, source).</summary>
-		public readonly List<KeyValuePair<string, string>> Sources = new List<KeyValuePair<string, string>>();
-		public readonly List<Entry> Entries = new List<Entry>();
 		/// <summary>Entries per message to GetEventLogEntries.</summary>
-		public int BatchSize = 2;
-		/// <summary>Number of SendConfigurationXML requests stored.</summary>
-		public int Stores { get; private set; }
+		const int BatchSize = 2;
 		readonly string file;
+		readonly string eventLogFile;
 		string xml;
 		object portal;
 
-		public EventLogGuardService(string machineName, string folder = null)
+		public EventLogGuardService(string machineName, string folder)
 			{
 			MachineName = machineName;
-			if (folder != null)
-				{
-				file = Path.Combine(folder, machineName + ".EventLogGuard.xml");
-				if (File.Exists(file))
-					xml = File.ReadAllText(file);
-				}
+			file = Path.Combine(folder, machineName + ".EventLogGuard.xml");
+			eventLogFile = Path.Combine(folder, machineName + ".EventLog.xml");
+			if (File.Exists(file))
+				xml = File.ReadAllText(file);
 			}
 
-		/// <summary>The kept EventLogGuard.xml text, null while the machine has none.</summary>
-		public string ConfigurationXml
+		/// <summary>The event logs of the machine's event-log file, none while it is missing.</summary>
+		IEnumerable<XElement> EventLogs()
 			{
-			get { lock (Entries) return xml; }
-			set
-				{
-				lock (Entries)
-					{
-					xml = value;
-					if (file != null)
-						File.WriteAllText(file, value);
-					}
-				}
+			return File.Exists(eventLogFile) ? XDocument.Load(eventLogFile).Root.Elements("EventLog") : Enumerable.Empty<XElement>();
 			}
 
-		/// <summary>Listens for the module on listenAddress:port.</summary>
-		public void Start(int port = 10301, string listenAddress = "127.0.0.1")
+		/// <summary>Listens for the module on 127.0.0.1:10301.</summary>
+		public void Start()
 			{
 			lock (cynotor.ng.synchronization)
 				{
 				cynotor.ng.portalV2.Start(null, "EventLogGuard", out portal);
 				cynotor.ng.portalV2.StartAcceptingSessions(portal, this);
-				cynotor.ng.portalV2.AddTcpServer(portal, port, listenAddress);
+				cynotor.ng.portalV2.AddTcpServer(portal, 10301, "127.0.0.1");
 				}
 			}
 
@@ -102,29 +81,22 @@ namespace Cynotor.Stubs.EventLogGuardService
 				{
 				case Type.GetConfigurationXML:
 					AddSources(reply);
-					string data = ConfigurationXml;
-					if (data != null)
+					if (xml != null)
 						{
 						reply.XMLFile.Present = true;
-						reply.XMLFile.Data = data;
+						reply.XMLFile.Data = xml;
 						}
-					break;
-				case Type.GetConfigurationFilePath:
-					AddSources(reply);
-					reply.ConfigFileLocation.Present = true;
-					reply.ConfigFileLocation.Path = file ?? "EventLogGuard.xml";
 					break;
 				case Type.SendConfigurationXML:
 					if (request.XMLFile.Present)
 						{
-						ConfigurationXml = request.XMLFile.Data;
-						Stores++;
+						xml = request.XMLFile.Data;
+						File.WriteAllText(file, xml);
 						}
 					break;
 				case Type.GetEventLogEntries:
-					List<Entry> entries;
-					lock (Entries)
-						entries = Entries.Where(e => e.EventLog == request.EventLog.Name && (!request.Source.Present || e.SourceName == request.Source.Name)).ToList();
+					List<XElement> entries = EventLogs().Where(l => (string)l.Attribute("Name") == request.EventLog.Name).Elements("Source")
+						.Where(s => !request.Source.Present || (string)s.Attribute("Name") == request.Source.Name).Elements("Entry").ToList();
 					for (int first = 0; first < entries.Count; first += BatchSize)
 						{
 						var batch = first + BatchSize < entries.Count ? new EventLogGuardMessage() : reply;
@@ -137,11 +109,11 @@ namespace Cynotor.Stubs.EventLogGuardService
 							{
 							var ie = batch.EventLogEntries[i - first];
 							ie.Present = true;
-							ie.SourceName = entries[i].SourceName;
-							ie.EntryType = entries[i].EntryType;
-							ie.EventID = entries[i].EventID;
-							ie.Message = entries[i].Message;
-							ie.UtcGenerationTime = entries[i].UtcGenerationTime;
+							ie.SourceName = (string)entries[i].Parent.Attribute("Name");
+							ie.EntryType = (string)entries[i].Attribute("EntryType");
+							ie.EventID = (int)entries[i].Attribute("EventID");
+							ie.Message = entries[i].Value;
+							ie.UtcGenerationTime = ((DateTime)entries[i].Attribute("UtcGenerationTime")).ToUniversalTime();
 							}
 						if (batch != reply)
 							cynotor.ng.portalV2.session.Message(SystemReferenceSession, batch);
@@ -156,13 +128,13 @@ namespace Cynotor.Stubs.EventLogGuardService
 
 		void AddSources(EventLogGuardMessage reply)
 			{
-			lock (Entries)
-				for (int i = 0; i < Sources.Count; i++)
-					{
-					reply.EventLogSources[i].Present = true;
-					reply.EventLogSources[i].EventLog = Sources[i].Key;
-					reply.EventLogSources[i].Source = Sources[i].Value;
-					}
+			int i = 0;
+			foreach (XElement source in EventLogs().Elements("Source"))
+				{
+				reply.EventLogSources[i].Present = true;
+				reply.EventLogSources[i].EventLog = (string)source.Parent.Attribute("Name");
+				reply.EventLogSources[i++].Source = (string)source.Attribute("Name");
+				}
 			}
 
 		// The module never sends further messages inside a session.

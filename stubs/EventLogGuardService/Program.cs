@@ -1,6 +1,6 @@
 // Console host of the EventLogGuard service stand-in (see EventLogGuardService.cs).
 // Usage: EventLogGuardService.exe [machine] [folder] (defaults: this machine's name, the program's folder); it serves
-// 127.0.0.1:10301 with the Application and System logs and a few entries until Enter is pressed.
+// 127.0.0.1:10301 with the machine's files in that folder (see EventLogGuardService.cs) until Enter is pressed.
 using System;
 using System.Threading;
 
@@ -17,10 +17,6 @@ namespace Cynotor.Stubs.EventLogGuardService
 			if (!cynotor.InitCynotorFramework("EventLogGuardService", "0", 1, 0, 0))
 				return 1;
 			var service = new EventLogGuardService(args.Length > 0 ? args[0] : Environment.MachineName, args.Length > 1 ? args[1] : AppDomain.CurrentDomain.BaseDirectory);
-			service.Sources.Add(new System.Collections.Generic.KeyValuePair<string, string>("Application", "Application Error"));
-			service.Sources.Add(new System.Collections.Generic.KeyValuePair<string, string>("System", "Service Control Manager"));
-			service.Entries.Add(new EventLogGuardService.Entry() { EventLog = "Application", SourceName = "Application Error", EntryType = "Error", EventID = 1000, Message = "Faulting application name: demo.exe" });
-			service.Entries.Add(new EventLogGuardService.Entry() { EventLog = "System", SourceName = "Service Control Manager", EntryType = "Information", EventID = 7036, Message = "The demo service entered the running state." });
 			service.Start();
 			Console.WriteLine("EventLogGuard service stand-in for {0} on 127.0.0.1:10301; Enter stops it.", service.MachineName);
 			if (Console.ReadLine() == null)

@@ -31,7 +31,7 @@ namespace EventLogGuardModule
 
     internal readonly EventLogGuardPortal Portal;
 
-    private IModuleWindow Window;
+    private ModuleWindow Window;
 
     internal string CurrentFile;
 
@@ -103,8 +103,9 @@ namespace EventLogGuardModule
     {
       // WPF controls may only be touched on the dispatcher thread. A call from any other thread
       // re-posts itself there and returns at once.
-      if (Ui.Elsewhere(new Action<bool>(EnableWindow), Enabled))
+      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
       {
+        Application.Current.Dispatcher.BeginInvoke(new Action<bool>(EnableWindow), Enabled);
         return;
       }
 
@@ -147,16 +148,7 @@ namespace EventLogGuardModule
         }
       }
 
-      // Without WPF (Mono, tests) a NoWindow stands in for the window.
-      if (Ui.Running)
-      {
-        ShowWindow();
-      }
-      else
-      {
-        Window = new NoWindow();
-        Window.Closed += Window_Closed;
-      }
+      ShowWindow();
     }
 
     private bool Stopping;
@@ -274,8 +266,9 @@ namespace EventLogGuardModule
 
     internal void NewConfig()
     {
-      if (Ui.Elsewhere(new Action(NewConfig)))
+      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
       {
+        Application.Current.Dispatcher.BeginInvoke(new Action(NewConfig));
         return;
       }
 
@@ -300,15 +293,16 @@ namespace EventLogGuardModule
 
       new StoreConfig(this, Config.Save()).Start();
 
-      // After a remote save the edited object itself becomes the original. Later edits to Config
-      // therefore also change OriginalConfig, unlike after a load.
-      OriginalConfig = this.Config;
+      // The original is built from the saved copy, as after a load, so later edits to Config
+      // show as unsaved.
+      OriginalConfig = new ViewConfiguration(SrConfigStore, Config);
     }
 
     internal void SaveConfig(string FilePath)
     {
-      if (Ui.Elsewhere(new Action<string>(SaveConfig), FilePath))
+      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
       {
+        Application.Current.Dispatcher.BeginInvoke(new Action<string>(SaveConfig), FilePath);
         return;
       }
 
@@ -335,7 +329,7 @@ namespace EventLogGuardModule
       }
       catch (Exception Exception)
       {
-        ShowErrorBox(string.Format("Exception occured while saving: {0}", Exception.GetBaseException().Message), "Could not save configuration");
+        CYNOTOR.CustomControls.MessageBox.Show(string.Format("Exception occured while saving: {0}", Exception.GetBaseException().Message), "Could not save configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
       }
     }
 
@@ -358,8 +352,9 @@ namespace EventLogGuardModule
         // The dispatcher check comes after the share check so that parking happens on the calling
         // thread. The re-invoked call passes the share check again and clears TmpFilePath a second
         // time, which has no effect.
-        if (Ui.Elsewhere(new Action<string>(LoadConfig), FilePath))
+        if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
         {
+          Application.Current.Dispatcher.BeginInvoke(new Action<string>(LoadConfig), FilePath);
           return;
         }
 
@@ -375,7 +370,7 @@ namespace EventLogGuardModule
 
           if (Config == null)
           {
-            ShowErrorBox(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration");
+            CYNOTOR.CustomControls.MessageBox.Show(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
 
             return;
           }
@@ -393,7 +388,7 @@ namespace EventLogGuardModule
         }
         catch (Exception Exception)
         {
-          ShowErrorBox(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration");
+          CYNOTOR.CustomControls.MessageBox.Show(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
 
           Console.WriteLine(Exception.ToString());
         }
@@ -406,8 +401,9 @@ namespace EventLogGuardModule
       {
         TmpFilePath = null;
 
-        if (Ui.Elsewhere(new Action<string>(ReadConfig), Data))
+        if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
         {
+          Application.Current.Dispatcher.BeginInvoke(new Action<string>(ReadConfig), Data);
           return;
         }
 
@@ -421,7 +417,7 @@ namespace EventLogGuardModule
 
           if (Config == null)
           {
-            ShowErrorBox(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration");
+            CYNOTOR.CustomControls.MessageBox.Show(string.Format("Failed to load configuration: {0}", Error), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
 
             return;
           }
@@ -436,7 +432,7 @@ namespace EventLogGuardModule
         }
         catch (Exception Exception)
         {
-          ShowErrorBox(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration");
+          CYNOTOR.CustomControls.MessageBox.Show(string.Format("Exception occured while loading: {0}", Exception), "Could not load configuration", CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
 
           Console.WriteLine(Exception.ToString());
         }
@@ -546,12 +542,13 @@ namespace EventLogGuardModule
 
     private void ShowErrorBox(string Message, string Caption)
     {
-      if (Ui.Elsewhere(new Action<string, string>(ShowErrorBox), Message, Caption))
+      if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
       {
+        Application.Current.Dispatcher.BeginInvoke(new Action<string, string>(ShowErrorBox), Message, Caption);
         return;
       }
 
-      Ui.ShowMessage(Message, Caption, Window);
+      CYNOTOR.CustomControls.MessageBox.Show(Message, Caption, CYNOTOR.CustomControls.MessageBoxButtons.Ok, Window);
     }
   }
 

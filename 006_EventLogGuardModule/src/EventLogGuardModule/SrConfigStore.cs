@@ -182,10 +182,10 @@ namespace EventLogGuardModule
 			{
 				// Each batch is processed synchronously on the UI thread before the end-of-data
 				// check, so the rows are in place before completion is reported.
-				Ui.Invoke(new Action<object, object, IEnumerable<Object[]>>(ReaderData), clientReferenceQuery, systemReferenceQuery, data);
+				System.Windows.Application.Current.Dispatcher.Invoke(new Action<object, object, IEnumerable<Object[]>>(ReaderData), clientReferenceQuery, systemReferenceQuery, data);
 
 				if (!endOfData) return;
-				Ui.Invoke(new Action<object, object>(ReaderEndOfData), clientReferenceQuery, systemReferenceQuery);
+				System.Windows.Application.Current.Dispatcher.Invoke(new Action<object, object>(ReaderEndOfData), clientReferenceQuery, systemReferenceQuery);
 				// Success is set only after the end-of-data handler has run, so QueryCompleted
 				// sees the finished lists.
 				Success = true;

@@ -145,8 +145,7 @@ namespace EventLogGuard.Config
             using (CLogTrace.FunctionEntry())
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Config.Configuration));
-                // This status message is built and updated but never passed to Send, unlike in
-                // Load.
+                // As in Load, the status message is sent either way.
                 StatusMessage fcr = new StatusMessage(StatusInterfaceData.EErrorType.eError, StatusInterfaceData.EError.eErrorConfigurationInvalid);
                 cynotor.ng.logtrace.Trace("Reading XML data");
 
@@ -162,6 +161,10 @@ namespace EventLogGuard.Config
                     Error = string.Format("Data invalid: {0}", ex2.GetBaseException().Message);
                     cynotor.ng.logtrace.Log(Error);
                     fcr.AddField(StatusInterfaceData.EField.eFieldErrorDescription, Error);
+                }
+                finally
+                {
+                    cynotor.ng.fcr.Send(fcr);
                 }
                 return null;
             }

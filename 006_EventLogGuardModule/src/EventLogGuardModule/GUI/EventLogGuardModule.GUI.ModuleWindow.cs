@@ -15,7 +15,7 @@ namespace EventLogGuardModule.GUI {
     /// <summary>
     /// ModuleWindow
     /// </summary>
-    public class ModuleWindow : global::MahApps.Metro.Controls.MetroWindow, global::System.Windows.Markup.IComponentConnector, IModuleWindow {
+    public class ModuleWindow : global::MahApps.Metro.Controls.MetroWindow, global::System.Windows.Markup.IComponentConnector {
         
         private readonly CollectionViewSource EventLogsViewSource;
         private readonly CollectionViewSource SourcesViewSource;
