@@ -235,12 +235,12 @@ namespace NgConfig.gui
                 // callers get no error back.
                 if (value.Equals(""))
                 {
-                    GuiPrompts.ShowMessage("Empty keys are not allowed");
+                    MessageBox.Show("Empty keys are not allowed");
                     return;
                 }
                 if (value.Contains("\\"))
                 {
-                    GuiPrompts.ShowMessage("Backslash keys are not allowed");
+                    MessageBox.Show("Backslash keys are not allowed");
                     return;
                 }
                 if (Parent != null)
@@ -251,7 +251,7 @@ namespace NgConfig.gui
                         // type; duplicateAllowed lets replace and clone paths bypass this check.
                         if(Parent.SubNodes.ContainsNodeWithKey(value.ToLower(), ValueType) && !duplicateAllowed)
                         {
-                            GuiPrompts.ShowMessage("Duplicate keys are not allowed!");
+                            MessageBox.Show("Duplicate keys are not allowed!");
                             return;
                         }
                     }
@@ -274,7 +274,7 @@ namespace NgConfig.gui
                     }
                     if (found && !duplicateAllowed)
                     {
-                        GuiPrompts.ShowMessage("Duplicate keys are not allowed!");
+                        MessageBox.Show("Duplicate keys are not allowed!");
                         return;
                     }
                 }
@@ -291,7 +291,7 @@ namespace NgConfig.gui
                     if (HasBeenInitialized)
                     {
                         if(!Init && !isExternalChange)
-                            DoubleConfigBase.parentTree.UpdateCommitList();
+                            DoubleConfigBase.parentTree._Parent.CommitControl.UpdateCommitList();
                         // A node matching the stored config shows the default colour; anything
                         // else is marked as edited for committing.
                         if (DoubleConfigBase.ActualConfig.NodeExists(Key, Value, KeyPath, ValueType))
@@ -369,7 +369,7 @@ namespace NgConfig.gui
                             if (HasBeenInitialized)
                             {
                                 if (!Init && !isExternalChange)
-                                    DoubleConfigBase.parentTree.UpdateCommitList();
+                                    DoubleConfigBase.parentTree._Parent.CommitControl.UpdateCommitList();
                                 if (DoubleConfigBase.ActualConfig.NodeExists(Key, Value, KeyPath, ValueType))
                                 {
                                     TextColor = TextColors.Default;
@@ -386,7 +386,7 @@ namespace NgConfig.gui
                     }
                     else
                     {
-                        GuiPrompts.ShowMessage("Wrong valuetype for entered value");
+                        System.Windows.MessageBox.Show("Wrong valuetype for entered value");
                     }
                 }
                 else
@@ -419,7 +419,7 @@ namespace NgConfig.gui
                         {
                             // Unlike Key and Value, this refreshes the commit list even for
                             // external changes and needs DoubleConfigBase to be set.
-                            DoubleConfigBase.parentTree.UpdateCommitList();
+                            DoubleConfigBase.parentTree._Parent.CommitControl.UpdateCommitList();
                             if(DoubleConfigBase.ActualConfig.NodeExists(Key, Value, KeyPath, ValueType))
                             {
                                 TextColor = TextColors.Default;
@@ -432,7 +432,7 @@ namespace NgConfig.gui
                     }
                     else
                     {
-                        GuiPrompts.ShowMessage("Wrong valuetype for entered value");
+                        System.Windows.MessageBox.Show("Wrong valuetype for entered value");
                     }
                 }
                 else
@@ -561,7 +561,7 @@ namespace NgConfig.gui
                 {
                     // The shown path is the parent chain plus the key, since FullCommitKeyPath
                     // leaves out the node's own key.
-                    result = GuiPrompts.AskOverwrite("Node:\n" + Duplicate.FullCommitKeyPath + '\\' + Duplicate.Key + "\nalready exists, do you want to overwrite?");
+                    result = Windows.PasteOverwriteMessageWindow.ShowBox("Node:\n" + Duplicate.FullCommitKeyPath + '\\' + Duplicate.Key + "\nalready exists, do you want to overwrite?");
                 }else
                 {
                     result = IgnoreMessageBox;
@@ -684,7 +684,7 @@ namespace NgConfig.gui
             }
         }
 
-        public GuiNode CloneNodeAsRoot(IConfigTree pTree)
+        public GuiNode CloneNodeAsRoot(NgConfig.gui.Controls.ConfigTree pTree)
         {
             GuiNode Temp = new GuiNode();
             Temp.duplicateAllowed = true;

@@ -578,7 +578,7 @@ namespace NgConfig.gui
             return returnList;
         }
 
-        public GuiNode InsertNewNode(IConfigTree ptree, CommitAction action = null)
+        public GuiNode InsertNewNode(ConfigTree ptree, CommitAction action = null)
         {
             var i = 0;
             var newNode = new GuiNode();
@@ -665,7 +665,7 @@ namespace NgConfig.gui
             return newNode;
         }
 
-        public void InsertNode(GuiNode Node, IConfigTree pTree, ref PasteOverwriteMessageWindowResult IgnoreMessageBox)
+        public void InsertNode(GuiNode Node, ConfigTree pTree, ref PasteOverwriteMessageWindowResult IgnoreMessageBox)
         {
             var node = Node.CloneNodeAsRoot(pTree);
             var existingNode = GetNodeWithKey(node.Key);
@@ -696,7 +696,7 @@ namespace NgConfig.gui
                 }
                 else
                 {
-                    ignoreWindowResult = GuiPrompts.AskOverwrite("Node:\n" + existingNode.FullCommitKeyPath + "\\" + existingNode.Key + "\nalready exists, do you want to overwrite?");
+                    ignoreWindowResult = PasteOverwriteMessageWindow.ShowBox("Node:\n" + existingNode.FullCommitKeyPath + "\\" + existingNode.Key + "\nalready exists, do you want to overwrite?");
                 }
                 GuiNode returnedNode;
                 switch (ignoreWindowResult)

@@ -10,8 +10,8 @@ namespace NgConfig.gui.Code
 	/// </summary>
 	public class DoubleConfig
 	{
-		public IConfigTree parentTree;
-		public DoubleConfig(NodeList nodes,IConfigTree Tree, string[] rootkey)
+		public ConfigTree parentTree;
+		public DoubleConfig(NodeList nodes,ConfigTree Tree, string[] rootkey)
 		{
 			parentTree = Tree;
 			ActualConfig = nodes;

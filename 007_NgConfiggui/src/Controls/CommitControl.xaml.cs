@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using Cynotor.Config;
 using Cynotor.Config.Set;
-using NgConfig.gui.Code;
 using Cynotor.Ng;
 using Cynotor.Ng.Config.Gui.Windows;
 
@@ -221,7 +220,87 @@ namespace NgConfig.gui.Controls
         /// </summary>
         private void DeleteCommitItem(CommitAction item)
         {
-            PendingChanges.Undo(this._Parent.TheTree.DataSource, item);
+            lock(cynotor.ng.synchronization)
+            {
+                switch (item.Action)
+                {
+                    case CommitAction.EActionType.Update:
+                        {
+                            GuiNode Node = this._Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(item.Path + "\\" + item.Name, item.Value, item.Type);
+                            
+                            if (item.OldValue != Node.Value)
+                            {
+                                // isExternalChange is set around each write so the change is
+                                // treated as an external change rather than a user edit.
+                                Node.isExternalChange = true;
+                                Node.Value = item.OldValue;
+                                Node.isExternalChange = false;
+                            }
+
+                            if (item.OldValueType != Node.ValueType)
+                            {
+                                Node.isExternalChange = true;
+                                Node.ValueType = item.OldValueType;
+                                Node.isExternalChange = false;
+                            }
+                        }
+                        break;
+
+                    case CommitAction.EActionType.Insert:
+                        {
+                            GuiNode node = this._Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(item.Path + "\\" + item.Name, item.Value, item.Type);
+
+                            if (node != null)
+                            {
+                                if (node.SubNodes != null)
+                                {
+                                    node.SubNodes.Clear();
+                                    node.SubNodes = null;
+                                }
+
+                                if (node.Parent != null)
+                                {
+                                    node.Parent.SubNodes.Remove(node);
+                                }
+                                else
+                                {
+                                    this._Parent.TheTree.DataSource.GuiWorkingConfig.Remove(node);
+                                }
+                            }
+                        }
+                        break;
+
+                    case CommitAction.EActionType.Delete:
+                        {
+                            GuiNode node = this._Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(item.Path);
+                            if (node != null)
+                            {
+                                node.isExternalChange = true;
+                                node.InsertNodeByCommitAction(item);
+                                node.isExternalChange = false;
+                            }
+                            else
+                            {
+                                // With no node at the path, the first segment and one segment per
+                                // non-empty root key are dropped, leaving the path below the root
+                                // for InsertNodeByPath.
+                                List<string> items = item.Path.Split('\\').ToList();
+                                items.RemoveAt(0);
+
+                                foreach (string key in this._Parent.TheTree.DataSource.GuiWorkingConfig._Rootkey)
+                                {
+                                    if (key != "")
+                                    {
+                                        items.RemoveAt(0);
+                                    }
+                                }
+
+                                this._Parent.TheTree.DataSource.GuiWorkingConfig.InsertNodeByPath(item, items);
+                            }
+                        }
+                        break;
+                }
+            }
         }
         /// <summary>
         /// A column gets a fixed width equal to the wider of its header text and its widest cell

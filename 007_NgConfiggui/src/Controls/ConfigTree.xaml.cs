@@ -20,8 +20,7 @@ namespace NgConfig.gui.Controls
 {
     public partial class ConfigTree : UserControl, Cynotor.Config.Get.IGet,
                                       Cynotor.Ng.TimersV2.ITimers,
-                                      Cynotor.Config.Session.ApplicationLanguage.IGet,
-                                      IConfigTree
+                                      Cynotor.Config.Session.ApplicationLanguage.IGet
     {
         object _GetSession = null;//config get session
         public ConfigControl _Parent;//the ConfigControl container (NgConfig controls)
@@ -425,16 +424,6 @@ namespace NgConfig.gui.Controls
             }
         }
 
-        void IConfigTree.UpdateCommitList()
-        {
-            _Parent.CommitControl.UpdateCommitList();
-        }
-
-        DoubleConfig IConfigTree.DataSource
-        {
-            get { return DataSource; }
-        }
-
         private string Error
         {
             set
@@ -483,9 +472,169 @@ namespace NgConfig.gui.Controls
                 //Check the temporary tree
                 if (referenceDoubleConfig != null)
                 {
-                    PendingChanges.Replay(this, referenceDoubleConfig);
+
+
+                    // Cross check the removed nodes with the not saved nodes from the previews time commit list
+                    CrossCheckWithOldNodes(DataSource.GuiWorkingConfig, referenceDoubleConfig.GuiWorkingConfig);
+
+                    // Deleted actions from the previous working tree are split in two. Those whose
+                    // path\name still exists in the new tree stay in RemoveNodes and are
+                    // re-applied. Those already gone on the server are dropped, because deleting
+                    // them again has no target.
+                    List<Cynotor.Config.CommitAction> RemoveNodes = referenceDoubleConfig.GetDeletedNodes();
+                    List<Cynotor.Config.CommitAction> CreateRemoveList = new List<Cynotor.Config.CommitAction>();
+
+                    // Cross check the deleted nodes with the not saved nodes from the previews time commit list
+                    foreach (Cynotor.Config.CommitAction dN in RemoveNodes)
+                    {
+                        if (!CrossCheckWithDeletedNodes(DataSource.GuiWorkingConfig, dN))
+                            CreateRemoveList.Add(dN);
+                    }
+
+                    // Make the differ between the commit list and deleted nodes
+                    foreach (Cynotor.Config.CommitAction cRL in CreateRemoveList)
+                    {
+                        RemoveNodes.Remove(cRL);
+                    }
+
+                    // remove the deleted nodes
+                    foreach (Cynotor.Config.CommitAction rN in RemoveNodes)
+                    {
+                        
+                        // Replays pending deletes: each action surviving the cross-check names a
+                        // node that the fresh server tree still holds, so it is located by path
+                        // and name and removed again. A lookup that finds nothing yields null, and
+                        // Remove is then called with null.
+                        GuiNode FoundNode = DataSource.GuiWorkingConfig.TravelTree(rN.Path + @"\" + rN.Name, rN.Value, rN.Type);
+                        if (FoundNode != null && FoundNode.Parent != null)
+                            FoundNode.Parent.SubNodes.Remove(FoundNode);
+                        else
+                            DataSource.GuiWorkingConfig.Remove(FoundNode);
+                    }
+
+
+                    // New or modified
+
+                    // Saved the new and modified configuration into a list
+                    List<Cynotor.Config.CommitAction> NewOrModList = new List<Cynotor.Config.CommitAction>();
+                    List<Cynotor.Config.CommitAction> NewOrModListForRemove = new List<Cynotor.Config.CommitAction>();
+
+                    // Both loops read GetNewAndModifiedNodes separately. Only entries whose
+                    // path\name is absent from the reloaded tree survive the difference below and
+                    // get replayed. An entry that already exists on the server is left as the
+                    // server sent it.
+                    foreach (Cynotor.Config.CommitAction nAMN in referenceDoubleConfig.GetNewAndModifiedNodes())
+                    {
+                        NewOrModListForRemove.Add(nAMN);
+                    }
+
+                    // Make a cross check with the commit list to the newly reseted configuration
+                    foreach (Cynotor.Config.CommitAction nAMN in referenceDoubleConfig.GetNewAndModifiedNodes())
+                    {
+                        if (DataSource.GuiWorkingConfig.TravelTree(nAMN.Path + @"\" + nAMN.Name) != null)
+                        {
+                            NewOrModList.Add(nAMN);
+                        }
+                    }
+
+                    //Make the differ between the commit list and the new nodes
+                    foreach (Cynotor.Config.CommitAction nMNFR in NewOrModList)
+                    {
+                        NewOrModListForRemove.Remove(nMNFR);
+                    }
+
+                    // insert the new nodes to the configuration
+                    foreach (Cynotor.Config.CommitAction nMNFR in NewOrModListForRemove)
+                    {
+                        switch (nMNFR.Action)
+                        {
+                            // A modification always reaches this point, since the path-only TravelTree
+                            // above finds folders only. The value node is looked up with its old (the
+                            // server's) value; a node the server removed or changed meanwhile is not
+                            // found, and the server's state is kept.
+                            case Cynotor.Config.CommitAction.EActionType.Update:
+                            {
+                                GuiNode Node = DataSource.GuiWorkingConfig.TravelTree(nMNFR.Path + @"\" + nMNFR.Name, nMNFR.OldValue, nMNFR.Type);
+                                if (Node == null)
+                                    break;
+                                Node.Value = nMNFR.Value;
+                                Node.ValueType = GuiNode.ActionType.GetIntValue(nMNFR.Type);
+                                break;
+
+                            }
+                            // Create looks up the parent path in the tree owned by
+                            // _Parent.TheTree, not in this control's DataSource. The two are the
+                            // same tree only when this control is that TheTree.
+                            case Cynotor.Config.CommitAction.EActionType.Insert:
+                            {
+                                    GuiNode Node = _Parent.TheTree.DataSource.GuiWorkingConfig.TravelTree(nMNFR.Path);
+                                    if (Node != null)
+                                    {
+                                        //if the path exist - write the new node
+                                        Node.InsertNodeByCommitAction(nMNFR);
+                                    }
+                                    else
+                                    {
+                                        //is it a existing site?
+                                        string[] PathArray = nMNFR.Path.Split('\\');
+                                        List<string> PathList = new List<string>();
+                                        foreach (string s in PathArray)
+                                            PathList.Add(s);
+                                        PathList.RemoveAt(0);                                                                       // remove the root key
+
+                                        if (_Parent.TheTree.DataSource.GuiWorkingConfig.Count > 0)
+                                        {
+                                            _Parent.TheTree.DataSource.GuiWorkingConfig.InsertNewNode(this, nMNFR);
+                                        }
+                                        else
+                                        {
+                                            _Parent.TheTree.DataSource.GuiWorkingConfig.InsertNewNode(this, nMNFR);                                                
+
+                                        }
+                                    }
+                                
+                                    
+                                    break;
+
+                                }
+
+                        }
+                      }
+                    // Runs only when a reference configuration exists, so the commit list is
+                    // refreshed once after every replayed delete, modify and create has been
+                    // applied.
+                    _Parent.CommitControl.UpdateCommitList();
                 }
             }), null);
+        }
+
+        //Forwarding the saved information to the new reseted configuration
+        private void CrossCheckWithOldNodes(IEnumerable<GuiNode> gNewList, GuiNodeList gOldList)
+        {
+            foreach (GuiNode gN in gNewList)
+            {
+                foreach (GuiNode gO in gOldList)
+                {
+                    // Nodes are matched on FullCommitKeyPath plus "\" plus Key. Only the expanded
+                    // state is carried over, and recursion continues only when both matched nodes
+                    // have children. The scan is every new node against every old node at each
+                    // level, so a level with n nodes costs n² comparisons.
+                    if (gN.FullCommitKeyPath + @"\" + gN.Key == gO.FullCommitKeyPath + @"\" + gO.Key)
+                    {
+                        gN.IsExpanded = gO.IsExpanded;
+                        if (gN.SubNodes.Count > 0 && gO.SubNodes.Count > 0)
+                        {
+                            CrossCheckWithOldNodes(gN.SubNodes, gO.SubNodes);
+                        }
+                    }
+                }
+            }
+        }
+
+        //Make the cross check with the un-saved configuration
+        private bool CrossCheckWithDeletedNodes(GuiNodeList gNodeList, Cynotor.Config.CommitAction deletedNode)
+        {
+            return (gNodeList.TravelTree(deletedNode.Path + @"\" + deletedNode.Name, deletedNode.Value, deletedNode.Type) != null);
         }
 
         void Cynotor.Config.Get.IGet.Failed(object SystemReference, object ClientReference, string Description)

@@ -1,8 +1,7 @@
 namespace NgConfig.gui.Windows
 {
     /// <summary>
-    /// The answers of PasteOverwriteMessageWindow. Declared beside the window rather than inside it, so the
-    /// paste logic of GuiNode and GuiNodeList loads without WPF.
+    /// The answers of PasteOverwriteMessageWindow.
     /// </summary>
     public enum PasteOverwriteMessageWindowResult
     {

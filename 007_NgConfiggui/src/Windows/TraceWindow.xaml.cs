@@ -32,7 +32,7 @@ namespace NgConfig.gui.Windows
         public EApplicationLanguage curLanguage;
 
         /// <summary>
-        /// Both grids bind to this one TraceInfo, so a change on either tab shows on both.
+        /// Both grids bind to this one TraceInfo; only the grid of the instance's language is shown.
         /// </summary>
         public TraceInfo theData = new TraceInfo();
         /// <summary>
