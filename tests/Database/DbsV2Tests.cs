@@ -100,27 +100,30 @@ namespace Cynotor.Tests.Database
             }
 
         [Fact]
-        public void TransactionRollbackThenCommit()
+        public void TransactionsCommitThenRollBackRoundAfterRound()
             {
+            // Twenty rounds on one Npgsql pool: a row is inserted and committed, then its delete is
+            // rolled back; every row stays.
             Db.Sql("delete from v2test");
-            foreach (bool commit in new[] { false, true })
-                {
-                object transaction;
-                lock (cynotor.ng.synchronization)
-                    cynotor.ng.dbsV2.transaction.Start(odbcPool, null, out transaction);
-                NonQuery(transaction, "insert into v2test values (?, 'tx')", new ParameterBindingInteger(commit ? 2 : 1));
-                if (commit)
+            for (int i = 1; i <= 20; i++)
+                foreach (bool commit in new[] { true, false })
                     {
+                    object transaction;
                     lock (cynotor.ng.synchronization)
-                        cynotor.ng.dbsV2.transaction.StopAndCommit(transaction, this);
-                    Db.Wait(done, "commit");
-                    Assert.Null(error);
+                        cynotor.ng.dbsV2.transaction.Start(npgsqlPool, null, out transaction);
+                    NonQuery(transaction, commit ? "insert into v2test values (@id, 'tx')" : "delete from v2test where id = @id", new ParameterBindingInteger(i, "@id"));
+                    if (commit)
+                        {
+                        lock (cynotor.ng.synchronization)
+                            cynotor.ng.dbsV2.transaction.StopAndCommit(transaction, this);
+                        Db.Wait(done, "commit " + i);
+                        Assert.Null(error);
+                        }
+                    else
+                        lock (cynotor.ng.synchronization)
+                            cynotor.ng.dbsV2.transaction.CancelAndRollback(transaction);
                     }
-                else
-                    lock (cynotor.ng.synchronization)
-                        cynotor.ng.dbsV2.transaction.CancelAndRollback(transaction);
-                }
-            Assert.Equal(2L, Db.Sql("select sum(id) from v2test"));
+            Assert.Equal(210L, Convert.ToInt64(Db.Sql("select sum(id) from v2test")));
             }
 
         [Fact]
