@@ -65,9 +65,9 @@ namespace Cynotor.Tests.Connections
         void Ng.Connections.Tcp.IServer.Connected(object s, object c, object connection, out IConnection itf, ref object reference) { Accepted(connection, out itf, ref reference); }
         void Ng.Connections.Ssl.IServer.Connected(object s, object c, object connection, out IConnection itf, ref object reference) { Accepted(connection, out itf, ref reference); }
         void Ng.Connections.Tcp.IClient.Success(object s, object c, object connection, out IConnection itf, ref object reference) { Dialled(connection, out itf, ref reference); }
-        void Ng.Connections.Ssl.IClient.Success(object s, object c, object connection, out IConnection itf, ref object reference) { Dialled(connection, out itf, ref reference); }
+        void Ng.Connections.Ssl.IClient.Success(object s, object c, object connection, out IConnection itf, ref object reference) { Dialled(connection, out itf, ref reference); events.Add("client reference:" + c); }
         void Ng.Connections.Tcp.IClient.Failed(object s, object c, string description) { events.Add("failed:" + description); }
-        void Ng.Connections.Ssl.IClient.Failed(object s, object c, string description) { events.Add("failed:" + description); }
+        void Ng.Connections.Ssl.IClient.Failed(object s, object c, string description) { events.Add("failed:" + description); events.Add("client reference:" + c); }
 
         public void Data(object s, object reference, byte[] data, int offset, int count)
             {

@@ -75,10 +75,11 @@ namespace Cynotor.Tests.Connections
                 {
                 Assert.True(cynotor.ng.connections.ssl.server.CertificateExists(CertificateName));
                 cynotor.ng.connections.ssl.server.Start(peer, null, out server, CertificateName, new IPEndPoint(IPAddress.Loopback, port), DataProtocol.Cynotor, "SslTestServer");
-                cynotor.ng.connections.ssl.client.Start(peer, null, out client, "127.0.0.1", port, DataProtocol.Cynotor, true, "SslTestClient");
+                cynotor.ng.connections.ssl.client.Start(peer, "caller", out client, "127.0.0.1", port, DataProtocol.Cynotor, true, "SslTestClient");
                 }
             peer.WaitFor("connected");
             peer.WaitFor("success");
+            Assert.Equal("client reference:caller", peer.WaitFor("client reference:"));
 
             lock (cynotor.ng.synchronization)
                 cynotor.ng.connections.ssl.connection.Send(peer.ClientConnection, Encoding.UTF8.GetBytes("secret"));
@@ -107,9 +108,10 @@ namespace Cynotor.Tests.Connections
             lock (cynotor.ng.synchronization)
                 {
                 cynotor.ng.connections.ssl.server.Start(peer, null, out server, CertificateName, new IPEndPoint(IPAddress.Loopback, port), DataProtocol.Cynotor, "SslTestServer");
-                cynotor.ng.connections.ssl.client.Start(peer, null, out client, "127.0.0.1", port, DataProtocol.Cynotor, false, "SslTestClient");
+                cynotor.ng.connections.ssl.client.Start(peer, "caller", out client, "127.0.0.1", port, DataProtocol.Cynotor, false, "SslTestClient");
                 }
             peer.WaitFor("failed:");
+            Assert.Equal("client reference:caller", peer.WaitFor("client reference:"));
             lock (cynotor.ng.synchronization)
                 cynotor.ng.connections.ssl.server.Cancel(ref server, true);
             }

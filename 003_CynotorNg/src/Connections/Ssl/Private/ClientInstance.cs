@@ -332,7 +332,6 @@ namespace Cynotor.Ng.Connections.Ssl.Private
             {
                 _EndPoint = null;
                 _ConnectEventArg = null;
-                _ClientReference = null;
             }
         }
     }
