@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.SureStore.Client;
 using Cynotor.Ng.Connections.SureStore.Client.Writer;
 using Cynotor.Ng.Storage.SureStore.Reader;
+using Cynotor.Stubs.LsrStandIn;
 using Xunit;
 
 namespace Cynotor.Tests.Storage
@@ -23,7 +26,7 @@ namespace Cynotor.Tests.Storage
         readonly ManualResetEventSlim read = new ManualResetEventSlim();
         string result, received;
 
-        static SureStoreConnectionTests()
+        public SureStoreConnectionTests()
             {
             MsMQ.Queues.Use();
             Framework.Start();
@@ -86,7 +89,7 @@ namespace Cynotor.Tests.Storage
             }
 
         /// <summary>A listener "Store&lt;id&gt;" and a link "Link&lt;id&gt;" to it on a free port of 127.0.0.1.</summary>
-        static string Link()
+        internal static string Link()
             {
             string id = Guid.NewGuid().ToString("N").Substring(0, 6);
             int port = Connections.Peer.FreePort();
@@ -156,6 +159,33 @@ namespace Cynotor.Tests.Storage
             Cancel(client, server);
             }
 
+        /// <summary>
+        /// A framework of its own (the test process's runs without the LSR) whose client loses its
+        /// only server: the alarm that too few servers are connected reaches the LSR stand-in.
+        /// </summary>
+        [Fact]
+        public void ClientDownAlarmReachesTheStatusReporter()
+            {
+            string file = Path.Combine(Path.GetTempPath(), "surestore-lsr-" + Guid.NewGuid().ToString("N") + ".txt");
+            var lsr = new Lsr(file);
+            lsr.Start(10311);
+            AppDomain domain = AppDomain.CreateDomain("SureStoreAlarm", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+                {
+                var process = (SureStoreAlarmProcess)domain.CreateInstanceAndUnwrap(typeof(SureStoreAlarmProcess).Assembly.FullName, typeof(SureStoreAlarmProcess).FullName);
+                string link = process.LoseTheServer(10311);
+                string alarm = " eError eErrorSureStoreClient .*Value=" + link + ", Key=True, Name=eFieldErrorDescription, Value=Expecting at least:1 surestore servers to be connected";
+                for (int i = 0; i < 100 && !(File.Exists(file) && Regex.IsMatch(File.ReadAllText(file), alarm)); i++)
+                    Thread.Sleep(100);
+                Assert.Matches(alarm, File.ReadAllText(file));
+                process.Exit();
+                }
+            finally
+                {
+                lsr.Cancel();
+                }
+            }
+
         [Fact]
         public void WriteWithoutConnectedServerFails()
             {
@@ -166,5 +196,37 @@ namespace Cynotor.Tests.Storage
             lock (cynotor.ng.synchronization)
                 cynotor.ng.connections.surestore.client.Cancel(client);
             }
+        }
+
+    public class SureStoreAlarmProcess : MarshalByRefObject, IClient
+        {
+        readonly ManualResetEventSlim up = new ManualResetEventSlim();
+
+        public void IClient_Up(object systemReferenceClient, object clientReference, string name) { up.Set(); }
+        public void IClient_Down(object systemReferenceClient, object clientReference, string name) { }
+
+        /// <summary>Starts the framework towards the LSR on lsrPort, a server and a client up on it, then ends the server.</summary>
+        public string LoseTheServer(int lsrPort)
+            {
+            MsMQ.Queues.Use();
+            cynotor.InitParameters.ConnectToManagementService = false;
+            cynotor.InitParameters.RegisterWithVersionServer = false;
+            cynotor.InitParameters.AllowDuplicateInstancesToStart = true;
+            cynotor.InitParameters.RemoteLSRPort = lsrPort;
+            Assert.True(cynotor.InitCynotorFramework("CynotorSureStoreAlarm", "0", 1, 0, 0));
+            string id = SureStoreConnectionTests.Link();
+            object server, client;
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.surestore.server.Start<StoredMessage>("Store" + id, out server);
+                cynotor.ng.connections.surestore.client.Start(this, null, out client, "Link" + id, 1);
+                }
+            Assert.True(up.Wait(10000), "client not up");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.surestore.server.Cancel(server);
+            return "Link" + id;
+            }
+
+        public void Exit() { cynotor.ExitCynotorFramework(); }
         }
     }

@@ -264,7 +264,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
         }
 
         /// <summary>
-        /// Builds the status message but never passes it to cynotor.ng.fcr.Send.
+        /// Sends the alarm that too few servers are connected, or clears it.
         /// </summary>
         void AlarmClientDown(bool bClientDown)
         {
@@ -275,6 +275,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
                 msg.AddKeyField(Fcr.StatusInterfaceData.EField.eFieldSureStoreName, _Name);
                 if (bClientDown)
                     msg.AddField(Fcr.StatusInterfaceData.EField.eFieldErrorDescription, string.Format("Expecting at least:{0} surestore servers to be connected", _SignalUpWhenNrOfConnectedServersAtLeast));
+                cynotor.ng.fcr.Send(msg);
             }
         }
         #endregion
