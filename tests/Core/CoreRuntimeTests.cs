@@ -161,21 +161,38 @@ namespace Cynotor.Tests.Core
         [Fact]
         public void DependencyV2_ReportsCreatedUpAndDownToSubscribers()
             {
-            object subscription;
+            object subscription, first;
             string name = Guid.NewGuid().ToString("N");
             lock (cynotor.ng.synchronization)
                 {
                 Assert.Throws<ArgumentException>(() => cynotor.ng.dependencyV2.SignalUp(name));
-                cynotor.ng.dependencyV2.Subscribe(this, "v2", out subscription, name);
+                cynotor.ng.dependencyV2.Subscribe(this, "v2", out subscription, name, name + "b");
+                cynotor.ng.dependencyV2.Subscribe(this, "first", out first, name);
                 cynotor.ng.dependencyV2.Created(name, "sysref");
-                }
-            WaitFor("created v2 sysref");
-            lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.SignalUp(name);
+                }
+            // The first goes up and down while the second is not created yet: "v2" hears nothing
+            // before its Created.
+            WaitFor("up first");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.SignalDown(name);
+            WaitFor("down first");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Unsubscribe(first);
+                cynotor.ng.dependencyV2.Created(name + "b", "sysrefb");
+                }
+            WaitFor("created v2 sysref,sysrefb");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.SignalUp(name);
+                cynotor.ng.dependencyV2.SignalUp(name + "b");
+                }
             WaitFor("up v2");
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.SignalDown(name);
             WaitFor("down v2");
+            Assert.Equal(new[] { "created first sysref", "up first", "down first", "created v2 sysref,sysrefb", "up v2", "down v2" }, Events());
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.Unsubscribe(subscription);
             }

@@ -820,11 +820,11 @@ namespace Cynotor.Ng.DependencyV2.Private
                 string dependencyName = dependency.ToLower();
                 foreach (DependencySubscription subscription in _subscriptions.Values)
                 {
-                    // Created and Down are skipped, so Down is sent only to subscriptions that had
-                    // been Up or EnforcedDown, and at most once per drop. A NotCreated
-                    // subscription still passes this check.
+                    // NotCreated, Created and Down are skipped, so Down is sent only to
+                    // subscriptions that had been Up or EnforcedDown, and at most once per drop.
                     if (subscription.MyState != DependencySubscription.State.Down 
-                        && subscription.MyState != DependencySubscription.State.Created)
+                        && subscription.MyState != DependencySubscription.State.Created
+                        && subscription.MyState != DependencySubscription.State.NotCreated)
                     {
                         Boolean found = false;
                         foreach (string name in subscription.Dependencies)
