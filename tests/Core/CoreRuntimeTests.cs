@@ -128,10 +128,11 @@ namespace Cynotor.Tests.Core
                 {
                 cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
                 cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
-                cynotor.ng.memqueue.Stop<string>(queue);
+                cynotor.ng.memqueue.Stop<string>(queue, "stop");
                 Assert.Throws<Exception>(() => cynotor.ng.memqueue.writer.Write(queue, "late"));
                 }
-            WaitFor("stopped reader");
+            // The reader is told of the stop with Stop's reference.
+            WaitFor("stopped stop");
             Assert.Contains("data third", Events());
             }
 

@@ -180,7 +180,7 @@ namespace Cynotor.Ng.MemQueue.Private
                             ElementRequest<T> Elem = _qRequest.Dequeue();
                             if ( !Elem.Cancelled)
                             {
-                                Elem.Itf.Stopped(this, Elem.ClientReference);
+                                Elem.Itf.Stopped(this, _itfClientRef);
                                 Elem.ClientReference = null;
                                 Elem.Itf = null;
                             }
