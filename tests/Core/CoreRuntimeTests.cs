@@ -207,6 +207,14 @@ namespace Cynotor.Tests.Core
             }
 
         [Fact]
+        public void NumberPlan_CleanNationalDialingPrefix_DropsThePrefixAfterTheCountryCode()
+            {
+            string number = "49030123456";
+            Cynotor.Ng.Misc.NumberPlan.CleanNationalDialingPrefix(ref number, Cynotor.Ng.Misc.NumberPlan.ECountry.cGermany);
+            Assert.Equal("4930123456", number);
+            }
+
+        [Fact]
         public void Aes_RoundTrips_WithBuiltInKeyAndWithPassword()
             {
             var password = new SecureString();

@@ -2398,7 +2398,7 @@ namespace Cynotor.Ng.Misc
         /// Does its work only for countries with a complete plan. Every other result returns before
         /// any string handling.
         /// </summary>
-        public static void CleanNationalDialingPrefix(string PhoneNumber, ECountry ACountry)
+        public static void CleanNationalDialingPrefix(ref string PhoneNumber, ECountry ACountry)
         {
             string sIDP = string.Empty;
             string sNDP = string.Empty;
@@ -2413,12 +2413,12 @@ namespace Cynotor.Ng.Misc
             }
             if (PhoneNumber.StartsWith(sCC))
             {
-                PhoneNumber.Remove(0, sCC.Length);
+                PhoneNumber = PhoneNumber.Remove(0, sCC.Length);
                 if (PhoneNumber.StartsWith(sNDP))
                 {
-                    PhoneNumber.Remove(0, sNDP.Length);
+                    PhoneNumber = PhoneNumber.Remove(0, sNDP.Length);
                 }
-                PhoneNumber.Insert(0, sCC);
+                PhoneNumber = PhoneNumber.Insert(0, sCC);
             }
 
         }
