@@ -47,11 +47,11 @@ namespace Cynotor.Ng.VersionServer
             private VersionServerMessage _cMes = new VersionServerMessage();
 
             /// <summary>
-            /// Versionserver parameters (may later on be configurable)
+            /// Versionserver host name, from the VersionServer setting
             /// </summary>
             private String _sVersionServer = System.Configuration.ConfigurationManager.AppSettings["VersionServer"] ?? "versionserver.example";
             /// <summary>
-            /// Port and host name are fixed; every DNS retry resolves the same name again.
+            /// The port is fixed; every DNS retry resolves the same name again.
             /// </summary>
             private int _iVersionServerPort = 1084;
 

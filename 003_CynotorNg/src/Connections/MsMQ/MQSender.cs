@@ -229,8 +229,6 @@ namespace Cynotor.Ng.Connections.MsMQ
 
                         string key = string.Format("connections\\msmqv2\\name_{0}", result.config.Name);
 
-                        // For each key the first write leaves createStructure at its default and
-                        // later writes pass false, so keep this write first.
                         cynotor.ng.configurationV2.set.Start(
                             interfaceSet: null, 
                             clientReference: null,

@@ -21,7 +21,7 @@ namespace Cynotor.Ng.Connections.Private
 
         /// <summary>
         /// A plain Dictionary with no locking, so callers must serialise access, for example under
-        /// fw.Synchronization.
+        /// cynotor.ng.synchronization.
         /// </summary>
         Dictionary<string, SupportedEnum> _List = new Dictionary<string, SupportedEnum>();
 
