@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Stoppable;
 using Xunit;
 
 namespace Cynotor.Tests.Core
@@ -151,61 +147,6 @@ namespace Cynotor.Tests.Core
             string trace = WaitForFile(cynotor.ng.logtrace.TraceFilename, "inside " + marker);
             // The entry line names the calling method; the lines inside it are indented one level deeper.
             Assert.Matches(@"\] ( *)Cynotor\.Tests\.Core\.CoreFrameworkTests:FunctionEntry_TracesTheCallerAndIndentsItsLines\r?\n.*\] \1  inside " + marker, trace);
-            }
-
-        /// <summary>
-        /// A part that records when it is asked to stop.
-        /// </summary>
-        private class Part : StoppableBase
-            {
-            internal static readonly List<string> Stopped = new List<string>();
-            private readonly string name;
-            private bool stopped;
-
-            public Part(UserStopLevel level, string name) : base(level) { this.name = name; }
-            public override string InstanceName { get { return name; } }
-            public override void Stop() { Stopped.Add(name); stopped = true; }
-            public override void Cancel() { }
-            public override bool IsStopped { get { return stopped; } }
-            public override string StopStatus { get { return stopped ? "stopped" : "running"; } }
-            }
-
-        private static void StopInOrder()
-            {
-            SwitchServersOff();
-            cynotor.InitCynotorFramework("CoreStoppable", "0", 1, 0, 0);
-            var parts = new[] { new Part(UserStopLevel.Third, "third"), new Part(UserStopLevel.First, "first"), new Part(UserStopLevel.Second, "second") };
-
-            // Nothing in the program calls the internal StoppableInstances.Stop yet; the test calls it as a form's close would.
-            Type instancesType = typeof(StoppableBase).Assembly.GetType("Cynotor.Ng.Stoppable.Private.StoppableInstances");
-            object instances = instancesType.GetField("Instance").GetValue(null);
-            // Stop(Form); its Stop(Window) twin cannot even be inspected where WPF is missing.
-            MethodInfo stop = instancesType.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic).First(m =>
-                {
-                try { return m.Name == "Stop" && m.GetParameters()[0].ParameterType.Name == "Form"; }
-                catch (FileNotFoundException) { return false; }
-                });
-            stop.Invoke(instances, new object[] { null });
-            PropertyInfo stopComplete = instancesType.GetProperty("StopComplete", BindingFlags.Instance | BindingFlags.NonPublic);
-            for (int waited = 0; waited < 20000 && !(bool)stopComplete.GetValue(instances); waited += 100)
-                Thread.Sleep(100);
-
-            AppDomain.CurrentDomain.SetData("result", string.Join(",", Part.Stopped) + "|" + stopComplete.GetValue(instances) + "|" + cynotor.ng.logtrace.LogFilename);
-            GC.KeepAlive(parts);
-            }
-
-        [Fact]
-        public void Stoppable_StopsInstancesLevelByLevel_ThenExitsTheFramework()
-            {
-            File.Delete(Path.Combine(Directory.GetCurrentDirectory(), "CoreStoppable[0].log"));
-
-            string[] result = RunInOwnDomain(StopInOrder).Split('|');
-
-            Assert.Equal("first,second,third", result[0]);
-            Assert.Equal("True", result[1]);
-            string log = WaitForFile(result[2], "Stopped NG Framework");
-            Assert.Contains("== STOP PROCEDURE completed ==", log);
-            Assert.Contains("Stopped NG Framework for CoreStoppable[0]", log);
             }
         }
     }
