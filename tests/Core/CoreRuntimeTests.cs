@@ -128,10 +128,11 @@ namespace Cynotor.Tests.Core
                 {
                 cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
                 cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
-                cynotor.ng.memqueue.Stop<string>(queue);
+                cynotor.ng.memqueue.Stop<string>(queue, "stop");
                 Assert.Throws<Exception>(() => cynotor.ng.memqueue.writer.Write(queue, "late"));
                 }
-            WaitFor("stopped reader");
+            // The reader is told of the stop with Stop's reference.
+            WaitFor("stopped stop");
             Assert.Contains("data third", Events());
             }
 
@@ -161,21 +162,38 @@ namespace Cynotor.Tests.Core
         [Fact]
         public void DependencyV2_ReportsCreatedUpAndDownToSubscribers()
             {
-            object subscription;
+            object subscription, first;
             string name = Guid.NewGuid().ToString("N");
             lock (cynotor.ng.synchronization)
                 {
                 Assert.Throws<ArgumentException>(() => cynotor.ng.dependencyV2.SignalUp(name));
-                cynotor.ng.dependencyV2.Subscribe(this, "v2", out subscription, name);
+                cynotor.ng.dependencyV2.Subscribe(this, "v2", out subscription, name, name + "b");
+                cynotor.ng.dependencyV2.Subscribe(this, "first", out first, name);
                 cynotor.ng.dependencyV2.Created(name, "sysref");
-                }
-            WaitFor("created v2 sysref");
-            lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.SignalUp(name);
+                }
+            // The first goes up and down while the second is not created yet: "v2" hears nothing
+            // before its Created.
+            WaitFor("up first");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.SignalDown(name);
+            WaitFor("down first");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Unsubscribe(first);
+                cynotor.ng.dependencyV2.Created(name + "b", "sysrefb");
+                }
+            WaitFor("created v2 sysref,sysrefb");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.SignalUp(name);
+                cynotor.ng.dependencyV2.SignalUp(name + "b");
+                }
             WaitFor("up v2");
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.SignalDown(name);
             WaitFor("down v2");
+            Assert.Equal(new[] { "created first sysref", "up first", "down first", "created v2 sysref,sysrefb", "up v2", "down v2" }, Events());
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.Unsubscribe(subscription);
             }
@@ -186,6 +204,14 @@ namespace Cynotor.Tests.Core
             var result = cynotor.ng.encryption.md5.Get("abc");
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", result.Hash);
             Assert.Equal(0x900150983cd24fb0UL, result.UHash1);
+            }
+
+        [Fact]
+        public void NumberPlan_CleanNationalDialingPrefix_DropsThePrefixAfterTheCountryCode()
+            {
+            string number = "49030123456";
+            Cynotor.Ng.Misc.NumberPlan.CleanNationalDialingPrefix(ref number, Cynotor.Ng.Misc.NumberPlan.ECountry.cGermany);
+            Assert.Equal("4930123456", number);
             }
 
         [Fact]
