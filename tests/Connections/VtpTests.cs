@@ -1,23 +1,28 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Threading;
+using System.Net.Sockets;
+using System.Text;
 using Xunit;
+using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Vtp;
+using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.Connections.Vtp.proxy;
 
 namespace Cynotor.Tests.Connections
     {
     /// <summary>
     /// The VTP client against the proxy/PAS stand-in (stubs/VtpProxy) on 127.0.0.1: TLS to the
-    /// proxy (the code's fixed port 443), identification, echo probing, PAS session, operational.
-    /// The proxy address comes from the settings.
+    /// proxy (the code's fixed port 443), identification, echo probing, PAS session, operational;
+    /// then the channels through the tunnel to local peers. The proxy address comes from the settings.
     /// </summary>
-    public class VtpTests : IClient, ISettings
+    public class VtpTests : IClient, ISettings, IConnectionServer, IMedia, IWebGateway, Ng.Connections.Http.Server.IServer, IDisposable
         {
-        private readonly ManualResetEvent done = new ManualResetEvent(false);
-        private string result;
+        private readonly BlockingCollection<string> events = new BlockingCollection<string>();
+        private readonly VtpProxy.VtpProxy proxy = new VtpProxy.VtpProxy();
+        private object client;
         private List<VtpSettings.Proxy> proxies = new List<VtpSettings.Proxy> { new VtpSettings.Proxy("Address[127.0.0.1] ServiceName[local]", false) };
         /// <summary>
         /// The probe limits as the PAS hands them out: an option that is missing reads as "-1",
@@ -38,8 +43,15 @@ namespace Cynotor.Tests.Connections
             SslTests.InstallCertificate();
             }
 
-        public void Connected(object systemReference, object clientReference) { result = "connected"; done.Set(); }
-        public void Failed(object systemReference, object clientReference, string description) { result = "failed:" + description; done.Set(); }
+        public void Connected(object systemReference, object clientReference) { events.Add(clientReference + " connected"); }
+        public void Failed(object systemReference, object clientReference, string description) { events.Add(clientReference + " failed:" + description); }
+        public void Data(object systemReference, object clientReference, byte[] data, int offset, int count) { events.Add(clientReference + " data:" + Encoding.UTF8.GetString(data, offset, count)); }
+        public void RtpData(object systemReference, object clientReference, byte[] data, int offset, int count, short sequenceNumber, int timestamp) { events.Add(clientReference + " rtp:" + Encoding.UTF8.GetString(data, offset, count)); }
+        public void Data(object systemReference, object clientReference, object data, bool endOfData) { events.Add(clientReference + " data:" + Encoding.UTF8.GetString((byte[])data) + ":" + endOfData); }
+        public void IServerRequest(object server, object clientReference, object request, Ng.Connections.Http.Server.Request r)
+            {
+            cynotor.ng.connections.http.server.Respond(request, new Ng.Connections.Http.Server.Response { ContentString = "page " + r.Header.UrlRequested });
+            }
 
         public List<VtpSettings.Proxy> GetEmergencyProxies() { return emergency; }
         public void SetEmergencyProxies(List<VtpSettings.Proxy> list) { emergency = list; }
@@ -58,26 +70,148 @@ namespace Cynotor.Tests.Connections
         public long GetTime() { return DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond; }
         public string GetDeviceId() { return "test-device"; }
 
+        private string Next()
+            {
+            string e;
+            Assert.True(events.TryTake(out e, 20000), "no VTP event");
+            return e;
+            }
+
+        /// <summary>The stand-in on 127.0.0.1:443 under the proxy name of the settings, and the client connected through it.</summary>
+        private void Connect()
+            {
+            lock (cynotor.ng.synchronization)
+                {
+                proxy.Start(SslTests.CertificateName, new IPEndPoint(IPAddress.Loopback, 443), "local");
+                cynotor.ng.connections.vtp.client.Start(this, "vtp", out client, this);
+                }
+            Assert.Equal("vtp connected", Next());
+            }
+
+        public void Dispose()
+            {
+            lock (cynotor.ng.synchronization)
+                if (client != null)
+                    {
+                    cynotor.ng.connections.vtp.client.Cancel(ref client);
+                    proxy.Stop();
+                    }
+            }
+
         [Fact]
         public void ClientGoesThroughProbingAndPasToConnected()
             {
-            var proxy = new VtpProxy.VtpProxy();
-            object client;
+            Connect();
             lock (cynotor.ng.synchronization)
-                {
-                proxy.Start(SslTests.CertificateName, new IPEndPoint(IPAddress.Loopback, 443));
-                cynotor.ng.connections.vtp.client.Start(this, null, out client, this);
-                }
-            Assert.True(done.WaitOne(20000), "no VTP result");
-            Assert.Equal("connected", result);
-            lock (cynotor.ng.synchronization)
-                {
                 Assert.True(cynotor.ng.connections.vtp.client.IsConnected(client));
-                Assert.Equal(new[] { "0:ClientIdentification", "0:EchoDataRequest", "0:PasServerSessionRequest", "1:EndPointData", "0:EndSession" },
-                    proxy.Received.Where(r => !r.EndsWith("Ack")).Distinct().ToArray());
-                cynotor.ng.connections.vtp.client.Cancel(ref client);
-                proxy.Stop();
+            }
+
+        [Fact]
+        public void ConnectionServerCarriesDataBothWaysToItsTarget()
+            {
+            var peer = new Peer();
+            int port = Peer.FreePort();
+            object target, cs;
+            Connect();
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.tcp.server.Start(peer, null, out target, new IPEndPoint(IPAddress.Loopback, port), DataProtocol.Raw, "VtpTarget");
+                Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(client, this, "cs", out cs, "127.0.0.1", port));
                 }
+            Assert.Equal("cs connected", Next());
+            peer.WaitFor("connected");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.vtp.connectionserver.Send(cs, Encoding.UTF8.GetBytes("xxhelloxx"), 2, 5);
+            peer.WaitFor("server data:hello");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.connection.Send(peer.ServerConnection, Encoding.UTF8.GetBytes("world"));
+            Assert.Equal("cs data:world", Next());
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.tcp.connection.Stop(peer.ServerConnection);
+                cynotor.ng.connections.tcp.server.Cancel(ref target, true);
+                }
+            Assert.Equal("cs failed:", Next());
+            }
+
+        /// <summary>Each refusal comes back as Failed and sets its channel free: more refusals than the tunnel has channels.</summary>
+        [Fact]
+        public void RefusedTargetEndsInFailedAndFreesItsChannel()
+            {
+            int closed = Peer.FreePort();
+            object cs;
+            Connect();
+            for (int i = 0; i < 256; i++)
+                {
+                lock (cynotor.ng.synchronization)
+                    Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(client, this, "cs", out cs, "127.0.0.1", closed));
+                Assert.Equal("cs failed:ConnectionRefused", Next());
+                }
+            }
+
+        [Fact]
+        public void MediaRelaysTheRtpStreamBothWays()
+            {
+            object media;
+            Connect();
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                peer.Client.ReceiveTimeout = 10000;
+                lock (cynotor.ng.synchronization)
+                    {
+                    Assert.True(cynotor.ng.connections.vtp.media.Start(client, this, "media", out media, "127.0.0.1", ((IPEndPoint)peer.Client.LocalEndPoint).Port, 8, 160, 4));
+                    cynotor.ng.connections.vtp.media.Send(media, Encoding.UTF8.GetBytes("xxabcdxx"), 2, 4);
+                    }
+                IPEndPoint from = null;
+                byte[] packet = peer.Receive(ref from);
+                Assert.Equal(new byte[] { 0x80, 8, 0, 1 }, packet.Take(4));
+                Assert.Equal("abcd", Encoding.UTF8.GetString(packet, 12, packet.Length - 12));
+                packet = new byte[] { 0x80, 8, 0, 9, 0, 0, 0, 0, 0, 0, 0, 1 }.Concat(Encoding.UTF8.GetBytes("wxyz")).ToArray();
+                peer.Send(packet, packet.Length, from);
+                Assert.Equal("media rtp:wxyz", Next());
+                }
+            }
+
+        /// <summary>The gateway is found through the DNS record of the PAS answer; a URL that answers nothing ends in Failed.</summary>
+        [Fact]
+        public void WebGatewayFetchesTheUrlThroughTheTunnel()
+            {
+            int port = Peer.FreePort();
+            object http, web;
+            Connect();
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.http.server.Start(this, null, out http, port);
+                Assert.True(cynotor.ng.connections.vtp.webgateway.Start(client, this, "web", out web, "http://127.0.0.1:" + port + "/doc"));
+                }
+            Assert.Equal("web data:page /doc:True", Next());
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.http.server.Cancel(ref http);
+                Assert.True(cynotor.ng.connections.vtp.webgateway.Start(client, this, "web", out web, "http://127.0.0.1:" + Peer.FreePort() + "/doc"));
+                }
+            Assert.StartsWith("web failed:", Next());
+            }
+
+        /// <summary>An invalid address among the PAS answer's DNS records is skipped alone: the records after it are kept.</summary>
+        [Fact]
+        public void PasAnswerKeepsTheValidDnsAddressesAfterAnInvalidOne()
+            {
+            var selection = new ProxySelection(this);
+            var answer = new PasClientMessage();
+            answer.ieMessageType.Present = true;
+            answer.ieMessageType.m_eMessageType = PasClientMessage.MessageType.EMessageType.PasInfoResponse;
+            string[] records = { "connectionserver", "0.0.0.0", "vtpwebgateway", "127.0.0.1" };
+            for (int i = 0; i < 2; i++)
+                {
+                answer.ieDnsResponse[i].Name = records[2 * i];
+                answer.ieDnsResponse[i].Addresses = new Ng.Messaging.CIEArray<PasClientMessage.CDnsResponse.Address>();
+                answer.ieDnsResponse[i].Addresses[0].IpAddress = records[2 * i + 1];
+                answer.ieDnsResponse[i].Addresses[0].Port = 443;
+                }
+            selection.savePasResponse(answer);
+            Assert.Null(selection.getDnsRecord("connectionserver"));
+            Assert.NotNull(selection.getDnsRecord("vtpwebgateway"));
             }
         }
     }

@@ -305,6 +305,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 decrementAndNotifyLast();
                                 break;
                             }
+                            channel.State = Private.ChannelInfo.StateEnum.STATE_FREE;
                         } else {
                             cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }
@@ -331,6 +332,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                 decrementAndNotifyLast();
                                 break;
                             }
+                            channel.State = Private.ChannelInfo.StateEnum.STATE_FREE;
                         } else {
                             cynotor.ng.logtrace.Log("Missing IE: SessionNumber");
                         }

@@ -50,14 +50,13 @@ namespace Cynotor.Ng.Connections.Vtp
             }
         }
 
-        /// <summary>
-        /// offset is not passed on: count bytes are sent from the start of data.
-        /// </summary>
         void ConnectionServer.Send(object systemReference, byte[] data, int offset, int count)
         {
             using (LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Vtp, this))
             {
-                (systemReference as Private.VtpSession).sendData(data, count);
+                byte[] segment = new byte[count];
+                System.Buffer.BlockCopy(data, offset, segment, 0, count);
+                (systemReference as Private.VtpSession).sendData(segment, count);
             }
         }
     }

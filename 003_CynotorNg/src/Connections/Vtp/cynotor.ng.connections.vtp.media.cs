@@ -47,14 +47,13 @@ namespace Cynotor.Ng.Connections.Vtp
             }
         }
 
-        /// <summary>
-        /// offset is ignored, so count bytes are sent from index 0 of data.
-        /// </summary>
         void Media.Send(object systemReference, byte[] data, int offset, int count)
         {
             using (LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Vtp, this))
             {
-                (systemReference as Private.VtpSession).sendData(data, count);
+                byte[] segment = new byte[count];
+                System.Buffer.BlockCopy(data, offset, segment, 0, count);
+                (systemReference as Private.VtpSession).sendData(segment, count);
             }
         }
     }

@@ -226,7 +226,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
         {
             using (CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Vtp, this))
             {
-                // Only message channels go through the session data path that can encrypt; every
+                // Only TCP channels go through the session data path that can encrypt; every
                 // other channel type, RTP included, is sent as raw RTP data starting at offset 0.
                 if (Channel.Type == ChannelInfo.ChannelTypeEnum.TYPE_TCP)
                 {

@@ -193,11 +193,13 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions
 			{
 				if (_Interface != null)
 				{
-					// Ending with nothing received sends no notification; the interface is not
-					// cleared here.
 					if (_PreviousReceivedData != null)
 					{
 						_Interface.Data(this, _ClientReference, _PreviousReceivedData, true /* last data notification */);
+					}
+					else
+					{
+						_Interface.Failed(this, _ClientReference, string.IsNullOrEmpty(reason) ? "No data returned by webserver" : reason);
 					}
 				}
 			}

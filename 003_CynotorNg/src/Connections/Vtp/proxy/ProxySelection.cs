@@ -359,7 +359,6 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                 }
                 if (message.ieDnsResponse.Present)
                 {
-                    bool updateAllowed = true;
                     for (int i = 0; i < message.ieDnsResponse.Count; i++)
                     {
                         cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied DNS name [{0}]", message.ieDnsResponse[i].Name.Value);
@@ -368,6 +367,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
 
                         foreach (PasClientMessage.CDnsResponse.Address address in message.ieDnsResponse[i].Addresses)
                         {
+                            bool updateAllowed = true;
                             uint ip = IpAddress.StringToInt(address.IpAddress.Value);
                             // ip is taken with the first octet in the top byte; the address is
                             // refused if the first octet is 0 or the last octet is 0 or 224 and
@@ -377,9 +377,6 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                             if ((network <= 0 || network >= 224) || networkHost == 0) // network must be between 1 and 223 (0 or 255 mean broadcast!) and network host may not be zero
                             {
                                 cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied address '{0}' for DNS name '{1}'. Invalid, do not update.", address.IpAddress.Value, message.ieDnsResponse[i].Name.Value);
-                                // updateAllowed is never set back to true, so after one bad
-                                // address every later address in the response is skipped,
-                                // including those for other names.
                                 updateAllowed = false;
                             }
                             // Port 65535 is refused along with 0 and below.
