@@ -3,7 +3,6 @@
 // for reporting: each datagram is decoded as a Messages.CEventAnalysisMessage and written as one
 // line to a file.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -21,7 +20,6 @@ namespace Cynotor.Stubs.EventAnalysisCollector
 	{
 		private readonly string _File;
 		private UdpClient _Udp;
-		private readonly List<string> _Lines = new List<string>();
 
 		public int Port { get; private set; }
 
@@ -29,8 +27,6 @@ namespace Cynotor.Stubs.EventAnalysisCollector
 		{
 			_File = file;
 		}
-
-		public string[] Lines { get { lock (_Lines) return _Lines.ToArray(); } }
 
 		public void Start(int port)
 		{
@@ -49,11 +45,7 @@ namespace Cynotor.Stubs.EventAnalysisCollector
 					byte[] data = _Udp.Receive(ref from);
 					CEventAnalysisMessage message = new CEventAnalysisMessage();
 					string line = message.Decode(data, data.Length) ? Describe(message) : "undecodable " + data.Length + " bytes from " + from;
-					lock (_Lines)
-					{
-						_Lines.Add(line);
-						File.AppendAllText(_File, line + Environment.NewLine);
-					}
+					File.AppendAllText(_File, line + Environment.NewLine);
 				}
 			}
 			catch (ObjectDisposedException)

@@ -49,7 +49,6 @@ namespace Kafka.Client.Producers
     /// <summary>Appends messages to the topic's partition files.</summary>
     public class Producer<TKey, TMessage> : IDisposable
         {
-        readonly ProducerConfig config;
         readonly IPartitioner partitioner;
         readonly IEncoder<TKey> keyEncoder;
         readonly IEncoder<TMessage> encoder;
@@ -57,7 +56,6 @@ namespace Kafka.Client.Producers
 
         public Producer(ProducerConfig config)
             {
-            this.config = config;
             partitioner = (IPartitioner)Create(config.PartitionerClass, typeof(DefaultPartitioner));
             keyEncoder = (IEncoder<TKey>)Create(config.KeySerializer, typeof(DefaultEncoder));
             encoder = (IEncoder<TMessage>)Create(config.Serializer, typeof(DefaultEncoder));

@@ -2,7 +2,6 @@
 // of every framework process on the machine over TCP 127.0.0.1:10300 (Cynotor framing) and puts
 // them into the FCR database: here each message is decoded and written as one line to a file.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Tcp;
@@ -22,14 +21,11 @@ namespace Cynotor.Stubs.LsrStandIn
 
 		private readonly string _File;
 		private object _ServerReference;
-		private readonly List<string> _Lines = new List<string>();
 
 		public Lsr(string file)
 		{
 			_File = file;
 		}
-
-		public string[] Lines { get { lock (_Lines) return _Lines.ToArray(); } }
 
 		public void Start(int port = DefaultPort)
 		{
@@ -68,11 +64,7 @@ namespace Cynotor.Stubs.LsrStandIn
 			else
 				line = decoder.MessageType.eMessageType.ToString();
 
-			lock (_Lines)
-			{
-				_Lines.Add(line);
-				File.AppendAllText(_File, line + Environment.NewLine);
-			}
+			File.AppendAllText(_File, line + Environment.NewLine);
 		}
 
 		void IConnection.Stopped(object systemReference, object clientReference, bool bAbnormal, string abnormalReason)

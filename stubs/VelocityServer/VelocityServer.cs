@@ -45,23 +45,6 @@ namespace VelocityServer
                 }
             }
 
-        /// <summary>Stops or resumes taking sessions; connected clients see the server go down or come up.</summary>
-        public void Accept(bool accept)
-            {
-            lock (cynotor.ng.synchronization)
-                if (accept)
-                    cynotor.ng.portalV2.StartAcceptingSessions(portal, this);
-                else
-                    cynotor.ng.portalV2.StopAcceptingSessions(portal);
-            }
-
-        public void Stop()
-            {
-            lock (cynotor.ng.synchronization)
-                if (portal != null)
-                    cynotor.ng.portalV2.Cancel(ref portal);
-            }
-
         void ISessionAccepter.ISessionAccepterNewSession(object SystemReferencePortal, object ClientReferencePortal, object SystemReferenceSession, CBinaryField Message, out ISession ISession, ref object ClientReferenceSession)
             {
             ISession = this;

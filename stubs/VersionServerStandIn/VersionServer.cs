@@ -3,7 +3,6 @@
 // with a VersionResponse worked out from a file of required versions, then closes the connection
 // (the client takes the answer only on the close).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Tcp;
@@ -23,15 +22,11 @@ namespace Cynotor.Stubs.VersionServerStandIn
 
 		private readonly string _File;
 		private object _ServerReference;
-		private readonly List<string> _Registrations = new List<string>();
 
 		public VersionServer(string requiredVersionsFile)
 		{
 			_File = requiredVersionsFile;
 		}
-
-		/// <summary>"&lt;application&gt; &lt;major.minor.build&gt; &lt;response&gt;" for every request answered.</summary>
-		public string[] Registrations { get { lock (_Registrations) return _Registrations.ToArray(); } }
 
 		public void Start()
 		{
@@ -56,7 +51,7 @@ namespace Cynotor.Stubs.VersionServerStandIn
 		/// <summary>
 		/// The answer for application at major.minor.build.
 		/// </summary>
-		public VersionServerResponse.Response Answer(string application, int major, int minor, int build)
+		private VersionServerResponse.Response Answer(string application, int major, int minor, int build)
 		{
 			foreach (string line in File.ReadAllLines(_File))
 			{
@@ -100,8 +95,6 @@ namespace Cynotor.Stubs.VersionServerStandIn
 				}
 				VersionServerMessage.VersionInfo info = request.CVersionInfo;
 				VersionServerResponse.Response response = _Server.Answer(info.sApplicationName, info.iMajorVersion, info.iMinorVersion, info.iBuildVersion);
-				lock (_Server._Registrations)
-					_Server._Registrations.Add(string.Format("{0} {1}.{2}.{3} {4}", (string)info.sApplicationName, (int)info.iMajorVersion, (int)info.iMinorVersion, (int)info.iBuildVersion, response));
 
 				VersionServerMessage answer = new VersionServerMessage();
 				answer.CMessageType.Present = true;

@@ -93,7 +93,8 @@ namespace Cynotor.Tests.Database
         void V2.Query.IQueryScalar<object>.IQueryScalarData(object s, object c, object data) { Done(Convert.ToString(data)); }
 
         /// <summary>
-        /// Indexes one document, bulk-indexes two, then searches the index; returns the steps' results.
+        /// Indexes one document, bulk-indexes two, then searches the index with a query and a missing
+        /// index; returns the steps' results.
         /// </summary>
         public string[] Elastic(string clusterName)
             {
@@ -114,7 +115,11 @@ namespace Cynotor.Tests.Database
                 cynotor.ng.dbs.elastic.bulk.Start(cluster, this, null, out query, operations);
             results.Add(Result("bulk"));
             lock (cynotor.ng.synchronization)
-                cynotor.ng.dbs.elastic.search.Start<Order>(cluster, this, null, out query, s => s.Index("orders").MatchAll());
+                cynotor.ng.dbs.elastic.search.Start<Order>(cluster, this, null, out query,
+                    s => s.Index("orders").Query(q => q.Match(m => m.Field(o => o.Name).Query("First second THIRD")) && !q.Term(o => o.Name, "third")));
+            results.Add(Result("search"));
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbs.elastic.search.Start<Order>(cluster, this, null, out query, s => s.Index("nosuch").MatchAll());
             results.Add(Result("search"));
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbs.elastic.Cancel(ref cluster);
@@ -122,8 +127,8 @@ namespace Cynotor.Tests.Database
             }
 
         /// <summary>
-        /// One request on a cluster: a bulk of documents "ok" and "bad", or else one index; returns the
-        /// up callback and the answer.
+        /// One request on a cluster: a bulk creating one id twice, or else one index; returns the up
+        /// callback and the answer.
         /// </summary>
         public string[] ElasticOnce(string clusterName, bool bulk)
             {
@@ -135,8 +140,8 @@ namespace Cynotor.Tests.Database
                 if (bulk)
                     cynotor.ng.dbs.elastic.bulk.Start(cluster, this, null, out query, new IBulkOperation[]
                         {
-                        new BulkIndexOperation<Order>(new Order { Name = "ok" }) { Index = "checked", Id = "ok" },
-                        new BulkIndexOperation<Order>(new Order { Name = "bad" }) { Index = "checked", Id = "bad" },
+                        new BulkCreateOperation<Order>(new Order { Name = "kept" }) { Index = "checked", Id = "twice" },
+                        new BulkCreateOperation<Order>(new Order { Name = "lost" }) { Index = "checked", Id = "twice" },
                         });
                 else
                     cynotor.ng.dbs.elastic.index.Start(cluster, this, null, out query, new Order { Name = "lost" }, d => d.Index("orders"));
@@ -227,17 +232,16 @@ namespace Cynotor.Tests.Database
         public void ElasticIndexesBulksAndSearches()
             {
             Assert.True(f.Started);
-            Assert.Equal(new[] { "up", "indexed 1", "bulk 2", "found first,second,third" }, f.Process.Elastic("orders"));
-            Assert.Equal(3, f.Elastic.Documents("orders").Count);
+            var results = f.Process.Elastic("orders");
+            Assert.Equal(new[] { "up", "indexed 1", "bulk 2", "found first,second" }, results.Take(4));
+            Assert.Contains("index_not_found_exception", results[4]);
             }
 
         [Fact]
         public void BulkItemErrorsReachTheCaller()
             {
             Assert.True(f.Started);
-            f.Elastic.Reject.Add("bad");
-            Assert.Equal(new[] { "up", "bulk 2 with errors: bad 400 mapper_parsing_exception" }, f.Process.ElasticOnce("orders", true));
-            Assert.Equal(new[] { "ok" }, f.Elastic.Documents("checked").Keys);
+            Assert.Equal(new[] { "up", "bulk 2 with errors: twice 409 version_conflict_engine_exception" }, f.Process.ElasticOnce("orders", true));
             }
 
         [Fact]

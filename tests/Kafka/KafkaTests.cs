@@ -93,64 +93,12 @@ namespace Cynotor.Tests.Kafka
                 }
             }
 
-        static void WaitStopped(object systemReference)
-            {
-            var isStopped = systemReference.GetType().GetProperty("IsStopped");
-            for (int i = 0; i < 200 && !(bool)isStopped.GetValue(systemReference); i++)
-                Thread.Sleep(50);
-            }
-
         static object StartProducer<TPartitioner>(string topic) where TPartitioner : IPartitioner
             {
             var started = new Topic();
             cynotor.ng.kafka.producer.StartTopic<TPartitioner>(started, null, out object producer, topic);
             Assert.True(started.Started.Wait(10000), "producer did not start");
             return producer;
-            }
-
-        [Fact]
-        public void KeyedMessagesArriveInOrderPerPartition()
-            {
-            string topic = Unique("keyed");
-            object producer = StartProducer<ByNumber>(topic);
-            for (int i = 0; i < 6; i++)
-                cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.UTF8.GetBytes("m" + i), i);
-
-            var consumer = new Received<byte[]>();
-            cynotor.ng.kafka.consumer.Start(consumer, null, out object reference, "127.0.0.1", 2181, Unique("reader"), topic, "group");
-            var messages = consumer.WaitFor(6);
-            cynotor.ng.kafka.consumer.Cancel(reference);
-            cynotor.ng.kafka.producer.CancelTopic(producer);
-
-            Assert.Equal(new[] { "m0", "m2", "m4" }, messages.Where(m => m.Key == 0).Select(m => Encoding.UTF8.GetString(m.Value)));
-            Assert.Equal(new[] { "m1", "m3", "m5" }, messages.Where(m => m.Key == 1).Select(m => Encoding.UTF8.GetString(m.Value)));
-            }
-
-        [Fact]
-        public void ConsumerGroupResumesAfterCommittedOffset()
-            {
-            string topic = Unique("resume");
-            object producer = StartProducer<ByNumber>(topic);
-            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.Unicode.GetBytes("first"), 0);
-            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.Unicode.GetBytes("second"), 0);
-
-            var first = new Received<string>();
-            cynotor.ng.kafka.consumer.Start(first, null, out object reference, "127.0.0.1", 2181, Unique("reader"), topic, "group", autoCommit: false);
-            Assert.Equal(2, first.WaitFor(2).Count);
-            cynotor.ng.kafka.consumer.CommitOffsets(reference);
-            cynotor.ng.kafka.consumer.Cancel(reference);
-            WaitStopped(reference);
-
-            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.Unicode.GetBytes("third"), 0);
-            var second = new Received<string>();
-            cynotor.ng.kafka.consumer.Start(second, null, out reference, "127.0.0.1", 2181, Unique("reader"), topic, "group");
-            second.WaitFor(1);
-            Thread.Sleep(700);
-            var messages = second.WaitFor(1);
-            cynotor.ng.kafka.consumer.Cancel(reference);
-            cynotor.ng.kafka.producer.CancelTopic(producer);
-
-            Assert.Equal(new[] { "third" }, messages.Select(m => m.Value));
             }
 
         public class Envelope

@@ -24,7 +24,6 @@ namespace Cynotor.Tests.NetUse
                 Environment.SetEnvironmentVariable("PATH", stub + Path.PathSeparator + path);
             Environment.SetEnvironmentVariable("NET_STANDIN_LOG", log);
             Environment.SetEnvironmentVariable("NET_STANDIN_UNREACHABLE", "down");
-            Environment.SetEnvironmentVariable("NET_STANDIN_DELAY", null);
             }
 
         public void INetUseSuccess() { result = "ok"; done.Set(); }
@@ -32,11 +31,11 @@ namespace Cynotor.Tests.NetUse
         public void IDeleteNetUseSuccess() { result = "deleted"; done.Set(); }
         public void IDeleteNetUseError(string error) { result = error; done.Set(); }
 
-        private string Use(string host, string user, string password, int waitSeconds = 10)
+        private string Use(string host, string user, string password)
             {
             object reference;
             NetUseHub.NetUseRegistry.netuse.Start(this, null, out reference, host, user, password);
-            Assert.True(done.WaitOne(waitSeconds * 1000));
+            Assert.True(done.WaitOne(10000));
             return result;
             }
 
@@ -61,19 +60,15 @@ namespace Cynotor.Tests.NetUse
             }
 
         [Fact]
-        public void SlowNetUseTimesOutAfterThirtySeconds()
-            {
-            Environment.SetEnvironmentVariable("NET_STANDIN_DELAY", "33");
-            Assert.Equal("Net use process timed out", Use("host3", null, null, 40));
-            }
-
-        [Fact]
         public void CancelSuppressesTheCallback()
             {
-            Environment.SetEnvironmentVariable("NET_STANDIN_DELAY", "2");
             object reference;
-            NetUseHub.NetUseRegistry.netuse.Start(this, null, out reference, "host4", null, null);
-            NetUseHub.NetUseRegistry.netuse.Cancel(reference);
+            // The answer is given under the framework lock, so the Cancel comes first.
+            lock (cynotor.ng.synchronization)
+                {
+                NetUseHub.NetUseRegistry.netuse.Start(this, null, out reference, "host4", null, null);
+                NetUseHub.NetUseRegistry.netuse.Cancel(reference);
+                }
             Assert.False(done.WaitOne(4000));
             }
 

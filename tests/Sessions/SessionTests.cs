@@ -20,7 +20,6 @@ namespace Cynotor.Tests.Sessions
             Stand.ToolRuns();
             // Other tests use the net.exe stand-in too.
             Environment.SetEnvironmentVariable("NET_STANDIN_LOG", Stand.NetLog);
-            Environment.SetEnvironmentVariable("NET_STANDIN_DELAY", null);
             }
 
         public void Dispose()

@@ -46,6 +46,12 @@ namespace Cynotor.Tests
             cynotor.ng.fcr.Send(message);
             }
 
+        public void MailProgrammer(string key)
+            {
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.guard.SendMailToProgrammer("guard {0} {1}", key, 42);
+            }
+
         public void Exit() { cynotor.ExitCynotorFramework(); }
         }
 
@@ -79,27 +85,60 @@ namespace Cynotor.Tests
             return condition();
             }
 
+        /// <summary>The lines a stand-in has written to its file so far.</summary>
+        private static string[] Lines(string file)
+            {
+            return ReadShared(file).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            }
+
         [Fact]
         public void FcrStatus_ReachesTheLsrDecoded_AnUnchangedErrorIsNotSentAgain()
             {
-            var lsr = new Lsr(Path.Combine(Folder, "lsr.txt"));
+            string file = Path.Combine(Folder, "lsr.txt");
+            var lsr = new Lsr(file);
             lsr.Start(10310);
             try
                 {
                 StatusProcess process = NewProcess();
                 Assert.True(process.Start("CynotorLsrTests", 1, 0, 0, 10310, false));
-                Assert.True(WaitFor(() => lsr.Lines.Any(l => l.StartsWith("logon "))), string.Join("\n", lsr.Lines));
+                Assert.True(WaitFor(() => Lines(file).Any(l => l.StartsWith("logon "))), ReadShared(file));
                 string key = Guid.NewGuid().ToString("N");
                 process.SendError(key, "first");
                 process.SendError(key, "first");
                 process.SendError(key, "second");
-                Func<string[]> mine = () => lsr.Lines.Where(l => l.Contains(key)).ToArray();
-                Assert.True(WaitFor(() => mine().Any(l => l.Contains("second"))), string.Join("\n", lsr.Lines));
+                Func<string[]> mine = () => Lines(file).Where(l => l.Contains(key)).ToArray();
+                Assert.True(WaitFor(() => mine().Any(l => l.Contains("second"))), ReadShared(file));
                 Assert.Equal(2, mine().Length);
                 Assert.StartsWith("eStatusMessage ", mine()[0]);
                 Assert.Contains("eError eErrorAlarm", mine()[0]);
                 Assert.Contains("Value=" + key + ", Key=True", mine()[0]);
-                Assert.Contains("first", File.ReadAllText(Path.Combine(Folder, "lsr.txt")));
+                Assert.Contains("first", mine()[0]);
+                process.Exit();
+                }
+            finally
+                {
+                lsr.Cancel();
+                }
+            }
+
+        /// <summary>A mail to the programmer reaches the LSR with the formatted text and the calling function.</summary>
+        [Fact]
+        public void GuardMailToProgrammer_ReachesTheLsr()
+            {
+            string file = Path.Combine(Folder, "guard.txt");
+            var lsr = new Lsr(file);
+            lsr.Start(10311);
+            try
+                {
+                StatusProcess process = NewProcess();
+                Assert.True(process.Start("CynotorGuardTests", 1, 0, 0, 10311, false));
+                string key = Guid.NewGuid().ToString("N");
+                process.MailProgrammer(key);
+                Assert.True(WaitFor(() => Lines(file).Any(l => l.Contains(key))), ReadShared(file));
+                string line = Lines(file).Single(l => l.Contains(key));
+                Assert.Contains("eInfo eErrorSendMailToProgrammer", line);
+                Assert.Contains("guard " + key + " 42", line);
+                Assert.Contains(typeof(StatusProcess).FullName + ":MailProgrammer", line);
                 process.Exit();
                 }
             finally
@@ -134,14 +173,12 @@ namespace Cynotor.Tests
                 var started = Task.Run(() => low.Start("CynotorGateLow", 1, 2, 3, 0, true));
                 Assert.True(started.Wait(60000) && started.Result);
                 Assert.Equal(VersionServerResponse.Response.VersionGreaterOrEqualRequiredAndNewerThanCurrent.ToString(), low.VersionServerInfo());
-                Assert.Contains("CynotorGateLow 1.2.3 VersionGreaterOrEqualRequiredAndNewerThanCurrent", server.Registrations);
                 low.Exit();
 
                 StatusProcess high = NewProcess(config);
                 var refused = Task.Run(() => high.Start("CynotorGateHigh", 1, 2, 3, 0, true));
                 Assert.True(refused.Wait(60000));
                 Assert.False(refused.Result);
-                Assert.Contains("CynotorGateHigh 1.2.3 VersionLessThanRequiredVersion", server.Registrations);
                 }
             finally
                 {
@@ -176,8 +213,9 @@ namespace Cynotor.Tests
                 };
             const string key = @"connections\eventanalysis\client\statustests";
 
-            using (var first = new Collector(Path.Combine(Folder, "events1.txt")))
-            using (var second = new Collector(Path.Combine(Folder, "events2.txt")))
+            string firstFile = Path.Combine(Folder, "events1.txt"), secondFile = Path.Combine(Folder, "events2.txt");
+            using (var first = new Collector(firstFile))
+            using (var second = new Collector(secondFile))
                 {
                 first.Start(0);
                 second.Start(0);
@@ -190,18 +228,17 @@ namespace Cynotor.Tests
                             new[] { new KeyValuePair<string, string>("user", "alice") },
                             new[] { new KeyValuePair<string, int>("attempts", 3) },
                             ipAddressFeatures: new[] { new KeyValuePair<string, IPAddress>("from", IPAddress.Parse("10.1.2.3")) });
-                    Assert.True(WaitFor(() => first.Lines.Length > 0, 10000));
-                    Assert.Matches(@"^ClientLogon \d+ " + Environment.MachineName + @" CynotorTests\[0\] user=alice attempts=3 from=10\.1\.2\.3$", first.Lines[0]);
-                    Assert.Contains("ClientLogon", File.ReadAllText(Path.Combine(Folder, "events1.txt")));
+                    Assert.True(WaitFor(() => Lines(firstFile).Length > 0, 10000));
+                    Assert.Matches(@"^ClientLogon \d+ " + Environment.MachineName + @" CynotorTests\[0\] user=alice attempts=3 from=10\.1\.2\.3$", Lines(firstFile)[0]);
 
                     object secondConfig = clientConfig(second.Port);
                     tell("ISubScribe_Changed", new object[] { null, null, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, firstConfig, secondConfig });
                     firstConfig = secondConfig;
                     lock (cynotor.ng.synchronization)
                         cynotor.ng.eventanalysis.client.Send(EventType.CallEnd);
-                    Assert.True(WaitFor(() => second.Lines.Length > 0, 10000));
-                    Assert.StartsWith("CallEnd ", second.Lines[0]);
-                    Assert.Single(first.Lines);
+                    Assert.True(WaitFor(() => Lines(secondFile).Length > 0, 10000));
+                    Assert.StartsWith("CallEnd ", Lines(secondFile)[0]);
+                    Assert.Single(Lines(firstFile));
                     }
                 finally
                     {

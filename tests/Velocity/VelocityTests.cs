@@ -38,7 +38,6 @@ namespace Cynotor.Tests.Velocity
         class Status : IRemoteStatus
             {
             public readonly ManualResetEventSlim Up = new ManualResetEventSlim();
-            public readonly ManualResetEventSlim Down = new ManualResetEventSlim();
 
             void IRemoteStatus.IRemoteStatusUp(object SystemReference, object ClientReference)
                 {
@@ -48,7 +47,6 @@ namespace Cynotor.Tests.Velocity
             void IRemoteStatus.IRemoteStatusDown(object SystemReference, object ClientReference)
                 {
                 Up.Reset();
-                Down.Set();
                 }
             }
 
@@ -162,23 +160,36 @@ namespace Cynotor.Tests.Velocity
             Assert.False(IsLocked(item));
             }
 
+        /// <summary>A second framework process whose velocity client is pointed at a closed port.</summary>
+        public class AwayProcess : MarshalByRefObject
+            {
+            public string SetVelocity(int port)
+                {
+                cynotor.InitParameters.ConnectToManagementService = false;
+                cynotor.InitParameters.ConnectToLSR = false;
+                cynotor.InitParameters.RegisterWithVersionServer = false;
+                cynotor.InitParameters.AllowDuplicateInstancesToStart = true;
+                Assert.True(cynotor.InitCynotorFramework("CynotorVelocityAway", "0", 1, 0, 0));
+                Task<ResultVelocity> task;
+                lock (cynotor.ng.synchronization)
+                    {
+                    cynotor.ng.velocity.Start();
+                    cynotor.ng.portalV2.AddTcpClient(cynotor.ng.velocity.SystemReferenceVelocityPortal, "127.0.0.1", port);
+                    task = cynotor.ng.velocity.awaitable.SetVelocity(0, "customer", 1, 1);
+                    }
+                Assert.True(task.Wait(15000), "no answer");
+                var result = task.Result;
+                cynotor.ExitCynotorFramework();
+                return result.Success ? "success" : result.Failure.Code.ToString();
+                }
+            }
+
         [Fact]
         public void ServerAwayReportsFailure()
             {
-            status.Down.Reset();
-            server.Accept(false);
-            try
-                {
-                Assert.True(status.Down.Wait(15000), "velocity server still up");
-                var result = Wait(() => cynotor.ng.velocity.awaitable.SetVelocity(0, Item(), 1, 1));
-                Assert.False(result.Success);
-                Assert.Equal(VelocityMessage.Result.ECode.InnerError, result.Failure.Code);
-                }
-            finally
-                {
-                server.Accept(true);
-                Assert.True(status.Up.Wait(15000), "velocity server not reached again");
-                }
+            AppDomain domain = AppDomain.CreateDomain("VelocityAway", null, AppDomain.CurrentDomain.SetupInformation);
+            var process = (AwayProcess)domain.CreateInstanceAndUnwrap(typeof(AwayProcess).Assembly.FullName, typeof(AwayProcess).FullName);
+            Assert.Equal(VelocityMessage.Result.ECode.InnerError.ToString(), process.SetVelocity(Connections.Peer.FreePort()));
             }
         }
     }
