@@ -1,7 +1,7 @@
 // Stands in for the configuration database of the Cynotor management service: the configuration
 // tree of all machines (absolute keys such as \machines\<host>\<app>\<instance>\system\...,
 // each holding named integer or string values), kept in a text file. The local agent (Agent.cs)
-// hands values out of it; a change made through Set, Apply or Reload is saved and reported through
+// hands values out of it; a change made through Apply or Reload is saved and reported through
 // Changed, so both sides of the service (the agent and the master, Master.cs) see the same tree.
 using System;
 using System.Collections.Generic;
@@ -52,7 +52,7 @@ namespace Cynotor.Stubs.ManagementService
 	}
 
 	/// <summary>
-	/// Keys are kept in lower case ("\" separated, leading "\", no trailing "\"), value names
+	/// Keys are kept as written ("\" separated, leading "\", no trailing "\"); keys and value names
 	/// compare without case. File format: a line "[key]" opens a key, then "name = 12" (integer),
 	/// name = "text" (string) or name = enc "ciphertext" (encrypted string); '#' starts a comment; "%machine%" in a key stands
 	/// for this machine's name.
@@ -60,12 +60,12 @@ namespace Cynotor.Stubs.ManagementService
 	/// </summary>
 	public class ConfigurationStore
 	{
-		private SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> _Tree = new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.Ordinal);
+		private SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> _Tree = new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.OrdinalIgnoreCase);
 
-		public string FileName { get; private set; }
+		private string FileName { get; set; }
 
 		/// <summary>
-		/// Raised after each Set, Apply or Reload that changed at least one value.
+		/// Raised after each Apply or Reload that changed at least one value.
 		/// </summary>
 		public event Action<List<ConfigurationChange>> Changed;
 
@@ -78,7 +78,7 @@ namespace Cynotor.Stubs.ManagementService
 
 		public static string NormalizeKey(string key)
 		{
-			string k = "\\" + (key ?? "").Trim().Trim('\\').ToLowerInvariant();
+			string k = "\\" + (key ?? "").Trim().Trim('\\');
 			return k;
 		}
 
@@ -96,7 +96,7 @@ namespace Cynotor.Stubs.ManagementService
 
 		public static bool IsUnder(string key, string parent)
 		{
-			return parent == "\\" || key == parent || key.StartsWith(parent + "\\", StringComparison.Ordinal);
+			return parent == "\\" || string.Equals(key, parent, StringComparison.OrdinalIgnoreCase) || key.StartsWith(parent + "\\", StringComparison.OrdinalIgnoreCase);
 		}
 
 		public ConfigurationValue Get(string key, string name)
@@ -104,16 +104,6 @@ namespace Cynotor.Stubs.ManagementService
 			SortedDictionary<string, ConfigurationValue> values;
 			ConfigurationValue value;
 			return _Tree.TryGetValue(NormalizeKey(key), out values) && values.TryGetValue(name, out value) ? value : null;
-		}
-
-		/// <summary>
-		/// Inserts or overwrites one value (null deletes it), saves the file and reports the change.
-		/// </summary>
-		public void Set(string key, string name, ConfigurationValue value)
-		{
-			var newTree = Copy(_Tree);
-			Put(newTree, NormalizeKey(key), name, value);
-			Replace(newTree);
 		}
 
 		/// <summary>
@@ -133,7 +123,7 @@ namespace Cynotor.Stubs.ManagementService
 		/// </summary>
 		public void Reload()
 		{
-			Replace(File.Exists(FileName) ? Read(FileName) : new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.Ordinal));
+			Replace(File.Exists(FileName) ? Read(FileName) : new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.OrdinalIgnoreCase));
 		}
 
 		private void Replace(SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> newTree)
@@ -149,7 +139,7 @@ namespace Cynotor.Stubs.ManagementService
 		private static List<ConfigurationChange> Diff(SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> oldTree, SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> newTree)
 		{
 			var changes = new List<ConfigurationChange>();
-			foreach (string key in oldTree.Keys.Union(newTree.Keys).Distinct())
+			foreach (string key in oldTree.Keys.Union(newTree.Keys, StringComparer.OrdinalIgnoreCase))
 			{
 				SortedDictionary<string, ConfigurationValue> oldValues, newValues;
 				oldTree.TryGetValue(key, out oldValues);
@@ -185,7 +175,7 @@ namespace Cynotor.Stubs.ManagementService
 
 		private static SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> Copy(SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> tree)
 		{
-			var copy = new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.Ordinal);
+			var copy = new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.OrdinalIgnoreCase);
 			foreach (var pair in tree)
 				copy.Add(pair.Key, new SortedDictionary<string, ConfigurationValue>(pair.Value, StringComparer.OrdinalIgnoreCase));
 			return copy;
@@ -193,7 +183,7 @@ namespace Cynotor.Stubs.ManagementService
 
 		private static SortedDictionary<string, SortedDictionary<string, ConfigurationValue>> Read(string fileName)
 		{
-			var tree = new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.Ordinal);
+			var tree = new SortedDictionary<string, SortedDictionary<string, ConfigurationValue>>(StringComparer.OrdinalIgnoreCase);
 			string key = "\\";
 			int lineNumber = 0;
 			foreach (string raw in File.ReadAllLines(fileName, Encoding.UTF8))

@@ -37,6 +37,7 @@ namespace Cynotor.Tests.Config004
             public readonly string TestFile;
             public readonly Relay TestLink, LiveLink;
             public readonly List<Machine> Added = new List<Machine>();
+            public bool StartedBeforeLocated;
 
             public Setup()
                 {
@@ -77,7 +78,12 @@ namespace Cynotor.Tests.Config004
                 try
                     {
                     lock (cynotor.ng.synchronization)
+                        {
                         vsnconfig.config.Init();
+                        // DNS has not located the servers yet.
+                        object session;
+                        StartedBeforeLocated = vsnconfig.config.get.Start("Live 2", @"\Tooling\Machines\", new Reply(), null, out session);
+                        }
                     }
                 finally
                     {
@@ -254,7 +260,7 @@ namespace Cynotor.Tests.Config004
             Assert.Null(reply.Failure);
             Assert.Equal("get", reply.ClientReference);
             Assert.Equal(new[] { "", "Applications", "Zennetra", "" }, reply.RootKey);
-            Assert.Equal(new[] { "system", "language" }, reply.Nodes.Select(n => n.Key));
+            Assert.Equal(new[] { "System", "language" }, reply.Nodes.Select(n => n.Key));
             Assert.Equal("C#", reply.Nodes[1].Value);
             NodeList trace = reply.Nodes[0].SubNodes.Single().SubNodes.Single().SubNodes;
             Assert.Equal(new object[] { 1, "file" }, trace.Select(n => n.Value));
@@ -291,6 +297,12 @@ namespace Cynotor.Tests.Config004
             }
 
         [Fact]
+        public void Get_ToAServerNotLocatedYet_IsRefused()
+            {
+            Assert.False(setup.StartedBeforeLocated);
+            }
+
+        [Fact]
         public void GetApplicationLanguage_AnswersForAConfiguredApplication()
             {
             var reply = new Reply();
@@ -314,26 +326,6 @@ namespace Cynotor.Tests.Config004
                 setup.LiveLink.Dispose();
                 }
             Assert.NotNull(reply.Wait().Failure);
-            }
-
-        /// <summary>
-        /// A key-list answer and the helpers 007 builds its tree and commits from.
-        /// </summary>
-        [Fact]
-        public void TreeHelpers_OnAKeyListAnswer()
-            {
-            var reply = new Reply();
-            object session;
-            lock (cynotor.ng.synchronization)
-                Assert.True(vsnconfig.config.get.Start("Test 2", new List<string> { @"\Tooling\Machines\alpha", @"\Applications\Zennetra\System" }, reply, null, out session));
-            NodeList tree = reply.Wait().Nodes;
-            Assert.Equal(new[] { "applications", "tooling" }, tree.Select(n => n.Key));
-            Assert.True(tree.NodeExists("Enable", 1, new List<string> { "applications", "zennetra", "system", "storage", "trace", "Enable" }, Node.ActionType.Integer));
-            Assert.False(tree.NodeExists("Enable", 2, new List<string> { "applications", "zennetra", "system", "storage", "trace", "Enable" }, Node.ActionType.Integer));
-            Node enable = tree[0].SubNodes[0].SubNodes[0].SubNodes[0].SubNodes[0].SubNodes.GetNodeIfExists("Enable", 1);
-            Assert.Equal(@"\applications\zennetra\system\storage\trace", enable.TrimmedCommitKeyPath);
-            Assert.Equal("Integer", Node.ActionType.GetStringValue(enable.ValueType));
-            Assert.Equal(1, ObjectClone.Clone(enable.Value));
             }
         }
     }

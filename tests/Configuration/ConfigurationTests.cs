@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Cynotor.Ng.Configuration;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng.LogTrace;
+using Cynotor.Stubs.DnsServer;
 using Cynotor.Stubs.ManagementService;
 using Xunit;
 
@@ -29,13 +30,15 @@ namespace Cynotor.Tests
         public List<ItemBinding> Nodes { get; set; }
         }
 
-    /// <summary>A configuration V1 bind set: a mandatory string and a dword with a default.</summary>
+    /// <summary>A configuration V1 bind set: a value of either kind, a mandatory string and a dword with a default.</summary>
     public class ItemBindingV1 : ConfigBinding
         {
+        public ValueBind Kind = new ValueBind();
         public StringBind Name = new StringBind();
         public DwordBind Size = new DwordBind();
         public ItemBindingV1()
             {
+            SetValueBinding(false, Kind, "kind");
             SetValueBinding(true, Name, "name");
             SetValueBinding(Size, "size", 1);
             }
@@ -46,10 +49,12 @@ namespace Cynotor.Tests
     /// (the test process's framework runs with the servers off). It records what its subscriptions
     /// are told, as "event key name size" lines.
     /// </summary>
-    public class ConfiguredProcess : MarshalByRefObject, ISubScribe<ItemBinding>, ISubScribe<ClusterBinding>, IConfigBindSet
+    public class ConfiguredProcess : MarshalByRefObject, ISubScribe<ItemBinding>, ISubScribe<ClusterBinding>, IConfigBindSet, IConfiguration
         {
         private readonly List<string> _events = new List<string>();
         private object _subscription;
+        private readonly ManualResetEvent _written = new ManualResetEvent(false);
+        private string _outcome;
 
         public bool Start()
             {
@@ -87,6 +92,50 @@ namespace Cynotor.Tests
 
         public void Unsubscribe() { cynotor.ng.configurationV2.subscribe.Cancel(ref _subscription); }
 
+        /// <summary>Runs a V2 write to the master and returns its outcome: "ok" or the failure.</summary>
+        private string Write(Action start)
+            {
+            _written.Reset();
+            lock (cynotor.ng.synchronization)
+                start();
+            return _written.WaitOne(20000) ? _outcome : "no answer";
+            }
+
+        public string Set(string key, string name, object value)
+            {
+            object s;
+            return Write(() =>
+                {
+                if (value is int)
+                    cynotor.ng.configurationV2.set.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, (int)value);
+                else
+                    cynotor.ng.configurationV2.set.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, (string)value);
+                });
+            }
+
+        public string Remove(string key, string name)
+            {
+            object s;
+            return Write(() => cynotor.ng.configurationV2.remove.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name));
+            }
+
+        /// <summary>A store and a remove in one transaction.</summary>
+        public string Commit(string key, string name, int value, string removeKey, string removeName)
+            {
+            object t;
+            var transaction = cynotor.ng.configurationV2.set.transaction;
+            return Write(() =>
+                {
+                transaction.Start(this, null, out t);
+                transaction.Store(t, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, value);
+                transaction.Remove(t, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, removeKey, removeName);
+                transaction.Commit(t);
+                });
+            }
+
+        void IConfiguration.IConfiguration_Success(object s, object c) { _outcome = "ok"; _written.Set(); }
+        void IConfiguration.IConfiguration_Failed(object s, object c, string description) { _outcome = description; _written.Set(); }
+
 #pragma warning disable 618
         public void RegisterV1(string key) { cynotor.ng.configuration.Register(Cynotor.Ng.Configuration.EConfigLocation.SYSTEM_MACHINES, key, this); }
 #pragma warning restore 618
@@ -109,14 +158,17 @@ namespace Cynotor.Tests
 
     /// <summary>
     /// The management-service stand-in (stubs/ManagementService) runs on the test process's
-    /// framework; the configured framework in its own AppDomain connects to it on 127.0.0.1:16103.
+    /// framework; the configured framework in its own AppDomain connects to its agent on 127.0.0.1:16103
+    /// and writes through its master, found through the DNS stand-in (the domain's "DnsServers" and
+    /// "ManagementServicePort").
     /// </summary>
     public class ManagementServiceFixture : IDisposable
         {
         public readonly string Machine = @"\machines\" + Environment.MachineName.ToLowerInvariant() + @"\cynotorconfigtests\0\system\";
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "cynotor-config-" + Guid.NewGuid().ToString("N"));
-        public readonly ConfigurationStore Store;
         public readonly Agent Agent;
+        public readonly Master Master;
+        public readonly DnsServer Dns = new DnsServer();
         public readonly AppDomain Domain;
         public readonly ConfiguredProcess Process;
         public readonly bool Started;
@@ -137,22 +189,30 @@ namespace Cynotor.Tests
                 "[" + Machine + @"cfgtest\clusters\a]", "name = \"a\"",
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n1]", "name = \"h1\"",
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n2]", "name = \"h2\"",
-                "[" + Machine + @"cfgtest\v1]", "name = \"old\"", "size = 7",
+                "[" + Machine + @"cfgtest\v1]", "kind = \"a\"", "name = \"old\"",
                 });
-            Store = new ConfigurationStore(Path.Combine(Folder, "configuration.txt"));
-            Agent = new Agent(Store);
+            var store = new ConfigurationStore(Path.Combine(Folder, "configuration.txt"));
+            Agent = new Agent(store);
             Agent.Start();
-            Domain = AppDomain.CreateDomain("ConfiguredProcess", null, AppDomain.CurrentDomain.SetupInformation);
+            int port = Connections.Peer.FreePort();
+            Master = new Master(store);
+            Master.Start("127.0.0.1", port);
+            File.WriteAllLines(Path.Combine(Folder, "zone.txt"), new[]
+                {
+                "MasterManagementServer.management.example TXT \"127.0.0.1 127.0.0.1\"",
+                "TestMasterManagementServer.management.example TXT \"127.0.0.1 127.0.0.1\"",
+                });
+            Dns.Start(0, Path.Combine(Folder, "zone.txt"));
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = Path.Combine(Folder, "process.config");
+            File.WriteAllText(setup.ConfigurationFile, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                "<add key=\"DnsServers\" value=\"127.0.0.1:" + Dns.Port + "\" /><add key=\"ManagementServicePort\" value=\"" + port + "\" />" +
+                "</appSettings></configuration>");
+            Domain = AppDomain.CreateDomain("ConfiguredProcess", null, setup);
             Process = (ConfiguredProcess)Domain.CreateInstanceAndUnwrap(typeof(ConfiguredProcess).Assembly.FullName, typeof(ConfiguredProcess).FullName);
             // Init blocks until both configuration clients have their initial answer.
             var start = Task.Run(() => Process.Start());
             Started = start.Wait(TimeSpan.FromSeconds(60)) && start.Result;
-            }
-
-        public void Set(string key, string name, ConfigurationValue value)
-            {
-            lock (cynotor.ng.synchronization)
-                Store.Set(Machine + key, name, value);
             }
 
         /// <summary>Waits up to 20 s for an event line the configured process recorded.</summary>
@@ -173,6 +233,8 @@ namespace Cynotor.Tests
                 Process.Exit();
             try { AppDomain.Unload(Domain); } catch (CannotUnloadAppDomainException) { }
             Agent.Cancel();
+            Master.Cancel();
+            Dns.Dispose();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
             }
         }
@@ -194,9 +256,8 @@ namespace Cynotor.Tests
         public void SubscriberGetsValuesAndChanges()
             {
             Assert.Equal(new[] { "first 3", "second 1" }, f.Process.Subscribe(@"cfgtest\items"));
-            f.Set(@"cfgtest\items\one", "size", ConfigurationValue.FromInteger(5));
+            Assert.Equal("ok", f.Process.Commit(@"cfgtest\items\one", "size", 5, @"cfgtest\items\two", "name"));
             Assert.True(f.WaitFor(@"changed cfgtest\items\one first 5"));
-            f.Set(@"cfgtest\items\two", "name", null);
             Assert.True(f.WaitFor(@"deleted cfgtest\items\two second 1"));
             f.Process.Unsubscribe();
             }
@@ -205,26 +266,30 @@ namespace Cynotor.Tests
         public void TreeSubscriberGetsNodesAndNewChildren()
             {
             Assert.Equal(new[] { "a h1,h2" }, f.Process.SubscribeTree(@"cfgtest\clusters"));
-            f.Set(@"cfgtest\clusters\b", "name", ConfigurationValue.FromString("b"));
+            Assert.Equal("ok", f.Process.Set(@"cfgtest\clusters\b", "name", "b"));
             Assert.True(f.WaitFor(@"newtree cfgtest\clusters\b b 0"));
-            f.Set(@"cfgtest\clusters\a\nodes\n2", "name", null);
+            Assert.Equal("ok", f.Process.Remove(@"cfgtest\clusters\a\nodes\n2", "name"));
             Assert.True(f.WaitFor(@"changedtree cfgtest\clusters\a a 1"));
             }
 
+        /// <summary>
+        /// An insert next to the set value of either kind; a DWORD of 2^31 or more goes out and comes
+        /// back as a negative int.
+        /// </summary>
         [Fact]
         public void V1BindSetTakesTheValues()
             {
             f.Process.RegisterV1(@"cfgtest\v1");
-            Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 7"));
-            f.Set(@"cfgtest\v1", "name", ConfigurationValue.FromString("new"));
-            Assert.True(f.WaitFor(@"v1changed cfgtest\v1 new 7"));
+            Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 1"));
+            Assert.Equal("ok", f.Process.Set(@"cfgtest\v1", "size", unchecked((int)3000000000)));
+            Assert.True(f.WaitFor(@"v1changed cfgtest\v1 old 3000000000"));
             }
 
         [Fact]
         public void TraceSettingsSwitchTracePartsOn()
             {
             Assert.True(f.Process.TraceEnabled(ApplicationPart.Framework, Activity.Vtp));
-            f.Set(@"storage\trace\activities\activity\fw30", "enable", ConfigurationValue.FromInteger(0));
+            Assert.Equal("ok", f.Process.Set(@"storage\trace\activities\activity\fw30", "enable", 0));
             for (int i = 0; i < 200 && f.Process.TraceEnabled(ApplicationPart.Framework, Activity.Vtp); i++)
                 Thread.Sleep(100);
             Assert.False(f.Process.TraceEnabled(ApplicationPart.Framework, Activity.Vtp));

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Cynotor.Ng.Dns;
 using Cynotor.Stubs.DnsServer;
@@ -8,6 +10,29 @@ using Xunit;
 
 namespace Cynotor.Tests
     {
+    /// <summary>
+    /// A framework in an AppDomain of its own (with its own "DnsServers"), so that it can stop.
+    /// </summary>
+    public class DnsProcess : MarshalByRefObject, IDns
+        {
+        public void Start()
+            {
+            cynotor.InitParameters.ConnectToLSR = false;
+            cynotor.InitParameters.ConnectToManagementService = false;
+            cynotor.InitParameters.RegisterWithVersionServer = false;
+            cynotor.InitParameters.AllowDuplicateInstancesToStart = true;
+            Assert.True(cynotor.InitCynotorFramework("CynotorDnsTests", "0", 1, 0, 0));
+            DnsRequest request;
+            cynotor.ng.dns.ResolveHost("versionserver.example", null, this, out request);
+            }
+
+        public void Exit() { cynotor.ExitCynotorFramework(); }
+
+        void IDns.HostResolved(List<IPAddress> Addresses, object UserRef) { }
+        void IDns.Results(List<string> ResultStrings, object UserRef) { }
+        void IDns.Failed(object UserRef) { }
+        }
+
     /// <summary>
     /// cynotor.ng.dns against the DNS stand-in on 127.0.0.1:15353 (App.config "DnsServers").
     /// </summary>
@@ -85,6 +110,35 @@ namespace Cynotor.Tests
                 request.Cancel();
                 }
             Assert.False(answer.Done.WaitOne(1000));
+            }
+        
+        /// <summary>
+        /// A query pending at a server that receives and never answers: the stop ends it, its socket
+        /// closes and no other query goes out.
+        /// </summary>
+        [Fact]
+        public void Exit_EndsAQueryPendingAtASilentServer()
+            {
+            using (var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+                setup.ConfigurationFile = Path.GetTempFileName();
+                File.WriteAllText(setup.ConfigurationFile, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                    "<add key=\"DnsServers\" value=\"" + silent.Client.LocalEndPoint + "\" /></appSettings></configuration>");
+                AppDomain domain = AppDomain.CreateDomain("DnsProcess", null, setup);
+                var process = (DnsProcess)domain.CreateInstanceAndUnwrap(typeof(DnsProcess).Assembly.FullName, typeof(DnsProcess).FullName);
+                process.Start();
+                IPEndPoint query = null;
+                silent.Client.ReceiveTimeout = 10000;
+                silent.Receive(ref query);
+                process.Exit();
+                Thread.Sleep(500);
+                Assert.Equal(0, silent.Available);
+                silent.Connect(query);
+                silent.Send(new byte[1], 1);
+                Assert.Equal(SocketError.ConnectionRefused, Assert.Throws<SocketException>(() => silent.Receive(ref query)).SocketErrorCode);
+                AppDomain.Unload(domain);
+                }
             }
         }
     }

@@ -482,8 +482,8 @@ namespace Cynotor.Ng.Configuration
                 foreach (var rDataElement in this._RxMes.arrIntData)
                 {
                     var k = new ConfigKey((string)rDataElement.sKey, (string)rDataElement.sValueName);
-                    // Convert.ToUInt32 throws OverflowException for a negative value.
-                    var d = new ConfigData(Convert.ToUInt32((int)rDataElement.iData));
+                    // The int carries the DWORD's bits: one of 2^31 or more arrives negative.
+                    var d = new ConfigData(unchecked((uint)(int)rDataElement.iData));
 
                     if (rDataElement.eOperation.Value == ManagementServiceMessage.EOperation.eO_INSERT)
                     {

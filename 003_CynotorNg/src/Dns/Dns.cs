@@ -19,6 +19,8 @@ namespace Cynotor.Ng.Dns
 	{
 		public static readonly Dns Instance = new Dns();
 		private static readonly Random _Random = new Random();
+		// The queries still running, so that Exit can end them.
+		private readonly List<DnsQueryExecutor> _Executors = new List<DnsQueryExecutor>();
 
 		private Dns()
 		{
@@ -29,8 +31,17 @@ namespace Cynotor.Ng.Dns
 			return true;
 		}
 
+		/// <summary>
+		/// Ends the pending queries, which report nothing more: a UDP wait is closed here, as the
+		/// timers that would close it stop with the framework.
+		/// </summary>
 		public void Exit()
 		{
+			lock (cynotor.ng.synchronization)
+			{
+				foreach (DnsQueryExecutor executor in _Executors)
+					executor.Cancel();
+			}
 		}
 
 		/// <summary>
@@ -101,7 +112,15 @@ namespace Cynotor.Ng.Dns
 			// The pool is kept under the shared lock, whether or not the caller holds it.
 			lock (cynotor.ng.synchronization)
 			{
-				cynotor.ng.threadpool.StartThread("Dns request", executor.BlockingExecutor);
+				_Executors.Add(executor);
+				cynotor.ng.threadpool.StartThread("Dns request", delegate
+				{
+					executor.BlockingExecutor();
+					lock (cynotor.ng.synchronization)
+					{
+						_Executors.Remove(executor);
+					}
+				});
 			}
 			return request;
 		}

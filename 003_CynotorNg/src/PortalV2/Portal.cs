@@ -497,9 +497,8 @@ namespace Cynotor.Ng.PortalV2
         {
             using (Cynotor.Ng.LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Portal, this))
             {
-                // The portal reference is dereferenced here, before the type check, so the caller
-                // must pass a non-null reference.
-                cynotor.ng.logtrace.FwTraceFunctionParameter(LogTrace.Activity.Portal, "SystemReferencePortal", SystemReferencePortal.GetHashCode());
+                // A null portal reference (a portal not started yet) is refused below.
+                cynotor.ng.logtrace.FwTraceFunctionParameter(LogTrace.Activity.Portal, "SystemReferencePortal", SystemReferencePortal?.GetHashCode());
                 // Sessions are refused until both the distribution number and the size are known.
                 // The refusal returns false with a null session, and the V2 wrapper turns that
                 // into an asynchronous failure.

@@ -100,6 +100,10 @@ namespace Cynotor.Ng.Configuration.Private
                     IsSet = true;
                 }
             }
+            public ValueBind.ValueTypeEnum ValueType
+            {
+                get { return _Value.ValueType; }
+            }
             public UInt32 DWordValue
             {
                 get { return _Value.DWordValue; }
@@ -409,13 +413,17 @@ namespace Cynotor.Ng.Configuration.Private
                         {
                             continue;
                         }
-                        // Set entries of different kinds throw InvalidCastException here instead
-                        // of returning false.
-                        if (myValValue.StringValue != otherValValue.StringValue)
+                        // Set entries compare by the kind each holds; entries of different kinds
+                        // differ.
+                        if (myValValue.ValueType != otherValValue.ValueType)
                         {
                             return false;
                         }
-                        if (myValValue.DWordValue != otherValValue.DWordValue)
+                        if (myValValue.ValueType == ValueBind.ValueTypeEnum.String && myValValue.StringValue != otherValValue.StringValue)
+                        {
+                            return false;
+                        }
+                        if (myValValue.ValueType == ValueBind.ValueTypeEnum.Dword && myValValue.DWordValue != otherValValue.DWordValue)
                         {
                             return false;
                         }

@@ -44,6 +44,8 @@ namespace Cynotor.Ng.Dns.Private
 		private System.Text.Encoding _Ascii = System.Text.Encoding.ASCII;
 
 		private object _TimerRef = null;
+		// The client of the last UDP try, for Cancel.
+		private UdpClient _UdpClient;
 
 		public DnsQueryExecutor(List<IPEndPoint> dnsServers, QueryPacket request, Object UserRef, DnsRequest Itf)
 		{
@@ -79,11 +81,12 @@ namespace Cynotor.Ng.Dns.Private
 						result = TryServerUdp(dnsServer);
 					}
 
-					if (result != null)
+					// A cancelled query tries no further server.
+					if (result != null || !_Itf.IsNotCancelled())
 						break;
 				}
 
-				if (result != null)
+				if (result != null || !_Itf.IsNotCancelled())
 					break;
 			}
 
@@ -204,6 +207,10 @@ namespace Cynotor.Ng.Dns.Private
 			lock (cynotor.ng.synchronization)
 			{
 				cynotor.ng.timersv2.Start(ResponseTimeout, (Cynotor.Ng.TimersV2.ITimers)this, udpClient, out _TimerRef);
+				_UdpClient = udpClient;
+				// Cancelled before this try: the wait ends at once.
+				if (!_Itf.IsNotCancelled())
+					udpClient.Close();
 			}
 
 			IPEndPoint ipEndPoint = null;
@@ -609,6 +616,19 @@ namespace Cynotor.Ng.Dns.Private
 			if (udpClient != null)
 			{
 				udpClient.Close();
+			}
+		}
+
+		/// <summary>
+		/// Called by Dns.Exit under the lock: the request reports nothing more, and a UDP wait ends
+		/// now, as its timer would have ended it.
+		/// </summary>
+		internal void Cancel()
+		{
+			_Itf.Cancel();
+			if (_UdpClient != null)
+			{
+				_UdpClient.Close();
 			}
 		}
 

@@ -87,7 +87,8 @@ namespace Cynotor.Ng.ConfigurationV2.Set.Private
     {
         const string ManagementServerLocation = "MasterManagementServer.management.example";
         const string TestManagementServerLocation = "TestMasterManagementServer.management.example";
-        const int IpPortalMasterManagementPort = 502;
+        // The appSetting "ManagementServicePort" may move the service off the fixed 502, as for 004.
+        static readonly int IpPortalMasterManagementPort = int.Parse(System.Configuration.ConfigurationManager.AppSettings["ManagementServicePort"] ?? "502");
 
         IConfiguration _Itf;
         Object _ClientReference;
