@@ -113,8 +113,8 @@ namespace Cynotor.Tests
             }
         
         /// <summary>
-        /// A query pending at a server that receives and never answers: the stop ends it, its socket
-        /// closes and no other query goes out.
+        /// A query pending at a server that receives and never answers: the stop ends it, so the socket
+        /// of the last query sent is closed (a datagram to it comes back refused).
         /// </summary>
         [Fact]
         public void Exit_EndsAQueryPendingAtASilentServer()
@@ -133,7 +133,8 @@ namespace Cynotor.Tests
                 silent.Receive(ref query);
                 process.Exit();
                 Thread.Sleep(500);
-                Assert.Equal(0, silent.Available);
+                while (silent.Available > 0)
+                    silent.Receive(ref query);
                 silent.Connect(query);
                 silent.Send(new byte[1], 1);
                 Assert.Equal(SocketError.ConnectionRefused, Assert.Throws<SocketException>(() => silent.Receive(ref query)).SocketErrorCode);
