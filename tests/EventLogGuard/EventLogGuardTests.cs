@@ -75,7 +75,9 @@ namespace Cynotor.Tests.EventLogGuard
             public bool Read(string data)
                 {
                 string error = null;
-                return Configuration.Read(data, ref error) != null;
+                // Under the framework's lock, as the module's ReadConfig calls it.
+                lock (cynotor.ng.synchronization)
+                    return Configuration.Read(data, ref error) != null;
                 }
 
             public void Exit() { cynotor.ExitCynotorFramework(); }
