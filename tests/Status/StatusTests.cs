@@ -132,6 +132,8 @@ namespace Cynotor.Tests
                 {
                 StatusProcess process = NewProcess();
                 Assert.True(process.Start("CynotorGuardTests", 1, 0, 0, 10311, false));
+                // Info messages are not kept while the LSR is not connected yet.
+                Assert.True(WaitFor(() => Lines(file).Any(l => l.StartsWith("logon "))), ReadShared(file));
                 string key = Guid.NewGuid().ToString("N");
                 process.MailProgrammer(key);
                 Assert.True(WaitFor(() => Lines(file).Any(l => l.Contains(key))), ReadShared(file));
