@@ -59,8 +59,8 @@ namespace ZENNETRA.Core {
     void DoWork(string HostnameOrAddress, IDeleteNetUse iNetUse) {
       using(CLogTrace.FunctionEntry()) {
         ProcessStartInfo startInfo = new ProcessStartInfo("net.exe");
-        // A host "srv" becomes the quoted argument "\\srv", so "use "\\srv" /delete".
-        startInfo.Arguments = String.Format("use {0} /delete", NetUseInstance.QuoteArgument("\\\\" + HostnameOrAddress));
+        // A host "srv" becomes the quoted argument "\\srv", so "use "\\srv" /delete /y".
+        startInfo.Arguments = String.Format("use {0} /delete /y", NetUseInstance.QuoteArgument("\\\\" + HostnameOrAddress));
         startInfo.WindowStyle = ProcessWindowStyle.Hidden;
         Process netproc = Process.Start(startInfo);
         netproc.WaitForExit();
