@@ -87,7 +87,7 @@ namespace Messages
             /// and raw bytes.
             /// </summary>
             public ApkFile                              m_cApkFile = new ApkFile();
-            public ApkFile                              m_cApkFileSigned = new ApkFile();
+            public ApkFileSigned                        m_cApkFileSigned = new ApkFileSigned();
         }
     }
 }
