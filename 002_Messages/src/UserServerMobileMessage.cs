@@ -223,11 +223,11 @@ namespace Messages
         public class BalanceInformation : CIE
         {
             /// <summary>
-            /// These two fields have no initializer, unlike the fields of the other elements, so
-            /// they are null until they are assigned.
+            /// These two fields carry the balance as a 64-bit integer together with the currency it
+            /// is expressed in.
             /// </summary>
-            public CInt64Field i64Balance;
-            public CStringField sCurrency;
+            public CInt64Field i64Balance = new CInt64Field();
+            public CStringField sCurrency = new CStringField();
         }
 
         public class P2PStatisticsIpAddressInfo : CIE
