@@ -116,7 +116,8 @@ namespace Cynotor.Ng.Codecs
                     return 38;
 
                 case ECodec.G722:
-                    return 9;
+                    // 64 kbit/s times 20 ms gives 160 bytes.
+                    return 160;
 
                 case ECodec.G726:
                     // 80 bytes per 20 ms is 32 kbit/s.
