@@ -352,8 +352,8 @@ namespace Cynotor.Ng.Configuration.Private
         {
             BindingFunctions bindingFunctions = obj as BindingFunctions;
 
-            // A non-BindingFunctions argument throws NullReferenceException here.
-            if (_lAllBindings.Count != bindingFunctions._lAllBindings.Count)
+            // A non-BindingFunctions argument is never equal.
+            if (bindingFunctions == null || _lAllBindings.Count != bindingFunctions._lAllBindings.Count)
             {
                 return false;
             }
