@@ -71,9 +71,16 @@ namespace Cynotor.Ng.ConfigurationV2.Private
         }
         public override int GetHashCode()
         {
-            // Reference-based hash, so equal entries can hash differently; hashed collections will
-            // not treat them as the same key.
-            return base.GetHashCode();
+            // Hash follows Equals: only the value for the entry's type contributes.
+            switch (this.Type)
+            {
+                case ConfigType.String:
+                    return StringVal == null ? 0 : StringComparer.CurrentCulture.GetHashCode(StringVal);
+                case ConfigType.Integer:
+                    return IntegerVal;
+                default:
+                    return (int)this.Type;
+            }
         }
     }
 }
