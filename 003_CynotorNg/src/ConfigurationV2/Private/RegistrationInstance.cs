@@ -21,8 +21,7 @@ namespace Cynotor.Ng.ConfigurationV2.Private
             Tree = IsTree();
         }
         /// <summary>
-        /// Set to null by Cancel. UpdatedClassData checks for null before calling, but UpdateConfig
-        /// does not.
+        /// Set to null by Cancel. UpdatedClassData and UpdateConfig check for null before calling.
         /// </summary>
         public ISubScribe<BindingClass> Itf { get; private set; } = null;
         //This method build tree structured objects, can recurs itself
@@ -354,8 +353,8 @@ namespace Cynotor.Ng.ConfigurationV2.Private
         {
             using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.Config, null))
             {
-                // This only drops the subscriber. Later tree updates through UpdateConfig would
-                // then dereference null.
+                // This only drops the subscriber. Later tree updates through UpdateConfig are
+                // then not delivered.
                 Itf = null;
             }
         }
@@ -387,11 +386,11 @@ namespace Cynotor.Ng.ConfigurationV2.Private
                             break;
                         case ChangeType.Add:
                             newValue = (BindingClass)Convert.ChangeType(BuildConfig(configKey, typeof(BindingClass), newConfigDbs, true), typeof(BindingClass));
-                            Itf.ISubScribe_New(this, _ClientReference, Location, keyOut, newValue);
+                            Itf?.ISubScribe_New(this, _ClientReference, Location, keyOut, newValue);
                             break;
                         case ChangeType.Remove:
                             oldValue = (BindingClass)Convert.ChangeType(BuildConfig(configKey, typeof(BindingClass), oldConfigDbs, true), typeof(BindingClass));
-                            Itf.ISubScribe_Deleted(this, _ClientReference, Location, keyOut, oldValue);
+                            Itf?.ISubScribe_Deleted(this, _ClientReference, Location, keyOut, oldValue);
                             break;
                         case ChangeType.Update:
                             // An update rebuilds the object from both the old and the new
@@ -399,7 +398,7 @@ namespace Cynotor.Ng.ConfigurationV2.Private
                             oldValue = (BindingClass)Convert.ChangeType(BuildConfig(configKey, typeof(BindingClass), oldConfigDbs, true), typeof(BindingClass));
                             newValue = (BindingClass)Convert.ChangeType(BuildConfig(configKey, typeof(BindingClass), newConfigDbs, true), typeof(BindingClass));
 
-                            Itf.ISubScribe_Changed(this, _ClientReference, Location, keyOut, oldValue, newValue);
+                            Itf?.ISubScribe_Changed(this, _ClientReference, Location, keyOut, oldValue, newValue);
                             break;
                         default:
                             break;
