@@ -96,6 +96,7 @@ namespace Cynotor.Ng.ConfigurationV2.Set.Private
         Object _PortalSignalingReference;
         Object _PortalSessionReference;
         Object _DnsReference;
+        bool _Cancelled;
         ManagementServiceMessage _Message;
 
         public SetInstance(IConfiguration interfaceSet, object clientReference)
@@ -195,8 +196,9 @@ namespace Cynotor.Ng.ConfigurationV2.Set.Private
             using (CLogTrace.FwFunctionEntry(Activity.Config))
             {
                 // Dropping the interface first keeps callbacks that arrive after Cancel from
-                // reaching the client.
+                // reaching the client, and a TXT answer that arrives later opens no portal.
                 _Itf = null;
+                _Cancelled = true;
                 if (_DnsReference != null)
                 {
                     // Sessions, signaling and the portal are released in reverse order of their
@@ -232,6 +234,10 @@ namespace Cynotor.Ng.ConfigurationV2.Set.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Config))
             {
+                if (_Cancelled)
+                {
+                    return;
+                }
                 // Each TXT string is expected as "<site address> <server address>". The first
                 // address that shares a local adapter's subnet wins, and the server address is
                 // then used.
@@ -353,7 +359,7 @@ namespace Cynotor.Ng.ConfigurationV2.Set.Private
                     return;
                 }
                 // A reply typed as a configuration message counts as success; any other type ends
-                // the request without telling the client.
+                // the request as failed.
                 if (_Message.CMessageType.Present &&
                      _Message.CMessageType.eMessageType.Value == ManagementServiceMessage.EMessageType.eMT_CONFIGURATION)
                 {
@@ -367,6 +373,10 @@ namespace Cynotor.Ng.ConfigurationV2.Set.Private
                 else
                 {
                     cynotor.ng.logtrace.Log("We should not come here: decoding managementservice message failed or message content is not as expected");
+                    if (_Itf != null)
+                    {
+                        _Itf.IConfiguration_Failed(this, _ClientReference, "Unexpected response from site management");
+                    }
                     this.Cancel();
                 }
 
