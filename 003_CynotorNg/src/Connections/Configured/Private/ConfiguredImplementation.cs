@@ -287,11 +287,14 @@ namespace Cynotor.Ng.Connections.Configured.Private
                 _dbsServerBindingForName.Add(GetStorageKey(newConfig), newConfig);
 
                 ConfiguredInstance instance;
-                // The instance is looked up by the new name; if the name changed, the instance
-                // registered under the old name keeps its running server.
-                if (_dbsRegistrations.TryGetValue(newConfig.Name, out instance))
+                // The old binding is stopped on the instance of the old name and the new one is
+                // started on the instance of the new name.
+                if (_dbsRegistrations.TryGetValue(oldConfig.Name, out instance))
                 {
                     instance.RemoveServerBinding(oldConfig);
+                }
+                if (_dbsRegistrations.TryGetValue(newConfig.Name, out instance))
+                {
                     instance.AddServerBinding(newConfig);
                 }
             }
@@ -378,11 +381,14 @@ namespace Cynotor.Ng.Connections.Configured.Private
                 _dbsClientBindingForName.Add(GetStorageKey(newConfig), newConfig);
 
                 ConfiguredInstance instance;
+                // Stop the old connection before starting the new one so the same key never
+                // has two running clients.
+                if (_dbsRegistrations.TryGetValue(oldConfig.Name, out instance))
+                {
+                    instance.RemoveClientBinding(oldConfig);
+                }
                 if (_dbsRegistrations.TryGetValue(newConfig.Name, out instance))
                 {
-                    // Stop the old connection before starting the new one so the same key never
-                    // has two running clients.
-                    instance.RemoveClientBinding(oldConfig);
                     instance.AddClientBinding(newConfig);
                 }
             }
