@@ -88,7 +88,7 @@ namespace Cynotor.Ng.Connections
             switch (type)
             {
                 case DataProtocol.Tpkt:
-                    _TpktMessageHeader[0] = (byte)(MessageSize >> 24);
+                    _TpktMessageHeader[0] = 3;  // version
                     _TpktMessageHeader[1] = (byte)(MessageSize >> 16);
                     _TpktMessageHeader[2] = (byte)(MessageSize >> 8);
                     _TpktMessageHeader[3] = (byte)((MessageSize & 0xFF));
@@ -159,15 +159,20 @@ namespace Cynotor.Ng.Connections
                 // 24 bit length, most significant byte first
                 return (data[offset] << 16) | (data[offset + 1] << 8) | data[offset + 2];
             }
+            else if (type == DataProtocol.Tpkt)
+            {
+                // version, then 24 bit length, most significant byte first
+                return (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
+            }
             else
             {
-                // Covers Cynotor and Tpkt: the first 4 bytes are a big-endian Int32, reversed in
+                // Covers Cynotor: the first 4 bytes are a big-endian Int32, reversed in
                 // place on little-endian machines. A high bit produces a negative size, which the
                 // decoder rejects.
                 if (BitConverter.IsLittleEndian)
                     Array.Reverse(data, offset, 4);
 
-                // Int32 for Cynotor or Tpkt
+                // Int32 for Cynotor
                 return BitConverter.ToInt32(data, offset);
             }
         }
