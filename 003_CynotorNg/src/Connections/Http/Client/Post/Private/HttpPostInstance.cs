@@ -180,8 +180,14 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
                 }
                 else
                 {
-                    string sResponse = new StreamReader(receiveStream).ReadToEnd();
-                    contentResponse = Encoding.UTF8.GetBytes(sResponse);
+                    MemoryStream responseBuffer = new MemoryStream();
+                    byte[] chunk = new byte[4096];
+                    int chunkRead;
+                    while ((chunkRead = receiveStream.Read(chunk, 0, chunk.Length)) > 0)
+                    {
+                        responseBuffer.Write(chunk, 0, chunkRead);
+                    }
+                    contentResponse = responseBuffer.ToArray();
                 }
             }
             catch (Exception x)
