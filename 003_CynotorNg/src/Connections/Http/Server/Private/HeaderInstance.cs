@@ -82,7 +82,13 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
 					return false;
 				}
 				string sBody = headerlines[i].Substring(vt[0].Length + 1);
-				Headers.Add(WebUtility.HtmlDecode(vt[0].Trim()).ToLower(), WebUtility.HtmlDecode(sBody.Trim()));
+				string sKey = WebUtility.HtmlDecode(vt[0].Trim()).ToLower();
+				if (Headers.ContainsKey(sKey))
+				{
+					Error = string.Format("Duplicate headerline:{0}", headerlines[i]);
+					return false;
+				}
+				Headers.Add(sKey, WebUtility.HtmlDecode(sBody.Trim()));
 			}
 			Valid = true;
 			return true;
