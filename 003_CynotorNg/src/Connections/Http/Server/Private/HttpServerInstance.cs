@@ -144,7 +144,7 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
         {
             // Connections remove themselves through IConnection_Stopped, which also edits this
             // list; a removal while the loop runs would break enumeration.
-            foreach (Object systemReferenceConnection in _Connections)
+            foreach (Object systemReferenceConnection in _Connections.ToList())
             {
                 switch (_ConnectionMode)
                 {
@@ -184,16 +184,19 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
         /// </summary>
         void Cynotor.Ng.Connections.Ssl.IServer.Connected(Object systemReferenceServer, Object clientReferenceServer, Object systemReferenceConnection, out Cynotor.Ng.Connections.IConnection interfaceConnection, ref Object clientReferenceConnection)
         {
+            _Connections.Add(systemReferenceConnection);
             interfaceConnection = new Connection(_ItfServer, this, _ClientReference, systemReferenceConnection, _ConnectionMode);
         }
 
         void Cynotor.Ng.Connections.Tcp.IServer.Connected(Object systemReferenceServer, Object clientReferenceServer, Object systemReferenceConnection, out Cynotor.Ng.Connections.IConnection interfaceConnection, ref Object clientReferenceConnection)
         {
+            _Connections.Add(systemReferenceConnection);
             interfaceConnection = new Connection(_ItfServer, this, _ClientReference, systemReferenceConnection, _ConnectionMode);
         }
 
         void Cynotor.Ng.Connections.Configured.IConfigured.Connected(Object systemReferenceConfigured, Object clientReferenceServer, Object systemReferenceConnection, out Cynotor.Ng.Connections.IConnection interfaceConnection, ref Object clientReferenceConnection)
         {
+            _Connections.Add(systemReferenceConnection);
             interfaceConnection = new Connection(_ItfServer, this, _ClientReference, systemReferenceConnection, _ConnectionMode);
         }
 
