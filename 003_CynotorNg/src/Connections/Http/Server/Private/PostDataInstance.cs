@@ -54,8 +54,8 @@ namespace Cynotor.Ng.Connections.Http.Server.Private
                 // notice.
                 if (parameters != null && parameters.Length == 2)
                 {
-                    // A repeated key makes Add throw, which stops the parse partway.
-                    _KeyValues.Add(HttpUtility.UrlDecode(parameters[0]), HttpUtility.UrlDecode(parameters[1]));
+                    // A repeated key keeps its last value.
+                    _KeyValues[HttpUtility.UrlDecode(parameters[0])] = HttpUtility.UrlDecode(parameters[1]);
                 }
             }
         }
