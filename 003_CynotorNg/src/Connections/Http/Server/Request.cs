@@ -22,6 +22,9 @@ namespace Cynotor.Ng.Connections.Http.Server
 		{
 			_Header = new HeaderInstance();
 			_MemStream = new MemoryStream();
+			_PostData = null;
+			ContentData = null;
+			ContentLength = 0;
 			Completed = false;
 		}
 
