@@ -425,6 +425,13 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
                     {
                         // The index is computed under the lock because IndexToSendTo changes the
                         // shared counters and estimates.
+                        if (_mqGroup == null)
+                        {
+                            _mqAlarm.FcrConfigAlarmOn();
+                            cynotor.ng.memqueue.reader.UnRead(_memQueueRef, element);
+                            cynotor.ng.timersv2.Start(3000, this, null, out _timerRef);
+                            return;
+                        }
                         mqDestination = _mqGroup[IndexToSendTo];
                         _mqAlarm.FcrSendAlarmOff(mqDestination.QueueAddress, mqDestination.QueueName);
                         cynotor.ng.logtrace.FwTrace(Cynotor.Ng.LogTrace.Activity.MsMQ, "Sending to Name:{0} Address:{1} Queue:{2}", mqDestination.Name, mqDestination.QueueAddress, mqDestination.QueueName);
