@@ -5,8 +5,8 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
     using System.Messaging;
 
     /// <summary>
-    /// Outbound connection to one private queue. Creating it starts a background purge of that
-    /// queue.
+    /// Outbound connection to one private queue. Creating it purges that queue before the
+    /// constructor returns.
     /// </summary>
     class MQDestination
     {
@@ -30,9 +30,9 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 
                 // create outbound MQ Connection
                 _mq = new MessageQueue(GetPath(sQueueAddress, sQueueName));
-                // The purge runs on its own thread, so the constructor returns before the queue is
-                // emptied. Messages sent in between may also be purged.
-                cynotor.ng.threadpool.StartThread("Purge queue", () => Purge());
+                // The purge runs before the constructor returns, so the queue is emptied before any
+                // message can be sent.
+                Purge();
             }
 
             /// <summary>
