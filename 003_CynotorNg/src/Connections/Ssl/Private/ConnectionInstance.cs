@@ -430,6 +430,9 @@ namespace Cynotor.Ng.Connections.Ssl.Private
             {
                 // the stream seems invalid drop the connection
                 cynotor.ng.logtrace.Log("Disconnecting remote:{0} because data processor encountered error:{1}", RemoteEndPointIP, description);
+                StopWatchdogTimerIfItIsRunning();
+                NotifyStopItfConnection(true, description);
+                NotifyStopItfConnectionStopped(true, description);
                 Stop();
             }
         }

@@ -638,10 +638,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                         }
                         if (_socket != null)
                         {
-                            if (_socket.Connected)
-                            {
-                                _socket.Close();
-                            }
+                            _socket.Close();
                             _socket = null;
                         }
                     }
