@@ -128,8 +128,8 @@ namespace Cynotor.Ng.Connections.Ssl.Private
         {
           cynotor.ng.logtrace.FwTrace(Activity.SslServer, "Could not find required certficate:{0}", _CertificateName);
           Cynotor.Ng.Fcr.StatusMessage statusMessage = new Cynotor.Ng.Fcr.StatusMessage(Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eError, Cynotor.Ng.Fcr.StatusInterfaceData.EError.eErrorTcpIpServerListenFailed);
-          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldIpAddress, ((IPEndPoint)_EndPoint).Address.ToString());
-          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldPortNumber, ((IPEndPoint)_EndPoint).Port);
+          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldIpAddress, EndPointAddress());
+          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldPortNumber, EndPointPort());
           statusMessage.AddField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldDescription, string.Format("NG_Framework:The server failed listening on the specified adapter/port, reason could not find specified certificate:{0}", _CertificateName));
           cynotor.ng.fcr.Send(statusMessage);
 
@@ -144,8 +144,8 @@ namespace Cynotor.Ng.Connections.Ssl.Private
         {
           cynotor.ng.logtrace.FwTrace(Activity.SslServer, ex.Message);
           Cynotor.Ng.Fcr.StatusMessage statusMessage = new Cynotor.Ng.Fcr.StatusMessage(Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eError, Cynotor.Ng.Fcr.StatusInterfaceData.EError.eErrorTcpIpServerListenFailed);
-          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldIpAddress, ((IPEndPoint)_EndPoint).Address.ToString());
-          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldPortNumber, ((IPEndPoint)_EndPoint).Port);
+          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldIpAddress, EndPointAddress());
+          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldPortNumber, EndPointPort());
           statusMessage.AddField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldDescription, string.Format("NG_Framework:The server failed listening on the specified adapter/port, reason:{0}",ex.Message));
           cynotor.ng.fcr.Send(statusMessage);
 
@@ -154,8 +154,8 @@ namespace Cynotor.Ng.Connections.Ssl.Private
         }
         {
           Cynotor.Ng.Fcr.StatusMessage statusMessage = new Cynotor.Ng.Fcr.StatusMessage(Cynotor.Ng.Fcr.StatusInterfaceData.EErrorType.eOk, Cynotor.Ng.Fcr.StatusInterfaceData.EError.eErrorTcpIpServerListenFailed);
-          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldIpAddress, ((IPEndPoint)_EndPoint).Address.ToString());
-          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldPortNumber, ((IPEndPoint)_EndPoint).Port);
+          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldIpAddress, EndPointAddress());
+          statusMessage.AddKeyField(Cynotor.Ng.Fcr.StatusInterfaceData.EField.eFieldPortNumber, EndPointPort());
           cynotor.ng.fcr.Send(statusMessage);
         }
 
@@ -169,6 +169,18 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         StartAcceptingConnections();
       }
+    }
+
+    private string EndPointAddress()
+    {
+      IPEndPoint ipEndPoint = _EndPoint as IPEndPoint;
+      return ipEndPoint != null ? ipEndPoint.Address.ToString() : ((DnsEndPoint)_EndPoint).Host;
+    }
+
+    private int EndPointPort()
+    {
+      IPEndPoint ipEndPoint = _EndPoint as IPEndPoint;
+      return ipEndPoint != null ? ipEndPoint.Port : ((DnsEndPoint)_EndPoint).Port;
     }
 
     private void _acceptEventArg_Completed(object sender, SocketAsyncEventArgs e)
