@@ -251,10 +251,11 @@ namespace Cynotor.Ng.Connections.SureStore.Server.Private
                         return;
                     }
                 }
-                catch {
+                catch (Exception ex) {
+                    cynotor.ng.logtrace.Log("Server:[{0}] Preprocessing of message from server {1} failed: {2}", Name, remoteEP, ex.Message);
+                    return;
                 }
-                // Reached both when the preprocessor returns true and when it throws, because the
-                // empty catch swallows the exception; either way an empty TMessageOut is stored if
+                // Reached only when the preprocessor returns true; an empty TMessageOut is stored if
                 // none was produced.
                 if (msgOut == null) {
                     msgOut = new TMessageOut();
