@@ -91,14 +91,15 @@ using(LT.CLogTrace.FwFunctionEntry(LT.Activity.TcpClient, this)) {
 		{
 using(LT.CLogTrace.FwFunctionEntry(LT.Activity.TcpClient, this)) {
 			cynotor.ng.logtrace.FwTraceFunctionParameter(LT.Activity.TcpClient, "SocketError", e.SocketError);
-			if (!Canceled)
+			IClient itfClient = _itfClient;
+			if (itfClient != null)
 			{
 				if (e.SocketError == SocketError.Success)
 				{
 				cynotor.ng.logtrace.FwTrace(LT.Activity.TcpClient, "Socket ok ConnectEventArg Operation={0}", this._connectEventArg.LastOperation);
 					if(e.ConnectSocket.Connected) {
 					ConnectionInstance connInst = new ConnectionInstance(e.ConnectSocket, _DataProtocol, false, null, this._DisplayName);
-					_itfClient.Success(this, _ClientReference, connInst, out connInst._iConnection, ref connInst._ClientReference);
+					itfClient.Success(this, _ClientReference, connInst, out connInst._iConnection, ref connInst._ClientReference);
 					if (!connInst.Cancelled)
 					{
 						connInst.Start();
@@ -112,13 +113,13 @@ using(LT.CLogTrace.FwFunctionEntry(LT.Activity.TcpClient, this)) {
 						}
 					}
 					} else {
-						_itfClient.Failed(this, _ClientReference, "The socket is not connected");
+						itfClient.Failed(this, _ClientReference, "The socket is not connected");
 					}
 				}
 				else
 				{
 				cynotor.ng.logtrace.FwTrace(LT.Activity.TcpClient, "Socket error ConnectEventArg Operation={0}", this._connectEventArg.LastOperation);
-					_itfClient.Failed(this, _ClientReference, e.SocketError.ToString());
+					itfClient.Failed(this, _ClientReference, e.SocketError.ToString());
 				}
 			}
 			else // Cancelled
