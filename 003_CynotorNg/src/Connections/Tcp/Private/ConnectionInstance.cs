@@ -566,10 +566,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     }
                     if (_socket != null)
                     {
-                        if (_socket.Connected)
-                        {
-                            _socket.Close();
-                        }
+                        _socket.Close();
                         _socket = null;
                     }
                 }
@@ -659,10 +656,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     }
                     if (_socket != null)
                     {
-                        if (_socket.Connected)
-                        {
-                            _socket.Close();
-                        }
+                        _socket.Close();
                         _socket = null;
                     }
                 }
