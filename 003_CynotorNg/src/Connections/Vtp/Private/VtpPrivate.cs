@@ -888,9 +888,9 @@ namespace Cynotor.Ng.Connections.Vtp.Private
             {
                 cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "PacketNumber = {0}", packetNumber);
 
-                // The test counts as finished once the echoed number reaches the configured packet
-                // count.
-                if (packetNumber >= numberOfProbePackets)
+                // The test counts as finished once every packet is sent and the echoed number
+                // matches the low 8 bits of the last packet sent.
+                if ((echoCounter >= numberOfProbePackets) && (packetNumber == (echoCounter & 0xff)))
                 {
                     return true;
                 }
@@ -1034,14 +1034,14 @@ namespace Cynotor.Ng.Connections.Vtp.Private
                 }
 
 
-                // Only the first numberOfProbePackets - 1 samples enter the statistics. With the
-                // default 50 packets, 49 samples are averaged.
-                int iterations = numberOfProbePackets - 1;
+                // At most the first numberOfProbePackets - 1 stored samples enter the statistics.
+                // With the default 50 packets, 49 samples are averaged.
+                int iterations = System.Math.Min(numberOfProbePackets - 1, PacketTimes.Count);
 
-                // With two packets or fewer, stdev and stdevAllowedDeviation both stay 0, so the
+                // With fewer than two samples, stdev and stdevAllowedDeviation both stay 0, so the
                 // jitter check further down always passes. Only the delay and round-trip limits
                 // then decide.
-                if (numberOfProbePackets > 2)
+                if (iterations > 1)
                 {
                     UInt64 sumTime;
                     sumTime = 0;
@@ -1099,7 +1099,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
 
                 TPacketTimes TimePrev;
 
-                TimePrev = PacketTimes[0];
+                TimePrev = (PacketTimes.Count > 0) ? PacketTimes[0] : new TPacketTimes();
 
                 // The per-packet trace stops after 99 entries, however many packets were probed.
                 for (int pos = 1; (pos < iterations) && (pos < 100); pos++)
