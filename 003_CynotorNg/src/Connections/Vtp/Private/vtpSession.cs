@@ -252,9 +252,9 @@ namespace Cynotor.Ng.Connections.Vtp.Private
         {
             using (CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Vtp, this))
             {
-                // Messages are always sent with false for the flag that sendData fills from
-                // _EncryptionRequired, whatever the session setting.
-                VtpClientProtocol.sendSessionMessage(Channel, message, false);
+                // Messages are sent with the same flag that sendData fills from
+                // _EncryptionRequired, following the session setting.
+                VtpClientProtocol.sendSessionMessage(Channel, message, _EncryptionRequired);
             }
 
         }
