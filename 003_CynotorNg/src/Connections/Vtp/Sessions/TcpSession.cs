@@ -79,9 +79,9 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions
 		{
 			using ( CLogTrace.FwFunctionEntry( Activity.Vtp, this ) )
 			{
-				// A connect error is passed on only if the connection was up; before connecting
-				// the subclass gets no callback.
-				if (Connected)
+				// A connect error is passed on only if the connection was not yet up; once
+				// connected the subclass gets no connect error callback.
+				if (!Connected)
 					tcpSessionConnectError(error);
 				
 				Connected = false;
@@ -135,9 +135,9 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions
 								Connected = true;
 								break;
 							case VtpTcpProxyMessage.MessageType.EMessageType.NotifyConnectError:
-								// A connect error from the proxy before a connection existed is
-								// dropped without a callback.
-								if (Connected)
+								// A connect error from the proxy is reported only while no
+								// connection exists.
+								if (!Connected)
 									tcpSessionConnectError("");
 								
 								Connected = false;
