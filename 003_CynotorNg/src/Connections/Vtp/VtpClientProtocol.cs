@@ -108,6 +108,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                         clearByteByffer();
                                         Buffer.BlockCopy(tempBuffer, 0, recvBuffer, 0, tempBuffer.Count());
                                         bytesInBuffer = tempBuffer.Count();
+                                        rxDecodeFromProxy(connectionReference, null, 0);
                                     } else {
                                         recvBuffer = null;
                                         bytesInBuffer = 0;
@@ -156,7 +157,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                     byte rxSequence = recvBuffer[1];
                                     short deltaSequence = (short) (rxSequence - channel.rtp.previousSequence);
                                     if (deltaSequence <= 0) {
-                                        deltaSequence = (short) ((rxSequence & 0xff) - channel.rtp.previousSequence);
+                                        deltaSequence = (sbyte) (rxSequence - channel.rtp.previousSequence);
                                     }
                                     if (deltaSequence < 0) {
                                         deltaSequence = (short) -deltaSequence;
@@ -188,7 +189,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                                         byte rxSequence = recvBuffer[1];
                                         short deltaSequence = (short) (rxSequence - channel.rtp.previousSequence);
                                         if (deltaSequence <= 0) {
-                                            deltaSequence = (short) ((rxSequence & 0xff) - channel.rtp.previousSequence);
+                                            deltaSequence = (sbyte) (rxSequence - channel.rtp.previousSequence);
                                         }
                                         if (deltaSequence < 0) {
                                             deltaSequence = (short) -deltaSequence;
