@@ -30,13 +30,13 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
 
             /// <summary>
             /// Parses the form made by toString: Address[a.b.c.d] ServiceName[name]. An empty
-            /// service name leaves a single token, so tokens[1] throws.
+            /// service name leaves a single token and gives an empty ServiceName.
             /// </summary>
             public Proxy(string proxy, bool emergency)
             {
                 string[] tokens = proxy.Split(new[] { "Address[", "] ServiceName[", "]" }, System.StringSplitOptions.RemoveEmptyEntries);
                 Address = IpAddress.StringToInt(tokens[0]);
-                ServiceName = tokens[1];
+                ServiceName = tokens.Length > 1 ? tokens[1] : "";
                 Emergency = emergency;
             }
 
