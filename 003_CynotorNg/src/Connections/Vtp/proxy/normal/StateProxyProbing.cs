@@ -93,12 +93,11 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
 			using (CLogTrace.FwFunctionEntry(Activity.Vtp, Name))
 			{
 				Context.stopEchoTimer();
-				// Unlike other states, cancel here restarts the machine instead of completing the
-				// stop.
+				// As in other states, cancel here stays idle and completes the stop.
 				Context.reportDisconnectOnBehalfOfClient();
 				Context.disconnectFromProxy("Cancel requested");
 				setState(StateIdle.Instance);
-				Context.start();
+				Context.stopCompleted();
 			}
 			return;
 		}
