@@ -67,12 +67,13 @@ namespace Cynotor.Queues
         {
             T t = default(T);
 
-            // Stops on any result other than eOk. That is shutdown with the queue drained, or
-            // eTimeout when another reader took the item that woke this one.
-            while (this.Read(out t).Equals(EReadResult.eOk))
+            // Stops only on shutdown with the queue drained. eTimeout, when another reader took the
+            // item that woke this one, just waits again.
+            EReadResult eResult;
+            while (!(eResult = this.Read(out t)).Equals(EReadResult.eShutdown))
             {
                 // Without a subscriber the item is still dequeued and dropped.
-                if (Dequeued != null)
+                if (eResult.Equals(EReadResult.eOk) && Dequeued != null)
                 {
                     this.Dequeued(t);
                 }
