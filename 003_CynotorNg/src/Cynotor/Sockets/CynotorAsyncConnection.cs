@@ -584,9 +584,8 @@ namespace Cynotor.Sockets
 
         /// <summary>
         /// Bytes are queued to the underlying socket for transmision, the timestamp is
-        /// always attached to the message trasmitted. Notice that the call back will return the buffer with
-        /// all the extra bytes required by the protocol. You must skip the extra bytes as per the protocol used.
-        /// Use the MessageType argument of the CynotorAsyncEventArgs to determine the bytes to skip.
+        /// always attached to the message trasmitted. Notice that the call back returns the buffer without
+        /// the extra bytes required by the protocol.
         /// Any object you passed at this procedure will be forwarded in the SendCompleted call back.
         /// </summary>
         /// <param name="buf">The bytes to transmit. The bytes number being transmitted can be slipped by passing
@@ -806,11 +805,11 @@ namespace Cynotor.Sockets
                         CynotorAsyncEventArgs ev = new CynotorAsyncEventArgs(this);
                         ev.LastSocketError = e.SocketError;
                         ev.SetSendObjectParameter(((SendInfo)e.UserToken).usrSuppliedObject);
-                        // The callback buffer always drops the first 5 bytes and reports
-                        // BytesTransferred minus 5. That matches the framed format only. For the
-                        // 4-byte framing it also cuts one payload byte, and for raw TCP it cuts
-                        // five, so callers must apply the offset for the protocol in use.
-                        ev.SetBuffer(e.Buffer.Skip(5).ToArray(), e.BytesTransferred-5);
+                        // The callback buffer drops the header of the protocol in use (5 bytes
+                        // framed, 4 bytes old framing, none for raw TCP) and reports the
+                        // transferred bytes minus that header.
+                        int iHeader = protocol == AsyncProtocol.CynotorAsync ? 5 : (protocol == AsyncProtocol.OldCynotorAsync ? 4 : 0);
+                        ev.SetBuffer(e.Buffer.Skip(iHeader).ToArray(), e.BytesTransferred - iHeader);
                         SendCompleted(this, ev);
                     }
                 }
@@ -1042,6 +1041,7 @@ namespace Cynotor.Sockets
         {
             // All parser callbacks and watchdog traffic are serialized on this shared
             // synchronization object, so they run one at a time.
+            lock (_globalLock)
             lock (cynotor.ng.synchronization)
             {
             Activity logActivity = Activity.General;
