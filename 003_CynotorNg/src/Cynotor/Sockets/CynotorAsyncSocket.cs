@@ -49,6 +49,11 @@ namespace Cynotor.Sockets
 			{
 				_AsyncWaitHandle.Set();
 				_AsyncCompleted = true;
+
+				if (_AsyncCallback != null)
+				{
+					_AsyncCallback(this);
+				}
 			}
 			#endregion
 		}
@@ -75,8 +80,8 @@ namespace Cynotor.Sockets
 
         void _socket_StopAsyncComplete(object sender, EventArgs e)
         {
-            _AsyncCompleted = true;
             _AsyncWaitHandle.Set();
+            _AsyncCompleted = true;
 
             if (_AsyncCallback != null)
             {
@@ -394,6 +399,10 @@ namespace Cynotor.Sockets
             {
                 lock (_globalLock)
                 {
+                    if (connections.Count == 0)
+                    {
+                        return true;
+                    }
                     _bIsStopping = true;
                 }
 
