@@ -39,6 +39,8 @@ namespace Cynotor.Sockets.Parsers
 
         StringBuilder _builder = new StringBuilder();
 
+        Decoder _unicodeDecoder = Encoding.Unicode.GetDecoder();
+
 
         public StringParser()
         {
@@ -63,7 +65,9 @@ namespace Cynotor.Sockets.Parsers
 
             if (_bUnicode)
             {
-                sTemp = Encoding.Unicode.GetString(buf, 0, iSize);
+                Char[] chars = new Char[_unicodeDecoder.GetCharCount(buf, 0, iSize)];
+                _unicodeDecoder.GetChars(buf, 0, iSize, chars, 0);
+                sTemp = new String(chars);
             }
             else
             {
@@ -72,6 +76,8 @@ namespace Cynotor.Sockets.Parsers
             #endregion
 
             #region look for a termination
+            sTemp = _builder.ToString() + sTemp;
+            _builder.Length = 0;
             Int32 beginSub = sTemp.IndexOf(_sTermination);
             //no termination - started at 0 and did not find the terminator string
             if (beginSub == -1)
@@ -95,7 +101,7 @@ namespace Cynotor.Sockets.Parsers
             {
                 if (beginSub == -1)
                 {
-                    if (startAt == iSize)
+                    if (startAt == sTemp.Length)
                     {
                         _builder.Length = 0;
                         return;
@@ -125,7 +131,7 @@ namespace Cynotor.Sockets.Parsers
 
                 beginSub = sTemp.IndexOf(_sTermination, startAt);
 
-            } while (startAt < iSize);
+            } while (startAt < sTemp.Length);
             #endregion
         }
     }
