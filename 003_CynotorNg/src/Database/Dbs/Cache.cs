@@ -146,11 +146,14 @@ namespace Cynotor.Ng.Database.Dbs
                 // Set wakes the reload thread; the event and queue are then nulled, and
                 // ReloadCaches checks both for null so it leaves its loop instead of waiting
                 // forever.
-                ReloadResetEvent.Set(); // let thread finish work
-                ReloadResetEvent.Dispose();
-                ReloadResetEvent = null;
-                ReloadQueue.Clear();
-                ReloadQueue = null;
+                lock (cynotor.ng.synchronization)
+                {
+                    ReloadResetEvent.Set(); // let thread finish work
+                    ReloadResetEvent.Dispose();
+                    ReloadResetEvent = null;
+                    ReloadQueue.Clear();
+                    ReloadQueue = null;
+                }
 
                 _Inited = false;
             }
@@ -756,9 +759,8 @@ namespace Cynotor.Ng.Database.Dbs
         /// </summary>
         void ReloadCaches()
         {
-            // Ends once Exit nulls the event. A WaitOne on an event that Exit has just disposed
-            // can throw instead.
-            while (ReloadResetEvent != null && ReloadResetEvent.WaitOne())
+            // Ends once Exit nulls or disposes the event.
+            while (WaitForReload(ReloadResetEvent))
             {
                 IDbsCache Cache = null;
 
@@ -782,6 +784,18 @@ namespace Cynotor.Ng.Database.Dbs
                         Cache = (ReloadQueue != null && ReloadQueue.Count > 0) ? ReloadQueue.Dequeue() : null;
                     }
                 }
+            }
+        }
+
+        private static bool WaitForReload(ManualResetEvent ResetEvent)
+        {
+            try
+            {
+                return ResetEvent != null && ResetEvent.WaitOne();
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
             }
         }
 
@@ -821,7 +835,7 @@ namespace Cynotor.Ng.Database.Dbs
 
                     foreach (IDbsCache DbsCache in Caches)
                     {
-                        if (DbsCache.CacheName.ToLower().CompareTo(newConfig.CacheName.ToLower()) == 0)
+                        if (newConfig != null && !string.IsNullOrEmpty(newConfig.CacheName) && DbsCache.CacheName.ToLower().CompareTo(newConfig.CacheName.ToLower()) == 0)
                         {
                             FrameworkReferenceCache = DbsCache;
                             break;
@@ -853,7 +867,7 @@ namespace Cynotor.Ng.Database.Dbs
                     {
                         FrameworkReferenceCache = null;
 
-                        if (DbsCache.ConnectionName.ToLower().CompareTo(newConfig.ConnectionName.ToLower()) == 0)
+                        if (newConfig != null && !string.IsNullOrEmpty(newConfig.ConnectionName) && DbsCache.ConnectionName.ToLower().CompareTo(newConfig.ConnectionName.ToLower()) == 0)
                         {
                             FrameworkReferenceCache = DbsCache;
 
