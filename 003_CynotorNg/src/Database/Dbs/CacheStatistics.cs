@@ -111,12 +111,12 @@ namespace Cynotor.Ng.Database.Dbs
         #endregion
 
         /// <summary>
-        /// Equality compares only CacheName; the base hash is kept, so two equal instances may
-        /// still hash differently in hashed collections.
+        /// Equality compares only CacheName; the hash is taken from CacheName as well, so two equal
+        /// instances hash alike in hashed collections.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return CacheName == null ? 0 : CacheName.GetHashCode();
         }
 
         public override bool Equals(object obj)
