@@ -941,10 +941,13 @@ namespace Cynotor.Ng.Database.Dbs
 
 						if (_ConnectionPoolRef != null)
 						{
-							// Only the source/user/password form is passed on here, even when the
-							// configuration carries a connection string; the name is passed
-							// lower-cased, while NewData passes it as configured.
-							_ConnectionPoolRef.SetNewInfo(newConfig.DataSource, newConfig.Username, newConfig.Password, (UInt32)newConfig.PoolSize, newConfig.PoolName.ToLower());
+							// The connection string form is passed on when the configuration
+							// carries one; the name is passed lower-cased, while NewData passes it
+							// as configured.
+							if (!String.IsNullOrEmpty(newConfig.ConnectionString))
+								_ConnectionPoolRef.SetNewInfo(newConfig.ConnectionString, (UInt32)newConfig.PoolSize, newConfig.PoolName.ToLower());
+							else
+								_ConnectionPoolRef.SetNewInfo(newConfig.DataSource, newConfig.Username, newConfig.Password, (UInt32)newConfig.PoolSize, newConfig.PoolName.ToLower());
 						}
 					}
 					else
@@ -975,10 +978,9 @@ namespace Cynotor.Ng.Database.Dbs
 
 					foreach (Private.IDbsConnectionPoolObject cpo in ConnectionPools)
 					{
-						// This comparison is ordinal and case-sensitive, unlike the lower-cased
-						// lookups used elsewhere, so the pool is found only if its name matches
-						// the configuration's casing exactly.
-						if (cpo.GetPoolName().CompareTo(deletedConfig.PoolName) == 0)
+						// This comparison is lower-cased, like the lookups used elsewhere, so
+						// the pool is found regardless of the configuration's casing.
+						if (cpo.GetPoolName().ToLower() == deletedConfig.PoolName.ToLower())
 						{
 							_ConnectionPoolRef = cpo;
 							break;
