@@ -375,6 +375,14 @@ namespace Cynotor.Ng.Database.Dbs.Private {
 						cynotor.ng.fcr.Send(msg);
 					}
 				}
+			} catch(Exception ex) {
+				lock(cynotor.ng.synchronization) {
+					StatusMessage msg = new StatusMessage(StatusInterfaceData.EErrorType.eError,StatusInterfaceData.EError.eErrorDbsConnection);
+					msg.AddKeyField(StatusInterfaceData.EField.eFieldCacheName,CacheName);
+					msg.AddField(StatusInterfaceData.EField.eFieldDbsAlias,DataSource);
+					msg.AddField(StatusInterfaceData.EField.eFieldDbsProblemDescription,ex.GetBaseException().Message.Trim('\r','\n'));
+					cynotor.ng.fcr.Send(msg);
+				}
 			}
 			// Every path that fails to leave an open connection ends here, including an empty
 			// connection string.
@@ -568,7 +576,7 @@ namespace Cynotor.Ng.Database.Dbs.Private {
 				// Data older than twice the reload interval is reported as stale, e.g. 130 seconds
 				// with a 60 second interval. Any later request that finds fresh data sends the
 				// matching OK.
-				if((DateTime.Now - Data.TimeLoaded).TotalSeconds > ReloadIntervalSec * 2) {
+				if(ReloadIntervalSec > 0 && (DateTime.Now - Data.TimeLoaded).TotalSeconds > ReloadIntervalSec * 2) {
 					StatusMessage msg = new StatusMessage(StatusInterfaceData.EErrorType.eError,StatusInterfaceData.EError.eErrorOldData);
 					msg.AddKeyField(StatusInterfaceData.EField.eFieldCacheName,CacheName);
 					msg.AddField(StatusInterfaceData.EField.eFieldDbsAlias,DataSource);
