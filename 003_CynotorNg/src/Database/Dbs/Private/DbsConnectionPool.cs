@@ -157,11 +157,13 @@ namespace Cynotor.Ng.Database.Dbs.Private
 						this.PoolSize = PoolSize;
 
                         cynotor.ng.logtrace.FwTrace(Activity.Database, "Starting new connections");
-						// Copy the idle and starting connections before Start, because Start
+						// Copy the idle, starting and failed connections before Start, because Start
 						// refills StartingConnections. Stopping from the copy afterwards leaves
 						// only the new set in the lists.
 						List<DbsConnection<TConnection>> TempAvailableConnections = new List<DbsConnection<TConnection>>(AvailableConnections);
 						TempAvailableConnections.AddRange(StartingConnections);
+						TempAvailableConnections.AddRange(FailedConnections);
+						FailedConnections.Clear();
 						
 						StartingConnections.Clear();
 
@@ -253,6 +255,8 @@ namespace Cynotor.Ng.Database.Dbs.Private
                         cynotor.ng.logtrace.FwTrace(Activity.Database, "Starting new connections");
 						List<DbsConnection<TConnection>> TempAvailableConnections = new List<DbsConnection<TConnection>>(AvailableConnections);
 						TempAvailableConnections.AddRange(StartingConnections);
+						TempAvailableConnections.AddRange(FailedConnections);
+						FailedConnections.Clear();
 
 						StartingConnections.Clear();
 
@@ -501,7 +505,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
 
 						PoolUp();
 					}
-					else if (AvailableConnections.Count == 0 && UnavailableConnections.Count == 0 && FailedConnections.Count == 0) // shutdown complete...
+					else if (IsStopping && AvailableConnections.Count == 0 && UnavailableConnections.Count == 0 && FailedConnections.Count == 0) // shutdown complete...
 					{
                         IsConnectionPoolDown = false;
 
