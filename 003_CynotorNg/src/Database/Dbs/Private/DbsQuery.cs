@@ -124,6 +124,8 @@ namespace Cynotor.Ng.Database.Dbs.Private
                 if (Transaction == null)
                 {
                     this.Transaction = null;
+                    if (Command != null)
+                        Command.Transaction = null;
                     cynotor.ng.logtrace.FwTrace(Activity.Database, "Transaction removed.");
                 }
                 else if (!Object.ReferenceEquals(this.Transaction, Transaction))
