@@ -90,6 +90,7 @@ namespace Cynotor.Ng.Database.Dbs.Private
                     else
                     {
                         LastError = Query.Connection.GetLastError();
+                        CurrentQuery = null;
                         return false;
                     }
                 }
@@ -159,6 +160,10 @@ namespace Cynotor.Ng.Database.Dbs.Private
                     else
                     {
                         cynotor.ng.logtrace.FwTrace(Activity.Database, "FrameworkReferenceQuery{{{0}}} was cancelled. Skipping.", CQuery.GetHashCode());
+                        if (Object.ReferenceEquals(LastQueryAdded, CQuery))
+                        {
+                            LastQueryAdded = null;
+                        }
                     }
                 }
             }
