@@ -78,7 +78,7 @@ namespace Cynotor.Ng.Database.Elastic.Private
                             {
                                 // Interface is read when the thread runs; if Cancel happened first
                                 // it is null here.
-                                Interface.IElasticUp(this, ClientReference);
+                                Interface?.IElasticUp(this, ClientReference);
                             }
                         }
                     });
@@ -91,7 +91,7 @@ namespace Cynotor.Ng.Database.Elastic.Private
                         {
                             using (CLogTrace.FwFunctionEntry(Activity.Elastic, this))
                             {
-                                Interface.IElasticDown(this, ClientReference);
+                                Interface?.IElasticDown(this, ClientReference);
                             }
                         }
                     });
