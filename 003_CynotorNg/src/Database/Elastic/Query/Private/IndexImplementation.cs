@@ -39,7 +39,7 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Elastic))
             {
-                ((ISearchInstance)systemReference).Cancel();
+                ((IIndexInstance)systemReference).Cancel();
             }
         }
     }
