@@ -263,11 +263,10 @@ namespace Cynotor.Ng.Database.Message
 					}
 					else
 					{
-						// Length is treated as the end index, not as a count of bytes. Offset 2
-						// with Length 5 copies 3 bytes, the ones at index 2 to 4. Length below
-						// Offset makes the array size negative and throws.
-						byte[] Temp = new byte[Length - Offset];
-						System.Array.Copy(Value, Offset, Temp, 0, Length - Offset);
+						// Length is a count of bytes, not an end index. Offset 2 with Length 5
+						// copies 5 bytes, the ones at index 2 to 6.
+						byte[] Temp = new byte[Length];
+						System.Array.Copy(Value, Offset, Temp, 0, Length);
 						Value2.Value = Temp;
 					}
 				}
@@ -773,16 +772,16 @@ namespace Cynotor.Ng.Database.Message
 					Isnull.Value = false;
 
 					// The same rule as in the Query variant applies here. Only a whole array is
-					// stored by reference, and Length acts as the end index, so Offset 2 with
-					// Length 5 copies 3 bytes.
+					// stored by reference, and Length is a count of bytes, so Offset 2 with
+					// Length 5 copies 5 bytes.
 					if ((Length == Value.Length) && (Offset == 0))
 					{
 						Value2.Value = Value;
 					}
 					else
 					{
-						byte[] Temp = new byte[Length - Offset];
-						System.Array.Copy(Value, Offset, Temp, 0, Length - Offset);
+						byte[] Temp = new byte[Length];
+						System.Array.Copy(Value, Offset, Temp, 0, Length);
 						Value2.Value = Temp;
 					}
 				}
