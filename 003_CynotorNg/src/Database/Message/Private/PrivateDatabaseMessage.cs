@@ -368,9 +368,9 @@ namespace Cynotor.Ng.Database.Message.Private
                             else
                             {
                                 isNull.Value = false;
-                                // This cast throws for non-string values that fell into the string
-                                // default, for example a bool column.
-                                field.Value = (string)row.ItemArray[i];
+                                // Non-string values that fell into the string default, for example
+                                // a bool column, are sent as their string form.
+                                field.Value = Convert.ToString(row.ItemArray[i]);
                             }
                             break;
                         }
@@ -592,9 +592,8 @@ namespace Cynotor.Ng.Database.Message.Private
             case EColumnType.ctTimestamp:
                 return typeof(DateTime);
             case EColumnType.ctTime:
-                // Time maps to DateTime here even though GetDataObject returns a TimeSpan for
-                // ctTime.
-                return typeof(DateTime);
+                // Time maps to TimeSpan, matching what GetDataObject returns for ctTime.
+                return typeof(TimeSpan);
             case EColumnType.ctDate:
                 return typeof(DateTime);
             case EColumnType.ctDouble:
