@@ -338,13 +338,14 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 				}
 				else
 				{
-					// The reload timer is not restarted here, so polling stops for this cache when
-					// the ID row is missing; the mail is sent only once per instance.
+					// When the ID row is missing, polling continues at the failure interval; the
+					// mail is sent only once per instance.
 					if (!GeneralInfoNoIDMailSent)
 					{
 						cynotor.ng.guard.SendMailToProgrammer(@"ID '{0}' was not found in STATUSER.GENERALINFO for cache {1}", GeneralInfoID, Name);
 						GeneralInfoNoIDMailSent = true;
 					}
+					StartReloadTimer(false, false);
 				}
 			}
 		}
