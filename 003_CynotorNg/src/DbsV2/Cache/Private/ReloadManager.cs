@@ -56,7 +56,7 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 			{
 				if ((CurrentlyLoadingCache == null) || (CurrentlyLoadingCache.NextLoadTableData == null) || (!ReferenceEquals(CurrentlyLoadingCache, Cache)) || (CurrentlyLoadingCache.NextLoadTableData.Count > 0))
 				{
-					if (!CachesToReload.Contains(Cache))
+					if (!CachesToReload.Skip(ReferenceEquals(CurrentlyLoadingCache, Cache) ? 1 : 0).Contains(Cache))
 					{
 						CachesToReload.Enqueue(Cache);
 						QueueWaitHandle.Set();
@@ -645,6 +645,10 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 							{
 								Done(true, false);
 							}
+						}
+						else
+						{
+							Done(false, false, "Cancelled");
 						}
 					}
 				}
