@@ -61,6 +61,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool
             // Restarts the rate window here, so the first QueriesPerSecond read within a second
             // returns the value copied from the older statistics.
             LastCalculation = DateTime.Now;
+            LastNrOfQueries = NrOfQueries;
         }
 
         public int QueriesPerSecond
@@ -74,7 +75,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool
                 if (Duration.TotalMilliseconds >= 1000)
                 {
                     // Example: 2500 new queries over 2000 ms give (2500 / 2.0) = 1250.
-                    // LastNrOfQueries starts at 0, so the first window counts all queries so far.
+                    // LastNrOfQueries is set to the copied count when the window restarts, so only new queries count.
                     LastQueriesPerSecond = (int)((NrOfQueries - LastNrOfQueries) / (Duration.TotalMilliseconds / 1000.0));
                     LastCalculation = Now;
                     LastNrOfQueries = NrOfQueries;
