@@ -21,8 +21,8 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Private
         [ConfigNameValue("connectionstring", DefaultValue = "")]
         public string ConnectionString { get; private set; }
         /// <summary>
-        /// Uses the raw connection string when any of name, username or password is null or empty.
+        /// Uses the raw connection string when any of name, data source, username or password is null or empty.
         /// </summary>
-        public bool UseConnectionString { get { return string.IsNullOrEmpty(PoolName) || string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Password); } }
+        public bool UseConnectionString { get { return string.IsNullOrEmpty(PoolName) || string.IsNullOrEmpty(DataSource) || string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Password); } }
     }
 }
