@@ -183,13 +183,13 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query
 
         /// <summary>
         /// Non-generic reader that wraps the row callbacks in an adapter and yields raw object[]
-        /// rows. arrayBindCount is not forwarded, so the generic overload sees null.
+        /// rows. arrayBindCount is forwarded to the generic overload.
         /// </summary>
         public void StartReader(object systemReferenceConnectionPoolOrTransaction, IQueryReader interfaceQueryReader, object clientReferenceQuery, out object systemReferenceQuery,
                                string query, uint fetchCount, IEnumerable<ParameterBinding> parameters, bool isReadOnlyQuery, int commandTimeout, bool disableLockTimeout, int? arrayBindCount = null)
         {
             StartReader<object[]>(systemReferenceConnectionPoolOrTransaction, new IQueryReaderConverter(interfaceQueryReader), clientReferenceQuery, out systemReferenceQuery,
-                                  query, null, fetchCount, parameters, isReadOnlyQuery, commandTimeout, disableLockTimeout);
+                                  query, null, fetchCount, parameters, isReadOnlyQuery, commandTimeout, disableLockTimeout, arrayBindCount);
         }
 
         /// <summary>
@@ -232,13 +232,13 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query
         }
 
         /// <summary>
-        /// Plain DataTable form. arrayBindCount is not forwarded to the generic overload.
+        /// Plain DataTable form. arrayBindCount is forwarded to the generic overload.
         /// </summary>
         public void StartDataTable(object systemReferenceConnectionPoolOrTransaction, IQueryDataTable interfaceQueryDataTable, object clientReferenceQuery, out object systemReferenceQuery, 
                                    string query, IEnumerable<ParameterBinding> parameters, bool isReadOnlyQuery, int CommandTimeout, bool DisableLockTimeout, int? arrayBindCount = null)
         {
             StartDataTable<DataTable>(systemReferenceConnectionPoolOrTransaction, interfaceQueryDataTable, clientReferenceQuery, out systemReferenceQuery, 
-                                      query, parameters, isReadOnlyQuery, CommandTimeout, DisableLockTimeout);
+                                      query, parameters, isReadOnlyQuery, CommandTimeout, DisableLockTimeout, arrayBindCount);
         }
 
         /// <summary>
@@ -276,14 +276,14 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query
         }
 
         /// <summary>
-        /// Untyped scalar form. arrayBindCount is not forwarded to the generic overload.
+        /// Untyped scalar form. arrayBindCount is forwarded to the generic overload.
         /// </summary>
         public void StartScalar(object systemReferenceConnectionPoolOrTransaction, IQueryScalar interfaceQueryScalar, object clientReferenceQuery, out object systemReferenceQuery, 
                                 string query, IEnumerable<ParameterBinding> parameters = null, bool isReadOnlyQuery = false, int commandTimeout = 30, 
                                 bool disableLockTimeout = false, int? arrayBindCount = null)
         {
             StartScalar<object>(systemReferenceConnectionPoolOrTransaction, interfaceQueryScalar, clientReferenceQuery, out systemReferenceQuery, query, parameters, isReadOnlyQuery, 
-                                commandTimeout, disableLockTimeout);
+                                commandTimeout, disableLockTimeout, arrayBindCount);
         }
 
         /// <summary>
@@ -454,9 +454,8 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Query
         {
             using (CLogTrace.FwFunctionEntry(Activity.Database))
             {
-                // The check is on ReaderQuery, so a data-table query throws here despite the
-                // parameter name. The cast assumes ReaderQuery implements IQuerySchema.
-                if (systemReferenceReaderOrDataTableQuery is ReaderQuery)
+                // Valid for any query that implements IQuerySchema, reader or data-table alike.
+                if (systemReferenceReaderOrDataTableQuery is IQuerySchema)
                 {
                     return ((IQuerySchema)systemReferenceReaderOrDataTableQuery).GetRecordsAffected();
                 }
