@@ -406,7 +406,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Transaction.Private
                         }
                         // Cancelled suppresses the failure callback, e.g. after the commit timer
                         // has already reported USERTIMEOUT.
-                        if (!Cancelled)
+                        if (ITransactionStop != null && !Cancelled)
                         {
                             ITransactionStop.ITransactionStopFailed(this, ClientReference, ErrorDescription, SqlState);
                         }
