@@ -375,7 +375,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Create.Private
                     this._SystemRefTransaction  = null;
                     CLogTrace.Instance.FwTraceFunctionParameter(Activity.StepControl, "sqlState", sqlState);
                     //http://stackoverflow.com/questions/36608531/unable-to-knowexecutionstrategy-catch-specific-excecption
-                    if (sqlState.CompareTo("23505") == 0  || sqlState.CompareTo("40001") == 0 || sqlState.CompareTo("57033") == 0)
+                    if (sqlState.CompareTo("23505") == 0)
                     {
                         this._ItfCreate.ICreate_Ok(this, clientReference, true);
                     }
