@@ -185,6 +185,12 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                 case Events.StepEnded:
                     _StepLimiter.StepEnded(StepSetId, ConcerningStep);
                     break;
+                case Events.DelayedCancelStart:
+                    _StepLimiter.StepEnded(StepSetId, ConcerningStep);
+                    break;
+                case Events.DelayedCancelEnd:
+                    _StepLimiter.StepStarted(StepSetId, ConcerningStep);
+                    break;
                 default:
                     cynotor.ng.guard.SendMailToProgrammer("Unexpected event {0} in state {1}", eventToProcess, _MyState);
                     break;
@@ -354,12 +360,16 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
                     break;
                 case Events.Start:
                 case Events.Pause_Off:
-                    _MyState = States.Searching;
-                    // The state becomes Searching even when no search starts. In that case the
-                    // next StepFound or StepEnded does not start a new search by itself.
+                    // At the limit the state becomes ExecutingOnly, so the next StepEnded below
+                    // the limit starts a new search.
                     if (!_StepLimiter.MaxStepsHit)
                     {
+                        _MyState = States.Searching;
                         _Itf.IStatemachineFetchWork_StartSearch();
+                    }
+                    else
+                    {
+                        _MyState = States.ExecutingOnly;
                     }
                     break;
                 case Events.DelayedCancelStart:
