@@ -28,9 +28,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Private
             Int32 temp = 0;
             if (_DictStep.TryGetValue(new Tuple<ushort, long>(StepSetId, StepHash), out temp))
             {
-                // The comparison is "<=", so with a limit of 2 a third step may still be admitted
+                // The comparison is "<", so with a limit of 2 a third step is refused
                 // while two already run.
-                if (temp <= _MaxConcurrentSteps)
+                if (temp < _MaxConcurrentSteps)
                     return true;
                 else
                 {
