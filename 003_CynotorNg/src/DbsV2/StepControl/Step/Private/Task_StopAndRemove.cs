@@ -203,8 +203,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 {
                     _Query_SS_DeleteFromStepControlUnique = null;
                     _QueryInsertHistory = new QueryInsertHistory();
-                    // This path passes an empty comment, unlike the DB2 path, which passes
-                    // _Comment.
+                    // This path passes _Comment, as the DB2 path does.
                     _QueryInsertHistory.Start(_SystemReferenceTransaction,
                                                 this,
                                                 null,
@@ -218,7 +217,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                                                 _Hash2,
                                                 _Sequence,
                                                 _UserInfo,
-                                                "");
+                                                _Comment);
                     return;
                 }
 
