@@ -291,6 +291,7 @@ namespace Cynotor.Ng.Dependency
                 RegisteredWpfCheckBoxes.Add(CheckBox, (CheckBox.IsChecked == true) ? true : false);
                 CheckBox.Checked += new System.Windows.RoutedEventHandler(CheckBox_CheckedChangedWpf);
                 CheckBox.Unchecked += new System.Windows.RoutedEventHandler(CheckBox_CheckedChangedWpf);
+                CheckDependencies();
             }
         }
 
@@ -435,7 +436,7 @@ namespace Cynotor.Ng.Dependency
                 if (AllDependenciesUp != NewStatus)
                 {
                     AllDependenciesUp = NewStatus;
-                    foreach (SubscriptionReference sub in Subscriptions)
+                    foreach (SubscriptionReference sub in Subscriptions.ToArray())
                     {
                         if (AllDependenciesUp)
                         {
