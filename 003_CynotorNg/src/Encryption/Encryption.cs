@@ -160,7 +160,7 @@ namespace Cynotor.Ng.Encryption
 
         private bool createAesKey()
         {
-            if (_ssAESKey.Length <= 0)
+            if (_ssAESKey.IsReadOnly() == false)
             {
                 lock (_ssAESKey)
                 {
