@@ -35,10 +35,11 @@ namespace Cynotor.Ng.Fcr.Private
         // Skips a number of characters within the buffer
         public void Skip(ushort size)
         {
-            if (this.iPos + size < this.iBufLen)
+            if (this.iPos + size <= this.iBufLen)
             {
                 this.iPos += size;
             }
+            else { throw new Exception("buffer exhausted during decode"); }
         }
 
         public bool DecodeBool()
