@@ -144,18 +144,17 @@ namespace Cynotor.Ng.Gui
                 iImageIndex = 3;
             }
 
-            // A new item gets placeholder counts; the real numbers are written on the next refill,
-            // which the cache and sort paths trigger with the existing item.
+            // A new item gets the same counts as a refill of an existing item.
             if (ListViewItem == null)
             {
                 ListViewItem = new System.Windows.Forms.ListViewItem(sConnectionName);
                 ListViewItem.SubItems.Add(bLocalUp ? "Accepting" : "Not Accepting");
                 ListViewItem.SubItems.Add(bRemoteUp ? "Accepting" : "Not Accepting");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", iUp, iTotal));
+                ListViewItem.SubItems.Add(iInstantaneousIn.ToString("#,##"));
+                ListViewItem.SubItems.Add(iInstantaneousOut.ToString("#,##"));
+                ListViewItem.SubItems.Add(iInTotal.ToString("#,##"));
+                ListViewItem.SubItems.Add(iOutTotal.ToString("#,##"));
                 ListViewItem.ImageIndex = iImageIndex;
             }
             else
