@@ -93,7 +93,7 @@ namespace Cynotor.Ng.Gui
 
             ckFrameworkTrace.Enabled = e.Enabled;
             ckApplicationTrace.Enabled = e.Enabled;
-            ckFrameworkUtilitiesTrace.Enabled = e.Enabled;
+            ckFrameworkUtilitiesTrace.Enabled = e.Enabled && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType != null;
 
             // A detail control is enabled only when global tracing is on and its own part is
             // ticked.
@@ -171,7 +171,7 @@ namespace Cynotor.Ng.Gui
                 //
                 ckFrameworkTrace.Enabled = Checked;
                 ckApplicationTrace.Enabled = Checked;
-                ckFrameworkUtilitiesTrace.Enabled = Checked;
+                ckFrameworkUtilitiesTrace.Enabled = Checked && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType != null;
 
                 // First the controls
                 //
