@@ -84,8 +84,8 @@ namespace Cynotor.Ng.Gui
 
             // In both cases save the real size
             //
-            Registry.SetValue(key, "Width", Window.Width, RegistryValueKind.DWord);
-            Registry.SetValue(key, "Height", Window.Height, RegistryValueKind.DWord);
+            Registry.SetValue(key, "Width", double.IsNaN(Window.Width) ? Window.ActualWidth : Window.Width, RegistryValueKind.DWord);
+            Registry.SetValue(key, "Height", double.IsNaN(Window.Height) ? Window.ActualHeight : Window.Height, RegistryValueKind.DWord);
             Registry.SetValue(key, "Top", Window.Top, RegistryValueKind.DWord);
             Registry.SetValue(key, "Left", Window.Left, RegistryValueKind.DWord);
         }
@@ -95,7 +95,9 @@ namespace Cynotor.Ng.Gui
             string key = GetRegKeyWpf(Window);
 
             // A missing State value reads as 0, the first WindowState value, which is Normal.
-            Window.WindowState = (System.Windows.WindowState)GetInt(key, "State", 0);
+            // A stored Minimized state is restored as Normal.
+            System.Windows.WindowState state = (System.Windows.WindowState)GetInt(key, "State", 0);
+            Window.WindowState = state == System.Windows.WindowState.Minimized ? System.Windows.WindowState.Normal : state;
 
             // -1 marks a missing value. Each value is applied only if it passes its own range
             // check below.
@@ -155,14 +157,15 @@ namespace Cynotor.Ng.Gui
 			// Forms and WPF paths therefore differ in form for the same type name.
 			string key = WindowSettingsRegistryKey + @"\" + Window.GetType().Name + @"\";
 
-			Registry.SetValue(key, "State", Window.WindowState, RegistryValueKind.DWord);
+			System.Drawing.Rectangle bounds = Window.WindowState == System.Windows.Forms.FormWindowState.Normal ? Window.Bounds : Window.RestoreBounds;
+			Registry.SetValue(key, "State", Window.WindowState == System.Windows.Forms.FormWindowState.Minimized ? System.Windows.Forms.FormWindowState.Normal : Window.WindowState, RegistryValueKind.DWord);
 
 			// In both cases save the real size
 			//
-			Registry.SetValue(key, "Width", Window.Width, RegistryValueKind.DWord);
-			Registry.SetValue(key, "Height", Window.Height, RegistryValueKind.DWord);
-			Registry.SetValue(key, "Top", Window.Top, RegistryValueKind.DWord);
-			Registry.SetValue(key, "Left", Window.Left, RegistryValueKind.DWord);
+			Registry.SetValue(key, "Width", bounds.Width, RegistryValueKind.DWord);
+			Registry.SetValue(key, "Height", bounds.Height, RegistryValueKind.DWord);
+			Registry.SetValue(key, "Top", bounds.Top, RegistryValueKind.DWord);
+			Registry.SetValue(key, "Left", bounds.Left, RegistryValueKind.DWord);
 		}
 
 		public void LoadWindowSettings(System.Windows.Forms.Form Window)
