@@ -151,7 +151,7 @@ namespace Cynotor.Ng.Gui.Wpf.Util
             // OriginalSource is used because the handler sits on the ListView and receives clicks
             // bubbling up from any header.
             var headerClicked = e.OriginalSource as GridViewColumnHeader;
-            if (headerClicked != null)
+            if (headerClicked != null && headerClicked.Column != null)
             {
                 string propertyName = GetPropertyName(headerClicked.Column);
                 // Columns without a PropertyName are not sortable, so clicks on them are ignored.
