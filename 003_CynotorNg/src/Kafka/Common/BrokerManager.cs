@@ -46,7 +46,10 @@ namespace Cynotor.Ng.Kafka.Common
 
                     foreach (BrokerBinding binding in partitionGroup)
                     {
-                        BrokerUris.Add(binding.Uri);
+                        lock (BrokerUris)
+                        {
+                            BrokerUris.Add(binding.Uri);
+                        }
                     }
                 }
             }
@@ -69,7 +72,10 @@ namespace Cynotor.Ng.Kafka.Common
         {
             using (CLogTrace.FwFunctionEntry(Activity.Kafka, this))
             {
-                BrokerUris.Add(brokerUri);
+                lock (BrokerUris)
+                {
+                    BrokerUris.Add(brokerUri);
+                }
             }
         }
 
@@ -77,7 +83,10 @@ namespace Cynotor.Ng.Kafka.Common
         {
             using (CLogTrace.FwFunctionEntry(Activity.Kafka, this))
             {
-                BrokerUris.Remove(brokerUri);
+                lock (BrokerUris)
+                {
+                    BrokerUris.Remove(brokerUri);
+                }
             }
         }
 
@@ -86,7 +95,10 @@ namespace Cynotor.Ng.Kafka.Common
         /// </summary>
         public Uri[] GetBrokerUris()
         {
-            return BrokerUris.ToArray();
+            lock (BrokerUris)
+            {
+                return BrokerUris.ToArray();
+            }
         }
 
         void ISubScribe<BrokerBinding>.ISubScribe_New(object systemReferenceSubScribe, object clientReference, EConfigLocation location, string key, BrokerBinding newConfig)
