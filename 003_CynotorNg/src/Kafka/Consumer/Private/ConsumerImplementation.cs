@@ -338,13 +338,19 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
 				// zookeeperAddress and zookeeperPort values are passed to the instance unchecked.
 				instance.SetTopic(topic, consumerGroup);
 				instance.AddZookeeper(zookeeperAddress, zookeeperPort);
-				// Start runs before registration, so if Instances.Add throws on a duplicate Name
-				// the reader is already running, is not tracked here, and systemReference is never
-				// assigned. Names must be unique across all payload kinds because every reader
-				// shares this one dictionary.
-				instance.Start();
-
+				// Registration runs before Start, so if Instances.Add throws on a duplicate Name
+				// the reader is never started and systemReference is never assigned. Names must
+				// be unique across all payload kinds because every reader shares this one dictionary.
 				this.Instances.Add(instance.Name, instance);
+				try
+				{
+					instance.Start();
+				}
+				catch
+				{
+					this.Instances.Remove(instance.Name);
+					throw;
+				}
 				systemReference = instance;
 			}
 		}
@@ -360,9 +366,16 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
 				{
 					instance.AddZookeeper(zookeeper.Address, zookeeper.Port);
 				}
-				instance.Start();
-
 				this.Instances.Add(instance.Name, instance);
+				try
+				{
+					instance.Start();
+				}
+				catch
+				{
+					this.Instances.Remove(instance.Name);
+					throw;
+				}
 				systemReference = instance;
 			}
 		}
@@ -372,9 +385,16 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
 			using (CLogTrace.FwFunctionEntry(Activity.Kafka))
 			{
 				instance.SetTopic(topic, consumerGroup);
-				instance.Start();
-
 				this.Instances.Add(instance.Name, instance);
+				try
+				{
+					instance.Start();
+				}
+				catch
+				{
+					this.Instances.Remove(instance.Name);
+					throw;
+				}
 				systemReference = instance;
 			}
 		}
