@@ -313,7 +313,13 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
                     try
                     {
                         var theConsumer = global::Kafka.Client.Consumers.Consumer.Create(Config);
-                        lock (cynotor.ng.synchronization) Consumer = theConsumer;
+                        bool keepConsumer;
+                        lock (cynotor.ng.synchronization)
+                        {
+                            keepConsumer = !Cancelled;
+                            if (keepConsumer) Consumer = theConsumer;
+                        }
+                        if (!keepConsumer) theConsumer.Shutdown();
                     }
                     catch (Exception e)
                         when (e is ZkTimeoutException || e is TimeoutException)
@@ -366,6 +372,13 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
                     catch (Exception e)
                     {
                         cynotor.ng.logtrace.FwTrace(Activity.Kafka, string.Format("Creating streams threw an exception: {0}", e));
+                        IConsumerConnector failedConsumer;
+                        lock (cynotor.ng.synchronization)
+                        {
+                            failedConsumer = Consumer;
+                            Consumer = null;
+                        }
+                        if (failedConsumer != null) failedConsumer.Shutdown();
                     }
 
                     lock (cynotor.ng.synchronization)
@@ -441,7 +454,14 @@ namespace Cynotor.Ng.Kafka.Consumer.Private
                             T theObject;
                             if (DecodeMessage(message.Message, out theObject))
                             {
-                                interfaceConsumer.IConsumerMessage(this, clientReference, message.Partition, theObject);
+                                try
+                                {
+                                    interfaceConsumer.IConsumerMessage(this, clientReference, message.Partition, theObject);
+                                }
+                                catch (Exception e)
+                                {
+                                    cynotor.ng.logtrace.FwTrace(Activity.Kafka, string.Format("Consumer message handler threw an exception: {0}", e));
+                                }
                             }
                             else
                             {
