@@ -78,6 +78,7 @@ namespace Cynotor.Ng.Kafka.Producer.Private
         {
             using(Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.Kafka, this))
             {
+                _IsStopped = false;
                 CreateProducer();
             }
         }
@@ -284,6 +285,12 @@ namespace Cynotor.Ng.Kafka.Producer.Private
                             }
                         }
 
+                        if (kafkaInput.Count > 0)
+                        {
+                            SendToKafka(kafkaInput);
+                            kafkaInput.Clear();
+                        }
+
                         lock(cynotor.ng.synchronization)
                         {
                             _StopStatus = "Stopped";
@@ -344,7 +351,10 @@ namespace Cynotor.Ng.Kafka.Producer.Private
             using(Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.Kafka, this))
             {
                 _systemReferenceRecreateTimer = null;
-                CreateProducer();
+                if (!_Cancelling)
+                {
+                    CreateProducer();
+                }
             }
         }
 
