@@ -78,15 +78,18 @@ namespace Cynotor.Ng.LogTrace
             {
                 ApplicationPartTracestatus = new List<bool>();
             }
-            // Fills every missing slot up to the requested part with true. The extra false added
-            // for FrameworkUtilities shifts later indices.
+            // Fills every missing slot up to the requested part with true. The FrameworkUtilities
+            // slot starts as false when no utilities activity enum is configured.
             while (ApplicationPartTracestatus.Count <= (Int32)applicationPart)
             {
-                if (applicationPart == ApplicationPart.FrameworkUtilities && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType == null)
+                if (ApplicationPartTracestatus.Count == (Int32)ApplicationPart.FrameworkUtilities && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType == null)
                 {
                     ApplicationPartTracestatus.Add(false);
                 }
-                ApplicationPartTracestatus.Add(true);
+                else
+                {
+                    ApplicationPartTracestatus.Add(true);
+                }
             }
             ApplicationPartTracestatus[(int)applicationPart] = enable;
             if (TracingChanged != null)
@@ -117,9 +120,11 @@ namespace Cynotor.Ng.LogTrace
                 // FrameworkUtilities and Application are special. By default they are enabled to trace
                 // if no activity enum is specified i the init parameters. If they are specified then they
                 // are attempted to enable by default but can be disabled withut editing the init parameters
-                    (applicationPart == ApplicationPart.Application && cynotor.InitParameters.ApplicationTraceActivityEnumType == null)
+                    !(applicationPart == ApplicationPart.Framework
                     ||
-                    (applicationPart == ApplicationPart.FrameworkUtilities && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType != null)
+                    (applicationPart == ApplicationPart.Application && cynotor.InitParameters.ApplicationTraceActivityEnumType != null)
+                    ||
+                    (applicationPart == ApplicationPart.FrameworkUtilities && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType != null))
                     );
             }
             TraceStatus[(int)applicationPart][activity] = enable;
@@ -267,12 +272,12 @@ namespace Cynotor.Ng.LogTrace
             // The prior states are captured so that Dispose can undo only what this instance
             // changed.
             _TraceEnabled = cynotor.ng.logtrace.trace.Enabled;
-            _ApplicationPartEnabled = Trace.Enabled(ApplicationPart.Framework );
-            _ActivityEnabled = Trace.Enabled(ApplicationPart.Framework , Activity.General);
             if (!_TraceEnabled )
             {
                 cynotor.ng.logtrace.TraceEnabled = true;
             }
+            _ApplicationPartEnabled = Trace.Enabled(ApplicationPart.Framework );
+            _ActivityEnabled = Trace.Enabled(ApplicationPart.Framework , Activity.General);
             if (!_ApplicationPartEnabled)
             {
                 Trace.Enable(ApplicationPart.Framework, true);
