@@ -534,7 +534,7 @@ namespace Cynotor.Ng.Messaging
                 // Ordinary members are only read up to the end of the older section. For example,
                 // with iSize 40 and bwsize 25, this covers the version byte plus 24 bytes, and the
                 // rest holds the backwards compatible members and the 4-byte trailer.
-                endPos = iBufferPos + bwsize;
+                endPos = orig_BufferPos + bwsize;
             }
             foreach (var kvp in m_cFieldList)
             {
@@ -1065,7 +1065,10 @@ namespace Cynotor.Ng.Messaging
                 }
 
                 //  Decode this one
-                ((IIE)InnerList[i]).Decode(ref pbBuffer, ref iBufferPos, IESize);
+                if (!((IIE)InnerList[i]).Decode(ref pbBuffer, ref iBufferPos, IESize))
+                {
+                    return false;
+                }
 
                 //  Make it visible
                 if (!(InnerList[i] is null))
