@@ -101,6 +101,9 @@ namespace Cynotor.Ng.Messaging
 					return false;
 			}
 
+			if (Buffer.Length < BufferPos + iAddressByteLength)
+				return false;
+
 			// The switch either sets a positive length or returns, so this test always passes.
 			if (iAddressByteLength > 0)
 			{
