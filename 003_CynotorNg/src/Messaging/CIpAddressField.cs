@@ -51,9 +51,11 @@ namespace Cynotor.Ng.Messaging
 			if (Value == null)
 				Clear();
 
-			// Only the first 4 address bytes are copied. An IPv6 value would be truncated to its
-			// leading bytes.
-			Buffer.BlockCopy(Value.GetAddressBytes(), 0, aBuffer, iBufferPos, 4);
+			// Only an IPv4 address fits in the 4 bytes. Any other address goes out as 0.0.0.0, as in
+			// the backwards compatible form of CIPv64AddressField; a false return would only mean a
+			// buffer too small to the caller.
+			byte[] aAddress = Value.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork ? Value.GetAddressBytes() : new byte[4];
+			Buffer.BlockCopy(aAddress, 0, aBuffer, iBufferPos, 4);
 			iBufferPos += 4;
 
 			return true;
