@@ -481,8 +481,8 @@ namespace Cynotor.Ng.Messaging
 			//			
 			if (Length == 0)
 			{
-				// A zero length clears only the unknown list. Known IEs keep their values.
-				m_lstUnknownIE.Clear();
+				// A zero length clears the unknown list and all known IEs.
+				this.Clear();
 				this.m_cDecodeDictionary.Clear();
 				return true;
 			}
@@ -532,9 +532,9 @@ namespace Cynotor.Ng.Messaging
 			//			
 			int iIECounter = 0;
 
-			// The condition is strict, so an IE of exactly 12 bytes, with no content, at the very
-			// end is not read.
-			while (offset < (Length - 12))
+			// The condition includes equality, so an IE of exactly 12 bytes, with no content, at
+			// the very end is still read.
+			while (offset <= (Length - 12))
 			{
 				// Get the position of the IE (incl messageID and length) for if the
 				// message is unknown ...
