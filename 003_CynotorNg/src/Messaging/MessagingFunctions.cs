@@ -78,7 +78,7 @@ namespace Cynotor.Ng.Messaging
 		}
 
 		/// <summary>
-		/// Only fields have a fallback; for other members without the attribute this path is
+		/// Only fields and properties have a fallback; for other members without the attribute this path is
 		/// reached with attribute null.
 		/// </summary>
 		public static string IeName(MemberInfo memberInfo)
@@ -90,6 +90,14 @@ namespace Cynotor.Ng.Messaging
 
 			if (memberInfo.MemberType == MemberTypes.Field)
 				return IeName(memberInfo as FieldInfo);
+
+			if (memberInfo.MemberType == MemberTypes.Property)
+			{
+				var t = ((PropertyInfo)memberInfo).PropertyType;
+				if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(CIEArray<>) && t.GenericTypeArguments.Length > 0)
+					return t.GenericTypeArguments[0].Name;
+				return t.Name;
+			}
 
 			return attribute.Name;
 		}
