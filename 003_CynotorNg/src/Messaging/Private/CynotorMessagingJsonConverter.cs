@@ -21,9 +21,9 @@ namespace Cynotor.Ng.Messaging.Private
 
         public override bool CanConvert(System.Type objectType)
         {
-            // Types are matched exactly, so subclasses of CIE or CMessage are not claimed by this
+            // CIE, CMessage and their subclasses are claimed by this
             // converter.
-            return (objectType == typeCIE) || (objectType == typeCMessage);
+            return typeCIE.IsAssignableFrom(objectType) || typeCMessage.IsAssignableFrom(objectType);
         }
 
         /// <summary>
