@@ -3582,9 +3582,9 @@ namespace Cynotor.Ng.Misc
                 }
             }
 
-            // Only the case where both are empty is rejected. A single empty Number2 still passes
-            // Contains.
-            if (EmptyNumbersDoNotMatch && Number1 == string.Empty && Number2 == string.Empty) return false;
+            // When empty numbers must not match, an empty number on either side is rejected
+            // before Contains.
+            if (EmptyNumbersDoNotMatch && (Number1 == string.Empty || Number2 == string.Empty)) return false;
             return Number1.ToLower().Contains(Number2.ToLower());
         }
         //IsValidPhoneNumberNoCountry()
