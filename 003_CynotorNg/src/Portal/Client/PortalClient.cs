@@ -130,7 +130,7 @@ namespace Cynotor.Ng.Portal.Client
                 //
                 // Clear out registrations & instances
                 //
-                _dbsClientInstances.Clear();
+                helpStopInstances();
                 _dbsClientRegistrations.Clear();
                 // Both distribution values are removed, so a later Init starts again from an
                 // incomplete configuration.
