@@ -14,8 +14,8 @@ namespace Cynotor.Ng.Portal.Client.Private
     {
         /// <summary>
         /// Whole-service state: dsUp only while every partition can process requests, dsDown
-        /// otherwise. It starts at dsDown and changes only in ConnectionUp and ConnectionDown,
-        /// which also tell the user.
+        /// otherwise. It starts at dsDown and changes only in ConnectionUp, ConnectionDown and
+        /// SetDistributionSize, which also tell the user.
         /// </summary>
         public enum EDistriState { dsUp, dsDown };
 
@@ -406,6 +406,13 @@ namespace Cynotor.Ng.Portal.Client.Private
                         _arrDistribution[iIndex] = new Distribution(iIndex);
                     }
                     cynotor.ng.logtrace.FwTrace(Activity.Portal, "{0} Instantiated and set new distributionsize to {{{1}}}", this, iDistributionSize);
+                    if (_myState == EDistriState.dsUp)
+                    {
+                        _myState = EDistriState.dsDown;
+                        PortalFcrReport.ReportClientPortalDown(_sPortalName);
+                        if (_cItf != null)
+                            _cItf.PortalDown();
+                    }
                 }
             }
         }
