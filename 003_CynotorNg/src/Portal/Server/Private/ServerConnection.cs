@@ -225,15 +225,15 @@ namespace Cynotor.Ng.Portal.Server.Private
 			{
 				message.Encode();
 
-				_mesPortal.Clear();
+				PortalMessage mesNotify = new PortalMessage();
 
-				_mesPortal.CMessageType.Present			= true;
-				_mesPortal.CMessageType.eMesType.Value	= PortalMessage.EMessageType.mtNotificationForClient;
+				mesNotify.CMessageType.Present			= true;
+				mesNotify.CMessageType.eMesType.Value	= PortalMessage.EMessageType.mtNotificationForClient;
 
-				_mesPortal.CEndPointMsg.Present				= true;
-				_mesPortal.CEndPointMsg.binMessage.Set(message.EncodedBuffer, message.EncodedBufferSize);
+				mesNotify.CEndPointMsg.Present				= true;
+				mesNotify.CEndPointMsg.binMessage.Set(message.EncodedBuffer, message.EncodedBufferSize);
 
-				return Send(_mesPortal);
+				return Send(mesNotify);
 			}//endusing
 		}
 
