@@ -88,7 +88,8 @@ namespace Cynotor.Ng.Portal.Server
                 {
                     // The failure response goes out first, then Stop sends the final empty
                     // response and clears the session.
-                    _cConnection.SendFailedResponse(sFailedReason, Reference);
+                    if (_cConnection != null)
+                        _cConnection.SendFailedResponse(sFailedReason, Reference);
                     Stop();
                 }
             }
@@ -120,7 +121,7 @@ namespace Cynotor.Ng.Portal.Server
                         {
                             cynotor.ng.logtrace.FwTrace(Activity.Portal, "Last response, clear this session");
                             // After the last response the connection is dropped; any later send on
-                            // this session would use a null connection.
+                            // this session is only traced.
                             Clear();
                         }
                     }
@@ -174,6 +175,7 @@ namespace Cynotor.Ng.Portal.Server
                 //Make sure every reference is freed so we are _not_ a memory leak
                 _cConnection = null;
                 UserReference = null;
+                _bCancelled = true;
             }
         }
 
