@@ -619,7 +619,7 @@ namespace Cynotor.Ng.PortalV2
         public Boolean GetRemoteComputerName(Object SystemReferenceSession, out String sComputerName)
         {
             Private.Session pSession = SystemReferenceSession as Private.Session;
-            if (pSession != null)
+            if ((pSession != null) && (pSession.m_pInstance != null))
             {
                 sComputerName = pSession.m_pInstance.RemoteComputerName;
                 return true;
