@@ -47,7 +47,7 @@ namespace Cynotor.Ng.PortalV2.Private
 			 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "SystemReferencePortal", SystemReferencePortal.GetHashCode());
 
 			 // Global subscribers hear about every portal, so there is no portal filter here.
-			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances)
+			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances.ToArray())
 			 {
 				if (SignalingInstance.IGlobal != null)
 				  SignalingInstance.IGlobal.IGlobalPortalStarted(SignalingInstance, SignalingInstance.ClientReference, SystemReferencePortal, sPortalName);
@@ -61,7 +61,7 @@ namespace Cynotor.Ng.PortalV2.Private
 		{
 		  using (CLogTrace.FwFunctionEntry(Activity.Portal, this))
 		  {
-			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances)
+			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances.ToArray())
 			 {
 				if (SignalingInstance.IGlobal != null)
 				  SignalingInstance.IGlobal.IGlobalConnectionIdentified(SignalingInstance, SignalingInstance.ClientReference, SystemReferenceConnection, sApplicationName, sApplicationInstance);
@@ -77,7 +77,7 @@ namespace Cynotor.Ng.PortalV2.Private
 		  {
 			 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "SystemReferencePortal", SystemReferencePortal.GetHashCode());
 
-			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances)
+			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances.ToArray())
 			 {
 				// Remote status and distribution subscribers are matched by reference to the
 				// portal object they registered with.
@@ -95,7 +95,7 @@ namespace Cynotor.Ng.PortalV2.Private
 		  {
 			 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "SystemReferencePortal", SystemReferencePortal.GetHashCode());
 
-			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances)
+			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances.ToArray())
 			 {
 				if (SignalingInstance.IRemoteStatus != null && SignalingInstance.SystemReferencePortal == SystemReferencePortal)
 				  SignalingInstance.IRemoteStatus.IRemoteStatusDown(SignalingInstance, SignalingInstance.ClientReference);
@@ -111,7 +111,7 @@ namespace Cynotor.Ng.PortalV2.Private
 		  {
 			 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "SystemReferencePortal", SystemReferencePortal.GetHashCode());
 
-			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances)
+			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances.ToArray())
 			 {
 				if (SignalingInstance.IDistribution != null && SignalingInstance.SystemReferencePortal == SystemReferencePortal)
 				  SignalingInstance.IDistribution.IDistributionUp(SignalingInstance, SignalingInstance.ClientReference, iDistributionNumber);
@@ -127,7 +127,7 @@ namespace Cynotor.Ng.PortalV2.Private
 		  {
 			 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "SystemReferencePortal", SystemReferencePortal.GetHashCode());
 
-			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances)
+			 foreach (TSignalingInstance SignalingInstance in m_lstSignalingInstances.ToArray())
 			 {
 				if (SignalingInstance.IDistribution != null && SignalingInstance.SystemReferencePortal == SystemReferencePortal)
 				  SignalingInstance.IDistribution.IDistributionDown(SignalingInstance, SignalingInstance.ClientReference, iDistributionNumber);
