@@ -422,7 +422,7 @@ using Cynotor.Ng.Connections.Configured.Private;
         {
           cynotor.ng.logtrace.FwTrace(Activity.Portal, "Found SystemReferenceSession{{{0}}}", Session.GetHashCode());
           // When m_cNotTheLastResponse is present, the message is passed on as an intermediate
-          // one. Otherwise the session ends as stopped. In both cases the session is then removed
+          // one. Otherwise the session ends as stopped, and the session is then removed
           // from the started list and cleaned up.
           if (PortalMessage.RxMsg.m_cNotTheLastResponse.Present)
           {
@@ -434,9 +434,9 @@ using Cynotor.Ng.Connections.Configured.Private;
             Session.m_pISession.ISessionStopped(Session,
                                                 Session.m_pClientReference,
                                                 PortalMessage.RxMsg.m_cEndPointMsg.Present ? PortalMessage.RxMsg.m_cEndPointMsg.m_cMessage : null);
+            m_lstSessionsStarted.Remove(Session.m_ui64SessionId);
+            Session.CleanUp();
           }
-          m_lstSessionsStarted.Remove(Session.m_ui64SessionId);
-          Session.CleanUp();
         }
       }
     }
@@ -457,7 +457,8 @@ using Cynotor.Ng.Connections.Configured.Private;
         }
         else
         {
-          Session.m_pISession.ISessionStopped(Session, Session.m_pClientReference, PortalMessage.RxMsg.m_cEndPointMsg.Present ? PortalMessage.RxMsg.m_cEndPointMsg.m_cMessage : null);
+          if (Session.m_pISession != null)
+            Session.m_pISession.ISessionStopped(Session, Session.m_pClientReference, PortalMessage.RxMsg.m_cEndPointMsg.Present ? PortalMessage.RxMsg.m_cEndPointMsg.m_cMessage : null);
           m_lstSessionsReceived.Remove(Session.m_ui64SessionId);
           if (Session.m_pISession != null)
           {
