@@ -116,6 +116,7 @@ namespace Cynotor.Ng.Storage.SureStore.Private
                 bool bDone = true;
                 while( bDone )
                 {
+                    long recordStart = _Reader.BaseStream.Position;
                     Length = _Reader.ReadInt32();
                     _Writer.BaseStream.Seek( _Reader.BaseStream.Position, SeekOrigin.Begin );
                     bDone = _Reader.ReadBoolean();
@@ -123,8 +124,14 @@ namespace Cynotor.Ng.Storage.SureStore.Private
                     // Subtracting 5 removes the length field and the flag, leaving the payload
                     // size.
                     Length = Length - 5;
-                    ReadBuffer = new byte[Length];
-                    _Reader.Read( ReadBuffer, 0, Length );
+                    ReadBuffer = _Reader.ReadBytes( Length );
+                    if( ReadBuffer.Length < Length )
+                    {
+                        // The record is still being appended; read it again on a later pass.
+                        _Reader.BaseStream.Seek( recordStart, SeekOrigin.Begin );
+                        ReadBuffer = null;
+                        return false;
+                    }
                 }
                 return true;
             }
