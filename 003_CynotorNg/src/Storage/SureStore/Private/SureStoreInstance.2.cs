@@ -526,18 +526,18 @@ namespace Cynotor.Ng.Storage.SureStore.Private // ReSharper restore CheckNamespa
         {
             using (CLogTrace.FwFunctionEntry(Activity.SureStore, this))
             {
-                if (_ItfStatus != null)
+                lock (cynotor.ng.synchronization)
                 {
-                    if (_MessagesInFlightCount == 0)
+                    if (_ItfStatus != null)
                     {
-                        lock (cynotor.ng.synchronization)
+                        if (_MessagesInFlightCount == 0)
                         {
                             _ItfStatus.ISureStore_Status(this, _ClientReference, true);
                         }
                     }
-                }
 
-                _MessagesInFlightCount++;
+                    _MessagesInFlightCount++;
+                }
             }
         }
 
@@ -561,10 +561,13 @@ namespace Cynotor.Ng.Storage.SureStore.Private // ReSharper restore CheckNamespa
             using (CLogTrace.FwFunctionEntry(Activity.SureStore, this))
             {
                 // Status false is sent when the count reaches zero.
-                _MessagesInFlightCount--;
-                if ((_MessagesInFlightCount == 0) && (_ItfStatus != null))
+                lock (cynotor.ng.synchronization)
                 {
-                    _ItfStatus.ISureStore_Status(this, _ClientReference, false);
+                    _MessagesInFlightCount--;
+                    if ((_MessagesInFlightCount == 0) && (_ItfStatus != null))
+                    {
+                        _ItfStatus.ISureStore_Status(this, _ClientReference, false);
+                    }
                 }
             }
         }
