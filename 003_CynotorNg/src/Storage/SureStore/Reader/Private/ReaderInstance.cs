@@ -464,7 +464,7 @@ namespace Cynotor.Ng.Storage.SureStore.Reader.Private
 					{
 						// Auto-reset event: only one serialized retry session runs at a time. It
 						// is set again by Commit, Abort or CommitToFailedQueue of a retry message,
-						// or after a read error.
+						// or after a read error or a move to the crash queue.
 						_evSerialize.WaitOne();		// block until we can proceed with a serial read
 						lock (cynotor.ng.synchronization)
 						{
@@ -564,6 +564,10 @@ namespace Cynotor.Ng.Storage.SureStore.Reader.Private
 								{
 									cynotor.ng.logtrace.Log ("Could not write to the crash queue [{0}] reason:{1}", _ItfSureStoreInstance.MQSet.MQ_Crash.Name, mqe.Message);
 								}
+							}
+							if (_EnforceSerialization)
+							{
+								_evSerialize.Set();
 							}
 							continue;
 						}
