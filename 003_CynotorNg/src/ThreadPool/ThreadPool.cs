@@ -27,6 +27,8 @@ namespace Cynotor.Ng.ThreadPool
 		{
 			using (LogTrace.CLogTrace.FwFunctionEntry(LogTrace.Activity.ThreadPool, null))
 			{
+				lock (cynotor.ng.synchronization)
+				{
 				Private.Thread Thread = null;
 				if (AvailableThreads.Count > 0)
 				{
@@ -39,6 +41,7 @@ namespace Cynotor.Ng.ThreadPool
 					Thread = new Private.Thread();
 				}
 				Thread.Start(name, priority, worker);
+				}
 			}
 		}
 
