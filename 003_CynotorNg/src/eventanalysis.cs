@@ -193,7 +193,13 @@ namespace Cynotor.Ng.EventAnalysis.Private
 
                 message.Encode();
 
-                int bytesSent = _socket.SendTo(message.EncodedBuffer, message.EncodedBufferSize, SocketFlags.None, _endpoint);
+                // SendTo takes no DnsEndPoint, so a host name is resolved here, at each send.
+                EndPoint endpoint = _endpoint;
+                if (_endpoint is DnsEndPoint dnsEndpoint)
+                {
+                    endpoint = new IPEndPoint(Dns.GetHostAddresses(dnsEndpoint.Host).First(a => a.AddressFamily == AddressFamily.InterNetwork), dnsEndpoint.Port);
+                }
+                int bytesSent = _socket.SendTo(message.EncodedBuffer, message.EncodedBufferSize, SocketFlags.None, endpoint);
 
                 cynotor.ng.logtrace.FwTrace(LogTrace.Activity.EventAnalysis, "{0} bytes sent to {1}", bytesSent, _endpoint);
 
