@@ -123,9 +123,9 @@ namespace Cynotor.Config.Get
 
                                     if (!String.IsNullOrEmpty(shortkey.Trim()))
                                     {
-                                        // Always follows the first child, which is a value node
-                                        // with null SubNodes if the key ran that deep.
-                                        nodeLists = nodeLists[0].SubNodes;
+                                        // Always follows the first child; a value node there, if
+                                        // the key ran that deep, has no SubNodes and ends the walk.
+                                        nodeLists = nodeLists[0].SubNodes ?? new NodeList();
                                     }
                                 }
 
@@ -164,7 +164,7 @@ namespace Cynotor.Config.Get
 
                             if (!String.IsNullOrEmpty(shortkey.Trim()))
                             {
-                                nodeLists = nodeLists[0].SubNodes;
+                                nodeLists = nodeLists[0].SubNodes ?? new NodeList();
                             }
                         }
 						nodeLists.SortByName();
