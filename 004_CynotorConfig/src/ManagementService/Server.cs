@@ -79,7 +79,16 @@ namespace Cynotor.Config.ManagementService
                 _SystemReferenceMachineQuery = null;
                 foreach (Node aNode in Nodes)
                 {
-                    vsnconfig.config.machinelist.Add(new Machines.Machine { ManagementService = Name, Name = aNode.Key });
+                    // A machine this server listed before, on an earlier connection-up, is not added again.
+                    bool bKnown = false;
+                    for (int i = 0; i < vsnconfig.config.machinelist.Count && !bKnown; i++)
+                    {
+                        bKnown = vsnconfig.config.machinelist.GetAt(i).ManagementService == Name && string.Compare(vsnconfig.config.machinelist.GetAt(i).Name, aNode.Key, true) == 0;
+                    }
+                    if (!bKnown)
+                    {
+                        vsnconfig.config.machinelist.Add(new Machines.Machine { ManagementService = Name, Name = aNode.Key });
+                    }
                 }
             }
         }
