@@ -176,7 +176,7 @@ namespace Cynotor.Config
             var CurNode = tree;
             while (sPath.Count > 0)
             {
-                nl = CurNode.FindAll(x => x.Key.Equals(sPath[0]));
+                nl = CurNode.FindAll(x => string.Equals(x.Key, sPath[0]));
                 if (nl.Count > 0)
                 {
                     for (HitIndex = 0; HitIndex < nl.Count; HitIndex++)
@@ -190,13 +190,15 @@ namespace Cynotor.Config
                         
                         // On the final segment, a hit needs equal values (case-insensitive text)
                         // or both null, plus the same ValueType.
-                        if ((((nl[HitIndex].Value != null && Value != null && string.Compare(nl[HitIndex].Value.ToString(), Value.ToString(), true) == 0) ||
+                        if (sPath.Count == 1 && (((nl[HitIndex].Value != null && Value != null && string.Compare(nl[HitIndex].Value.ToString(), Value.ToString(), true) == 0) ||
                             (nl[HitIndex].Value == null && Value == null))) &&
                             nl[HitIndex].ValueType == ValueType)
                         {
                             break;
                         }
                     }
+                    if (sPath.Count > 1 && HitIndex >= nl.Count)
+                        return null;
                     sPath.RemoveAt(0);
                 }
                 else
@@ -223,7 +225,7 @@ namespace Cynotor.Config
             Node r = null;
             foreach (Node n in this)
             {
-                if (n.Key.Equals(Key))
+                if (string.Equals(n.Key, Key))
                 {
                     if (Value == null && n.Value == null)
                     {
