@@ -295,7 +295,7 @@ namespace CSBase
         private static bool createAesKey(){
 
             // Read the key only once
-            if (_ssAESKey.Length <= 0) 
+            if (!_ssAESKey.IsReadOnly()) 
             {
                 // Multi thread protection
                 lock (_ssAESKey)
