@@ -14,7 +14,8 @@ namespace Cynotor.Ng.Connections
         {
             using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
             {
-                new Thread(() => DoWork(ServerName, PassWord, PuttyLocation, iTightVNC)).Start();
+                // A background thread, as it waits for the viewer and must not keep the program running.
+                new Thread(() => DoWork(ServerName, PassWord, PuttyLocation, iTightVNC)) { IsBackground = true }.Start();
             }
         }
 
@@ -67,13 +68,35 @@ namespace Cynotor.Ng.Connections
                 // The path is quoted because the temp folder may contain spaces.
                 String args = "-config " + PuttySSH.QuoteArgument(uid);
                 pro.Arguments = String.Format(args);
-                Process.Start(pro);
+                Process p;
+                try
+                {
+                    p = Process.Start(pro);
+                }
+                catch
+                {
+                    File.Delete(uid);
+                    throw;
+                }
                 
                 lock (cynotor.ng.synchronization)
                 {
                     using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
                     {
                         iTightVNC.ITightVNC_Done();
+                    }
+                }
+
+                // The connection file holds the password, so it is removed once the viewer exits.
+                if (p != null)
+                {
+                    try
+                    {
+                        p.WaitForExit();
+                        File.Delete(uid);
+                    }
+                    catch
+                    {
                     }
                 }
             }
