@@ -80,10 +80,13 @@ namespace Cynotor.Ng.Zennetra.Session
         {
             using (CLogTrace.FunctionEntry(0, RemoteAddress))
             {
-                // The running copy is stopped before the flag is set, so the pending copy callback
+                // The flag is set before the running copy is stopped, so the pending copy callback
                 // sees the cancel and only marks the session finished.
+                lock (cynotor.ng.synchronization)
+                {
+                    _Canceled = true;
+                }
                 _FileCopyEx.Cancel();
-                _Canceled = true;
             }
         }
         #endregion
@@ -184,7 +187,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         if (!_Canceled)
                         {
                             _iFetchFiles.Status(this, _ClientReference, "Mapping drive", FileSessionStatus.FAILED);
-                            _iFetchFiles.Status(this, _ClientReference, "Finished", FileSessionStatus.FAILED);                            
+                            _iFetchFiles.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_FAILED);                            
                             Finished(_sessionId);
                         }
                     }
