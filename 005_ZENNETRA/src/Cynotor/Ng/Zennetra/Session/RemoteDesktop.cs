@@ -197,6 +197,11 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
+                        if (_SystemReferenceGetTerminalServerStatus != null)
+                        {
+                            ZENNETRA.Portal.PControl.GetTerminalServerStatus.Cancel(ref _SystemReferenceGetTerminalServerStatus);
+                        }
+
                         finished = true;
                         _iRemoteDesktop.Error(_ClientReference);
                         Finished(_sessionId);
@@ -213,14 +218,14 @@ namespace Cynotor.Ng.Zennetra.Session
                 {
                     _InitPowerShell = null;
 
-                    // The PowerShell failure abandons the user check completely, including the
-                    // portal query, and connects straight away.
+                    // While the portal query is still pending, the PowerShell failure abandons the
+                    // user check completely, including the portal query, and connects straight away.
                     if (_SystemReferenceGetTerminalServerStatus != null)
                     {
                         ZENNETRA.Portal.PControl.GetTerminalServerStatus.Cancel(ref _SystemReferenceGetTerminalServerStatus);
-                    }
 
-                    StartRDPSessionIfNoOneIsConnected();
+                        StartRDPSessionIfNoOneIsConnected();
+                    }
                 }
             }
         }
@@ -347,14 +352,19 @@ namespace Cynotor.Ng.Zennetra.Session
         #region IRDPConnectionWindow
         /// <summary>
         /// Raised by the operator dialog. Success means the existing session is logged off through
-        /// the portal using the stored session ID, and the connection only starts when that logoff
-        /// succeeds.
+        /// the portal using the stored session ID, or kicked through PowerShell when only the
+        /// lookups found it, and the connection only starts when that logoff succeeds.
         /// </summary>
         void ZENNETRA.IRDPConnectionWindow.IRDPConnectionWindow_Done(bool Success)
         {
             using (CLogTrace.FunctionEntry(0))
             {
-                if (Success == true)
+                if (Success == true && _RemoteConnectedClientSessionID == 0 && _remoteRunspace != null)
+                {
+                    _KickRDPUser = new KickRDPUser();
+                    _KickRDPUser.Start(_remoteRunspace, this);
+                }
+                else if (Success == true)
                 {
                     // The user has indicated via the UI that current session must be closed
                     cynotor.ng.logtrace.Trace(0, "The current remote session must be kicked off, however Powershell is not yet initialized");
@@ -539,6 +549,12 @@ namespace Cynotor.Ng.Zennetra.Session
         {
             using (CLogTrace.FunctionEntry(0))
             {
+                if (_InitPowerShell != null)
+                {
+                    _InitPowerShell.Cancel();
+                    _InitPowerShell = null;
+                }
+
                 if (_SystemReferenceGetTerminalServerStatus != null)
                 {
                     ZENNETRA.Portal.PControl.GetTerminalServerStatus.Cancel(ref _SystemReferenceGetTerminalServerStatus);
