@@ -185,6 +185,11 @@ namespace Cynotor.Ng.Zennetra.Session
                     GetTerminalServerStatus.Cancel(ref _SystemReferenceGetTerminalServerStatus);
                 }
 
+                if (systemReferenceTimer != null)
+                {
+                    cynotor.ng.timersv2.Cancel(ref systemReferenceTimer);
+                }
+
                 if (_InitPowerShell != null)
                 {
                     _InitPowerShell.Cancel();
@@ -863,8 +868,8 @@ namespace Cynotor.Ng.Zennetra.Session
 			}
 
 			/// <summary>
-			/// On failure the request is only dropped and the state does not change, so nothing
-			/// further happens in this handler.
+			/// On failure the request is dropped and, as there is no way to check who is
+			/// connected, the runspace is closed and the client is started anyway.
 			/// </summary>
 			internal override void GetRDPUserIpFailed(RemoteDesktopV2 context, string error)
 			{
@@ -873,6 +878,20 @@ namespace Cynotor.Ng.Zennetra.Session
                     if (!context.finished)
                     {
                         context._GetRDPUserIP = null;
+                        try
+                        {
+                            if (context._remoteRunspace != null)
+                            {
+                                context._remoteRunspace.Close();
+                                context._remoteRunspace = null;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            cynotor.ng.logtrace.Log("Could not close the runspace: {0}", ex.ToString());
+                        }
+
+                        StartRDPSessionIfNoOneIsConnected(context);
                     }
                     else
                     {
@@ -1080,6 +1099,12 @@ namespace Cynotor.Ng.Zennetra.Session
                 using (CLogTrace.FunctionEntry(0))
                 {
                     context._KickRDPUser = null;
+
+                    if (context.finished)
+                    {
+                        context.Finished(context._sessionId);
+                        return;
+                    }
 
                     try
                     {
