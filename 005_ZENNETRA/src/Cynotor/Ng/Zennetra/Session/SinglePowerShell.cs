@@ -140,13 +140,18 @@ namespace Cynotor.Ng.Zennetra.Session
         }
 
         /// <summary>
-        /// Does not set finished or call Finished.
+        /// Sets finished, reports the error to the client and calls Finished.
         /// </summary>
         void Connections.ISinglePowerShell.ISinglePowerShell_Error()
         {
-            using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
+            lock (cynotor.ng.synchronization)
             {
-                ;
+                using (var t = CLogTrace.FunctionEntry(E_TF.E_TF1))
+                {
+                    finished = true;
+                    _iSinglePowerShell.Error(_ClientReference, "PowerShell error");
+                    Finished(_sessionId);
+                }
             }
         }
     }
