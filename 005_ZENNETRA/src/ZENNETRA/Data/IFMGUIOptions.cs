@@ -69,10 +69,11 @@ namespace ZENNETRA.Data
         {
             using (CLogTrace.FunctionEntry(0))
             {
-                // Only warns; the write below then fails and the failure is swallowed.
+                // Warns and creates the folder before the write below; a write failure is traced.
                 if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\ZENNETRA\"))
                 {
                     MessageBox.Show(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + " does not exist");
+                    Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\ZENNETRA\");
                 }
                 try
                 {
@@ -83,8 +84,9 @@ namespace ZENNETRA.Data
                     xmlserializer.Serialize(tw, this);
                     tw.Close();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    cynotor.ng.logtrace.Trace(ex.Message);
                     
                 }
             }
