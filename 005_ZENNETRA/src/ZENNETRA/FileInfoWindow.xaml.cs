@@ -266,7 +266,7 @@ namespace ZENNETRA
         {
             // Cancels only while GetFileInfo threads are still running; otherwise the session is
             // left as it is.
-            if (ThreadsThatAreBusy.BusyThreads.Count(x => x.GetType() == typeof (GetFileInfo)) <=0) return;
+            if (s == null || ThreadsThatAreBusy.BusyThreads.Count(x => x.GetType() == typeof (GetFileInfo)) <=0) return;
             lock (cynotor.ng.synchronization)
             {
                 using (CLogTrace.FunctionEntry())
