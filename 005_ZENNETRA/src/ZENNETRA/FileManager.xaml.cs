@@ -739,6 +739,11 @@ namespace ZENNETRA
             }
 
             var temp = (GUITree.GUINode)DragDropTree.SelectedItem;
+            if (temp == null)
+            {
+                return;
+            }
+
             this.FileTree.Remove(temp.Path);
             this.FileGUITree.Remove(temp.Path);
 
