@@ -61,7 +61,7 @@ namespace ZENNETRA
                         foreach (string sLabel in slabel.labels)
                         {
                             // Check if label exists in machine properties
-                            if (Machine.Labels.Any(x => x.Value.Equals(sLabel, StringComparison.CurrentCultureIgnoreCase)))
+                            if (Machine.Labels != null && Machine.Labels.Any(x => x.Value.Equals(sLabel, StringComparison.CurrentCultureIgnoreCase)))
                             {
                                 valid++;
                             }
