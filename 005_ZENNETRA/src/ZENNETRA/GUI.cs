@@ -163,8 +163,8 @@ namespace ZENNETRA
                     SelectedTags.Labels = new List<string>();
                     // FirstOrDefault here is not null-checked, unlike the connection method lookup
                     // below.
-                    SelectedTags.Labels = MachineFolder.Instance.Machines.FirstOrDefault(x => x.Name == name).Labels
-                        .Select(label => label.Value).ToList();
+                    SelectedTags.Labels = MachineFolder.Instance.Machines.FirstOrDefault(x => x.Name == name).Labels?
+                        .Select(label => label.Value).ToList() ?? new List<string>();
 
                     // Missing machine or connection method gives an empty string.
                     SelectedTags.DefaultConnectionMethod = MachineFolder.Instance.Machines.FirstOrDefault(x => x.Name == name)
