@@ -1398,7 +1398,7 @@ namespace ZENNETRA
             {
                 if (arr[i].IndexOf(selector) == 0)
                 {
-                    main_system_name = arr[i].Split(new char[] { ':' })[1].TrimStart(new char[] { ' ' });
+                    main_system_name = arr[i].Split(new char[] { ':' }).ElementAtOrDefault(1)?.TrimStart(new char[] { ' ' }) ?? "";
                     break;
                 }
             }
@@ -2867,7 +2867,10 @@ namespace ZENNETRA
                     }
                     for (int i = 0; i < e.AddedItems.Count; i++)
                     {
-                        SetSelectMachineLabelListBoxItemStatus("ACTIVE", ((ZENNETRA.Data.IFMGUIOptions.ServerLabel)e.AddedItems[i]));
+                        if (box.SelectedItems.Contains(e.AddedItems[i]))
+                        {
+                            SetSelectMachineLabelListBoxItemStatus("ACTIVE", ((ZENNETRA.Data.IFMGUIOptions.ServerLabel)e.AddedItems[i]));
+                        }
                     }
                     SelectMachineLabelListBox.SelectionChanged += SelectMachineLabelListBox_SelectionChanged;
                 }
