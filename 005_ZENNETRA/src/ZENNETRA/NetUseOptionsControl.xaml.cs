@@ -56,7 +56,7 @@ namespace ZENNETRA
         {
             if (NetUseUserPathsList.SelectedIndex > -1)
             {
-                foreach (object o in NetUseUserPathsList.SelectedItems)
+                foreach (object o in new System.Collections.ArrayList(NetUseUserPathsList.SelectedItems))
                 {
                     ZENNETRA.Data.ZENNETRAOptions.GUIOptions.NetUseUserPaths.RemoveAt(NetUseUserPathsList.Items.IndexOf(o));
                 }
