@@ -9,10 +9,10 @@ namespace ZENNETRA.Portal.PControl
     internal partial class LogoffTerminalServerSession : Base, IRemoteStatus, ISession
     {
         /// <summary>
-        /// One message instance is shared by every session, so concurrent sessions overwrite each
+        /// Each session has its own message instance, so concurrent sessions do not overwrite each
         /// other's contents between Clear and StartSession.
         /// </summary>
-        private static Messages.PControlMessage _Message = new Messages.PControlMessage();
+        private Messages.PControlMessage _Message = new Messages.PControlMessage();
 
         private object _SystemReferencePortal;
         private object _SystemReferencePortalSignaling;
