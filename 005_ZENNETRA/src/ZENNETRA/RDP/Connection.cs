@@ -96,7 +96,7 @@ namespace ZENNETRA.RDP
             writer.WriteLine("disable cursor setting:i:0");
             writer.WriteLine("redirectclipboard:i:1");
             writer.WriteLine("redirectposdevices:i:0");
-            writer.WriteLine("authentication level:i:0");
+            writer.WriteLine("authentication level:i:2");
             writer.WriteLine("prompt for credentials:i:0");
             writer.WriteLine("promptcredentialonce:i:1");
             writer.WriteLine("negotiate security layer:i:1");
