@@ -59,9 +59,8 @@ namespace ZENNETRA
                     else
                         password = m.Password;
                     
-                    // Both paths use ZENNETRAOptions.allScreens[SelectedScreen], so a negative or too
-                    // large index throws before any session starts. This overload clamps only
-                    // negatives to 0.
+                    // Both paths use ZENNETRAOptions.allScreens[SelectedScreen] and clamp only
+                    // negatives to 0, so a too large index throws before any session starts.
                     RemoteDesktopV2 lRemoteDesktop = new RemoteDesktopV2(m.Name, this, m.Name, m.Address, m.UserName, password, ZENNETRAOptions.allScreens[SelectedScreen]);
                     lSessionList.Add(lRemoteDesktop);
                 }
@@ -100,6 +99,12 @@ namespace ZENNETRA
                 }
                 else
                     password = m.Password;
+
+                //When the ZENNETRA is started in mac for the first time, ZENNETRAOptions.GUIOptions.SelectedScreenIndex will be -1
+                if (SelectedScreen < 0)
+                {
+                    SelectedScreen = 0;
+                }
 
                 // This overload builds a RemoteDesktop, while the list overload builds
                 // RemoteDesktopV2.
@@ -162,8 +167,8 @@ namespace ZENNETRA
                     lNetUse.username = m.UserName;
                     lNetUse.sharename = sharename;
                     // The screen comes from the saved options, not from a caller argument. A
-                    // SelectedScreenIndex of -1 from the first run is not clamped here.
-                    lNetUse.screen = ZENNETRAOptions.allScreens[ZENNETRAOptions.GUIOptions.SelectedScreenIndex];
+                    // SelectedScreenIndex of -1 from the first run is clamped to 0 here.
+                    lNetUse.screen = ZENNETRAOptions.allScreens[Math.Max(0, ZENNETRAOptions.GUIOptions.SelectedScreenIndex)];
                     lNetUse.path = path;
                     lSessionList.Add(lNetUse);
                 }
