@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Threading;
 using MahApps.Metro.Controls;
@@ -49,11 +50,11 @@ namespace CYNOTOR.CustomControls
                 ShowInTaskbar = false;
             }
 
-            else if (Application.Current.MainWindow != this) // Nunca te pongas a ti mismo como el parent
+            else if (Application.Current.MainWindow != this && (Application.Current.MainWindow == null || new WindowInteropHelper(Application.Current.MainWindow).Handle != IntPtr.Zero)) // Nunca te pongas a ti mismo como el parent
             {
                 // With no Owner given, the application main window is used unless this box is
-                // itself the main window, in which case it is centred on screen and shown in the
-                // taskbar.
+                // itself the main window or the main window has not been shown yet, in which case
+                // it is centred on screen and shown in the taskbar.
                 base.Owner = Application.Current.MainWindow;
                 WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 ShowInTaskbar = false;
