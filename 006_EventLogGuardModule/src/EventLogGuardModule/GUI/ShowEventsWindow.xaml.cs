@@ -112,8 +112,8 @@ namespace EventLogGuardModule.GUI
             {
                 using (CLogTrace.FunctionEntry(0))
                 {
-                    // Success, failure and a source change all clear this reference, so only a
-                    // request still running is cancelled here.
+                    // Success and failure clear this reference, so only a request still running
+                    // is cancelled here.
                     if (GetEventLogEntries != null)
                     {
                         GetEventLogEntries.Cancel();
@@ -210,7 +210,6 @@ namespace EventLogGuardModule.GUI
             // before that.
             if (EventLogEntriesViewSource.View != null)
             {
-                GetEventLogEntries = null;
                 string SourceName = (string)cbSources.SelectedItem;
                 SelectedSource = EventLog.Sources.FirstOrDefault((ViewSource s) => { return string.Compare(s.Name, SourceName, true) == 0; });
                 EventLogEntriesViewSource.View.Refresh();
@@ -246,9 +245,12 @@ namespace EventLogGuardModule.GUI
             using (CLogTrace.FunctionEntry(0))
             {
                 GetEventLogEntries = null;
-                // This is shown without going through the dispatcher, and the grid stays disabled
-                // because GetEventLogEntriesDone is not called.
-                MessageBox.Show(string.Format("Failed to retrieve EventLog entries: {0}", Description), "Error", MessageBoxButtons.Ok, this);
+                // The grid is enabled again and the message shown on the UI thread.
+                Dispatcher.BeginInvoke((Action)(() =>
+                {
+                    GetEventLogEntriesDone();
+                    MessageBox.Show(string.Format("Failed to retrieve EventLog entries: {0}", Description), "Error", MessageBoxButtons.Ok, this);
+                }));
             }
         }
 
