@@ -28,7 +28,7 @@ namespace NgConfig.gui.Code
                 }
                 else
                 {
-                    nodelist.AddRange(WalkToNodes(node.SubNodes, Target));
+                    nodelist.AddRange(WalkToNodes(node.SubNodes, Target) ?? new List<GuiNode>());
                 }
             }
             return nodelist;
