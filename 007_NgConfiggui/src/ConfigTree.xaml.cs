@@ -350,17 +350,17 @@ namespace NgConfig.gui
             }
             set
             {
-                // Type 0 accepts any value unchecked; type 1 needs text that parses as an int;
-                // types 2 and 3 accept anything. A rejected value shows a message and keeps the
-                // old one.
+                // Type 0 accepts any value unchecked; type 1 needs null or text that parses as an
+                // int; types 2 and 3 accept anything. A rejected value shows a message and keeps
+                // the old one.
                 if (ValueType != 0)
                 {
                     int t;
                     bool Init = (key == null);
 
-                    // value.ToString() is called when the type is 1, so a null value for an
-                    // Integer node throws instead of being rejected.
-                    if ((ValueType == 1 && int.TryParse(value.ToString(), out t)) || (ValueType == 2 || ValueType == 3))
+                    // A null value is accepted for an Integer node; any other value must parse
+                    // as an int.
+                    if ((ValueType == 1 && (value == null || int.TryParse(value.ToString(), out t))) || (ValueType == 2 || ValueType == 3))
                     {
                         _value = value;
                         OnPropertyChanged("Value");
@@ -410,7 +410,7 @@ namespace NgConfig.gui
                 if (ValueType != 0)
                 {
                     int t;
-                    if ((value.Equals(1) && int.TryParse(Value.ToString(), out t)) || (value.Equals(2) || value.Equals(3)))
+                    if ((value.Equals(1) && (Value == null || int.TryParse(Value.ToString(), out t))) || (value.Equals(2) || value.Equals(3)))
                     {
                         valueType = value;
                         OnPropertyChanged("valuetype");
@@ -759,20 +759,20 @@ namespace NgConfig.gui
             {
                 if (item.Key == rootName)
                 {
-                    HighestDuplicateNum = 1;
+                    HighestDuplicateNum = Math.Max(HighestDuplicateNum, 1);
                     continue;
                 }
                 int iDummy = 0;
                 bool bDummy = false;
 
-                // The suffix is parsed from a fixed position 8, so numbered names are only
-                // recognised when the root name is exactly six characters; anything unparsable is
-                // caught and ignored.
-                if (item.Key.Length >= 8 && item.Key.IndexOf(')', 0) >= 0 && item.Key.IndexOf(')', 0) <= item.Key.Length)
+                // The suffix is parsed from just after the root name and " ("; anything
+                // unparsable is caught and ignored.
+                int rootLength = rootName.Length;
+                if (item.Key.Length >= rootLength + 2 && item.Key.IndexOf(')', rootLength + 2) >= 0 && item.Key.IndexOf(')', rootLength + 2) <= item.Key.Length)
                 {
                     try
                     {
-                        bDummy = int.TryParse(item.Key.Substring(8, item.Key.IndexOf(')', 0) - 8), out iDummy);
+                        bDummy = int.TryParse(item.Key.Substring(rootLength + 2, item.Key.IndexOf(')', rootLength + 2) - rootLength - 2), out iDummy);
                     }
                     catch
                     {
@@ -781,14 +781,13 @@ namespace NgConfig.gui
                 }
 
                 if (bDummy &&
-                    item.Key.Substring(0, 6) == rootName &&
-                    item.Key.Substring(6, 2) == @" (" &&
-                    item.Key.Substring(8 + Convert.ToString(iDummy).Length, 1) == @")"
+                    item.Key.Substring(0, rootLength) == rootName &&
+                    item.Key.Substring(rootLength, 2) == @" (" &&
+                    item.Key.Substring(rootLength + 2 + Convert.ToString(iDummy).Length, 1) == @")"
                     )
                 {
-                    // The last match wins, not the largest number, so the result depends on list
-                    // order.
-                    HighestDuplicateNum = iDummy;
+                    // The largest number wins, whatever the list order.
+                    HighestDuplicateNum = Math.Max(HighestDuplicateNum, iDummy);
                 }
 
             }
