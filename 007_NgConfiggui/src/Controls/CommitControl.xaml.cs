@@ -68,6 +68,11 @@ namespace NgConfig.gui.Controls
             {
                 using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(1000, "{0}", this.GetHashCode()))
                 {
+                    if (this._Parent.TheTree.DataSource == null)
+                    {
+                        return;
+                    }
+
                     List<CommitAction> Deleted = this._Parent.TheTree.DataSource.GetDeletedNodes();
                     List<CommitAction> NewAndModified = this._Parent.TheTree.DataSource.GetNewAndModifiedNodes();
 
