@@ -34,7 +34,7 @@ namespace NgConfig.gui.Controls
         }
 
         public static readonly DependencyProperty TextIsBoldProperty =
-            DependencyProperty.Register(TextIsBoldDependencyPropertyName, typeof(bool), typeof(DoubleClickTextBox), new PropertyMetadata(null));
+            DependencyProperty.Register(TextIsBoldDependencyPropertyName, typeof(bool), typeof(DoubleClickTextBox), new PropertyMetadata(false));
 
         public bool TextIsBold
         {
