@@ -84,7 +84,10 @@ namespace NgConfig.gui.Controls
                 
                 // All seven fields are applied together, so values entered earlier in other
                 // columns stay in effect.
-                setDataSource(_Parent.TheTree.DataSource.GuiWorkingConfig.FindAllNodesWhoStartWith(MachineName, ApplicationName, ApplicationInstance, DataPart, PathName, KeyName, ValueName));
+                if (_Parent.TheTree.DataSource != null)
+                {
+                    setDataSource(_Parent.TheTree.DataSource.GuiWorkingConfig.FindAllNodesWhoStartWith(MachineName, ApplicationName, ApplicationInstance, DataPart, PathName, KeyName, ValueName));
+                }
             }), new object[] { });
         }
 
