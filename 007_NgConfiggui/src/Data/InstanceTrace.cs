@@ -18,6 +18,7 @@ namespace NgConfig.gui.Data
 		/// Raised by every property setter through OnPropertyChanged so WPF bindings refresh. The
 		/// name passed must match the property name exactly, or the bound control will not update.
 		/// </summary>
+		[field: NonSerialized]
 		public event PropertyChangedEventHandler PropertyChanged;
 		/// <summary>
 		/// A public field, not a property, so it raises no change notification. Set it before
