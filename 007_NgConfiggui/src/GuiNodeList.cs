@@ -258,7 +258,24 @@ namespace NgConfig.gui
             if (index > -1)
             {
                 path.RemoveAt(0);
-                InsertNodeByPath(this[index], item, path);
+                if (path.Count > 0)
+                {
+                    InsertNodeByPath(this[index], item, path);
+                    return;
+                }
+                this[index].SubNodes.Add(new GuiNode
+                             {
+                                 Value = item.Value.ToString().Equals("") ? null : (object)item.Value,
+                                 ValueType = item.Type.Equals("") ? 0 : GuiNode.ActionType.GetIntValue(item.Type),
+                                 Key = item.Name,
+                                 Parent = this[index],
+                                 Encrypted = item.Encrypted,
+                                 TextColor = GuiNode.TextColors.Default,
+                                 IsExpanded = true,
+                                 SubNodes = new GuiNodeList(DoubleConfigBase),
+                                 DoubleConfigBase = DoubleConfigBase,
+                                 isExternalChange = false,
+                             });
                 return;
             }
             var nNode = new GuiNode();
@@ -274,6 +291,19 @@ namespace NgConfig.gui
                 InsertNodeByPath(nNode, item, path);
                 return;
             }
+            nNode.SubNodes.Add(new GuiNode
+                           {
+                               Value = item.Value.ToString().Equals("") ? null : (object)item.Value,
+                               ValueType = item.Type.Equals("") ? 0 : GuiNode.ActionType.GetIntValue(item.Type),
+                               Key = item.Name,
+                               Parent = nNode,
+                               Encrypted = item.Encrypted,
+                               TextColor = GuiNode.TextColors.Default,
+                               IsExpanded = true,
+                               SubNodes = new GuiNodeList(DoubleConfigBase),
+                               DoubleConfigBase = DoubleConfigBase,
+                               isExternalChange = true,
+                           });
         }
 
         private void InsertNodeByPath(GuiNode treenode, CommitAction item, List<string> path)
@@ -586,11 +616,10 @@ namespace NgConfig.gui
             {
                 foreach (var node in this)
                 {
-                    // An exact "folder" only raises i to 1 and does not lower an N already found;
-                    // but a later "folder (N)" overwrites i, so the result depends on list order,
-                    // not the highest N.
+                    // An exact "folder" counts as 1 and "folder (N)" as N; the highest wins,
+                    // whatever the list order.
                     if (node.Key == "folder")
-                        i = 1;
+                        i = Math.Max(i, 1);
                     else
                     {
                         try
@@ -602,7 +631,7 @@ namespace NgConfig.gui
                             var i2 = Convert.ToInt32(node.Key.Substring(8, node.Key.IndexOf(')', 0) - 8));
                             if (node.Key.Substring(0, 6) == "folder" && node.Key.Substring(6, 2) == " (" &&
                                 node.Key.Substring(8 + (Convert.ToString(i2)).Length, 1) == ")")
-                                i = i2;
+                                i = Math.Max(i, i2);
                         }
                         catch
                         {
@@ -619,17 +648,16 @@ namespace NgConfig.gui
                 foreach (var node in this)
                 {
                     if (node.Key == action.Name)
-                        i = 1;
+                        i = Math.Max(i, 1);
                     else
                     {
                         try
                         {
-                            var i2 = Convert.ToInt32(node.Key.Substring(8, node.Key.IndexOf(')', 0) - 8));
-                            // The fixed offsets 6 and 8 fit only a six-character name; for other
-                            // names the check fails or throws and i stays 0 or 1.
-                            if (node.Key.Substring(0, 6) == action.Name && node.Key.Substring(6, 2) == " (" &&
-                                node.Key.Substring(8 + (Convert.ToString(i2)).Length, 1) == ")")
-                                i = i2;
+                            var i2 = Convert.ToInt32(node.Key.Substring(action.Name.Length + 2, node.Key.IndexOf(')', 0) - action.Name.Length - 2));
+                            // The offsets follow the length of the action name.
+                            if (node.Key.Substring(0, action.Name.Length) == action.Name && node.Key.Substring(action.Name.Length, 2) == " (" &&
+                                node.Key.Substring(action.Name.Length + 2 + (Convert.ToString(i2)).Length, 1) == ")")
+                                i = Math.Max(i, i2);
                         }
                         catch
                         {
@@ -737,9 +765,8 @@ namespace NgConfig.gui
                         returnedNode = new GuiNode();
                         break;
                 }
-                // Children use a local copy of the answer, so a "to all" given inside a subtree
-                // changes IgnoreMessageBox only if it is Cancel; Cancel stops the remaining
-                // siblings.
+                // Children use a local copy of the answer, so an answer given inside a subtree
+                // does not change IgnoreMessageBox; Cancel stops the remaining siblings.
                 if (Node.SubNodes != null)
                 {
                     foreach (var gNode in Node.SubNodes)
