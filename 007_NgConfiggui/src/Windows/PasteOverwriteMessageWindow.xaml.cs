@@ -21,6 +21,7 @@ namespace NgConfig.gui.Windows
         {
             newPasteOverwriteMessageWindow = new PasteOverwriteMessageWindow();
             newPasteOverwriteMessageWindow.tbMessage.Text = txtMessage;
+            Result = PasteOverwriteMessageWindowResult.Cancel;
             newPasteOverwriteMessageWindow.ShowDialog();
             return Result;
         }
@@ -51,9 +52,8 @@ namespace NgConfig.gui.Windows
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Closing the window any other way leaves Cancel; a button handler runs before
-            // Unloaded, yet this handler then overwrites the chosen result with Cancel.
-            Result = PasteOverwriteMessageWindowResult.Cancel;
+            // ShowBox sets Cancel before the box is shown, so closing the window any other way
+            // leaves Cancel, and a result chosen by a button is kept whenever Unloaded runs.
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
