@@ -35,9 +35,9 @@ namespace Cynotor.Ng.Connections
 
                 Process nprocess = new Process();
                 ProcessStartInfo info = new ProcessStartInfo("net.exe");
-                // Example: net use "\\srv1" /delete. Quotes are stripped so Destination stays one
+                // Example: net use "\\srv1" /delete /y. Quotes are stripped so Destination stays one
                 // argument. This runs even when the share step was skipped.
-                info.Arguments = String.Format("use \"\\\\{0}\" /delete", (Destination ?? "").Replace("\"", ""));
+                info.Arguments = String.Format("use \"\\\\{0}\" /delete /y", (Destination ?? "").Replace("\"", ""));
                 info.WindowStyle = ProcessWindowStyle.Hidden;
                 nprocess.StartInfo = info;
                 nprocess.Start();
