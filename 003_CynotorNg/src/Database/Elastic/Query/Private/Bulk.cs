@@ -152,7 +152,10 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
             {
                 // Cancel only stops the callback; a bulk request already sent still runs on the
                 // cluster.
-                Interface = null;
+                using (Synchronization.Lock())
+                {
+                    Interface = null;
+                }
             }
         }
     }
