@@ -137,7 +137,10 @@ namespace Cynotor.Ng.Database.Elastic.Query.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Elastic, this))
             {
-                Interface = null;
+                using (Synchronization.Lock())
+                {
+                    Interface = null;
+                }
             }
         }
     }
