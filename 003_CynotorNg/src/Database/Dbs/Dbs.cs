@@ -116,13 +116,12 @@ namespace Cynotor.Ng.Database.Dbs
 		}
 
 		/// <summary>
-		/// Hash code stays reference-based while Equals compares by Database, so two equal
-		/// instances can hash differently; keep that in mind before using these as dictionary or
-		/// set keys.
+		/// Equality compares only Database; the hash is taken from Database as well, so two equal
+		/// instances hash alike in hashed collections.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Database == null ? 0 : Database.GetHashCode();
 		}
 
 		/// <summary>
