@@ -167,10 +167,10 @@ namespace Cynotor.Ng.Gui
                 ListViewItem = new System.Windows.Forms.ListViewItem(sPortalDistibution);
                 ListViewItem.SubItems.Add(bLocalUp ? "Accepting" : "Not Accepting");
                 ListViewItem.SubItems.Add(bRemoteUp ? "Accepting" : "Not Accepting");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", iCurrentIn, iMaximumIn));
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", iCurrentOut, iMaximumOut));
+                ListViewItem.SubItems.Add(iTotalIn.ToString("#,##"));
+                ListViewItem.SubItems.Add(iTotalOut.ToString("#,##"));
                 ListViewItem.SubItems.Add(sRemoteComputerName);
                 ListViewItem.SubItems.Add(sRemoteApplication_Instance);
                 ListViewItem.SubItems.Add(sRemoteVersion);
