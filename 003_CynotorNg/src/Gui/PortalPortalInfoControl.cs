@@ -113,14 +113,14 @@ namespace Cynotor.Ng.Gui
                 ListViewItem.ToolTipText = string.Format("SystemReference: {0}", Tag.GetHashCode());
                 ListViewItem.SubItems.Add(bLocalUp ? "Accepting" : "Not Accepting");
                 ListViewItem.SubItems.Add(bRemoteUp ? "Accepting" : "Not Accepting");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0/0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
-                ListViewItem.SubItems.Add("0");
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", pDistributionStats.uiDistributionsThatAreAcceptingSessions, pDistributionStats.uiTotalDistributions));
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", pDistributionStats.uiInstancesThatAreAcceptingSessions, pDistributionStats.uiTotalInstances));
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", pPortalStats.uiCurrentInboundSessionCount, pPortalStats.uiMaxInboundSessionCount));
+                ListViewItem.SubItems.Add(string.Format("{0}/{1}", pPortalStats.uiCurrentOutboundSessionCount, pPortalStats.uiMaxOutboundSessionCount));
+                ListViewItem.SubItems.Add(pPortalStats.uiTotalInboundSessionCount.ToString("#,##"));
+                ListViewItem.SubItems.Add(pPortalStats.uiTotalOutboundSessionCount.ToString("#,##"));
+                ListViewItem.SubItems.Add(pPortalStats.InboundPerSecond.ToString("#,##"));
+                ListViewItem.SubItems.Add(pPortalStats.OutboundPerSecond.ToString("#,##"));
                 ListViewItem.ImageIndex = iImageIndex;
             }
             else
