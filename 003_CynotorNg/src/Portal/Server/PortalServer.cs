@@ -68,6 +68,14 @@ namespace Cynotor.Ng.Portal.Server
                 _Inited = false;
                 _FetchDistribution.Exit();
                 _FetchDistributionSize.Exit();
+                ServerInstance[] arrInstance = _dbsServerInstances.FetchAll();
+                if (arrInstance != null)
+                {
+                    foreach (ServerInstance currentinstance in arrInstance)
+                    {
+                        currentinstance.Stop();
+                    }
+                }
                 _dbsServerInstances.Clear();
                 _dbsServerRegistrations.Clear();
             }
