@@ -75,8 +75,11 @@ namespace Cynotor.Ng.Zennetra.Session
         {
             using (CLogTrace.FunctionEntry(0, _RemoteAddress))
             {
+                lock (cynotor.ng.synchronization)
+                {
+                    _Canceled = true;
+                }
                 _FileCopyEx.Cancel();
-                _Canceled = true;
             }
         }
         #endregion
