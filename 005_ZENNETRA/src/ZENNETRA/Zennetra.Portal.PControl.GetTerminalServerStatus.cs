@@ -22,7 +22,7 @@ namespace Portal
       private object _SystemReferencePortalSignaling;
       private object _SystemReferencePortalSession;
       private IGetTerminalServerStatus _Interface;
-      private static PControlMessage _Message = new PControlMessage();
+      private PControlMessage _Message = new PControlMessage();
 
       /// <summary>
       /// The portal must exist before signalling and the TCP client are attached to it. The Base
