@@ -119,6 +119,21 @@ namespace Cynotor.Tests
             return Write(() => cynotor.ng.configurationV2.remove.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name));
             }
 
+        /// <summary>
+        /// A set cancelled at once, before the master's address is found, and a set started with no
+        /// interface, as MQSender's are.
+        /// </summary>
+        public void SetCancelledAndUnwatched(string cancelledKey, string unwatchedKey, string name, string value)
+            {
+            object s;
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.configurationV2.set.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, cancelledKey, name, value);
+                cynotor.ng.configurationV2.set.Cancel(s);
+                cynotor.ng.configurationV2.set.Start(null, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, unwatchedKey, name, value);
+                }
+            }
+
         /// <summary>A store and a remove in one transaction.</summary>
         public string Commit(string key, string name, int value, string removeKey, string removeName)
             {
@@ -283,6 +298,17 @@ namespace Cynotor.Tests
             Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 1"));
             Assert.Equal("ok", f.Process.Set(@"cfgtest\v1", "size", unchecked((int)3000000000)));
             Assert.True(f.WaitFor(@"v1changed cfgtest\v1 old 3000000000"));
+            }
+
+        [Fact]
+        public void ACancelledSetIsNotWritten_ASetWithoutInterfaceIs()
+            {
+            f.Process.SetCancelledAndUnwatched(@"cfgtest\cancelled", @"cfgtest\unwatched", "name", "x");
+            for (int i = 0; i < 200 && f.Process.GetString(@"cfgtest\unwatched", "name") != "x"; i++)
+                Thread.Sleep(100);
+            Assert.Equal("x", f.Process.GetString(@"cfgtest\unwatched", "name"));
+            Thread.Sleep(2000);
+            Assert.Equal("none", f.Process.GetString(@"cfgtest\cancelled", "name"));
             }
 
         [Fact]

@@ -77,6 +77,37 @@ namespace Cynotor.Tests.Messaging
         public Note ieNote;
         }
 
+    /// <summary>
+    /// An endpoint as an older peer sends it, its address also in the backwards compatible block.
+    /// </summary>
+    public class OldEndpointMessage : CMessage
+        {
+        public class Endpoint : CIE
+            {
+            [BackwardsCompatible]
+            public CIPv64AddressField Ip;
+            public CUIntField Port;
+            }
+
+        public Endpoint ieEndpoint;
+        }
+
+    /// <summary>
+    /// The same endpoint with a member more, as a newer peer reads it.
+    /// </summary>
+    public class NewEndpointMessage : CMessage
+        {
+        public class Endpoint : CIE
+            {
+            [BackwardsCompatible]
+            public CIPv64AddressField Ip;
+            public CUIntField Port;
+            public CUIntField Priority;
+            }
+
+        public Endpoint ieEndpoint;
+        }
+
     public class MessagingTests
         {
         public MessagingTests()
@@ -186,6 +217,25 @@ namespace Cynotor.Tests.Messaging
             Assert.True(back.Decode(Bytes(peer), peer.EncodedBufferSize));
             Assert.Equal("shared", back.ieNote.Text.Value);
             Assert.Equal("kept", back.ieHeader.Text.Value);
+            }
+
+        /// <summary>
+        /// The member the older peer lacks comes back cleared, and the address after the older
+        /// section reads as sent.
+        /// </summary>
+        [Fact]
+        public void AnOlderPeersShorterIeWithABackwardsCompatibleMemberDecodes()
+            {
+            var sent = new OldEndpointMessage();
+            sent.ieEndpoint.Present = true;
+            sent.ieEndpoint.Ip = IPAddress.Parse("10.1.2.3");
+            sent.ieEndpoint.Port = 5060u;
+
+            var got = new NewEndpointMessage();
+            Assert.True(got.Decode(Bytes(sent), sent.EncodedBufferSize));
+            Assert.Equal("10.1.2.3", got.ieEndpoint.Ip.ToString());
+            Assert.Equal(5060u, got.ieEndpoint.Port.Value);
+            Assert.Equal(0u, got.ieEndpoint.Priority.Value);
             }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace Cynotor.Tests.Sessions
             var client = new UnmapClient();
             client.Run(new UnmapDrive("m1", client) { NameOrIpAddress = "127.0.0.1" });
             Assert.Equal(new[] { "m1: unmapped" }, client.Reports);
-            Assert.Equal(new[] { "use", "127.0.0.1", "/delete", "--" }, File.ReadAllLines(Stand.NetLog).Select(a => a.TrimStart('\\')));
+            Assert.Equal(new[] { "use", "127.0.0.1", "/delete", "/y", "--" }, File.ReadAllLines(Stand.NetLog).Select(a => a.TrimStart('\\')));
             }
 
         class FileClient : Client, IFileCopy, IFetchFiles

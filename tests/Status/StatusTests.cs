@@ -250,6 +250,43 @@ namespace Cynotor.Tests
             }
 
         /// <summary>
+        /// A collector configured by host name gets the events as well; an IPv6 address feature,
+        /// which the field's four bytes cannot hold, goes as 0.0.0.0.
+        /// </summary>
+        [Fact]
+        public void EventAnalysisEvent_ReachesACollectorNamedByHost_AnIPv6FeatureGoesAsTheZeroAddress()
+            {
+            Type configurationType = typeof(cynotor).Assembly.GetType("Cynotor.Ng.EventAnalysis.Private.Configuration");
+            Type clientConfigType = configurationType.GetNestedType("ClientConfig", BindingFlags.NonPublic);
+            object configuration = configurationType.GetField("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Type subscriber = configurationType.GetInterfaces().Single(i => i.Name.StartsWith("ISubScribe"));
+            const string key = @"connections\eventanalysis\client\statustestsbyhost";
+            string file = Path.Combine(Folder, "events-byhost.txt");
+            using (var collector = new Collector(file))
+                {
+                collector.Start(0);
+                object config = Activator.CreateInstance(clientConfigType, true);
+                clientConfigType.GetProperty("destinationaddress").SetValue(config, "localhost");
+                clientConfigType.GetProperty("destinationport").SetValue(config, collector.Port);
+                lock (cynotor.ng.synchronization)
+                    subscriber.GetMethod("ISubScribe_New").Invoke(configuration, new object[] { null, null, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, config });
+                try
+                    {
+                    lock (cynotor.ng.synchronization)
+                        cynotor.ng.eventanalysis.client.Send(EventType.ClientLogon,
+                            ipAddressFeatures: new[] { new KeyValuePair<string, IPAddress>("from", IPAddress.Parse("2001:db8::1")) });
+                    Assert.True(WaitFor(() => Lines(file).Length > 0, 10000));
+                    Assert.Matches(@"^ClientLogon \d+ .* from=0\.0\.0\.0$", Lines(file)[0]);
+                    }
+                finally
+                    {
+                    lock (cynotor.ng.synchronization)
+                        subscriber.GetMethod("ISubScribe_Deleted").Invoke(configuration, new object[] { null, null, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, config });
+                    }
+                }
+            }
+
+        /// <summary>
         /// The NG GUI on the running framework: ticking the Fcr activity on its trace tab switches
         /// the trace lines of FCR statuses on, unticking switches them off again.
         /// </summary>
