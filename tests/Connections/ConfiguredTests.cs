@@ -59,6 +59,48 @@ namespace Cynotor.Tests.Connections
                 itf.GetMethod("ISubScribe_New").Invoke(cynotor.ng.connections.configured, new object[] { null, null, EConfigLocation.MACHINE_SYSTEM, key, binding });
             }
 
+        private static void Change(string key, object oldBinding, object newBinding)
+            {
+            Type itf = typeof(ISubScribe<>).MakeGenericType(newBinding.GetType());
+            lock (cynotor.ng.synchronization)
+                itf.GetMethod("ISubScribe_Changed").Invoke(cynotor.ng.connections.configured, new object[] { null, null, EConfigLocation.MACHINE_SYSTEM, key, oldBinding, newBinding });
+            }
+
+        private static object ServerBinding(string name, int port)
+            {
+            return Binding("ServerBinding", new Dictionary<string, object> {
+                { "RegistrationKey", "s1" }, { "Name", name }, { "Port", port }, { "EndpointAddress", "127.0.0.1" },
+                { "DataProtocol", DataProtocol.Cynotor }, { "sslServerCertificateName", "" }, { "allowedClientCertificates", "" } });
+            }
+
+        /// <summary>
+        /// A server binding changed to another connection name takes its port along: the old
+        /// name's listener stops and the new name serves the port.
+        /// </summary>
+        [Fact]
+        public void RenamedServerBindingMovesTheListener()
+            {
+            int port = Peer.FreePort();
+            string oldName = "OldLink" + port, newName = "NewLink" + port;
+            object oldConfigured, newConfigured;
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.configured.Start(this, null, out oldConfigured, oldName);
+                cynotor.ng.connections.configured.Start(this, null, out newConfigured, newName);
+                }
+            object before = ServerBinding(oldName, port);
+            Deliver("connections\\tcp\\server", before);
+            Change("connections\\tcp\\server", before, ServerBinding(newName, port));
+
+            using (new System.Net.Sockets.TcpClient("127.0.0.1", port))
+                Assert.Equal("connected:" + newName, Next());
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.configured.Cancel(ref oldConfigured);
+                cynotor.ng.connections.configured.Cancel(ref newConfigured);
+                }
+            }
+
         [Fact]
         public void ConfiguredNameIsServedAndDialled()
             {

@@ -96,6 +96,31 @@ namespace Cynotor.Tests.Connections
             }
 
         /// <summary>
+        /// A header announcing more than 100 MB is a protocol error: the server drops the link and
+        /// tells its user.
+        /// </summary>
+        [Fact]
+        public void OversizedFrameOverTlsReportsTheStop()
+            {
+            var peer = new Peer();
+            int port = Peer.FreePort();
+            object server, client;
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.connections.ssl.server.Start(peer, null, out server, CertificateName, new IPEndPoint(IPAddress.Loopback, port), DataProtocol.Cynotor, "SslTestServer");
+                cynotor.ng.connections.ssl.client.Start(peer, "caller", out client, "127.0.0.1", port, DataProtocol.Raw, true, "SslTestClient");
+                }
+            peer.WaitFor("connected");
+            peer.WaitFor("success");
+
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.ssl.connection.Send(peer.ClientConnection, new byte[] { 0x10, 0, 0, 0, 3 });
+            Assert.Equal("server stopped:True", peer.WaitFor("server stopped:"));
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.ssl.server.Cancel(ref server, true);
+            }
+
+        /// <summary>
         /// The test certificate is self-signed: a client that does not allow untrusted server
         /// certificates refuses it.
         /// </summary>

@@ -108,6 +108,38 @@ namespace Cynotor.Tests.Connections
                 cynotor.ng.connections.tcp.server.Cancel(ref server, true);
             }
 
+        /// <summary>
+        /// TPKT framing on the wire: version 3, then the length of the data in the next three
+        /// bytes, both ways.
+        /// </summary>
+        [Fact]
+        public void TpktFramesCarryVersionAndLength()
+            {
+            var peer = new Peer();
+            int port = Peer.FreePort();
+            object server;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.server.Start(peer, null, out server, new IPEndPoint(IPAddress.Loopback, port), DataProtocol.Tpkt, "TcpTpktServer");
+            using (var socket = new TcpClient("127.0.0.1", port))
+                {
+                NetworkStream stream = socket.GetStream();
+                stream.ReadTimeout = 10000;
+                peer.WaitFor("connected");
+                stream.Write(new byte[] { 3, 0, 0, 5, (byte)'h', (byte)'e', (byte)'l', (byte)'l', (byte)'o' }, 0, 9);
+                peer.WaitFor("server data:hello");
+                lock (cynotor.ng.synchronization)
+                    cynotor.ng.connections.tcp.connection.Send(peer.ServerConnection, Encoding.UTF8.GetBytes("answer"));
+                Assert.Equal(new byte[] { 3, 0, 0, 6 }, ReadExactly(stream, 4));
+                Assert.Equal("answer", Encoding.UTF8.GetString(ReadExactly(stream, 6)));
+                lock (cynotor.ng.synchronization)
+                    cynotor.ng.connections.tcp.connection.Send(peer.ServerConnection, new byte[70000]);
+                Assert.Equal(new byte[] { 3, 0x01, 0x11, 0x70 }, ReadExactly(stream, 4));
+                }
+            peer.WaitFor("server stopped:");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.server.Cancel(ref server, true);
+            }
+
         [Fact]
         public void ClientToAClosedPortFails()
             {
