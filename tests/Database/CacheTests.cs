@@ -127,5 +127,18 @@ namespace Cynotor.Tests.Database
             Assert.Equal("two", Lookup(cache, 2)[0]["name"]);
             caches.Stop(cache);
             }
+
+        [Fact]
+        public void MalformedConnectionStringFailsTheLoad()
+            {
+            // Setting a connection string that does not parse throws ArgumentException, not a DbException.
+            object cache;
+            var caches = cynotor.ng.dbs.cache;
+            Assert.True(caches.CreateCache(null, out cache, this, "v1malformed", false, "dsn=" + Db.Dsn + ";uid", "select 1 as id", 3600, "id"), caches.GetLastError());
+            Assert.True(caches.Start(cache), caches.GetLastError());
+            Db.Wait(loaded, "failed first load");
+            Assert.NotNull(failure);
+            caches.Stop(cache);
+            }
         }
     }

@@ -65,7 +65,39 @@ namespace Cynotor.Tests.Database
             return Result("V1 reader");
             }
 
-        void V1.IConnectionPool.IConnectionPoolUp(object c, object f) { up.Set(); }
+        private object changingPool;
+
+        /// <summary>Starts a V1 pool by a name that has no configuration yet.</summary>
+        public string V1PoolStart(string poolName)
+            {
+            var dbs = cynotor.ng.dbs.connectionpool;
+            return dbs.Start("changing", out changingPool, poolName, this) ? "started" : dbs.GetLastError();
+            }
+
+        /// <summary>
+        /// Waits for the pool started by V1PoolStart to have the given number of connections, all
+        /// connected and idle, then runs a reader query on it; returns the value read.
+        /// </summary>
+        public string V1PoolQueryWithConnections(uint connections)
+            {
+            var dbs = cynotor.ng.dbs.connectionpool;
+            for (int i = 0; ; i++)
+                {
+                V1.ConnectionPoolStatistics statistics = dbs.GetStatistics(changingPool);
+                if (statistics.PoolSize == connections && statistics.Connected == connections && statistics.Free == connections)
+                    break;
+                if (i == 200)
+                    return string.Format("{0} of {1} connections connected", statistics.Connected, statistics.PoolSize);
+                Thread.Sleep(100);
+                }
+            object query;
+            dbs.CreateQueryReader(null, changingPool, this, out query);
+            dbs.query.PrepareStatement(query, "select 6 * 7");
+            dbs.query.ExecuteReader(query, 10);
+            return Result("V1 reader");
+            }
+
+        void V1.IConnectionPool.IConnectionPoolUp(object c, object f) { if (c == null) up.Set(); }
         void V1.IConnectionPool.IConnectionPoolDown(object c, object f, string reason) { }
         void V1.IConnectionPool.IConnectionPoolStopped(object c, object f) { }
         void V1.IQueryReader.IQueryReaderError(object c, object f, string e, string s) { Done(e); }
@@ -203,6 +235,20 @@ namespace Cynotor.Tests.Database
             Started = start.Wait(TimeSpan.FromSeconds(60)) && start.Result;
             }
 
+        /// <summary>Sets integer or string values of one key under this process's system area, as one commit.</summary>
+        public void Set(string key, params object[] namesAndValues)
+            {
+            var changes = new List<ConfigurationChange>();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                changes.Add(new ConfigurationChange
+                    {
+                    Key = machine + key,
+                    Name = (string)namesAndValues[i],
+                    NewValue = namesAndValues[i + 1] is int ? ConfigurationValue.FromInteger((int)namesAndValues[i + 1]) : ConfigurationValue.FromString((string)namesAndValues[i + 1]),
+                    });
+            agent.Store.Apply(changes);
+            }
+
         public void Dispose()
             {
             if (Started)
@@ -226,6 +272,20 @@ namespace Cynotor.Tests.Database
             Assert.True(f.Started);
             Assert.Equal("42", f.Process.V1PoolQuery("confpool"));
             Assert.Equal("42", f.Process.V2PoolQuery("confpool"));
+            }
+
+        [Fact]
+        public void ConnectionStringPoolKeepsWorkingAfterAChange()
+            {
+            Assert.True(f.Started);
+            Assert.Equal("started", f.Process.V1PoolStart("cspool"));
+            f.Set(@"database\connectionpools\cs", "name", "cspool", "poolsize", 1,
+                  "connectionstring", "dsn=" + Db.Dsn + ";uid=" + Db.User + ";pwd=" + Db.Password);
+            Assert.Equal("42", f.Process.V1PoolQueryWithConnections(1));
+
+            // A changed pool size reaches the running pool with the configured connection string.
+            f.Set(@"database\connectionpools\cs", "poolsize", 2);
+            Assert.Equal("42", f.Process.V1PoolQueryWithConnections(2));
             }
 
         [Fact]

@@ -165,6 +165,40 @@ namespace Cynotor.Tests.Kafka
             Assert.Equal(7, Assert.Single(messages).Value.Amount);
             }
 
+        class ThrowsOnFirst : IConsumer<byte[]>
+            {
+            public readonly Received<byte[]> Handled = new Received<byte[]>();
+            private int calls;
+
+            public void IConsumerMessage(object systemReference, object clientReference, int partition, byte[] message)
+                {
+                if (Interlocked.Increment(ref calls) == 1)
+                    throw new InvalidOperationException("handler failed");
+                Handled.IConsumerMessage(systemReference, clientReference, partition, message);
+                }
+
+            public void IConsumerError(object systemReference, object clientReference, string description)
+                {
+                }
+            }
+
+        [Fact]
+        public void ConsumerReadsOnAfterHandlerThrows()
+            {
+            string topic = Unique("throwing");
+            object producer = StartProducer<ByNumber>(topic);
+            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.UTF8.GetBytes("first"), 0);
+            cynotor.ng.kafka.producer.WriteTopic(producer, Encoding.UTF8.GetBytes("second"), 0);
+
+            var consumer = new ThrowsOnFirst();
+            cynotor.ng.kafka.consumer.Start(consumer, null, out object reference, "127.0.0.1", 2181, Unique("reader"), topic, "group");
+            var messages = consumer.Handled.WaitFor(1);
+            cynotor.ng.kafka.consumer.Cancel(reference);
+            cynotor.ng.kafka.producer.CancelTopic(producer);
+
+            Assert.Equal("second", Encoding.UTF8.GetString(Assert.Single(messages).Value));
+            }
+
         static IEnumerable<T> Statistics<T>(string implementation)
             {
             Type type = typeof(Cynotor.Ng.Kafka.Kafka).Assembly.GetType(implementation, true);
