@@ -284,7 +284,8 @@ namespace Cynotor.Tests.Config004
             }
 
         /// <summary>
-        /// The list is asked for on each connection-up, so the added machine shows once the link comes back.
+        /// The list is asked for on each connection-up, so the added machine shows once the link comes back, and the
+        /// machines listed before are not listed again.
         /// </summary>
         [Fact]
         public void MachineList_SubscribeGetsEveryMachine_AndOneAddedBySetIsReportedAdded()
@@ -294,6 +295,19 @@ namespace Cynotor.Tests.Config004
                 new List<CommitAction>()).Failure);
             setup.TestLink.Drop();
             Assert.True(WaitFor(() => setup.Has("delta", "Test 2")));
+            lock (setup.Added)
+                Assert.Single(setup.Added, m => m.Name == "alpha" && m.ManagementService == "Test 2");
+            }
+
+        /// <summary>
+        /// NodeExists, as 007 asks it of the stored tree, descends through keys only: a value of the same name is no key.
+        /// </summary>
+        [Fact]
+        public void NodeExists_DescendsThroughKeysOnly()
+            {
+            NodeList nodes = Get("Test 2", @"\Applications\Zennetra\").Nodes;
+            Assert.True(nodes.NodeExists("Enable", 1, new List<string> { "System", "Storage", "Trace", "Enable" }, Node.ActionType.Integer));
+            Assert.False(nodes.NodeExists("System", null, new List<string> { "language", "System" }, 0));
             }
 
         [Fact]

@@ -123,6 +123,48 @@ namespace Cynotor.Tests
             Assert.Null(reply);
             }
 
+        /// <summary>
+        /// A subscriber that cancels its signaling inside IRemoteStatusDown, as 005's PControl sessions do when they fail,
+        /// leaves the next subscriber of the portal still told.
+        /// </summary>
+        [Fact]
+        public void SubscriberCancellingInRemoteStatusDownLeavesTheNextOneTold()
+            {
+            int port = Connections.Peer.FreePort(), relayPort = Connections.Peer.FreePort();
+            var relay = new Config004.ConfigTests.Relay("127.0.0.1", relayPort, port);
+            Connect(port, relayPort);
+            var cancelling = new Subscriber { CancelOnDown = true };
+            var next = new Subscriber();
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.portalV2.signaling.Start(clientPortal, cancelling, null, out cancelling.Signal);
+                cynotor.ng.portalV2.signaling.Start(clientPortal, next, null, out next.Signal);
+                }
+            relay.Dispose();
+            Assert.True(cancelling.Down.WaitOne(15000));
+            bool told = next.Down.WaitOne(5000);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.portalV2.signaling.Cancel(ref next.Signal);
+            Close();
+            Assert.True(told);
+            }
+
+        private class Subscriber : IRemoteStatus
+            {
+            public object Signal;
+            public bool CancelOnDown;
+            public readonly ManualResetEvent Down = new ManualResetEvent(false);
+
+            void IRemoteStatus.IRemoteStatusUp(object SystemReference, object ClientReference) { }
+
+            void IRemoteStatus.IRemoteStatusDown(object SystemReference, object ClientReference)
+                {
+                Down.Set();
+                if (CancelOnDown)
+                    cynotor.ng.portalV2.signaling.Cancel(ref Signal);
+                }
+            }
+
         void ISessionAccepter.ISessionAccepterNewSession(object SystemReferencePortal, object ClientReferencePortal, object SystemReferenceSession, CBinaryField Message, out ISession ISession, ref object ClientReferenceSession)
             {
             var request = new PortalTestMessage();

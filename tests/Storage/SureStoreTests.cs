@@ -159,6 +159,43 @@ namespace Cynotor.Tests.Storage
                 cynotor.ng.storage.surestore.Cancel(reference);
             }
 
+        /// <summary>
+        /// A record of the data file whose payload is still being appended is queued once it is whole, not as it stood.
+        /// </summary>
+        [Fact]
+        public void RecordStillBeingAppendedToTheDataFileIsQueuedWhole()
+            {
+            var client = new Client();
+            var store = cynotor.ng.storage.surestore;
+            string name = "Appended" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string dataDirectory = (string)typeof(cynotor).Assembly.GetType("Cynotor.Ng.Storage.SureStore.Private.SureStoreDataFile", true).GetField("constFileDirectory").GetValue(null);
+            Directory.CreateDirectory(dataDirectory);
+            StoredMessage message = Order("appended", 6);
+            message.Encode();
+            int half = message.EncodedBufferSize / 2;
+            object reference, reader;
+            using (var file = new FileStream(Path.Combine(dataDirectory, QueueOf(name) + ".00000000"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                {
+                // the record as SureStoreDataFile.Write lays it out, with half of its payload written so far
+                var record = new BinaryWriter(file);
+                record.Write(message.EncodedBufferSize + 5);
+                record.Write(false);
+                record.Write(message.EncodedBuffer, 0, half);
+                record.Flush();
+                lock (cynotor.ng.synchronization)
+                    store.Start<StoredMessage>(name, out reference);
+                Thread.Sleep(1000);
+                record.Write(message.EncodedBuffer, half, message.EncodedBufferSize - half);
+                record.Flush();
+                }
+            lock (cynotor.ng.synchronization)
+                store.reader.Start<StoredMessage>(reference, client, null, out reader);
+            Assert.True(client.Done.Wait(30000), "not read");
+            Assert.Equal(new[] { "appended/6" }, client.Read);
+            lock (cynotor.ng.synchronization)
+                store.Cancel(reference);
+            }
+
         [Fact]
         public void RestartedStoreCountsWhatItsQueuesHold()
             {
