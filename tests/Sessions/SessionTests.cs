@@ -220,12 +220,32 @@ namespace Cynotor.Tests.Sessions
             Assert.Contains("putty.exe|-ssh|root@127.0.0.1|-pw|p w", runs);
             Assert.Contains("putty.exe|-telnet|127.0.0.1", runs);
             Assert.Contains("WinSCP.exe|scp://root:p%40ss@localhost.corp.example:22", runs);
-            string vnc = runs.Single(r => r.StartsWith("vncviewer.exe|-config|"));
-            Assert.Contains("host=127.0.0.1", File.ReadAllText(vnc.Split('|')[2]));
+            string vnc = runs.Single(r => r.StartsWith("vncviewer.exe|-config|")).Split('|')[2];
+            Assert.Contains("host=127.0.0.1", File.ReadAllText(Path.Combine(Stand.Seen, Path.GetFileName(vnc))));
+            // The file holds the password, so it is removed once the viewer has exited.
+            Assert.True(SpinWait.SpinUntil(() => !File.Exists(vnc), 5000), vnc + " is left behind");
             string ps = runs.Single(r => r.StartsWith("powershell.exe|"));
             // Mono splits the command line as a shell does, so the single quotes PowerShell would see are gone here.
             Assert.Contains("|-NoExit|–Command|Enter-PSSession|-ComputerName|127.0.0.1|-Credential|", ps);
             Assert.Contains("@(dom\\admin,(ConvertTo-SecureString|-String|secret|-AsPlainText|-Force)))", ps);
+            }
+
+        /// <summary>A PowerShell window that cannot be started is reported and its session ends.</summary>
+        [Fact]
+        public void PowerShellThatCannotStartIsReportedAndEnds()
+            {
+            var client = new ToolClient();
+            string tool = Stand.Tool("powershell.exe");
+            File.Move(tool, tool + ".away");
+            try
+                {
+                client.Run(new SinglePowerShell("m1", client) { NameOrIpAddress = "127.0.0.1", username = "admin", password = "secret" });
+                }
+            finally
+                {
+                File.Move(tool + ".away", tool);
+                }
+            Assert.Equal(new[] { "m1: PowerShell error" }, client.Reports);
             }
         }
     }

@@ -9,15 +9,17 @@ namespace Cynotor.Tests.Sessions
     {
     /// <summary>
     /// What the ZENNETRA jobs reach off Windows: fake tool executables (putty, vncviewer, WinSCP, powershell, mstsc,
-    /// explorer) that log their arguments, the net.exe stand-in (stubs/net) on PATH, and "machines" 127.0.0.x whose
-    /// admin shares \\127.0.0.x\C$ are local folders (with MONO_IOMAP=all the path is /127.0.0.x/C$, a link to a temp
-    /// folder).
+    /// explorer) that log their arguments and copy the files they are given into Seen, the net.exe stand-in
+    /// (stubs/net) on PATH, and "machines" 127.0.0.x whose admin shares \\127.0.0.x\C$ are local folders (with
+    /// MONO_IOMAP=all the path is /127.0.0.x/C$, a link to a temp folder).
     /// </summary>
     public static class Stand
         {
         public static readonly string Dir = Path.Combine(Path.GetTempPath(), "zennetra-sessions");
         public static readonly string ToolLog = Path.Combine(Dir, "tools.log");
         public static readonly string NetLog = Path.Combine(Dir, "net.log");
+        /// <summary>Copies of the files the fake tools were given, as they read them.</summary>
+        public static readonly string Seen = Path.Combine(Dir, "seen");
 
         static Stand()
             {
@@ -25,10 +27,11 @@ namespace Cynotor.Tests.Sessions
             if (Directory.Exists(Dir))
                 Directory.Delete(Dir, true);
             Directory.CreateDirectory(Path.Combine(Dir, "bin"));
+            Directory.CreateDirectory(Seen);
             foreach (string tool in new[] { "putty.exe", "vncviewer.exe", "WinSCP.exe", "powershell.exe", "mstsc.exe", "explorer.exe" })
                 {
                 string file = Path.Combine(Dir, "bin", tool);
-                File.WriteAllText(file, "#!/bin/sh\nline=\"$(basename \"$0\")\"; for a in \"$@\"; do line=\"$line|$a\"; done; printf '%s\\n' \"$line\" >> '" + ToolLog + "'\n");
+                File.WriteAllText(file, "#!/bin/sh\nline=\"$(basename \"$0\")\"; for a in \"$@\"; do line=\"$line|$a\"; [ -f \"$a\" ] && cp \"$a\" '" + Seen + "'; done; printf '%s\\n' \"$line\" >> '" + ToolLog + "'\n");
                 Process.Start("chmod", "+x " + file).WaitForExit();
                 }
             string path = Environment.GetEnvironmentVariable("PATH");
