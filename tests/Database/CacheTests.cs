@@ -65,6 +65,55 @@ namespace Cynotor.Tests.Database
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbsV2.cache.Cancel(cache);
             }
+
+        [Fact]
+        public void CacheCancelledWhileItsRowsAreProcessedLetsTheNextCacheLoad()
+            {
+            Db.Sql("drop table if exists v2cancel; create table v2cancel (id integer); insert into v2cancel values (1), (2)");
+            object pool, first, second;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "cachecancel", 1, Db.Server, Db.User, Db.Password);
+            Db.Wait(poolUp, "pool up");
+
+            // The first cache is cancelled while its rows are being turned into values; the
+            // cache reload thread must then go on to the next cache.
+            var processing = new ManualResetEvent(false);
+            var cancelled = new ManualResetEvent(false);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Start<int>(pool, this, "first", out first, "v2cancelfirst", "select id from v2cancel", 3600, false,
+                                                  row => { processing.Set(); cancelled.WaitOne(); return (int)row[0]; });
+            Db.Wait(processing, "rows being processed");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Cancel(first);
+            cancelled.Set();
+
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Start<int>(pool, this, "cache", out second, "v2cancelsecond", "select id from v2cancel", 3600, false, row => (int)row[0]);
+            Db.Wait(loaded, "load after the cancelled one");
+            lock (cynotor.ng.synchronization)
+                {
+                Assert.Equal(2, cynotor.ng.dbsV2.cache.GetIEnumerable<int>(second).Count());
+                cynotor.ng.dbsV2.cache.Cancel(second);
+                }
+            }
+
+        [Fact]
+        public void CacheLoadsMoreRowsThanOneReaderBatch()
+            {
+            Db.Sql("drop table if exists v2big; create table v2big (id integer); insert into v2big select generate_series(1, 2500)");
+            object pool, cache;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "cachebig", 1, Db.Server, Db.User, Db.Password);
+            Db.Wait(poolUp, "pool up");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Start<int>(pool, this, "cache", out cache, "v2big", "select id from v2big", 3600, false, row => (int)row[0]);
+            Db.Wait(loaded, "load of 2500 rows");
+            lock (cynotor.ng.synchronization)
+                {
+                Assert.Equal(2500, cynotor.ng.dbsV2.cache.GetIEnumerable<int>(cache).Count());
+                cynotor.ng.dbsV2.cache.Cancel(cache);
+                }
+            }
         }
     }
 

@@ -97,6 +97,14 @@ namespace Cynotor.Tests.Database
                 cynotor.ng.dbsV2.query.StartDataTable(odbcPool, (IQueryDataTable)this, null, out query, "select id from v2test");
             Db.Wait(done, "data table");
             Assert.Equal(2, table.Rows.Count);
+
+            // A data-table query also tells how many rows its statement changed.
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.query.StartDataTable(odbcPool, (IQueryDataTable)this, null, out query, "update v2test set name = upper(name) returning id");
+            Db.Wait(done, "update as data table");
+            Assert.Null(error);
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(2, cynotor.ng.dbsV2.query.GetRecordsAffected(query));
             }
 
         [Fact]

@@ -10,7 +10,9 @@ using Xunit;
 namespace Cynotor.Tests.Database
     {
     public enum TestStepSet : ushort { Orders = 7 }
-    public enum TestStep { Received, Checked, Done }
+    public enum TestStep { Received, Checked, Done, Removed }
+    /// <summary>Dependency name of a second step control on the same tables.</summary>
+    public enum TestStepControl { StepControlRemove }
 
     /// <summary>
     /// StepControl on PostgreSQL (tables from 003_CynotorNg/src/DbsV2/StepControl/schema.sql): a step
@@ -38,7 +40,12 @@ namespace Cynotor.Tests.Database
             {
             lock (executed)
                 executed.Add(step.MyStep);
-            if (step.MyStep == TestStep.Received.ToString())
+            if (step.MyStep == TestStep.Removed.ToString())
+                {
+                step.Comment = "no longer wanted";
+                step.StopAndRemove();
+                }
+            else if (step.MyStep == TestStep.Received.ToString())
                 step.StopAndCommit(TestStep.Checked, null, "checked");
             else
                 step.StopCommitAndFinish(TestStep.Done);
@@ -85,6 +92,40 @@ namespace Cynotor.Tests.Database
             Assert.True(existed);
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbsV2.stepcontrol.Cancel(stepControl);
+            }
+
+        [Fact]
+        public void RemovedStepKeepsItsCommentInTheHistory()
+            {
+            long hash1 = DateTime.UtcNow.Ticks;
+            object pool, stepControl, handler, create;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "stepremove", 2, Db.Server, Db.User, Db.Password);
+            Db.Wait(poolUp, "pool up");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dbsV2.stepcontrol.Start(pool, out stepControl, "STEPCONTROL", dependencyV2ToUse: TestStepControl.StepControlRemove);
+                cynotor.ng.dbsV2.stepcontrol.handler.Start(stepControl, this, null, out handler, TestStepSet.Orders, TestStep.Removed);
+                cynotor.ng.dbsV2.stepcontrol.create.Start(stepControl, this, null, out create, TestStepSet.Orders, TestStep.Removed, hash1, 3);
+                }
+            try
+                {
+                Db.Wait(done, "create");
+                Assert.Null(error);
+                Db.Wait(done, "step");
+
+                // The removed step leaves the control table; its history row carries the comment.
+                string key = " where stepsetid = 7 and hash1 = " + hash1;
+                for (int i = 0; i < 100 && (long)Db.Sql("select count(*) from stepcontrol.stepcontrol_history" + key) < 2; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(0L, Db.Sql("select count(*) from stepcontrol.stepcontrol" + key));
+                Assert.Equal(1L, Db.Sql("select count(*) from stepcontrol.stepcontrol_history" + key + " and comment = 'no longer wanted'"));
+                }
+            finally
+                {
+                lock (cynotor.ng.synchronization)
+                    cynotor.ng.dbsV2.stepcontrol.Cancel(stepControl);
+                }
             }
         }
     }
