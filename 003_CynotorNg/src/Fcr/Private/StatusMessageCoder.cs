@@ -276,7 +276,7 @@ namespace Cynotor.Ng.Fcr.Private
 						encoder.Encode((uint)0x04);  // fsize
 						// The enum value carries its field name scaled by 10000, and only the
 						// remainder is sent. For example, name 3 and value 30002 give 2.
-						encoder.Encode(Convert.ToUInt32(field.Value) - (Convert.ToUInt32(field.Name) * 10000)); // fdata
+						encoder.Encode(Convert.ToUInt32(field.Value) - (Convert.ToUInt32(field.Name) * StatusInterfaceData.uiValueEnumMultiplier)); // fdata
 					}
 					else if (fieldType == typeof (StatusMessage.StringField))
 					{
