@@ -85,7 +85,7 @@ namespace ZENNETRA.Core {
               int exit = netproc.ExitCode;
 
               // Only exit code 0 counts as success; any other code is reported in the error text.
-              if (exit == (int) 0) {
+              if (exit == 0) {
                 iNetUse.INetUseSuccess();
               }else{
                 iNetUse.INetUseError(String.Format("Create net.exe exited with exitcode {0}", netproc.ExitCode));
