@@ -74,8 +74,6 @@ namespace Cynotor.Tests.MsMQ
                 type.GetProperty(value.Item1).SetValue(binding, value.Item2);
             lock (cynotor.ng.synchronization)
                 typeof(ISubScribe<>).MakeGenericType(type).GetMethod("ISubScribe_New").Invoke(cynotor.ng.msmq, new object[] { null, null, EConfigLocation.MACHINE_SYSTEM, "connections\\msmq\\" + queue, binding });
-            // the destination purges its queue on a thread of its own when created
-            Thread.Sleep(300);
             return queue;
             }
 
