@@ -6,7 +6,7 @@ using System.Threading;
 using Cynotor.Ng;
 using Cynotor.Ng.Connections.Ssl.Private;
 using Cynotor.Ng.LogTrace;
-using vv = Cynotor.Ng;
+using Ng = Cynotor.Ng;
 
 namespace Cynotor.Ng.Connections.Http.Client.Get.Private
 {
@@ -28,9 +28,9 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         /// </summary>
         public void Start(IHttpGet interfaceHttpGet, Object clientReference, string uriRequest, string contentType = "text/html", string useClientCertificate = "")
         {
-            using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+            using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
             {
-                CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpPost, "Get request to:{0}", uriRequest);
+                CLogTrace.Instance.FwTrace(Ng.LogTrace.Activity.HttpPost, "Get request to:{0}", uriRequest);
                 _Interface = interfaceHttpGet;
                 _ClientReference = clientReference;
                 _UriRequest = uriRequest;
@@ -52,7 +52,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         /// </summary>
         public void Cancel()
         {
-            using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+            using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
             {
                 _Interface = null;
             }
@@ -78,9 +78,9 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                 {
                     if (_Interface != null)
                     {
-                        using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                        using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
                         {
-                            CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpGet, "Get returned error:{0}", e.Message);
+                            CLogTrace.Instance.FwTrace(Ng.LogTrace.Activity.HttpGet, "Get returned error:{0}", e.Message);
                             _Interface.IHttpGet_Fail(this, _ClientReference, e.Message);
                         }
                     }
@@ -100,7 +100,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                         if (_Interface != null)
                         {
                             string msg = string.Format("Post returned error:could not find specified client certificate:{0} in the certificate store(s) on this machine", _UseClientCertificate);
-                            CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpPost, msg);
+                            CLogTrace.Instance.FwTrace(Ng.LogTrace.Activity.HttpPost, msg);
                             _Interface.IHttpGet_Fail(this, _ClientReference, msg);
                         }
                         return;
@@ -156,7 +156,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                             {
                                 if (_Interface != null)
                                 {
-                                    using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                                    using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
                                     {
                                         _Interface.IHttpGet_Fail(this, _ClientReference, "Missing location header for redirect");
                                     }
@@ -170,7 +170,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                     {
                         if (_Interface != null)
                         {
-                            using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                            using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
                             {
                                 _Interface.IHttpGet_Fail(this, _ClientReference, "Maximum redirects reached");
                             }
@@ -216,9 +216,9 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                 {
                     if (_Interface != null)
                     {
-                        using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                        using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
                         {
-                            vv.LogTrace.CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpGet, "Get returned error:{0}", e.Message);
+                            Ng.LogTrace.CLogTrace.Instance.FwTrace(Ng.LogTrace.Activity.HttpGet, "Get returned error:{0}", e.Message);
                             _Interface.IHttpGet_Fail(this, _ClientReference, e.Message);
                         }
                     }
@@ -237,9 +237,9 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
             {
                 if (_Interface != null)
                 {
-                    using (var logEnter = vv.LogTrace.CLogTrace.FwFunctionEntry(vv.LogTrace.Activity.HttpGet, this))
+                    using (var logEnter = Ng.LogTrace.CLogTrace.FwFunctionEntry(Ng.LogTrace.Activity.HttpGet, this))
                     {
-                        CLogTrace.Instance.FwTrace(vv.LogTrace.Activity.HttpPost, "Get returned success");
+                        CLogTrace.Instance.FwTrace(Ng.LogTrace.Activity.HttpPost, "Get returned success");
                         _Interface.IHttpGet_Success(this, _ClientReference, responseContent, response.Headers);
                     }
                 }
