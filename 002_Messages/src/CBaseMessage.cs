@@ -14,7 +14,8 @@ namespace Messages
         {
             /// <summary>
             /// Members are implicitly numbered from 0, so GetInfoVoltage..GetInfoPiggybackRsp take
-            /// 0..11, EventInfoVoltage..SetUtcTime take 12..17 and the explicit values take 17..22.
+            /// 0..11, EventInfoVoltage..AppMessage take 12..16, the explicit values take 17..22 and
+            /// SetUtcTime is 23.
             /// </summary>
             public enum EMessageType
             {
@@ -31,11 +32,6 @@ namespace Messages
                 GetInfoPiggyback,
                 GetInfoPiggybackRsp,
 
-                /// <summary>
-                /// GetInfoPort is explicitly 17, the same value SetUtcTime gets by counting on from
-                /// EventInfoVoltage = 12, so a received 17 cannot be told apart by value and
-                /// converts to whichever name the enum lookup returns.
-                /// </summary>
                 GetInfoPort = 17,
                 GetInfoPortRsp = 18,
 
@@ -54,7 +50,7 @@ namespace Messages
                 EventInfoFan,
                 Log,
                 AppMessage,
-                SetUtcTime,
+                SetUtcTime = 23,
             }
 
             public CEnumField<EMessageType> eMessageType = new CEnumField<EMessageType>();

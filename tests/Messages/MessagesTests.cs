@@ -39,6 +39,15 @@ namespace Cynotor.Tests.Messages
                 }
             }
 
+        [Fact]
+        public void BaseMessageSetUtcTimeDecodesApartFromThePortInfoRequest()
+            {
+            var message = new CBaseMessage();
+            message.m_cMessageType.Present = true;
+            message.m_cMessageType.eMessageType.Value = CBaseMessage.MessageType.EMessageType.SetUtcTime;
+            Assert.NotEqual(CBaseMessage.MessageType.EMessageType.GetInfoPort, RoundTrip(message).m_cMessageType.eMessageType.Value);
+            }
+
         /// <summary>
         /// The version server's scan: the program's cynotor* assemblies, each public class VersionInfo.
         /// </summary>
