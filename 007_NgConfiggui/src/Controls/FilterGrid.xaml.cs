@@ -129,8 +129,13 @@ namespace NgConfig.gui.Controls
             {
                 ReplaceWindow replaceWindow = new ReplaceWindow();
                 replaceWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
-                // The window is modal, so its result text is read only after it closes.
+                // The window is modal, so its result text is read only after it closes; a window
+                // closed without OK leaves the rows as they are.
                 replaceWindow.ShowDialog();
+                if (replaceWindow.result == null)
+                {
+                    return;
+                }
 
                 // The same replacement text is written to every selected row, and the commit list
                 // is then refreshed once.

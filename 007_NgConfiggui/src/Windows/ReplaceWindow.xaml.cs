@@ -10,7 +10,7 @@ namespace NgConfig.gui.Windows
     public partial class ReplaceWindow : MetroWindow
     {
         /// <summary>
-        /// Nothing in this class writes the field; Button_Click only closes the window.
+        /// The box text, set by the OK button; it stays null when the window is closed any other way.
         /// </summary>
         public string result;
 
@@ -21,6 +21,7 @@ namespace NgConfig.gui.Windows
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            result = tbResult.Text;
             Close();
         }
     }
