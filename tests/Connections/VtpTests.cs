@@ -106,6 +106,15 @@ namespace Cynotor.Tests.Connections
                 Assert.True(cynotor.ng.connections.vtp.client.IsConnected(client));
             }
 
+        /// <summary>The delay limit holds for the average round trip: 200 quick probes pass the least limit, 10 ms, however long they take together.</summary>
+        [Fact]
+        public void ManyQuickProbesPassTheDelayLimitOnTheirAverage()
+            {
+            options["Proxy_NrOfProbePackets"] = "200";
+            options["Proxy_ProbeMaxAllowedDelayMs"] = "10";
+            Connect();
+            }
+
         [Fact]
         public void ConnectionServerCarriesDataBothWaysToItsTarget()
             {

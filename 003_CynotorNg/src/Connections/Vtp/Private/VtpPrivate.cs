@@ -867,8 +867,8 @@ namespace Cynotor.Ng.Connections.Vtp.Private
                         cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "RoundTrip: {0}", (ulRecvTime - ulSendTime));
 
                         // totalRoundTrip is the sum over all samples, not an average. With 50
-                        // replies of 10 ms each, it reaches 500 and is later compared with the
-                        // delay limit of 750 by default.
+                        // replies of 10 ms each, it reaches 500, and its average of 10 is later
+                        // compared with the delay limit of 750 by default.
                         totalRoundTrip = totalRoundTrip + (int)(ulRecvTime - ulSendTime);
                         maxRoundTrip = (int)System.Math.Max(maxRoundTrip, (ulRecvTime - ulSendTime));
 
@@ -1118,7 +1118,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
 
 
                 // All three checks run, so each one is traced even after an earlier one fails. The
-                // proxy passes only if jitter, summed delay and worst round trip are all within
+                // proxy passes only if jitter, average delay and worst round trip are all within
                 // their limits.
                 bool ok = true;
 
@@ -1132,16 +1132,17 @@ namespace Cynotor.Ng.Connections.Vtp.Private
                     cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Delay standard deviation: {0} ms is lower than {1} ms limit", stdev, stdevAllowedDeviation);
                 }
 
-                // This compares the sum of all round trips with the delay limit, not any single
-                // round trip.
-                if (totalRoundTrip > maxAllowedDelayMs)
+                // This compares the average of all timed round trips with the delay limit, not
+                // any single round trip.
+                int averageRoundTrip = (PacketTimes.Count > 0) ? totalRoundTrip / PacketTimes.Count : 0;
+                if (averageRoundTrip > maxAllowedDelayMs)
                 {
-                    cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Measured delay: {0}ms is higher than allowed", totalRoundTrip);
+                    cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Measured delay: {0}ms is higher than allowed", averageRoundTrip);
                     ok = false;
                 }
                 else
                 {
-                    cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Measured delay: {0}ms is lower than limit", totalRoundTrip);
+                    cynotor.ng.logtrace.FwTrace(LogTrace.Activity.Vtp, "Measured delay: {0}ms is lower than limit", averageRoundTrip);
                 }
 
                 // maxRoundTrip is the worst single round trip seen in this test.
