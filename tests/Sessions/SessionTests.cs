@@ -217,9 +217,20 @@ namespace Cynotor.Tests.Sessions
             Assert.Empty(client.Reports);
             Assert.True(SpinWait.SpinUntil(() => Stand.ToolRuns().Length >= earlier + 5, 5000));
             string[] runs = Stand.ToolRuns().Skip(earlier).ToArray();
-            Assert.Contains("putty.exe|-ssh|root@127.0.0.1|-pw|p w", runs);
+            // The passwords of PuTTY and WinSCP are handed over in files, not on the command line, and each file is
+            // removed once its tool has exited.
+            string ssh = runs.Single(r => r.StartsWith("putty.exe|-ssh|"));
+            Assert.StartsWith("putty.exe|-ssh|root@127.0.0.1|-pwfile|", ssh);
+            string sshPassword = ssh.Split('|')[4];
+            Assert.Equal("p w", File.ReadAllText(Path.Combine(Stand.Seen, Path.GetFileName(sshPassword))));
+            Assert.True(SpinWait.SpinUntil(() => !File.Exists(sshPassword), 5000), sshPassword + " is left behind");
             Assert.Contains("putty.exe|-telnet|127.0.0.1", runs);
-            Assert.Contains("WinSCP.exe|scp://root:p%40ss@localhost.corp.example:22", runs);
+            string winscp = runs.Single(r => r.StartsWith("WinSCP.exe|"));
+            Assert.StartsWith("WinSCP.exe|/passwordsfromfiles|scp://root:", winscp);
+            Assert.EndsWith("@localhost.corp.example:22", winscp);
+            string winscpPassword = Uri.UnescapeDataString(winscp.Substring(0, winscp.LastIndexOf('@')).Split(':').Last());
+            Assert.Equal("p@ss", File.ReadAllText(Path.Combine(Stand.Seen, Path.GetFileName(winscpPassword))));
+            Assert.True(SpinWait.SpinUntil(() => !File.Exists(winscpPassword), 5000), winscpPassword + " is left behind");
             string vnc = runs.Single(r => r.StartsWith("vncviewer.exe|-config|")).Split('|')[2];
             Assert.Contains("host=127.0.0.1", File.ReadAllText(Path.Combine(Stand.Seen, Path.GetFileName(vnc))));
             // The file holds the password, so it is removed once the viewer has exited.
@@ -227,7 +238,9 @@ namespace Cynotor.Tests.Sessions
             string ps = runs.Single(r => r.StartsWith("powershell.exe|"));
             // Mono splits the command line as a shell does, so the single quotes PowerShell would see are gone here.
             Assert.Contains("|-NoExit|–Command|Enter-PSSession|-ComputerName|127.0.0.1|-Credential|", ps);
-            Assert.Contains("@(dom\\admin,(ConvertTo-SecureString|-String|secret|-AsPlainText|-Force)))", ps);
+            // The password is handed over in PowerShell's environment.
+            Assert.Contains("@(dom\\admin,(ConvertTo-SecureString|-String|$env:SessionPassword|-AsPlainText|-Force)))", ps);
+            Assert.DoesNotContain("secret", ps);
             }
 
         /// <summary>A PowerShell window that cannot be started is reported and its session ends.</summary>

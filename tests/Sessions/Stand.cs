@@ -9,7 +9,8 @@ namespace Cynotor.Tests.Sessions
     {
     /// <summary>
     /// What the ZENNETRA jobs reach off Windows: fake tool executables (putty, vncviewer, WinSCP, powershell, mstsc,
-    /// explorer) that log their arguments and copy the files they are given into Seen, the net.exe stand-in
+    /// explorer) that log their arguments and copy the files they are given into Seen (also the password file that
+    /// stands in an scp:// URL in the password's place, its slashes escaped), the net.exe stand-in
     /// (stubs/net) on PATH, and "machines" 127.0.0.x whose admin shares \\127.0.0.x\C$ are local folders (with
     /// MONO_IOMAP=all the path is /127.0.0.x/C$, a link to a temp folder).
     /// </summary>
@@ -31,7 +32,7 @@ namespace Cynotor.Tests.Sessions
             foreach (string tool in new[] { "putty.exe", "vncviewer.exe", "WinSCP.exe", "powershell.exe", "mstsc.exe", "explorer.exe" })
                 {
                 string file = Path.Combine(Dir, "bin", tool);
-                File.WriteAllText(file, "#!/bin/sh\nline=\"$(basename \"$0\")\"; for a in \"$@\"; do line=\"$line|$a\"; [ -f \"$a\" ] && cp \"$a\" '" + Seen + "'; done; printf '%s\\n' \"$line\" >> '" + ToolLog + "'\n");
+                File.WriteAllText(file, "#!/bin/sh\nline=\"$(basename \"$0\")\"; for a in \"$@\"; do line=\"$line|$a\"; [ -f \"$a\" ] && cp \"$a\" '" + Seen + "'; case \"$a\" in scp://*) f=\"$(printf '%s' \"${a#scp://*:}\" | sed 's/@[^@]*$//; s/%2F/\\//g')\"; [ -f \"$f\" ] && cp \"$f\" '" + Seen + "';; esac; done; printf '%s\\n' \"$line\" >> '" + ToolLog + "'\n");
                 Process.Start("chmod", "+x " + file).WaitForExit();
                 }
             string path = Environment.GetEnvironmentVariable("PATH");

@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Text;
 using System.Threading;
 
 namespace Cynotor.Ng.Connections
 {
     /// <summary>
-    /// Starts PuTTY for SSH on a new thread and reports Done once the process starts.
+    /// Starts PuTTY for SSH on a new thread and reports Done once the process starts. A password is
+    /// handed over in a temporary file, removed once PuTTY exits.
     /// </summary>
     internal class PuttySSH
     {
@@ -14,7 +16,8 @@ namespace Cynotor.Ng.Connections
         {
             using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
             {
-                new Thread(() => DoWork(IPAddress, UserName, PassWord, PuttyLocation, iPuttySSH)).Start();
+                // A background thread, as it waits for PuTTY and must not keep the program running.
+                new Thread(() => DoWork(IPAddress, UserName, PassWord, PuttyLocation, iPuttySSH)) { IsBackground = true }.Start();
             }
         }
 
@@ -25,12 +28,17 @@ namespace Cynotor.Ng.Connections
                 ProcessStartInfo pro = new ProcessStartInfo();
                 pro.FileName = PuttyLocation;
                 String args = "";
+                String pwfile = null;
                 // Credentials are passed only when both user and password are set. Otherwise only
                 // the host is given.
                 if (!String.IsNullOrEmpty(UserName) && !String.IsNullOrEmpty(PassWord))
                 {
-                    // user@host is quoted as one argument, and the password separately.
-                    args = "-ssh " + QuoteArgument(UserName + "@" + IPAddress) + " -pw " + QuoteArgument(PassWord);
+                    // user@host is quoted as one argument. The password is not put on the command
+                    // line, where other processes can read it: PuTTY reads it from the first line
+                    // of a temporary file given with -pwfile.
+                    pwfile = Path.GetTempFileName();
+                    File.WriteAllText(pwfile, PassWord);
+                    args = "-ssh " + QuoteArgument(UserName + "@" + IPAddress) + " -pwfile " + QuoteArgument(pwfile);
                 }
                 else
                 {
@@ -38,7 +46,17 @@ namespace Cynotor.Ng.Connections
                 }
 
                 pro.Arguments = args;
-                Process.Start(pro);
+                Process p;
+                try
+                {
+                    p = Process.Start(pro);
+                }
+                catch
+                {
+                    if (pwfile != null)
+                        File.Delete(pwfile);
+                    throw;
+                }
                 
 
                 lock (cynotor.ng.synchronization)
@@ -46,6 +64,19 @@ namespace Cynotor.Ng.Connections
                     using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
                     {
                         iPuttySSH.IPuttySSH_Done();
+                    }
+                }
+
+                // The file holds the password, so it is removed once PuTTY exits.
+                if (p != null && pwfile != null)
+                {
+                    try
+                    {
+                        p.WaitForExit();
+                        File.Delete(pwfile);
+                    }
+                    catch
+                    {
                     }
                 }
             }

@@ -24,9 +24,12 @@ namespace Cynotor.Ng.Connections
                 Process proc = new Process();
                 proc.StartInfo.UseShellExecute = false;
                 proc.StartInfo.FileName = "powershell.exe";
-                // Each value goes in single quotes with embedded single quotes doubled, so O'Neil
-                // becomes 'O''Neil'. Null becomes an empty string. -NoExit keeps the window open.
-                proc.StartInfo.Arguments = @"-NoExit –Command Enter-PSSession -ComputerName '" + (IPAddress ?? "").Replace("'", "''") + "' -Credential (New-Object System.Management.Automation.PSCredential -ArgumentList @('" + (UserName ?? "").Replace("'", "''") + @"',(ConvertTo-SecureString -String '" + (Password ?? "").Replace("'", "''") + @"' -AsPlainText -Force)))";    
+                // Host and user name go in single quotes with embedded single quotes doubled, so
+                // O'Neil becomes 'O''Neil'. Null becomes an empty string. -NoExit keeps the window
+                // open. The password is not put on the command line, where other processes can
+                // read it: PowerShell takes it from its environment.
+                proc.StartInfo.EnvironmentVariables["SessionPassword"] = Password ?? "";
+                proc.StartInfo.Arguments = @"-NoExit –Command Enter-PSSession -ComputerName '" + (IPAddress ?? "").Replace("'", "''") + "' -Credential (New-Object System.Management.Automation.PSCredential -ArgumentList @('" + (UserName ?? "").Replace("'", "''") + @"',(ConvertTo-SecureString -String $env:SessionPassword -AsPlainText -Force)))";    
                 using (var process = proc)
                 {
                     process.Start();

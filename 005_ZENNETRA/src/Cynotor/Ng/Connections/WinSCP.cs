@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 
 
 namespace Cynotor.Ng.Connections
 {
     /// <summary>
-    /// Starts WinSCP on a new thread and reports Done once the process starts.
+    /// Starts WinSCP on a new thread and reports Done once the process starts. A password is
+    /// handed over in a temporary file, removed once WinSCP exits.
     /// </summary>
     internal class WinSCP
     {
@@ -14,7 +16,8 @@ namespace Cynotor.Ng.Connections
         {
             using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
             {
-                new Thread(() => DoWork(ServerName, UserName, PassWord, PuttyLocation, iWinSCP)).Start();
+                // A background thread, as it waits for WinSCP and must not keep the program running.
+                new Thread(() => DoWork(ServerName, UserName, PassWord, PuttyLocation, iWinSCP)) { IsBackground = true }.Start();
             }
         }
 
@@ -25,27 +28,56 @@ namespace Cynotor.Ng.Connections
                 ProcessStartInfo pro = new ProcessStartInfo();
                 pro.FileName         = WinSCPLocation;
                 string       args    = "";
+                string       pwfile  = null;
 
                 // If either credential is empty, args stays empty and WinSCP starts with no
                 // session.
                 if (!String.IsNullOrEmpty(UserName) && !String.IsNullOrEmpty(PassWord))
                 {
-                    // Escaping stops ':', '@' or '/' in credentials from breaking the URL, so
-                    // "p@ss" becomes "p%40ss". The server name is not escaped and gets a fixed
-                    // domain suffix and port 22.
-                    args = "scp://" + Uri.EscapeDataString(UserName) + ":" + Uri.EscapeDataString(PassWord) + "@" + ServerName + ".corp.example:22";
+                    // The password is not put on the command line, where other processes can read
+                    // it: it is written to a temporary file, and /passwordsfromfiles makes WinSCP
+                    // read it from the file whose path stands in the URL in its place.
+                    pwfile = Path.GetTempFileName();
+                    File.WriteAllText(pwfile, PassWord);
+                    // Escaping stops ':', '@' or '/' in the user name and the file's path from
+                    // breaking the URL. The server name is not escaped and gets a fixed domain
+                    // suffix and port 22.
+                    args = "/passwordsfromfiles scp://" + Uri.EscapeDataString(UserName) + ":" + Uri.EscapeDataString(pwfile) + "@" + ServerName + ".corp.example:22";
                 }
 
-                // args is parsed as a format string. A brace in it throws FormatException, which
-                // is reported as Error.
-                pro.Arguments        = String.Format(args);
-                Process.Start(pro);
+                Process p;
+                try
+                {
+                    // args is parsed as a format string. A brace in it throws FormatException,
+                    // which is reported as Error.
+                    pro.Arguments        = String.Format(args);
+                    p = Process.Start(pro);
+                }
+                catch
+                {
+                    if (pwfile != null)
+                        File.Delete(pwfile);
+                    throw;
+                }
 
                 lock (cynotor.ng.synchronization)
                 {
                     using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry())
                     {
                         iWinSCP.IWinSCP_Done();
+                    }
+                }
+
+                // The file holds the password, so it is removed once WinSCP exits.
+                if (p != null && pwfile != null)
+                {
+                    try
+                    {
+                        p.WaitForExit();
+                        File.Delete(pwfile);
+                    }
+                    catch
+                    {
                     }
                 }
             }
