@@ -175,10 +175,11 @@ namespace ZENNETRA.Data
                     options.ServerColumnWidthLayout2 = "0,303";
                 }
                 // Strips the file name from the network XML path to get the share folder, e.g.
-                // \\host\share\ZENNETRA.xml gives \\host\share\ ; a null path throws here.
-                var p = GUIOptions.NetworkXMLPath;
+                // \\host\share\ZENNETRA.xml gives \\host\share\ ; a missing path counts as the
+                // empty one that the options window saves for a cleared box.
+                var p = GUIOptions.NetworkXMLPath ?? "";
                 var str = p.Split('\\');
-                var path = GUIOptions.NetworkXMLPath.Substring(0, GUIOptions.NetworkXMLPath.Length - str[str.Length - 1].Length);
+                var path = p.Substring(0, p.Length - str[str.Length - 1].Length);
                 // Each missing tool is fetched from the share folder; the first failed copy stops
                 // the rest and is ignored.
                 try
