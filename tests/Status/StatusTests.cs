@@ -288,11 +288,15 @@ namespace Cynotor.Tests
 
         /// <summary>
         /// The NG GUI on the running framework: ticking the Fcr activity on its trace tab switches
-        /// the trace lines of FCR statuses on, unticking switches them off again.
+        /// the trace lines of FCR statuses on, unticking switches them off again. Its Dependencies
+        /// tab lists a dependency made before it, and once closed it no longer hears of them.
         /// </summary>
         [Fact]
         public void NgGui_Opens_AndItsActivityCheckBoxSwitchesTracing()
             {
+            object dependency;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependency.Create("NgGui" + Guid.NewGuid().ToString("N"), null, out dependency);
             Form gui = null;
             Exception failure = null;
             var opened = new ManualResetEvent(false);
@@ -318,6 +322,12 @@ namespace Cynotor.Tests
             try
                 {
                 Assert.StartsWith("NG GUI - CynotorTests[0]", (string)gui.Invoke(new Func<string>(() => gui.Text)));
+                var dependencies = (Cynotor.Ng.Gui.DependencyInfoControl)gui.Invoke(new Func<Control>(() => Descendants(gui).OfType<Cynotor.Ng.Gui.DependencyInfoControl>().Single()));
+                Assert.Equal(1, (int)gui.Invoke(new Func<int>(() =>
+                    {
+                    ((TabControl)dependencies.Parent.Parent).SelectedTab = (TabPage)dependencies.Parent;
+                    return dependencies.Items.Cast<ListViewItem>().Count(i => i.Tag == dependency);
+                    })));
                 CheckBox box = (CheckBox)gui.Invoke(new Func<CheckBox>(() => Descendants(gui).OfType<Cynotor.Ng.Gui.TraceFrameworkControl>().Single()
                     .Controls.OfType<CheckBox>().Single(c => Activity.Fcr.Equals(c.Tag))));
                 bool frameworkTraced;
@@ -349,6 +359,9 @@ namespace Cynotor.Tests
                 if (gui != null)
                     gui.Invoke(new Action(() => gui.Close()));
                 ui.Join(10000);
+                // The closed GUI no longer hears of dependencies, so a change after it does not throw.
+                lock (cynotor.ng.synchronization)
+                    cynotor.ng.dependency.Cancel(dependency);
                 }
             }
 

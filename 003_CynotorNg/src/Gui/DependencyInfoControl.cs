@@ -173,5 +173,20 @@ namespace Cynotor.Ng.Gui
         {
 
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // Closing the window disposes the control while it may still be subscribed, so the
+                // handlers are removed here.
+                lock (cynotor.ng.synchronization)
+                {
+                    cynotor.ng.dependency.OnDependencyChanged -= new Cynotor.Ng.Dependency.Dependency.DependencyChanged(DependencyChangedHandler);
+                    cynotor.ng.dependency.OnDependencyRemoved -= new Cynotor.Ng.Dependency.Dependency.DependencyRemoved(DependencyRemovedHandler);
+                }
+            }
+            base.Dispose(disposing);
+        }
     }
 }
