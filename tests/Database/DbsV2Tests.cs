@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Cynotor.Ng.DbsV2.ConnectionPool;
 using Cynotor.Ng.DbsV2.ConnectionPool.Query;
 using Cynotor.Ng.DbsV2.ConnectionPool.Transaction;
+using Cynotor.Stubs.LsrStandIn;
 using Npgsql;
 using Xunit;
 
@@ -144,5 +146,84 @@ namespace Cynotor.Tests.Database
             Assert.Contains("no_such_table", error);
             Assert.Equal("42P01", sqlState);
             }
+
+        /// <summary>
+        /// A framework of its own (the test process's runs without the LSR) whose commit the
+        /// database refuses: the Dbs alarm reaches the LSR stand-in.
+        /// </summary>
+        [Fact]
+        public void RefusedCommitRaisesTheDbsAlarm()
+            {
+            Db.Sql("create table if not exists v2deferred (id integer unique deferrable initially deferred)");
+            Db.Sql("delete from v2deferred");
+            string file = Path.Combine(Path.GetTempPath(), "dbsv2-lsr-" + Guid.NewGuid().ToString("N") + ".txt");
+            int port = Connections.Peer.FreePort();
+            var lsr = new Lsr(file);
+            lsr.Start(port);
+            AppDomain domain = AppDomain.CreateDomain("DbsV2Alarm", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+                {
+                var process = (DbsV2AlarmProcess)domain.CreateInstanceAndUnwrap(typeof(DbsV2AlarmProcess).Assembly.FullName, typeof(DbsV2AlarmProcess).FullName);
+                process.Start(port);
+                for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains("logon ")); i++)
+                    Thread.Sleep(100);
+                Assert.Equal("23505", process.CommitADuplicate());
+                string alarm = " eRepeating eErrorDbsError .*Name=eFieldDbsError, Value=23505";
+                for (int i = 0; i < 100 && !System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(file), alarm); i++)
+                    Thread.Sleep(100);
+                Assert.Matches(alarm, File.ReadAllText(file));
+                process.Exit();
+                }
+            finally
+                {
+                lsr.Cancel();
+                }
+            }
+        }
+
+    public class DbsV2AlarmProcess : MarshalByRefObject, IConnectionPool, INonQuery, ITransactionStop
+        {
+        private readonly ManualResetEvent up = new ManualResetEvent(false);
+        private readonly AutoResetEvent done = new AutoResetEvent(false);
+        private object pool;
+        private string sqlState;
+
+        public void IConnectionPoolUp(object s, object c) { up.Set(); }
+        public void IConnectionPoolDown(object s, object c) { }
+        public void INonQueryError(object s, object c, string d, string state) { sqlState = state; done.Set(); }
+        public void INonQuerySuccess(object s, object c, int n) { done.Set(); }
+        public void ITransactionStopSuccess(object s, object c) { done.Set(); }
+        public void ITransactionStopFailed(object s, object c, string d, string state) { sqlState = state; done.Set(); }
+
+        /// <summary>Starts the framework towards the LSR on lsrPort and an Npgsql pool.</summary>
+        public void Start(int lsrPort)
+            {
+            cynotor.InitParameters.ConnectToManagementService = false;
+            cynotor.InitParameters.RegisterWithVersionServer = false;
+            cynotor.InitParameters.AllowDuplicateInstancesToStart = true;
+            cynotor.InitParameters.RemoteLSRPort = lsrPort;
+            Assert.True(cynotor.InitCynotorFramework("CynotorDbsV2Alarm", "0", 1, 0, 0));
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "v2alarm", 1, Db.Server, Db.User, Db.Password);
+            Db.Wait(up, "pool up");
+            }
+
+        /// <summary>Inserts the same id twice in a transaction; returns the SQL state of its commit.</summary>
+        public string CommitADuplicate()
+            {
+            object transaction, query;
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dbsV2.transaction.Start(pool, null, out transaction);
+                cynotor.ng.dbsV2.query.StartNonQuery(transaction, this, null, out query, "insert into v2deferred values (1), (1)");
+                }
+            Db.Wait(done, "insert");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.transaction.StopAndCommit(transaction, this);
+            Db.Wait(done, "commit");
+            return sqlState;
+            }
+
+        public void Exit() { cynotor.ExitCynotorFramework(); }
         }
     }

@@ -532,6 +532,7 @@ namespace Cynotor.Ng.DbsV2.ConnectionPool.Transaction.Private
                 }
                 msg.AddField(StatusInterfaceData.EField.eFieldDbsProblemDescription,
                              e.GetBaseException().Message.TrimEnd(new char[] { '\r', '\n' }));
+                cynotor.ng.fcr.Send(msg);
             }
         }
 
