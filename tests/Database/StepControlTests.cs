@@ -83,6 +83,8 @@ namespace Cynotor.Tests.Database
             Assert.Equal(1L, Db.Sql("select count(*) from stepcontrol.stepcontrol_passive" + key));
             Assert.Equal(0L, Db.Sql("select count(*) from stepcontrol.stepcontrol" + key));
             Assert.Equal(3L, Db.Sql("select count(*) from stepcontrol.stepcontrol_history" + key));
+            // The passive row carries the finish's own time, the one its history row has.
+            Assert.Equal(1L, Db.Sql("select count(*) from stepcontrol.stepcontrol_passive p join stepcontrol.stepcontrol_history h on h.stepsetid = p.stepsetid and h.hash1 = p.hash1 and h.nextstep = p.step and h.utcexecutetime = p.utctimestamp where p.stepsetid = 7 and p.hash1 = " + hash1));
 
             // The same key again is refused by the unique table and reported as already there.
             lock (cynotor.ng.synchronization)

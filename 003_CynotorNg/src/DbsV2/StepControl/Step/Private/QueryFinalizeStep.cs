@@ -70,10 +70,9 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 							hash1,
 							hash2,
 							stepControlTables.StepControlPassive);
-						// The timestamp is bound as the current UTC time. The utcTimestamp
-						// argument is not used in the statement.
+						// The timestamp is the caller's utcTimestamp.
 						ParameterList = new ParameterBinding[] { 
-							new ParameterBindingUtcNow("@utc_time"),
+							new ParameterBindingTimeStamp(utcTimestamp,"@utc_time"),
 							new ParameterBindingInteger(nextStepHashed,"@nextstephashed"),
 							new ParameterBindingInteger(userInfo,"@userinfo"),
 							new ParameterBindingBuffer(stateToSave,"@statetosave"),
@@ -105,7 +104,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
 						// Same bindings as the branch above, minus the state buffer, because the
 						// state column is copied from the old row.
 						ParameterList = new ParameterBinding[] { 
-							new ParameterBindingUtcNow("@utc_time"),
+							new ParameterBindingTimeStamp(utcTimestamp,"@utc_time"),
 							new ParameterBindingInteger(nextStepHashed,"@nextstephashed"),
 							new ParameterBindingInteger(userInfo,"@userinfo"),
 							new ParameterBindingInteger(Convert.ToInt16(stepType),"@steptype"),

@@ -39,9 +39,8 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                     // the bound values.
                     CLogTrace.Instance.FwTrace(Activity.StepControl, @"delete from {0} output {1},deleted.PRIORITY,deleted.STEPSETID,deleted.HASH1,deleted.HASH2,{2},{3},0,[statetosave],{4},{5},{6} into {7} (UTCTIMESTAMP,PRIORITY,STEPSETID,HASH1,HASH2,USERINFO,STEP,INUSE,STATE,FROMSUB,SUBSTEPSETID,SEQUENCE)where STEPSETID={8} and HASH1={9} and hash2={10}",
                                                 stepControlTables.ControlTableName, DateTime.UtcNow, userInfo, nextStepHashed, stepType, subStepSetId, sequence, stepControlTables.StepControlPassive, currentStepSetId, hash1, hash2);
-                    // The archived row takes the current time; the utcTimestamp argument is never
-                    // used by this step.
-                    ParameterBinding[] parameterBits = {  new ParameterBindingUtcNow("@utc_time"),
+                    // The archived row takes the caller's utcTimestamp.
+                    ParameterBinding[] parameterBits = {  new ParameterBindingTimeStamp(utcTimestamp, "@utc_time"),
                                                             new ParameterBindingInteger(nextStepHashed, "@nextstephashed"), 
                                                             new ParameterBindingInteger(userInfo, "@userinfo" ),
                                                             new ParameterBindingBuffer(stateToSave, "@statetosave" ),
@@ -66,7 +65,7 @@ namespace Cynotor.Ng.DbsV2.StepControl.Step.Private
                 {
                     CLogTrace.Instance.FwTrace(Activity.StepControl, @"delete from {0} output {1},deleted.PRIORITY,deleted.STEPSETID,deleted.HASH1,deleted.HASH2,{2},{3},0,deleted.state,{4},{5},{6} into {7} (UTCTIMESTAMP,PRIORITY,STEPSETID,HASH1,HASH2,USERINFO,STEP,INUSE,STATE,FROMSUB,SUBSTEPSETID,SEQUENCE)where STEPSETID={8} and HASH1={9} and hash2={10}",
                                                 stepControlTables.ControlTableName, DateTime.UtcNow, userInfo, nextStepHashed, stepType, subStepSetId, sequence, stepControlTables.StepControlPassive, currentStepSetId, hash1, hash2);
-                    ParameterBinding[] parameterBits = {  new ParameterBindingUtcNow("@utc_time"),
+                    ParameterBinding[] parameterBits = {  new ParameterBindingTimeStamp(utcTimestamp, "@utc_time"),
                                                             new ParameterBindingInteger(nextStepHashed, "@nextstephashed"), 
                                                             new ParameterBindingInteger(userInfo, "@userinfo" ),
                                                             new ParameterBindingInteger(Convert.ToInt16(stepType), "@steptype"),
