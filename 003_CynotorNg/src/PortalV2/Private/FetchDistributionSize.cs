@@ -12,6 +12,7 @@ namespace Cynotor.Ng.PortalV2.Private
     {
         private IFetchDistributionSize                              _Itf;
         private object                                              _SystemRefSubscription;
+        private object                                              _SystemRefGlobalSubscription;
 
         private int                                                 _globalDistributionSize = 1;
         private int                                                 _localDistributionSize;
@@ -48,7 +49,7 @@ namespace Cynotor.Ng.PortalV2.Private
             IEnumerable<MachineDistributionBindSet> localList;
             this.Start<MachineDistributionBindSet>(DistributionType.Local,out _SystemRefSubscription,out localList,EConfigLocation.MACHINE_SYSTEM,"distribution");
             IEnumerable<GlobalDistributionBindSet> globalList;
-            this.Start<GlobalDistributionBindSet>(DistributionType.Global,out _SystemRefSubscription,out globalList,EConfigLocation.APPLICATIONS_SYSTEM,"distribution");
+            this.Start<GlobalDistributionBindSet>(DistributionType.Global,out _SystemRefGlobalSubscription,out globalList,EConfigLocation.APPLICATIONS_SYSTEM,"distribution");
 
             bool haveLocalDistribution;
 
@@ -110,6 +111,7 @@ namespace Cynotor.Ng.PortalV2.Private
         public void Exit()
         {
             cynotor.ng.configurationV2.subscribe.Cancel(ref _SystemRefSubscription);
+            cynotor.ng.configurationV2.subscribe.Cancel(ref _SystemRefGlobalSubscription);
         }
 
 #region Subscription
