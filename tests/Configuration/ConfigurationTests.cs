@@ -153,6 +153,7 @@ namespace Cynotor.Tests
 
 #pragma warning disable 618
         public void RegisterV1(string key) { cynotor.ng.configuration.Register(Cynotor.Ng.Configuration.EConfigLocation.SYSTEM_MACHINES, key, this); }
+        public void UnregisterV1(string key) { cynotor.ng.configuration.Unregister(Cynotor.Ng.Configuration.EConfigLocation.SYSTEM_MACHINES, key, this); }
 #pragma warning restore 618
 
         private void Record(string what, string key, string name, object size) { lock (_events) _events.Add(string.Format("{0} {1} {2} {3}", what, key, name, size)); }
@@ -205,6 +206,7 @@ namespace Cynotor.Tests
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n1]", "name = \"h1\"",
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n2]", "name = \"h2\"",
                 "[" + Machine + @"cfgtest\v1]", "kind = \"a\"", "name = \"old\"",
+                "[" + Machine + @"cfgtest\dropped]", "name = \"u\"",
                 });
             var store = new ConfigurationStore(Path.Combine(Folder, "configuration.txt"));
             Agent = new Agent(store);
@@ -298,6 +300,18 @@ namespace Cynotor.Tests
             Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 1"));
             Assert.Equal("ok", f.Process.Set(@"cfgtest\v1", "size", unchecked((int)3000000000)));
             Assert.True(f.WaitFor(@"v1changed cfgtest\v1 old 3000000000"));
+            }
+
+        /// <summary>Unregister with the key given to Register, trailing backslash and all, ends the changes.</summary>
+        [Fact]
+        public void V1UnregisterWithTheRegisteredKeyEndsTheChanges()
+            {
+            f.Process.RegisterV1(@"cfgtest\dropped\");
+            Assert.True(f.WaitFor(@"v1initial cfgtest\dropped u 1"));
+            f.Process.UnregisterV1(@"cfgtest\dropped\");
+            Assert.Equal("ok", f.Process.Set(@"cfgtest\dropped", "size", 2));
+            Thread.Sleep(2000);
+            Assert.DoesNotContain(@"v1changed cfgtest\dropped u 2", f.Process.Events);
             }
 
         [Fact]

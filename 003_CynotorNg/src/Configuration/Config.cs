@@ -294,10 +294,9 @@ namespace Cynotor.Ng.Configuration
             {
                 using (CLogTrace.FwFunctionEntry(LogTrace.Activity.Config))
                 {
-                    // Unlike Register, only the leading backslashes are trimmed here. A key given
-                    // with a trailing backslash therefore produces a different complete key than
-                    // the one Register stored.
-                    var sCompleteKey = this._ConfigAreas[(int)eConfigLocation] + sKey.TrimStart(new char[] { '\\' });
+                    // Trimmed on both sides as in Register, so the same key finds the registration
+                    // Register stored.
+                    var sCompleteKey = this._ConfigAreas[(int)eConfigLocation] + sKey.TrimStart(new char[] { '\\' }).TrimEnd(new char[] { '\\' });
 
                     if (sCompleteKey.Length == 0)
                     {
