@@ -101,7 +101,7 @@ namespace Cynotor.Tests
             return _written.WaitOne(20000) ? _outcome : "no answer";
             }
 
-        public string Set(string key, string name, object value)
+        public string Set(string key, string name, object value, bool encrypt = false)
             {
             object s;
             return Write(() =>
@@ -109,7 +109,7 @@ namespace Cynotor.Tests
                 if (value is int)
                     cynotor.ng.configurationV2.set.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, (int)value);
                 else
-                    cynotor.ng.configurationV2.set.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, (string)value);
+                    cynotor.ng.configurationV2.set.Start(this, null, out s, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, key, name, (string)value, encrypt);
                 });
             }
 
@@ -168,7 +168,7 @@ namespace Cynotor.Tests
 
         ConfigBinding IConfigBindSet.Construct(Cynotor.Ng.Configuration.EConfigLocation l, string key) { return new ItemBindingV1(); }
         void IConfigBindSet.InitialData(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding n) { Record("v1initial", key, ((ItemBindingV1)n).Name.Value, ((ItemBindingV1)n).Size.Value); }
-        void IConfigBindSet.Changed(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding o, ConfigBinding n) { Record("v1changed", key, ((ItemBindingV1)n).Name.Value, ((ItemBindingV1)n).Size.Value); }
+        void IConfigBindSet.Changed(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding o, ConfigBinding n) { Record("v1traced", key, n.ToString(), null); Record("v1changed", key, ((ItemBindingV1)n).Name.Value, ((ItemBindingV1)n).Size.Value); }
         void IConfigBindSet.Deleted(Cynotor.Ng.Configuration.EConfigLocation l, string key, ConfigBinding d) { Record("v1deleted", key, ((ItemBindingV1)d).Name.Value, ((ItemBindingV1)d).Size.Value); }
         }
 
@@ -207,6 +207,7 @@ namespace Cynotor.Tests
                 "[" + Machine + @"cfgtest\clusters\a\nodes\n2]", "name = \"h2\"",
                 "[" + Machine + @"cfgtest\v1]", "kind = \"a\"", "name = \"old\"",
                 "[" + Machine + @"cfgtest\dropped]", "name = \"u\"",
+                "[" + Machine + @"cfgtest\hidden]", "name = \"plain\"",
                 });
             var store = new ConfigurationStore(Path.Combine(Folder, "configuration.txt"));
             Agent = new Agent(store);
@@ -300,6 +301,18 @@ namespace Cynotor.Tests
             Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 1"));
             Assert.Equal("ok", f.Process.Set(@"cfgtest\v1", "size", unchecked((int)3000000000)));
             Assert.True(f.WaitFor(@"v1changed cfgtest\v1 old 3000000000"));
+            }
+
+        /// <summary>A value changed to a hidden one is masked in the new binding's text, which goes to the log.</summary>
+        [Fact]
+        public void V1ValueChangedToHiddenIsMasked()
+            {
+            f.Process.RegisterV1(@"cfgtest\hidden");
+            Assert.True(f.WaitFor(@"v1initial cfgtest\hidden plain 1"));
+            Assert.Equal("ok", f.Process.Set(@"cfgtest\hidden", "name", "secret", true));
+            Assert.True(f.WaitFor(@"v1changed cfgtest\hidden secret 1"));
+            Assert.Contains(f.Process.Events, e => e.StartsWith(@"v1traced cfgtest\hidden ") && e.Contains("name=******"));
+            Assert.DoesNotContain(f.Process.Events, e => e.StartsWith("v1traced") && e.Contains("secret"));
             }
 
         /// <summary>Unregister with the key given to Register, trailing backslash and all, ends the changes.</summary>

@@ -911,9 +911,7 @@ namespace Cynotor.Ng.Configuration
                     switch (newData.GetValueType)
                     {
                         case ConfigData.EValueType.String:
-                            // The new string value carries the hide from trace flag of the old
-                            // value.
-                            newConfigData.FrameWorkItf.SetValue(key.ValueName, newData.StringVal, oldData.HideFromTrace);
+                            newConfigData.FrameWorkItf.SetValue(key.ValueName, newData.StringVal, newData.HideFromTrace);
                             break;
 
                         case ConfigData.EValueType.Dword:
