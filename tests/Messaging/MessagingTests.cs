@@ -256,5 +256,27 @@ namespace Cynotor.Tests.Messaging
             Assert.Equal("after", got.ieNote.Text.Value);
             Assert.Contains("Unknown IE with length", got.ToString());
             }
+
+        /// <summary>A cache no one holds any more is collected, and the caches still traced.</summary>
+        [Fact]
+        public void ADroppedMessageCacheIsCollected()
+            {
+            WeakReference dropped = null;
+            var maker = new System.Threading.Thread(() =>
+                {
+                var cache = new MessageCache();
+                cache.Release(cache.Claim<TestMessage>());
+                dropped = new WeakReference(cache);
+                });
+            maker.Start();
+            maker.Join();
+            for (int i = 0; i < 10 && dropped.IsAlive; i++)
+                {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                }
+            Assert.False(dropped.IsAlive);
+            MessageCache.TraceAll();
+            }
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Cynotor.Ng.LogTrace;
 
@@ -8,10 +9,11 @@ namespace Cynotor.Ng.Messaging
 	internal class MessageCacheList
 	{
 		/// <summary>
-		/// Process-wide registry of live caches, used only for tracing.
+		/// Process-wide registry of live caches, used only for tracing. It holds them weakly, so a
+		/// dropped cache is still finalized.
 		/// </summary>
 		public static readonly MessageCacheList Instance = new MessageCacheList();
-		private List<MessageCache> _MessageCaches = new List<MessageCache>();
+		private List<WeakReference<MessageCache>> _MessageCaches = new List<WeakReference<MessageCache>>();
 
 		/// <summary>
 		/// Private so Instance stays the single registry.
@@ -24,14 +26,17 @@ namespace Cynotor.Ng.Messaging
 	
 		internal void Add(MessageCache mc)
 		{
-			_MessageCaches.Add(mc);
+			lock (cynotor.ng.synchronization)
+				_MessageCaches.Add(new WeakReference<MessageCache>(mc));
 		}
 
 		//******************************************************************* 2012-12-27 *
 		
 		internal void Remove(MessageCache mc)
 		{
-			_MessageCaches.Remove(mc);
+			// Called from the finalizer, when the cache's own entry no longer has a target.
+			lock (cynotor.ng.synchronization)
+				_MessageCaches.RemoveAll(x => { MessageCache target; return !x.TryGetTarget(out target) || target == mc; });
 		}
 
 		//******************************************************************* 2012-12-27 *
@@ -39,10 +44,13 @@ namespace Cynotor.Ng.Messaging
 		internal void Trace()
 		{
 		  using (CLogTrace.FwFunctionEntry(Activity.General, null))
+		  lock (cynotor.ng.synchronization)
 		  {
-			 foreach (MessageCache mc in _MessageCaches)
+			 foreach (WeakReference<MessageCache> reference in _MessageCaches)
 			 {
-				mc.Trace();
+				MessageCache mc;
+				if (reference.TryGetTarget(out mc))
+					mc.Trace();
 			 }
 		  }
 		}
