@@ -215,6 +215,15 @@ namespace Cynotor.Tests.Core
             }
 
         [Fact]
+        public void NumberPlan_ANationalNumberOfTheOnePlan_KeepsItsAreaCodeOnce()
+            {
+            string number = "18765551234";
+            Assert.True(Cynotor.Ng.Misc.NumberPlan.ApplyNumberPlan(ref number, Cynotor.Ng.Misc.NumberPlan.ECountry.cJamaica, false));
+            Assert.Equal("18765551234", number);
+            Assert.True(Cynotor.Ng.Misc.NumberPlan.ComparePhoneNumbers("12425551234", "+1 242 555 1234", Cynotor.Ng.Misc.NumberPlan.ECountry.cBahamas, true, true));
+            }
+
+        [Fact]
         public void Aes_RoundTrips_WithBuiltInKeyAndWithPassword()
             {
             var password = new SecureString();

@@ -3369,42 +3369,42 @@ namespace Cynotor.Ng.Misc
 
                     CC = "44";
                     break;
-                // Countries of the +1 plan. Where CC is "1" plus a 3-digit area code, a national
-                // number gets the full four digits prepended. For example, Jamaica "18765551234"
-                // drops NDP "1" and becomes "18765551234" again through CC "1876", while Jamaica
-                // "8765551234" (not starting with "1") is not NDP-matched.
+                // Countries of the +1 plan. The 3-digit area code belongs to the national number, so
+                // the CC is "1" for all of them. For example, Jamaica "18765551234" drops NDP "1"
+                // and becomes "18765551234" again through CC "1", while Jamaica "8765551234" (not
+                // starting with "1") is not NDP-matched.
                 case ECountry.cUnitedStates:
                     CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cAmericanSamoa:
-                    CC = "1684";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cAnguilla:
-                    CC = "1264";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cAntiguaAndBarbuda:
-                    CC = "1268";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cBahamas:
-                    CC = "1242";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cBarbados:
-                    CC = "1246";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cBermuda:
-                    CC = "1441";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
@@ -3414,12 +3414,12 @@ namespace Cynotor.Ng.Misc
                     NDP = "1";
                     break;
                 case ECountry.cCaymanIslands:
-                    CC = "1345";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cDominica:
-                    CC = "1767";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
@@ -3429,27 +3429,27 @@ namespace Cynotor.Ng.Misc
                     NDP = "1";
                     break;
                 case ECountry.cGrenada:
-                    CC = "1473";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cGuam:
-                    CC = "1671";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cJamaica:
-                    CC = "1876";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cMontserrat:
-                    CC = "1664";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cNorthernMarianaIslands:
-                    CC = "1670";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
@@ -3459,37 +3459,37 @@ namespace Cynotor.Ng.Misc
                     NDP = "1";
                     break;
                 case ECountry.cSaintKittsAndNevis:
-                    CC = "1869";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cSaintLucia:
-                    CC = "1758";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cSaintVincentAndTheGrenadines:
-                    CC = "1784";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cTrinidadAndTobago:
-                    CC = "1868";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cTurksAndCaicosIslands:
-                    CC = "1649";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cVirginIslands_British_:
-                    CC = "1284";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
                 case ECountry.cVirginIslands_US_:
-                    CC = "1340";
+                    CC = "1";
                     IDP = "011";
                     NDP = "1";
                     break;
