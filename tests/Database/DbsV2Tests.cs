@@ -198,11 +198,7 @@ namespace Cynotor.Tests.Database
         /// <summary>Starts the framework towards the LSR on lsrPort and an Npgsql pool.</summary>
         public void Start(int lsrPort)
             {
-            cynotor.InitParameters.ConnectToManagementService = false;
-            cynotor.InitParameters.RegisterWithVersionServer = false;
-            cynotor.InitParameters.AllowDuplicateInstancesToStart = true;
-            cynotor.InitParameters.RemoteLSRPort = lsrPort;
-            Assert.True(cynotor.InitCynotorFramework("CynotorDbsV2Alarm", "0", 1, 0, 0));
+            Assert.True(new StatusProcess().Start("CynotorDbsV2Alarm", 1, 0, 0, lsrPort, false));
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dbsV2.connectionpool.Start<NpgsqlConnection>(this, null, out pool, "v2alarm", 1, Db.Server, Db.User, Db.Password);
             Db.Wait(up, "pool up");
