@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.PortalV2;
@@ -147,6 +148,33 @@ namespace Cynotor.Tests
                 cynotor.ng.portalV2.signaling.Cancel(ref next.Signal);
             Close();
             Assert.True(told);
+            }
+
+        /// <summary>
+        /// Once the machine distribution size is deleted, a later change of the global size is the size in effect.
+        /// </summary>
+        [Fact]
+        public void GlobalSizeChangeAfterMachineSizeDeletedIsReported()
+            {
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var ng = typeof(cynotor).Assembly;
+            object portal = Activator.CreateInstance(typeof(Portal), true);
+            object fetch = Activator.CreateInstance(ng.GetType("Cynotor.Ng.PortalV2.Private.FetchDistributionSize", true), true);
+            fetch.GetType().GetField("_Itf", flags).SetValue(fetch, portal);
+            Func<string, int, object> bindSet = (type, size) =>
+                {
+                object set = Activator.CreateInstance(ng.GetType("Cynotor.Ng.PortalV2.Private." + type, true), true);
+                set.GetType().GetProperty("DistributionSize").SetValue(set, size);
+                return set;
+                };
+            Action<string, object[]> tell = (callback, sets) =>
+                typeof(Cynotor.Ng.ConfigurationV2.ISubScribe<>).MakeGenericType(sets[0].GetType()).GetMethod(callback)
+                    .Invoke(fetch, new object[] { null, null, Cynotor.Ng.ConfigurationV2.EConfigLocation.MACHINE_SYSTEM, "distribution" }.Concat(sets).ToArray());
+            object machine = bindSet("MachineDistributionBindSet", 2);
+            tell("ISubScribe_New", new[] { machine });
+            tell("ISubScribe_Deleted", new[] { machine });
+            tell("ISubScribe_Changed", new[] { bindSet("GlobalDistributionBindSet", 1), bindSet("GlobalDistributionBindSet", 3) });
+            Assert.Equal(3, typeof(Portal).GetProperty("m_iDistributionSize", flags).GetValue(portal));
             }
 
         private class Subscriber : IRemoteStatus

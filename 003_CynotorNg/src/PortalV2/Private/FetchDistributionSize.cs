@@ -241,8 +241,8 @@ namespace Cynotor.Ng.PortalV2.Private
             {
                 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Local  distribution size  ", deletedConfig.DistributionSize);
                 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Portal, "Global distribution size  ", globalDistributionSize);
-                // After removal, the stored machine size is 1.
-                localDistributionSize = 1;
+                // After removal, no machine size is in effect (0), so later global changes apply.
+                localDistributionSize = 0;
                 // Removing the machine setting reports the global size when it is positive, and 1
                 // otherwise.
                 if (globalDistributionSize > 0)
