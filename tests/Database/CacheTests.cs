@@ -189,5 +189,20 @@ namespace Cynotor.Tests.Database
             Assert.NotNull(failure);
             caches.Stop(cache);
             }
+
+        /// <summary>A query on a cache whose first load failed is answered with an error.</summary>
+        [Fact]
+        public void QueryOnACacheWithoutDataIsAnsweredWithAnError()
+            {
+            object cache;
+            var caches = cynotor.ng.dbs.cache;
+            Assert.True(caches.CreateCache(null, out cache, this, "v1nodata", false, "dsn=" + Db.Dsn + ";uid", "select 1 as id", 3600, "id"), caches.GetLastError());
+            Assert.True(caches.Start(cache), caches.GetLastError());
+            Db.Wait(loaded, "failed first load");
+            failure = null;
+            Assert.Null(Lookup(cache, 1));
+            Assert.NotNull(failure);
+            caches.Stop(cache);
+            }
         }
     }

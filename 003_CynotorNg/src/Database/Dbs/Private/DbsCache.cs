@@ -656,6 +656,13 @@ namespace Cynotor.Ng.Database.Dbs.Private {
 						} finally {
 							dataContainer.Release();
 						}
+					} else {
+						// No load has succeeded yet, so the request is answered with an error
+						// rather than dropped.
+						lock(cynotor.ng.synchronization) {
+							using(CLogTrace.FwFunctionEntry(Activity.Database,this))
+								Request.ICacheQuery.ICacheQueryError(Request.ClientReferenceCacheQuery,Request,"No data loaded in cache");
+						}
 					}
 				}
 			}
