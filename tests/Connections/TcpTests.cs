@@ -140,6 +140,22 @@ namespace Cynotor.Tests.Connections
                 cynotor.ng.connections.tcp.server.Cancel(ref server, true);
             }
 
+        /// <summary>A server started on a host name listens on that host's address.</summary>
+        [Fact]
+        public void ServerStartedByHostNameAcceptsAClient()
+            {
+            var peer = new Peer();
+            int port = Peer.FreePort();
+            object server;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.server.Start(peer, null, out server, "localhost", port, DataProtocol.Cynotor, "TcpHostServer");
+            using (var socket = new TcpClient("127.0.0.1", port))
+                peer.WaitFor("connected");
+            peer.WaitFor("server stopped:");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.server.Cancel(ref server, true);
+            }
+
         [Fact]
         public void ClientToAClosedPortFails()
             {

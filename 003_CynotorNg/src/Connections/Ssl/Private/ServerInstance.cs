@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -87,7 +88,8 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         _iServer = itfServer;
         _ClientReference = ClientReference;
-        _EndPoint = endPoint;
+        // A host name is bound at its first IPv4 address, since Bind takes no DnsEndPoint.
+        _EndPoint = endPoint is DnsEndPoint dnsEndPoint ? new IPEndPoint(System.Net.Dns.GetHostAddresses(dnsEndPoint.Host).First(a => a.AddressFamily == AddressFamily.InterNetwork), dnsEndPoint.Port) : endPoint;
         _AllowedClientCertificates = allowThisClientCertificatesOnly;
         this._DisplayName = displayName;
         BindSocket();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Cynotor.Ng.Connections;
@@ -121,7 +122,8 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                 _DataProtocol = dataprotocol;
                 // The socket is always IPv4, whatever endpoint is given.
                 _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
-                _EndPoint = endPoint;
+                // A host name is bound at its first IPv4 address, since Bind takes no DnsEndPoint.
+                _EndPoint = endPoint is DnsEndPoint dnsEndPoint ? new IPEndPoint(System.Net.Dns.GetHostAddresses(dnsEndPoint.Host).First(a => a.AddressFamily == AddressFamily.InterNetwork), dnsEndPoint.Port) : endPoint;
                 _iServer = itfServer;
                 _ClientReference = ClientReference;
                 _ConnectionList = new List<ConnectionInstance>();
@@ -172,8 +174,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private
                     cynotor.ng.logtrace.FwTrace(Activity.TcpServer, se.Message);
 
                     status = new StatusMessage(StatusInterfaceData.EErrorType.eError, StatusInterfaceData.EError.eErrorTcpIpServerListenFailed);
-                    // The casts to IPEndPoint assume an IP endpoint. A DnsEndPoint given to Start
-                    // would throw here.
+                    // Start has turned a DnsEndPoint into an IPEndPoint, so the casts hold.
                     status.AddKeyField(StatusInterfaceData.EField.eFieldIpAddress, ((IPEndPoint)_EndPoint).Address.ToString());
                     status.AddKeyField(StatusInterfaceData.EField.eFieldPortNumber, ((IPEndPoint)_EndPoint).Port);
                     status.AddField(StatusInterfaceData.EField.eFieldDescription, String.Format("NG_Framework:The server failed listening on the specified adapter/port, socketError:{0}", se.Message));
