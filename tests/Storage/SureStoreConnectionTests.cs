@@ -160,6 +160,51 @@ namespace Cynotor.Tests.Storage
             }
 
         /// <summary>
+        /// Two servers: the store answers and then goes away while a plain TCP peer has not answered;
+        /// the write completes only when the peer's link ends too.
+        /// </summary>
+        [Fact]
+        public void ServerThatAnsweredAndLeftIsNotCountedTwice()
+            {
+            string id = Link();
+            var peer = new Connections.Peer();
+            int port = Connections.Peer.FreePort();
+            var surestore = cynotor.ng.connections.surestore;
+            object server, client, peerServer, writer;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.server.Start(peer, null, out peerServer, "127.0.0.1", port, DataProtocol.Cynotor, "Peer" + id);
+            Deliver("connections\\tcp\\links", "ClientBinding", new Dictionary<string, object> {
+                { "RegistrationKey", "p" + id }, { "Name", "Link" + id }, { "EndpointAddress", "127.0.0.1" }, { "Port", port },
+                { "DataProtocol", DataProtocol.Cynotor }, { "sslClientCertificate", "" } });
+            lock (cynotor.ng.synchronization)
+                {
+                surestore.server.Start<StoredMessage, StoredMessage>(this, "Store" + id, out server);
+                surestore.client.Start(this, null, out client, "Link" + id, 2);
+                }
+            Assert.True(up.Wait(10000), "client not up");
+
+            lock (cynotor.ng.synchronization)
+                surestore.client.writer.Start(client, this, null, out writer, Order("refused", -1));
+            peer.WaitFor("server data:");
+            var answers = writer.GetType().GetProperty("TotalResultCount");
+            for (int i = 0; i < 100 && (int)answers.GetValue(writer) == 0; i++)
+                Thread.Sleep(100);
+            lock (cynotor.ng.synchronization)
+                surestore.server.Cancel(server);
+            Assert.False(written.WaitOne(2000), "completed while the peer had not answered");
+
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.tcp.connection.Stop(peer.ServerConnection);
+            Assert.True(written.WaitOne(10000), "no write result");
+            Assert.Equal("preprocessing negative", result);
+            lock (cynotor.ng.synchronization)
+                {
+                surestore.client.Cancel(client);
+                cynotor.ng.connections.tcp.server.Cancel(ref peerServer, true);
+                }
+            }
+
+        /// <summary>
         /// A framework of its own (the test process's runs without the LSR) whose client loses its
         /// only server: the alarm that too few servers are connected reaches the LSR stand-in.
         /// </summary>

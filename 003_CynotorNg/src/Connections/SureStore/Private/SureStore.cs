@@ -227,6 +227,11 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Writer.Private
 		//!enableCodeCheck
 		public ulong RequestId { get; private set; }
 
+		/// <summary>
+		/// Connections whose reply has been counted, so that their disconnect is not counted again
+		/// </summary>
+		public readonly System.Collections.Generic.HashSet<object> AnsweredBy = new System.Collections.Generic.HashSet<object>();
+
 		//!enableCodeCheck
 		public void SetClientDisconnected()
 		{

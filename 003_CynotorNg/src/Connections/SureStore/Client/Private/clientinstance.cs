@@ -188,10 +188,10 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
                     switch (mes.ieMessageTypeAndId.Messagetype.Value)
                     {
                         case SureStoreMessage.MessageTypes.SaveDataResponse:
-                            Handle_SaveDataResponse(mes);
+                            Handle_SaveDataResponse(mes, systemReference);
                             break;
                         case SureStoreMessage.MessageTypes.SaveDataPreProcessingFailed:
-                            Handle_SaveDataPreProcessingFailed(mes);
+                            Handle_SaveDataPreProcessingFailed(mes, systemReference);
                             break;
 
                         default:
@@ -240,10 +240,12 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
                     }
 
                     // The values are copied first, because Handle_Disconnected can remove finished
-                    // requests from _outstandingRequests during the loop.
+                    // requests from _outstandingRequests during the loop. A request this server has
+                    // already answered has its result from it and is not counted again.
                     foreach (ClientWriteRequest req in new List<ClientWriteRequest>(_outstandingRequests.Values))
                     {
-                        Handle_Disconnected(req);
+                        if (!req.AnsweredBy.Contains(systemReference))
+                            Handle_Disconnected(req);
                     }
                 }
             }
@@ -291,7 +293,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
             }
         }
 
-        private void Handle_SaveDataResponse(SureStoreMessage mes)
+        private void Handle_SaveDataResponse(SureStoreMessage mes, object systemReference)
         {
             using (var LTraceFuncMgr = CLogTrace.FwFunctionEntry(Activity.SureStoreClient, this))
             {
@@ -305,6 +307,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
                 }
 
                 request.SetResult(mes.ieSaveResult.Ok.Value, mes.ieSaveResult.Error.Value);
+                request.AnsweredBy.Add(systemReference);
 
                 if (mes.ieSaveRequestData.Present)
                     request.SetEndPointMessage(mes.ieSaveRequestData.EndpointMessage.Value);
@@ -313,7 +316,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
             }
         }
 
-        private void Handle_SaveDataPreProcessingFailed(SureStoreMessage mes)
+        private void Handle_SaveDataPreProcessingFailed(SureStoreMessage mes, object systemReference)
         {
             using (var LTraceFuncMgr = CLogTrace.FwFunctionEntry(Activity.SureStoreClient, this))
             {
@@ -325,6 +328,7 @@ namespace Cynotor.Ng.Connections.SureStore.Client.Private
                 }
 
                 request.SetPreprocessorError(mes.ieSaveResult.Error.Value);
+                request.AnsweredBy.Add(systemReference);
 
                 ProcessRules(request);
             }
