@@ -853,12 +853,15 @@ namespace Cynotor.Sockets
                                 {
                                     if (bListenRetry == true)
                                     {
-                                        StartAccepting(e);
                                         bListenRetry = false;
+                                        StartAccepting(e);
                                     }
                                     else
                                     {
-                                        throw new SocketException((Int32)e.SocketError);
+                                        //nobody to tell that listening stopped: close the accepted socket, and dispose this object, as at shutdown
+                                        e.AcceptSocket?.Close();
+                                        e.Completed -= new EventHandler<SocketAsyncEventArgs>(OnSocketAccepted);
+                                        e.Dispose();
                                     }
                                 }
                             }
