@@ -222,5 +222,26 @@ namespace Cynotor.Tests.Connections
             Assert.Null(selection.getDnsRecord("connectionserver"));
             Assert.NotNull(selection.getDnsRecord("vtpwebgateway"));
             }
+
+        /// <summary>A later PAS answer's DNS record takes the place of the earlier one, also when that answer brings a new proxy list.</summary>
+        [Fact]
+        public void PasAnswerReplacesTheDnsRecordOfAnEarlierOne()
+            {
+            var selection = new ProxySelection(this);
+            foreach (string address in new[] { "127.0.0.1", "127.0.0.2" })
+                {
+                var answer = new PasClientMessage();
+                answer.ieMessageType.Present = true;
+                answer.ieMessageType.m_eMessageType = PasClientMessage.MessageType.EMessageType.PasInfoResponse;
+                answer.ieProxyList[0].Address = address;
+                answer.ieProxyList[0].ServiceName = "local";
+                answer.ieDnsResponse[0].Name = "vtpwebgateway";
+                answer.ieDnsResponse[0].Addresses = new Ng.Messaging.CIEArray<PasClientMessage.CDnsResponse.Address>();
+                answer.ieDnsResponse[0].Addresses[0].IpAddress = address;
+                answer.ieDnsResponse[0].Addresses[0].Port = 443;
+                selection.savePasResponse(answer);
+                }
+            Assert.Equal("127.0.0.2", Ng.Connections.Vtp.Private.IpAddress.IntToString(selection.getDnsRecord("vtpwebgateway").Endpoint.Address));
+            }
         }
     }

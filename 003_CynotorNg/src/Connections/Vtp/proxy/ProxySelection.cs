@@ -364,6 +364,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Supplied DNS name [{0}]", message.ieDnsResponse[i].Name.Value);
                         // The created record is not stored anywhere.
                         new DnsRecord(message.ieDnsResponse[i].Name.Value, iSetting);
+                        VtpSettings.lDns.RemoveAll(dns => dns.Name == message.ieDnsResponse[i].Name.Value);
 
                         foreach (PasClientMessage.CDnsResponse.Address address in message.ieDnsResponse[i].Addresses)
                         {
@@ -472,6 +473,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                         cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Reset timedStartPos to 0. New total proxies: {0}", newSettings.lNormalProxies.Count);
                     }
                     cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Using new proxy list for next request");
+                    newSettings.lDns = VtpSettings.lDns;
                     VtpSettings = newSettings;
                 }
 
