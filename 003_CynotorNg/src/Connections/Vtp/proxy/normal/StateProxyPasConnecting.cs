@@ -81,15 +81,25 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
 		}
 
 		/// <summary>
-		/// Once the failed PAS session is gone, another attempt is scheduled. This path does not
-		/// check the retry limit.
+		/// Once the failed PAS session is gone, another attempt is scheduled while retries are
+		/// left; when they are used up, normal mode goes operational without the PAS settings, as
+		/// in StateProxyWaitingOnPas.
 		/// </summary>
 		public override void noMoreActiveSessions()
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Vtp, Name))
 			{
-				setState(StateProxyWaitRetryPas.Instance);
-				Context.startSessionRetryTimer();
+				if (Context.checkRetryPasSession())
+				{
+					setState(StateProxyWaitRetryPas.Instance);
+					Context.startSessionRetryTimer();
+				}
+				else
+				{
+					setState(StateProxyOperational.Instance);
+					Context.notifyProxyConnect();
+					Context.notifyPreferredWan();
+				}
 			}
 		}
 	}

@@ -52,8 +52,8 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
 		{
 			using (CLogTrace.FwFunctionEntry(Activity.Vtp, Name))
 			{
-				// The retry limit is not checked here. StateProxyWaitingOnPas checks it before
-				// entering this state.
+				// The retry limit is not checked here. StateProxyWaitingOnPas and
+				// StateProxyPasConnecting check it before entering this state.
 				if (!Context.createPasSession())
 				{
 					Context.disconnectFromProxy("Failed to create Pas Session");
