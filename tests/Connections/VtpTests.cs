@@ -181,6 +181,42 @@ namespace Cynotor.Tests.Connections
                 }
             }
 
+        /// <summary>An RTP channel started through the generic start on a channel that carried RTP before starts its sequence and timestamp afresh.</summary>
+        [Fact]
+        public void GenericRtpStartOnAReusedChannelStartsItsSequenceAfresh()
+            {
+            object media;
+            Ng.Connections.Vtp.Private.ChannelInfo channel;
+            Connect();
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                peer.Client.ReceiveTimeout = 10000;
+                lock (cynotor.ng.synchronization)
+                    {
+                    Assert.True(cynotor.ng.connections.vtp.media.Start(client, this, "media", out media, "127.0.0.1", ((IPEndPoint)peer.Client.LocalEndPoint).Port, 8, 160, 4));
+                    cynotor.ng.connections.vtp.media.Send(media, Encoding.UTF8.GetBytes("abcd"));
+                    }
+                IPEndPoint from = null;
+                peer.Receive(ref from);
+                byte[] packet = new byte[] { 0x80, 8, 0, 9, 0, 0, 0, 0, 0, 0, 0, 1 }.Concat(Encoding.UTF8.GetBytes("wxyz")).ToArray();
+                peer.Send(packet, packet.Length, from);
+                Assert.Equal("media rtp:wxyz", Next());
+                lock (cynotor.ng.synchronization)
+                    {
+                    channel = ((Ng.Connections.Vtp.Private.VtpSession)media).Channel;
+                    cynotor.ng.connections.vtp.media.Cancel(ref media);
+                    }
+                }
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (cynotor.ng.synchronization) return channel.State == Ng.Connections.Vtp.Private.ChannelInfo.StateEnum.STATE_FREE; }, 10000));
+            lock (cynotor.ng.synchronization)
+                {
+                var vtp = (Ng.Connections.Vtp.Private.VtpPrivate)client;
+                Assert.Same(channel, vtp.VtpClientProtocol.txSessionStart(vtp.ConnectionReference, "127.0.0.1", 5004, Ng.Connections.Vtp.Private.ChannelInfo.ChannelTypeEnum.TYPE_RTP_VAR_PAYLOAD));
+                Assert.Equal(0, channel.rtp.emulatedSequence);
+                Assert.Equal(0, channel.rtp.emulatedTimestamp);
+                }
+            }
+
         /// <summary>The gateway is found through the DNS record of the PAS answer; a URL that answers nothing ends in Failed.</summary>
         [Fact]
         public void WebGatewayFetchesTheUrlThroughTheTunnel()

@@ -627,6 +627,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                 Private.ChannelInfo channel = getFreeChannel();
                 if (channel != null) {
                     channelsInUse++;
+                    channel.rtp = new Private.ChannelInfo.Rtp();
                     txMessage.Clear();
                     txMessage.ieMessageType.Present = true;
                     switch (type) {
@@ -652,6 +653,7 @@ namespace Cynotor.Ng.Connections.Vtp {
                         txMessage.ieRtpVarPayloadSessionInfo.Present = true;
                         txMessage.ieRtpVarPayloadSessionInfo.payloadType = 0x72;
                         txMessage.ieRtpVarPayloadSessionInfo.samplesPerFrame = 160;
+                        channel.rtp.samplesPerFrame = 160;
                     }
 
                     sendMessage(txMessage, VTP_MESSAGE, connectionReference);
