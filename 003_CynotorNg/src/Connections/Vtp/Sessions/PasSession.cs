@@ -55,8 +55,7 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions
 								vtp.pasResponse(rxMessage);
 								break;
 							case PasClientMessage.MessageType.EMessageType.PasReject:
-								// A reject without a reason is passed on as "Unknown", while a
-								// refused connection passes an empty reason.
+								// A reject without a reason is passed on as "Unknown".
 								vtp.pasReject(rxMessage.ieRejectReason.Present? rxMessage.ieRejectReason.Reason.Value : "Unknown");
 								break;
 							default:
@@ -118,7 +117,7 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions
 		{
 			using ( CLogTrace.FwFunctionEntry( Activity.Vtp, this ) )
 			{
-				vtp.pasReject("");
+				vtp.pasConnectRefused();
 			}
 		}
 
