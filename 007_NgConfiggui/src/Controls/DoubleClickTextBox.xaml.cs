@@ -16,7 +16,7 @@ namespace NgConfig.gui.Controls
         /// binding paths the XAML uses.
         /// </summary>
         private const string TextColorDependencyPropertyName = "TextColor";
-        private const string TextIsBoldDependencyPropertyName = "TextIsBolt";
+        private const string TextIsBoldDependencyPropertyName = "TextIsBold";
         private const string TextDependencyPropertyName = "TextValue";
 
         public DoubleClickTextBox()
