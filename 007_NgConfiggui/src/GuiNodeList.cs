@@ -765,15 +765,15 @@ namespace NgConfig.gui
                         returnedNode = new GuiNode();
                         break;
                 }
-                // Children use a local copy of the answer, so an answer given inside a subtree
-                // does not change IgnoreMessageBox; Cancel stops the remaining siblings.
+                // Children share IgnoreMessageBox, so a to-all answer or Cancel given inside a
+                // subtree reaches the caller; Cancel stops the remaining siblings.
                 if (Node.SubNodes != null)
                 {
                     foreach (var gNode in Node.SubNodes)
                     {
-                        if (ignoreWindowResult != PasteOverwriteMessageWindowResult.Cancel)
+                        if (IgnoreMessageBox != PasteOverwriteMessageWindowResult.Cancel)
                         {
-                            returnedNode.InsertNodeAndSubnodes(gNode, true, ref ignoreWindowResult);
+                            returnedNode.InsertNodeAndSubnodes(gNode, true, ref IgnoreMessageBox);
                         }
                         else
                         {
