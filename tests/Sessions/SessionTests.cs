@@ -77,18 +77,22 @@ namespace Cynotor.Tests.Sessions
         class FileClient : Client, IFileCopy, IFetchFiles
             {
             public readonly Dictionary<object, FileSessionStatus> Final = new Dictionary<object, FileSessionStatus>();
+            /// <summary>The start of a busy status at which the session is cancelled, as the window's Cancel button does.</summary>
+            public string CancelAt;
 
-            void Status(object ClientReference, string status, FileSessionStatus state)
+            void Status(object SystemReference, object ClientReference, string status, FileSessionStatus state)
                 {
+                if (CancelAt != null && status.StartsWith(CancelAt) && state == FileSessionStatus.BUSY)
+                    ((Session)SystemReference).Cancel();
                 if (state == FileSessionStatus.FINISHED_SUCCESS || state == FileSessionStatus.FINISHED_FAILED)
                     lock (Final)
                         Final[ClientReference] = state;
                 }
 
-            void IFileCopy.Status(object SystemReference, object ClientReference, string status, FileSessionStatus state) { Status(ClientReference, status, state); }
+            void IFileCopy.Status(object SystemReference, object ClientReference, string status, FileSessionStatus state) { Status(SystemReference, ClientReference, status, state); }
             void IFileCopy.Error(object SystemReference, object ClientReference, string error) { Report(ClientReference, error); }
             void IFileCopy.Progress(object SystemReference, object ClientReference) { }
-            void IFetchFiles.Status(object SystemReference, object ClientReference, string status, FileSessionStatus state) { Status(ClientReference, status, state); }
+            void IFetchFiles.Status(object SystemReference, object ClientReference, string status, FileSessionStatus state) { Status(SystemReference, ClientReference, status, state); }
             void IFetchFiles.Error(object SystemReference, object ClientReference, string error) { Report(ClientReference, error); }
             void IFetchFiles.Progress(object SystemReference, object ClientReference) { }
             void IFetchFiles.GetFileListStatus(object SystemReference, object ClientReference, List<FetchFiles.FileToCopy> Files) { Report(ClientReference, Files.Count + " to fetch"); }
@@ -137,6 +141,22 @@ namespace Cynotor.Tests.Sessions
                 Assert.Equal(new[] { "app.log" }, Directory.GetFiles(Path.Combine(Stand.Dir, "fetched", machine)).Select(Path.GetFileName));
                 Assert.Equal(machine, File.ReadAllText(Path.Combine(Stand.Dir, "fetched", machine, "app.log")));
                 }
+            }
+
+        /// <summary>A fetch cancelled while it copies still deletes its net use to the machine, and then ends without a result.</summary>
+        [Fact]
+        public void CancelledFetchUnmapsTheShareAndEnds()
+            {
+            string machine = "127.0.0.9";
+            Directory.CreateDirectory(Path.Combine(Stand.Share(machine), "logs"));
+            File.WriteAllText(Path.Combine(Stand.Share(machine), "logs", "app.log"), machine);
+            string destination = Path.Combine(Stand.Dir, "fetched", machine);
+            Directory.CreateDirectory(destination);
+            File.Delete(Stand.NetLog);
+            var client = new FileClient() { CancelAt = "Copying file" };
+            client.Run(new FetchFiles(client, machine) { RemoteAddress = machine, Path = @"\\" + machine + @"\C$\logs", Destination = destination, Filter = "*.log" });
+            Assert.Equal(new[] { "use", machine, "/delete", "/y", "--" }, File.ReadAllLines(Stand.NetLog).Select(a => a.TrimStart('\\')));
+            Assert.False(client.Final.ContainsKey(machine));
             }
 
         [Fact]

@@ -39,8 +39,8 @@ namespace Cynotor.Ng.Zennetra.Session
 
         private int _sessionId = 0;
         /// <summary>
-        /// Set by Cancel; every callback checks it and marks the session finished instead of
-        /// starting the next step.
+        /// Set by Cancel; every callback checks it and, instead of starting the next step, marks
+        /// the session finished, or once the share is mapped unmaps it to end the session.
         /// </summary>
         private bool _Canceled;
         private int Id { get; set; }
@@ -81,7 +81,7 @@ namespace Cynotor.Ng.Zennetra.Session
             using (CLogTrace.FunctionEntry(0, RemoteAddress))
             {
                 // The flag is set before the running copy is stopped, so the pending copy callback
-                // sees the cancel and only marks the session finished.
+                // sees the cancel and unmaps the share instead of copying the next file.
                 lock (cynotor.ng.synchronization)
                 {
                     _Canceled = true;
@@ -126,7 +126,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         else
                         {
-                            // No Finished call on the cancel paths; only finished is set.
+                            // Nothing is mapped yet, so only finished is set; no Finished call.
                             finished = true;
                         }
                     }
@@ -178,7 +178,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         else
                         {
-                            finished = true;
+                            _UMapDrive.Start(RemoteAddress, "IPC$", this);
                         }
                     }
                     else
@@ -230,7 +230,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(RemoteAddress, "IPC$", this);
                     }
 
                 }
@@ -255,7 +255,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(RemoteAddress, "IPC$", this);
                     }
                 }
 
@@ -300,27 +300,19 @@ namespace Cynotor.Ng.Zennetra.Session
                 using (CLogTrace.FunctionEntry(0))
                 {
                     // Unmapping ends the session whatever the result, so finished is set and
-                    // Finished is called on every path through this method.
+                    // Finished is called on every path through this method. After a cancel nothing
+                    // more is reported: the client has already marked the run cancelled.
                     finished = true;
 
-                    if (Success)
+                    if (Success && !_Canceled)
                     {
                         _iFetchFiles.Status(this, _ClientReference, "Unmapping drive", FileSessionStatus.SUCCESS);
                         _iFetchFiles.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_SUCCESS);
                     }
-                    else
+                    else if (!_Canceled)
                     {
-                        if (!_Canceled)
-                        {
-                            _iFetchFiles.Status(this, _ClientReference, "Unmapping drive", FileSessionStatus.FAILED);
-                            _iFetchFiles.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_FAILED);
-                        }
-                        else
-                        {
-                            // When unmapping fails after a cancel, the run is still reported as
-                            // FINISHED_SUCCESS.
-                            _iFetchFiles.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_SUCCESS);
-                        }
+                        _iFetchFiles.Status(this, _ClientReference, "Unmapping drive", FileSessionStatus.FAILED);
+                        _iFetchFiles.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_FAILED);
                     }                    
                     Finished(_sessionId);
                 }
@@ -429,7 +421,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(RemoteAddress, "IPC$", this);
                     }
                 }
             }
@@ -455,7 +447,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(RemoteAddress, "IPC$", this);
                     }
                 }
             }
