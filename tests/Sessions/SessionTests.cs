@@ -159,6 +159,23 @@ namespace Cynotor.Tests.Sessions
             Assert.False(client.Final.ContainsKey(machine));
             }
 
+        /// <summary>The same for a copy cancelled while it copies.</summary>
+        [Fact]
+        public void CancelledCopyUnmapsTheShareAndEnds()
+            {
+            string machine = "127.0.0.10";
+            Directory.CreateDirectory(Stand.Share(machine));
+            string source = Path.Combine(Stand.Dir, "cancelled.config");
+            File.WriteAllText(source, "setting=1");
+            File.Delete(Stand.NetLog);
+            var client = new FileClient() { CancelAt = "Copying file" };
+            var copy = new FileCopy(client, machine);
+            copy.FilesToCopy.Add(new FileCopy.FileToCopy() { Source = source, Destination = @"\\" + machine + @"\C$\app.config", RelativePath = "app.config" });
+            client.Run(copy);
+            Assert.Equal(new[] { "use", machine, "/delete", "/y", "--" }, File.ReadAllLines(Stand.NetLog).Select(a => a.TrimStart('\\')));
+            Assert.False(client.Final.ContainsKey(machine));
+            }
+
         [Fact]
         public void CopyWithoutOverwriteReportsWhatExistsAndLeavesIt()
             {

@@ -191,7 +191,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         else
                         {
-                            finished = true;
+                            _UMapDrive.Start(_RemoteAddress, "IPC$", this);
                         }                        
                     }
                     else
@@ -246,7 +246,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(_RemoteAddress, "IPC$", this);
                     }
 
                 }
@@ -271,7 +271,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(_RemoteAddress, "IPC$", this);
                     }
                 }
 
@@ -321,25 +321,19 @@ namespace Cynotor.Ng.Zennetra.Session
                 using (CLogTrace.FunctionEntry(0))
                 {
                     // Unmapping is the only normal end of the session; Finished is always called
-                    // here.
+                    // here. After a cancel nothing more is reported: the client has already marked
+                    // the run cancelled.
                     finished = true;
 
-                    if (Success)
+                    if (Success && !_Canceled)
                     {
                         _iFileCopy.Status(this, _ClientReference, "Unmapping drive", FileSessionStatus.SUCCESS);
                         _iFileCopy.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_SUCCESS);
                     }
-                    else
+                    else if (!_Canceled)
                     {
-                        if (!_Canceled)
-                        {
-                            _iFileCopy.Status(this, _ClientReference, "Unmapping drive", FileSessionStatus.FAILED);
-                            _iFileCopy.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_FAILED);
-                        }
-                        else
-                        {
-                            _iFileCopy.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_SUCCESS);
-                        }
+                        _iFileCopy.Status(this, _ClientReference, "Unmapping drive", FileSessionStatus.FAILED);
+                        _iFileCopy.Status(this, _ClientReference, "Finished", FileSessionStatus.FINISHED_FAILED);
                     }                    
                     Finished(_sessionId);
                 }
@@ -410,7 +404,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(_RemoteAddress, "IPC$", this);
                     }
                 }
             }
@@ -433,7 +427,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(_RemoteAddress, "IPC$", this);
                     }
                 }
             }
