@@ -266,9 +266,10 @@ namespace Cynotor.Ng.Connections.Udp
             using (CLogTrace.FwFunctionEntry(Activity.Udp, this))
             {
                 SocketAsyncEventArgs udpReceiveArg = SocketAsyncEventArgsPool.Instance.Pop(this, Activity.Udp, new EventHandler<SocketAsyncEventArgs>(udpReceiveArg_Completed), _UdpSocket.ReceiveBufferSize);
-                // A synchronous completion is handled inline here, unlike connect and send. A long
-                // run of synchronous receives nests deeper on the stack.
-                if (!_UdpSocket.ReceiveAsync(udpReceiveArg)) udpReceiveArg_Completed(this, udpReceiveArg);
+                // A synchronous completion is handed to a new thread under the shared lock, as for
+                // connect and send, so a long run of synchronous receives does not nest on the stack.
+                if (!_UdpSocket.ReceiveAsync(udpReceiveArg))
+                    new Thread(new ThreadStart(() => { lock (cynotor.ng.synchronization) { udpReceiveArg_Completed(this, udpReceiveArg); } })).Start();   // Completed synchronously
             }
         }
 
