@@ -194,5 +194,25 @@ namespace Cynotor.Tests.MsMQ
             var received = new[] { first, first, second, second }.Select(q => Queues.Receive<Note>(q, out label).ieText.Value.Value);
             Assert.Equal(new[] { "n0", "n1", "n2", "n3" }, received.OrderBy(t => t));
             }
+
+        /// <summary>Send from a thread of its own waits while a configuration callback holds the framework lock.</summary>
+        [Fact]
+        public void SendFromAWorkerThreadWaitsForTheFrameworkLock()
+            {
+            string name = Unique("Worker");
+            string queue = Destination(name);
+            var note = new Note();
+            note.ieText.Present = true;
+            note.ieText.Value = "from a worker";
+            var worker = new Thread(() => cynotor.ng.msmq.Send(name, note, "worker"));
+            lock (cynotor.ng.synchronization)
+                {
+                worker.Start();
+                Assert.False(worker.Join(500), "Send went on while the lock was held");
+                }
+            Assert.True(worker.Join(10000));
+            string label;
+            Assert.Equal("from a worker", Queues.Receive<Note>(queue, out label).ieText.Value.Value);
+            }
         }
     }

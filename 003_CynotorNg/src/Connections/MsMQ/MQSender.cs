@@ -487,6 +487,7 @@ namespace Cynotor.Ng.Connections.MsMQ
         /// </summary>
         public void Send(string sName, CMessage mes, string sMessageHeader, bool bTraceMessage = true)
         {
+            lock (cynotor.ng.synchronization)
             using (CLogTrace.FwFunctionEntry(Activity.MsMQ, null))
             {
                 // Under flush-all the message is only traced and dropped, and no instance is
@@ -516,6 +517,7 @@ namespace Cynotor.Ng.Connections.MsMQ
         /// </summary>
         public void Send(string sName, byte[] Buffer, string sMessageHeader)
         {
+            lock (cynotor.ng.synchronization)
             using (CLogTrace.FwFunctionEntry(Activity.MsMQ, null))
             {
                 if (!_FlushAll)
@@ -725,8 +727,11 @@ namespace Cynotor.Ng.Connections.MsMQ
                                 // Iterates over a copy of the dictionary because Send and the
                                 // subscription callbacks keep changing _cInstances while this
                                 // thread runs. Enumerating the live dictionary would throw once it
-                                // changed.
-                                foreach (var p in new Dictionary<string, MQNamedConfiguration>(_cInstances))
+                                // changed, so the copy is taken under the lock they hold.
+                                Dictionary<string, MQNamedConfiguration> instances;
+                                lock (cynotor.ng.synchronization)
+                                    instances = new Dictionary<string, MQNamedConfiguration>(_cInstances);
+                                foreach (var p in instances)
                                 {
                                     p.Value.Purge();
                                 }
@@ -1327,9 +1332,13 @@ namespace Cynotor.Ng.Connections.MsMQ
                         cynotor.ng.threadpool.StartThread("FlushAllQueues",
                             delegate()
                             {
-                                // Purges a copy of the map so changes made meanwhile on other
-                                // threads do not break the enumeration.
-                                foreach (var p in new Dictionary<string, MQNamedConfiguration>(_cInstances))
+                                // Purges a copy of the map, taken under the framework lock, so
+                                // changes made meanwhile on other threads do not break the
+                                // enumeration.
+                                Dictionary<string, MQNamedConfiguration> instances;
+                                lock (cynotor.ng.synchronization)
+                                    instances = new Dictionary<string, MQNamedConfiguration>(_cInstances);
+                                foreach (var p in instances)
                                 {
                                     p.Value.Purge();
                                 }

@@ -298,11 +298,19 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 
 		public void Purge()
 		{
-			foreach (KeyValuePair<string, MQLoadbalancegroup> entry in new Dictionary<string, MQLoadbalancegroup>(_dictNotLoadBalanced))
+			// Runs on the purge thread: the copies are taken under the lock that the
+			// configuration callbacks and Stopped hold when they change the maps.
+			Dictionary<string, MQLoadbalancegroup> notLoadBalanced, loadBalanced;
+			lock (cynotor.ng.synchronization)
+			{
+				notLoadBalanced = new Dictionary<string, MQLoadbalancegroup>(_dictNotLoadBalanced);
+				loadBalanced = new Dictionary<string, MQLoadbalancegroup>(_dictLoadBalanced);
+			}
+			foreach (KeyValuePair<string, MQLoadbalancegroup> entry in notLoadBalanced)
 			{
 				entry.Value.Purge();
 			}
-			foreach (KeyValuePair<string, MQLoadbalancegroup> entry in new Dictionary<string, MQLoadbalancegroup>(_dictLoadBalanced))
+			foreach (KeyValuePair<string, MQLoadbalancegroup> entry in loadBalanced)
 			{
 				entry.Value.Purge();
 			}
