@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Messaging;
+using System.Reflection;
 using System.Threading;
+using Cynotor.Ng.Configuration.Private;
 using Cynotor.Ng.ConfigurationV2;
 using Cynotor.Ng.Connections.MsMQ;
 using Cynotor.Ng.Connections.MsMQ.Private;
@@ -213,6 +215,43 @@ namespace Cynotor.Tests.MsMQ
             Assert.True(worker.Join(10000));
             string label;
             Assert.Equal("from a worker", Queues.Receive<Note>(queue, out label).ieText.Value.Value);
+            }
+
+        /// <summary>
+        /// Exit ends every subscription that Init made: a "connections\msmq" entry that the
+        /// management service sends afterwards no longer reaches the stopped sender.
+        /// </summary>
+        [Fact]
+        public void ExitEndsEverySubscriptionOfInit()
+            {
+            var sender = (MQSender)Activator.CreateInstance(typeof(MQSender), true);
+            lock (cynotor.ng.synchronization)
+                typeof(MQSender).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sender, null);
+            typeof(MQSender).GetMethod("Exit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sender, null);
+
+            Type type = typeof(cynotor).Assembly.GetType("Cynotor.Ng.ConfigurationV2.Private.ConfigurationImplementation", true);
+            object configuration = type.GetField("Instance").GetValue(null);
+            string key = type.GetMethod("GetLocationString").Invoke(configuration, new object[] { EConfigLocation.MACHINE_SYSTEM }) + "connections\\msmq\\" + Unique("late");
+            var message = new ManagementServiceMessage();
+            message.CMessageType.Present = true;
+            message.CMessageType.eMessageType.Value = ManagementServiceMessage.EMessageType.eMT_CONFIGURATION;
+            foreach (var value in new[] { Tuple.Create("name", "Late"), Tuple.Create("remotequeue", "late_q"), Tuple.Create("remoteaddress", "127.0.0.1") })
+                {
+                var element = new ManagementServiceMessage.StringDataElement();
+                element.Present = true;
+                element.eOperation.Value = ManagementServiceMessage.EOperation.eO_INSERT;
+                element.sKey = key;
+                element.sValueName = value.Item1;
+                element.sData = value.Item2;
+                message.arrStringData.Add(element);
+                }
+            lock (cynotor.ng.synchronization)
+                type.GetInterface("IManagementServiceConnection", true).GetMethod("IManagementServiceConnection_MessageRxd").Invoke(configuration, new object[] { message });
+
+            var stats = new MQStatisticsList();
+            lock (cynotor.ng.synchronization)
+                sender.GetStats(stats);
+            Assert.Empty(stats);
             }
         }
     }

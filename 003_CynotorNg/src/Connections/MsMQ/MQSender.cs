@@ -65,6 +65,11 @@ namespace Cynotor.Ng.Connections.MsMQ
         private AutoResetEvent _evStopped;
         private object _SystemRefRegistration;
         /// <summary>
+        /// Every subscription made with this object as client, for Exit to cancel; each Start
+        /// overwrites _SystemRefRegistration, probes included.
+        /// </summary>
+        private List<object> _listRegistrations = new List<object>();
+        /// <summary>
         /// Global flush-all state, written by SetFlushAll and SetFlushAllV2. While true, both Send
         /// overloads discard messages instead of queuing them.
         /// </summary>
@@ -168,6 +173,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigBindSet>> results,
                     EConfigLocation.MACHINE_SYSTEM,
                     "connections\\msmq\\");
+                _listRegistrations.Add(_SystemRefRegistration);
 
                 cynotor.ng.configurationV2.subscribe.Start<MQFlushAllBindSet>(
                     this,
@@ -177,6 +183,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     EConfigLocation.MACHINE_SYSTEM,
                     "connections\\msmq\\"
                 );
+                _listRegistrations.Add(_SystemRefRegistration);
 
                 // This tests whether a flush-all entry is present, not its value. Migration runs
                 // whether flush-all is on or off, and is skipped entirely when no such entry
@@ -342,6 +349,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     out IEnumerable<ConfigurationV2.SubScribe.Config<MQFlushAllBindSetV2>> resultFlushAll,
                     EConfigLocation.MACHINE_SYSTEM, 
                     "connections\\msmqv2\\");
+                _listRegistrations.Add(_SystemRefRegistration);
 
                 // Runs before any instance exists, so a purge started here works on whatever
                 // _cInstances holds at that moment.
@@ -357,6 +365,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                     out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigNameBindSet>> resultNames,
                     EConfigLocation.MACHINE_SYSTEM, 
                     "connections\\msmqv2\\");
+                _listRegistrations.Add(_SystemRefRegistration);
 
                 foreach (var name in resultNames)
                 {
@@ -371,6 +380,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                         out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigLbgBindSet>> resultLbgs,
                         EConfigLocation.MACHINE_SYSTEM, 
                         key);
+                    _listRegistrations.Add(_SystemRefRegistration);
 
                     // - 4. load MSMQ server instances as changed configuration (v2 format). 
                     foreach (var lbg in resultLbgs)
@@ -385,6 +395,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             out IEnumerable<ConfigurationV2.SubScribe.Config<MQConfigServerBindSet>> resultServers,
                             EConfigLocation.MACHINE_SYSTEM, 
                             key);
+                        _listRegistrations.Add(_SystemRefRegistration);
 
                         foreach (var result in resultServers)
                         {
@@ -429,8 +440,8 @@ namespace Cynotor.Ng.Connections.MsMQ
         }
 
         /// <summary>
-        /// Stops every destination and blocks until each one has reported Stopped. The subscription
-        /// is cancelled first so no configuration callback adds destinations during shutdown.
+        /// Stops every destination and blocks until each one has reported Stopped. The subscriptions
+        /// are cancelled first so no configuration callback adds destinations during shutdown.
         /// </summary>
         internal void Exit()
         {
@@ -441,7 +452,11 @@ namespace Cynotor.Ng.Connections.MsMQ
 
             lock (cynotor.ng.synchronization)
             {
-                cynotor.ng.configurationV2.subscribe.Cancel(ref _SystemRefRegistration);
+                foreach (object registration in _listRegistrations)
+                {
+                    cynotor.ng.configurationV2.subscribe.Cancel(registration);
+                }
+                _listRegistrations.Clear();
 
                 // Nothing to wait for. Returning here also avoids creating an event that nothing
                 // would ever set.
@@ -942,6 +957,7 @@ namespace Cynotor.Ng.Connections.MsMQ
                             EConfigLocation.MACHINE_SYSTEM, 
                             keyToCheck
                         );
+                        _listRegistrations.Add(_SystemRefRegistration);
 
                         foreach (var result in resultServers)
                         {
