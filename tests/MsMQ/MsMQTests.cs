@@ -66,16 +66,23 @@ namespace Cynotor.Tests.MsMQ
             Framework.Start();
             }
 
-        /// <summary>Hands MQSender a "connections\msmq" entry: name → queue on 127.0.0.1.</summary>
-        static string Destination(string name, string queue = null, string group = "")
+        /// <summary>A "connections\msmq" entry as the configuration binds it: name → queue on 127.0.0.1.</summary>
+        static object Binding(string name, string queue, string group)
             {
-            queue = queue ?? name.ToLower() + "_q";
             Type type = typeof(cynotor).Assembly.GetType("Cynotor.Ng.Connections.MsMQ.Private.MQConfigBindSet", true);
             object binding = Activator.CreateInstance(type, true);
             foreach (var value in new[] { Tuple.Create("Name", name), Tuple.Create("_RemoteQueue", queue), Tuple.Create("_RemoteAddress", "127.0.0.1"), Tuple.Create("_LoadBalanceGroup", group) })
                 type.GetProperty(value.Item1).SetValue(binding, value.Item2);
+            return binding;
+            }
+
+        /// <summary>Hands MQSender a "connections\msmq" entry: name → queue on 127.0.0.1.</summary>
+        static string Destination(string name, string queue = null, string group = "")
+            {
+            queue = queue ?? name.ToLower() + "_q";
+            object binding = Binding(name, queue, group);
             lock (cynotor.ng.synchronization)
-                typeof(ISubScribe<>).MakeGenericType(type).GetMethod("ISubScribe_New").Invoke(cynotor.ng.msmq, new object[] { null, null, EConfigLocation.MACHINE_SYSTEM, "connections\\msmq\\" + queue, binding });
+                typeof(ISubScribe<>).MakeGenericType(binding.GetType()).GetMethod("ISubScribe_New").Invoke(cynotor.ng.msmq, new object[] { null, null, EConfigLocation.MACHINE_SYSTEM, "connections\\msmq\\" + queue, binding });
             return queue;
             }
 
@@ -215,6 +222,28 @@ namespace Cynotor.Tests.MsMQ
             Assert.True(worker.Join(10000));
             string label;
             Assert.Equal("from a worker", Queues.Receive<Note>(queue, out label).ieText.Value.Value);
+            }
+
+        /// <summary>
+        /// An edited "connections\msmq" entry that keeps its queue and address still delivers, also
+        /// once the destination it replaced has stopped.
+        /// </summary>
+        [Fact]
+        public void EditedEntryKeepingItsQueueStillDelivers()
+            {
+            string name = Unique("Edited");
+            string queue = Destination(name);
+            object binding = Binding(name, queue, "");
+            lock (cynotor.ng.synchronization)
+                typeof(ISubScribe<>).MakeGenericType(binding.GetType()).GetMethod("ISubScribe_Changed").Invoke(cynotor.ng.msmq, new object[] { null, null, EConfigLocation.MACHINE_SYSTEM, "connections\\msmq\\" + queue, binding, Binding(name, queue, "") });
+            Thread.Sleep(1000); // the replaced destination stops
+            var note = new Note();
+            note.ieText.Present = true;
+            note.ieText.Value = "after the edit";
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.msmq.Send(name, note, "edited");
+            string label;
+            Assert.Equal("after the edit", Queues.Receive<Note>(queue, out label).ieText.Value.Value);
             }
 
         /// <summary>

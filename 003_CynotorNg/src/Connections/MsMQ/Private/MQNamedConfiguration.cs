@@ -270,6 +270,7 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 						if (_dictNotLoadBalanced.TryGetValue(sRemoteKey, out mqLoadbalanceGroup))
 						{
 							mqLoadbalanceGroup.Stop(this);
+							_dictNotLoadBalanced.Remove(sRemoteKey);
 						}
 						else
 						{
@@ -286,6 +287,7 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 						if (mqLoadbalanceGroup.DestinationCount == 0 && mqLoadbalanceGroup.ElementCount == 0)
 						{
 							mqLoadbalanceGroup.Stop(this);
+							_dictLoadBalanced.Remove(sLoadBalanceGroup);
 						}
 					}
 					else
@@ -342,13 +344,18 @@ namespace Cynotor.Ng.Connections.MsMQ.Private
 
 		void IMQLoadbalancegroup.Stopped(MQLoadbalancegroup mqLoadbalancegroup)
 		{
+			// A group removed from the maps when it was stopped may since have been replaced by a
+			// new one under the same key, which stays.
+			MQLoadbalancegroup current;
 			if (mqLoadbalancegroup.LoadBalanceGroupName.Length == 0)
 			{
-				_dictNotLoadBalanced.Remove(mqLoadbalancegroup.NonGroupRemoteKey);
+				if (_dictNotLoadBalanced.TryGetValue(mqLoadbalancegroup.NonGroupRemoteKey, out current) && current == mqLoadbalancegroup)
+					_dictNotLoadBalanced.Remove(mqLoadbalancegroup.NonGroupRemoteKey);
 			}
 			else
 			{
-				_dictLoadBalanced.Remove(mqLoadbalancegroup.LoadBalanceGroupName);
+				if (_dictLoadBalanced.TryGetValue(mqLoadbalancegroup.LoadBalanceGroupName, out current) && current == mqLoadbalancegroup)
+					_dictLoadBalanced.Remove(mqLoadbalancegroup.LoadBalanceGroupName);
 			}
 			if (_dictLoadBalanced.Count == 0 && _dictNotLoadBalanced.Count == 0)
 			{
