@@ -137,6 +137,22 @@ namespace Cynotor.Tests.Core
             }
 
         [Fact]
+        public void MemQueue_ReadStartedOnAQueuedElement_IsServed()
+            {
+            object queue, read;
+            cynotor.ng.memqueue.Create<string>(out queue);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.memqueue.writer.Write(queue, "waiting");
+            // The delivery thread has seen the write with no reader; no write follows the read.
+            Thread.Sleep(200);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.memqueue.reader.StartRead(queue, this, "reader", out read);
+            WaitFor("data waiting");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.memqueue.Stop<string>(queue);
+            }
+
+        [Fact]
         public void DependencyV1_ReportsAllUpAndDownToSubscribers()
             {
             object a, b, subscription;

@@ -123,9 +123,13 @@ namespace Cynotor.Ng.MemQueue.Private
         {
             ElementRequest<T> elementRequest = new ElementRequest<T>( Itf, ClientReference );
             SystemReference = elementRequest;
-            // Queuing a request does not signal the event, so it is served only at the next write,
-            // unread or stop.
+            // Signals the event, so elements already queued are delivered without waiting for the
+            // next write, unread or stop.
             _qRequest.Enqueue( elementRequest );
+            if ( !_bReadEnded )
+            {
+                _event.Set();
+            }
         }
 
         public void CancelRead( object SystemReference )
