@@ -14,6 +14,8 @@ namespace Cynotor.Tests.Core
         {
         private readonly List<string> events = new List<string>();
         private readonly AutoResetEvent signal = new AutoResetEvent(false);
+        /// <summary>Run inside a DependencyV2 Up or Down callback, with what was recorded.</summary>
+        private Action<string> onDependencyV2;
 
         public CoreRuntimeTests()
             {
@@ -38,8 +40,8 @@ namespace Cynotor.Tests.Core
         void Cynotor.Ng.Dependency.IDependency.IDependencyDown(object SystemReference, object ClientReference) { Record("down " + ClientReference); }
         void Cynotor.Ng.DependencyV2.IDependency.IDependency_Created(object systemReferenceDependency, object clientReference, Dictionary<string, object> dependenciesAndSystemReferences)
             { Record("created " + clientReference + " " + string.Join(",", dependenciesAndSystemReferences.Values)); }
-        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Up(object systemReferenceDependency, object clientReference) { Record("up " + clientReference); }
-        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Down(object systemReferenceDependency, object clientReference) { Record("down " + clientReference); }
+        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Up(object systemReferenceDependency, object clientReference) { Record("up " + clientReference); onDependencyV2?.Invoke("up " + clientReference); }
+        void Cynotor.Ng.DependencyV2.IDependency.IDependency_Down(object systemReferenceDependency, object clientReference) { Record("down " + clientReference); onDependencyV2?.Invoke("down " + clientReference); }
         void IMemQueueReader<string>.Data(object SystemReference, object ClientReference, string element) { Record("data " + element); }
         void IMemQueueReader<string>.Stopped(object SystemReference, object ClientReference) { Record("stopped " + ClientReference); }
 
@@ -212,6 +214,32 @@ namespace Cynotor.Tests.Core
             Assert.Equal(new[] { "created first sysref", "up first", "down first", "created v2 sysref,sysrefb", "up v2", "down v2" }, Events());
             lock (cynotor.ng.synchronization)
                 cynotor.ng.dependencyV2.Unsubscribe(subscription);
+            }
+
+        [Fact]
+        public void DependencyV2_SubscribeFromACallback_KeepsNotifying()
+            {
+            object first, second = null, probe;
+            string name = Guid.NewGuid().ToString("N");
+            // The first subscriber subscribes again from its Up, while the worker goes through the subscriptions.
+            onDependencyV2 = what => { if (what == "up first") cynotor.ng.dependencyV2.Subscribe(this, "second", out second, name); };
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Subscribe(this, "first", out first, name);
+                cynotor.ng.dependencyV2.Subscribe(this, "probe", out probe, name + "b");
+                cynotor.ng.dependencyV2.Created(name, "sysref");
+                cynotor.ng.dependencyV2.SignalUp(name);
+                }
+            WaitFor("up second");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.Created(name + "b", "sysrefb");
+            WaitFor("created probe sysrefb");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Unsubscribe(first);
+                cynotor.ng.dependencyV2.Unsubscribe(second);
+                cynotor.ng.dependencyV2.Unsubscribe(probe);
+                }
             }
 
         [Fact]

@@ -360,7 +360,10 @@ namespace Cynotor.Ng.DependencyV2.Private
         /// <param name="dependencies">A paramterlist of dependencies to supervise.</param>
         public void Subscribe(IDependency interfaceDependency, object clientReference, out object systemReferenceSubscription, params string[] dependencies)
         {
+            // The shared lock keeps a Subscribe from another thread from changing the maps while
+            // the worker thread goes through them.
             using (Cynotor.Ng.LogTrace.FwTrace trace = Cynotor.Ng.LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Dependency, this))
+            lock (cynotor.ng.synchronization)
             {
                 DependencySubscription subscription = new DependencySubscription(interfaceDependency, dependencies, clientReference);
  
@@ -654,7 +657,9 @@ namespace Cynotor.Ng.DependencyV2.Private
             {
                 _UserEnforcedDown = down;
 
-                foreach (DependencyData data in _depencies.Values)
+                // The loops here and in the notify methods below go through copies, so a callback
+                // can subscribe or unsubscribe without breaking them.
+                foreach (DependencyData data in new List<DependencyData>(_depencies.Values))
                 {
                     data.IsUserEnforcedDown = down;
                     // Only dependencies that are up cause subscriptions to change. Even so, the
@@ -662,7 +667,7 @@ namespace Cynotor.Ng.DependencyV2.Private
                     // each subscription from being notified more than once.
                     if (data.IsUp)
                     {
-                        foreach (DependencySubscription subscription in _subscriptions.Values)
+                        foreach (DependencySubscription subscription in new List<DependencySubscription>(_subscriptions.Values))
                         {
                             if (down)
                             {
@@ -703,7 +708,7 @@ namespace Cynotor.Ng.DependencyV2.Private
                     "Dependency",
                     dependency);
                 string dependencyName = dependency.ToLower();
-                foreach (DependencySubscription subscription in _subscriptions.Values)
+                foreach (DependencySubscription subscription in new List<DependencySubscription>(_subscriptions.Values))
                 {
                     if (subscription.MyState == DependencySubscription.State.NotCreated)
                     {
@@ -756,7 +761,7 @@ namespace Cynotor.Ng.DependencyV2.Private
                     "Dependency",
                     dependency);
                 string dependencyName = dependency.ToLower();
-                foreach (DependencySubscription subscription in _subscriptions.Values)
+                foreach (DependencySubscription subscription in new List<DependencySubscription>(_subscriptions.Values))
                 {
                     // A subscription still in NotCreated is skipped here, so Up is never sent
                     // before Created.
@@ -818,7 +823,7 @@ namespace Cynotor.Ng.DependencyV2.Private
                     "Dependency",
                     dependency);
                 string dependencyName = dependency.ToLower();
-                foreach (DependencySubscription subscription in _subscriptions.Values)
+                foreach (DependencySubscription subscription in new List<DependencySubscription>(_subscriptions.Values))
                 {
                     // NotCreated, Created and Down are skipped, so Down is sent only to
                     // subscriptions that had been Up or EnforcedDown, and at most once per drop.
