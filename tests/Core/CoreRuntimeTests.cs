@@ -243,6 +243,36 @@ namespace Cynotor.Tests.Core
             }
 
         [Fact]
+        public void DependencyV2_UnsubscribeFromACallback_KeepsNotifying()
+            {
+            object first, second, probe;
+            string name = Guid.NewGuid().ToString("N");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Subscribe(this, "first", out first, name);
+                cynotor.ng.dependencyV2.Subscribe(this, "second", out second, name);
+                cynotor.ng.dependencyV2.Subscribe(this, "probe", out probe, name + "b");
+                cynotor.ng.dependencyV2.Created(name, "sysref");
+                cynotor.ng.dependencyV2.SignalUp(name);
+                }
+            WaitFor("up first");
+            WaitFor("up second");
+            // The first subscriber unsubscribes from its Down, while the worker goes through the subscriptions.
+            onDependencyV2 = what => { if (what == "down first") cynotor.ng.dependencyV2.Unsubscribe(first); };
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.SignalDown(name);
+            WaitFor("down second");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.Created(name + "b", "sysrefb");
+            WaitFor("created probe sysrefb");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Unsubscribe(second);
+                cynotor.ng.dependencyV2.Unsubscribe(probe);
+                }
+            }
+
+        [Fact]
         public void Md5_OfAString_IsThePlainDigest()
             {
             var result = cynotor.ng.encryption.md5.Get("abc");

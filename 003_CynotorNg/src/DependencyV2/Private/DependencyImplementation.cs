@@ -434,7 +434,9 @@ namespace Cynotor.Ng.DependencyV2.Private
         /// <param name="systemReferenceSubscription"></param>
         public void Unsubscribe(object systemReferenceSubscription)
         {
+            // Held for the same reason as in Subscribe.
             using (Cynotor.Ng.LogTrace.FwTrace trace = Cynotor.Ng.LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.Dependency, this))
+            lock (cynotor.ng.synchronization)
             {
                 if (!(systemReferenceSubscription is DependencySubscription))
                 {
