@@ -97,6 +97,44 @@ namespace Cynotor.Tests.Database
                 }
             }
 
+        private static int CheckErrorsLogged()
+            {
+            using (var reader = new System.IO.StreamReader(new System.IO.FileStream(cynotor.ng.logtrace.LogFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete)))
+                return reader.ReadToEnd().Split('\n').Count(line => line.Contains("DbsV2.Cache.IQueryReaderError"));
+            }
+
+        [Fact]
+        public void TableCheckIsNotStartedAgainWhenThePoolComesBackUpDuringItsWait()
+            {
+            object pool, cache;
+            // The application name marks this pool's backends, so the test can end them.
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start(this, null, out pool, "cacheauto", 1,
+                    connectionString: "dsn=" + Db.Dsn + ";uid=" + Db.User + ";pwd=" + Db.Password + ";pqopt={application_name=v2cacheauto}");
+            Db.Wait(poolUp, "pool up");
+            int before = CheckErrorsLogged();
+            // PostgreSQL has no MON_GET_TABLE: the table check fails, is logged and waits 60 s for the next one.
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Start<int>(pool, this, "cache", out cache, "v2auto", "select 1", new[] { Tuple.Create("public", "v2auto") }, false,
+                                                  row => Convert.ToInt32(row[0]));
+            Db.Wait(loaded, "first load");
+            for (int waited = 0; waited < 5000 && CheckErrorsLogged() == before; waited += 100)
+                Thread.Sleep(100);
+            Assert.Equal(before + 1, CheckErrorsLogged());
+
+            // The pool goes down and up while the check waits: the reload finds the backends ended.
+            poolUp.Reset();
+            Db.Sql("select count(pg_terminate_backend(pid)) from pg_stat_activity where application_name = 'v2cacheauto'");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.ForceReload(cache);
+            Db.Wait(poolUp, "pool up again");
+            Db.Wait(loaded, "reload");
+            Thread.Sleep(2000);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Cancel(cache);
+            Assert.Equal(before + 1, CheckErrorsLogged());
+            }
+
         [Fact]
         public void CacheLoadsMoreRowsThanOneReaderBatch()
             {

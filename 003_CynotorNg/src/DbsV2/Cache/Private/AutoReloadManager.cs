@@ -292,9 +292,10 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 		void IConnectionPool.IConnectionPoolUp(object SystemReferenceConnectionPool, object ClientReferenceConnectionPool)
 		{
 			IsPoolOrMirrorUp = true;
-			// Every up event starts a query. Nothing here cancels a query or timer that is already
-			// running.
-			StartReloadCheckQuery();
+			// An up event starts a query only when no timer or query is pending, since either of
+			// those already leads to the next check.
+			if (SystemReferenceQueryTimer == null && SystemReferenceQuery == null)
+				StartReloadCheckQuery();
 		}
 
 		// =======================================================================
