@@ -136,6 +136,37 @@ namespace Cynotor.Tests.Database
             }
 
         [Fact]
+        public void CancelledTableCheckCacheLeavesNoCheckBehindForThePoolsNextUp()
+            {
+            object pool, cache, plain;
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.connectionpool.Start(this, null, out pool, "cacheautoend", 1,
+                    connectionString: "dsn=" + Db.Dsn + ";uid=" + Db.User + ";pwd=" + Db.Password + ";pqopt={application_name=v2cacheautoend}");
+            Db.Wait(poolUp, "pool up");
+            int before = CheckErrorsLogged();
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Start<int>(pool, this, "cache", out cache, "v2autoend", "select 1", new[] { Tuple.Create("public", "v2autoend") }, false,
+                                                  row => Convert.ToInt32(row[0]));
+            Db.Wait(loaded, "first load");
+            for (int waited = 0; waited < 5000 && CheckErrorsLogged() == before; waited += 100)
+                Thread.Sleep(100);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Cancel(cache);
+
+            // The last such cache is gone; the pool then goes down and up under a plain cache.
+            poolUp.Reset();
+            Db.Sql("select count(pg_terminate_backend(pid)) from pg_stat_activity where application_name = 'v2cacheautoend'");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Start<int>(pool, this, "cache", out plain, "v2autoendplain", "select 1", 3600, false, row => Convert.ToInt32(row[0]));
+            Db.Wait(poolUp, "pool up again");
+            Db.Wait(loaded, "load of the plain cache");
+            Thread.Sleep(2000);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dbsV2.cache.Cancel(plain);
+            Assert.Equal(before + 1, CheckErrorsLogged());
+            }
+
+        [Fact]
         public void CacheLoadsMoreRowsThanOneReaderBatch()
             {
             Db.Sql("drop table if exists v2big; create table v2big (id integer); insert into v2big select generate_series(1, 2500)");

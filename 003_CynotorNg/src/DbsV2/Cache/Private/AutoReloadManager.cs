@@ -104,6 +104,9 @@ namespace Cynotor.Ng.DbsV2.Cache.Private
 					cynotor.ng.dbsV2.query.Cancel(SystemReferenceQuery);
 					SystemReferenceQuery = null;
 				}
+
+				// Without this the dropped instance would start polling again at the pool's next up.
+				cynotor.ng.dbsV2.connectionpool.RemoveInterface(SystemReferenceConnectionPool, this);
 			}
 		}
 
