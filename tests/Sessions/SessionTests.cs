@@ -202,7 +202,10 @@ namespace Cynotor.Tests.Sessions
         class FileInfoClient : Client, IGetFileInfo
             {
             public readonly List<FileInfoEx> Results = new List<FileInfoEx>();
-            void IGetFileInfo.Status(object ClientReference, Status status) { }
+            /// <summary>The session to cancel at the status CancelAt, as the file info window's Cancel does.</summary>
+            public Session CancelOn;
+            public string CancelAt;
+            void IGetFileInfo.Status(object ClientReference, Status status) { if (status.status == CancelAt) CancelOn.Cancel(); }
             void IGetFileInfo.Error(object ClientReference, string error) { Report(ClientReference, error); }
             void IGetFileInfo.Success(object ClientReference, FileInfoEx result) { lock (Results) Results.Add(result); }
             }
@@ -228,6 +231,19 @@ namespace Cynotor.Tests.Sessions
             Assert.Equal(new[] { "127.0.0.5", "127.0.0.6" }, client.Results.Select(r => r.ip));
             Assert.Equal(new long[] { 2, 4 }, client.Results.Select(r => r.info.Length));
             Assert.Contains("127.0.0.7: File does not exist", client.Reports);
+            }
+
+        /// <summary>A file info job cancelled once the share is mapped still deletes its net use to the machine.</summary>
+        [Fact]
+        public void CancelledFileInfoUnmapsTheShare()
+            {
+            string machine = "127.0.0.11";
+            File.WriteAllText(Path.Combine(Stand.Share(machine), "app.config"), "setting=1");
+            File.Delete(Stand.NetLog);
+            var client = new FileInfoClient() { CancelAt = "Aquiring file information" };
+            client.CancelOn = new GetFileInfo(machine, client) { NameOrIpAddress = machine, file = @"C$\app.config", username = "admin", password = "" };
+            client.Start(client.CancelOn);
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(Stand.NetLog) && File.ReadAllText(Stand.NetLog).Contains("/delete"), 10000), "the share stayed mapped");
             }
 
         class ToolClient : Client, ISSH, ITelnet, IVNC, IWinSCP, ISinglePowerShell

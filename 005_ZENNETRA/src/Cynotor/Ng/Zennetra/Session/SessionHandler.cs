@@ -193,7 +193,7 @@ namespace Cynotor.Ng.Zennetra.Session
                         }
                         else
                         {
-                            finished = true;
+                            _UMapDrive.Start(NameOrIpAddress, @"IPC$", this);
                         }
                     }
                     else
@@ -251,7 +251,7 @@ namespace Cynotor.Ng.Zennetra.Session
                     }
                     else
                     {
-                        finished = true;
+                        _UMapDrive.Start(NameOrIpAddress, @"IPC$", this);
                     }
                 }
             }
