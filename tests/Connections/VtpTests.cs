@@ -259,6 +259,17 @@ namespace Cynotor.Tests.Connections
             Assert.NotNull(selection.getDnsRecord("vtpwebgateway"));
             }
 
+        /// <summary>A proxy of a later group that turns out usable keeps the window on its own group.</summary>
+        [Fact]
+        public void UsableProxyOfALaterGroupKeepsTheWindowOnThatGroup()
+            {
+            proxies = Enumerable.Range(1, 6).Select(i => new VtpSettings.Proxy("Address[127.0.0." + i + "] ServiceName[local]", false)).ToList();
+            timedStartPosition = 2;
+            var selection = new ProxySelection(this);
+            selection.proxyAppearsUsable(selection.getProxy());
+            Assert.Equal(2, timedStartPosition);
+            }
+
         /// <summary>A later PAS answer's DNS record takes the place of the earlier one, also when that answer brings a new proxy list.</summary>
         [Fact]
         public void PasAnswerReplacesTheDnsRecordOfAnEarlierOne()

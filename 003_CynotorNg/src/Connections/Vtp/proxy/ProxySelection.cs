@@ -288,9 +288,9 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     connectedPosition = timedStartPosition + selectPosition - 1;
                     for (int i = 0; i < VtpSettings.lNormalProxies.Count; i += groupSize)
                     {
-                        // The upper bound is inclusive, so an offset equal to groupSize also
-                        // matches the group starting at i.
-                        if (selectPosition - 1 >= i && selectPosition - 1 <= (i + groupSize))
+                        // The window moves to the start of the group that holds the proxy's
+                        // index in the list.
+                        if (connectedPosition >= i && connectedPosition < (i + groupSize))
                         {
                             timedStartPosition = i;
                             timedStartTime = iSetting.GetTime();
