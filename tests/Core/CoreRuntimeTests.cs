@@ -216,6 +216,40 @@ namespace Cynotor.Tests.Core
                 cynotor.ng.dependencyV2.Unsubscribe(subscription);
             }
 
+        /// <summary>A subscription made while enforced down, on dependencies all up, waits for the lift to go up.</summary>
+        [Fact]
+        public void DependencyV2_SubscribeWhileEnforcedDown_GoesUpAtTheLift()
+            {
+            object first, late;
+            bool upBeforeLift;
+            string name = Guid.NewGuid().ToString("N");
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Subscribe(this, "first", out first, name);
+                cynotor.ng.dependencyV2.Created(name, "sysref");
+                cynotor.ng.dependencyV2.SignalUp(name);
+                }
+            WaitFor("up first");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.UserEnforcedDown(true);
+            WaitFor("down first");
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.dependencyV2.Subscribe(this, "late", out late, name);
+            WaitFor("created late sysref");
+            lock (cynotor.ng.synchronization)
+                {
+                upBeforeLift = Array.IndexOf(Events(), "up late") >= 0;
+                cynotor.ng.dependencyV2.UserEnforcedDown(false);
+                }
+            WaitFor("up late");
+            Assert.False(upBeforeLift);
+            lock (cynotor.ng.synchronization)
+                {
+                cynotor.ng.dependencyV2.Unsubscribe(first);
+                cynotor.ng.dependencyV2.Unsubscribe(late);
+                }
+            }
+
         [Fact]
         public void DependencyV2_SubscribeFromACallback_KeepsNotifying()
             {

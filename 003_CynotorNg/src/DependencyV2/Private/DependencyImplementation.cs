@@ -136,8 +136,17 @@ namespace Cynotor.Ng.DependencyV2.Private
                 }
                 if (AllUP && subscription.MyState == DependencySubscription.State.Created)
                 {
-                    subscription.MyState = DependencySubscription.State.Up;
-                    subscription.InterfaceDependency.IDependency_Up(subscription, subscription.ClientReference);
+                    // While enforcement is on, the subscription is parked in EnforcedDown without
+                    // any call, as in the worker's up path.
+                    if (_UserEnforcedDown)
+                    {
+                        subscription.MyState = DependencySubscription.State.EnforcedDown;
+                    }
+                    else
+                    {
+                        subscription.MyState = DependencySubscription.State.Up;
+                        subscription.InterfaceDependency.IDependency_Up(subscription, subscription.ClientReference);
+                    }
                 }
             }
         }
