@@ -299,8 +299,11 @@ namespace Cynotor.Tests
             {
             f.Process.RegisterV1(@"cfgtest\v1");
             Assert.True(f.WaitFor(@"v1initial cfgtest\v1 old 1"));
+            Assert.Equal("ok", f.Process.Set(@"cfgtest\v1sibling", "name", "other"));
             Assert.Equal("ok", f.Process.Set(@"cfgtest\v1", "size", unchecked((int)3000000000)));
             Assert.True(f.WaitFor(@"v1changed cfgtest\v1 old 3000000000"));
+            // A sibling key whose name starts with the registered one is not the listener's.
+            Assert.DoesNotContain(f.Process.Events, e => e.Contains(@"cfgtest\v1sibling"));
             }
 
         /// <summary>A value changed to a hidden one is masked in the new binding's text, which goes to the log.</summary>

@@ -662,14 +662,14 @@ namespace Cynotor.Ng.Configuration
         /// <summary>
         /// These keys are grouped into runs that share the same storage key. Grouping relies on the
         /// dictionary's enumeration order, which keeps equal keys adjacent only as they happen to
-        /// be inserted. Matching uses a lower case substring test, so nested keys under sKey are
-        /// included.
+        /// be inserted. Matching looks for sKey, in lower case, as whole key names, so nested keys
+        /// under sKey are included and a sibling whose name only starts with it is not.
         /// </summary>
         private void ProcessInsertsPerInterface(string sKey, IConfigBindSet Itf)
         {
             using (CLogTrace.FwFunctionEntry(LogTrace.Activity.Config))
             {
-                var cQueryData = from cKey in this._dbsInsert.Keys where cKey.Key.IndexOf(sKey.ToLower()) != -1 select cKey;
+                var cQueryData = from cKey in this._dbsInsert.Keys where (cKey.Key + @"\").IndexOf(sKey.ToLower().TrimEnd('\\') + @"\") != -1 select cKey;
                 var storageKey = string.Empty;
                 var setKeys = new List<ConfigKey>();
 
@@ -706,7 +706,7 @@ namespace Cynotor.Ng.Configuration
             {
                 // This uses the same run grouping as the insert path, here applied to the updated
                 // values.
-                var cQueryData = from cKey in this._dbsUpdNew.Keys where cKey.Key.IndexOf(sKey.ToLower()) != -1 select cKey;
+                var cQueryData = from cKey in this._dbsUpdNew.Keys where (cKey.Key + @"\").IndexOf(sKey.ToLower().TrimEnd('\\') + @"\") != -1 select cKey;
                 var storageKey = string.Empty;
                 var setKeys = new List<ConfigKey>();
 
@@ -742,7 +742,7 @@ namespace Cynotor.Ng.Configuration
             using (CLogTrace.FwFunctionEntry(LogTrace.Activity.Config))
             {
                 // This uses the same run grouping, here applied to the deleted values.
-                var cQueryData = from cKey in this._dbsDelete.Keys where cKey.Key.IndexOf(sKey.ToLower()) != -1 select cKey;
+                var cQueryData = from cKey in this._dbsDelete.Keys where (cKey.Key + @"\").IndexOf(sKey.ToLower().TrimEnd('\\') + @"\") != -1 select cKey;
                 var storageKey = string.Empty;
                 var setKeys = new List<ConfigKey>();
 
@@ -964,7 +964,7 @@ namespace Cynotor.Ng.Configuration
 
                 var sCurKey = keyList[0].Key;
                 // Unlike the other queries, this matches the stored key without lowering its case.
-                var curDatakeys = from cKey in this._dbsActual.Keys where cKey.Key.IndexOf(sCurKey) != -1 select cKey;
+                var curDatakeys = from cKey in this._dbsActual.Keys where (cKey.Key + @"\").IndexOf(sCurKey.TrimEnd('\\') + @"\") != -1 select cKey;
 
                 if (curDatakeys.Count() == 0)
                 {
@@ -1092,7 +1092,7 @@ namespace Cynotor.Ng.Configuration
         {
             using (CLogTrace.FwFunctionEntry(LogTrace.Activity.Config))
             {
-                var cQueryData = from cKey in this._dbsActual.Keys where cKey.Key.IndexOf(sKey.ToLower()) != -1 select cKey;
+                var cQueryData = from cKey in this._dbsActual.Keys where (cKey.Key + @"\").IndexOf(sKey.ToLower().TrimEnd('\\') + @"\") != -1 select cKey;
                 var sCurKey = string.Empty;
                 var setKeys = new List<ConfigKey>();
 
@@ -1193,7 +1193,7 @@ namespace Cynotor.Ng.Configuration
                 return null;
             }
 
-            foreach (var configKey in from ky in this._dbsActual.Keys where ky.Key.IndexOf(sComparisonKey.ToLower()) != -1 select ky)
+            foreach (var configKey in from ky in this._dbsActual.Keys where (ky.Key + @"\").IndexOf(sComparisonKey.ToLower().TrimEnd('\\') + @"\") != -1 select ky)
             {
                 var data = this._dbsActual[configKey];
 
