@@ -344,6 +344,7 @@ namespace Cynotor.Tests.Core
             string cipherWithPassword = cynotor.ng.encryption.aes.Encrypt("db password", password);
             Assert.NotEqual(cipher, cipherWithPassword);
             Assert.Equal("db password", cynotor.ng.encryption.aes.Decrypt(cipherWithPassword, password));
+            Assert.Equal("caf\u00e9 \u00fcber", cynotor.ng.encryption.aes.Decrypt(cynotor.ng.encryption.aes.Encrypt("caf\u00e9 \u00fcber")));
             Assert.Equal("field value", cynotor.ng.encryption.aesV2.Decrypt(cynotor.ng.encryption.aesV2.Encrypt("field value")));
             }
 

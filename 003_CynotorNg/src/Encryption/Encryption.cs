@@ -118,7 +118,7 @@ namespace Cynotor.Ng.Encryption
         {
             try
             {
-                byte[] inputBytes = Encoding.ASCII.GetBytes(sClearText + "\x00");
+                byte[] inputBytes = Encoding.UTF8.GetBytes(sClearText + "\x00");
 
                 // The key must be truncated
                 string keyTruncated = sPassword.PadRight(32, '\x00');
@@ -150,7 +150,7 @@ namespace Cynotor.Ng.Encryption
                 // Convert the key to a byte stream
                 byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(keyTruncated);
                 byte[] res = aesDecrypt(encrypted, keyBytes, _AESbyteChain);
-                return System.Text.Encoding.ASCII.GetString(res);
+                return System.Text.Encoding.UTF8.GetString(res);
             }
             catch (Exception ex)
             {
