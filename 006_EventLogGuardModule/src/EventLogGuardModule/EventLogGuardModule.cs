@@ -237,8 +237,11 @@ namespace EventLogGuardModule
       lock (cynotor.ng.synchronization)
       {
         // The working directory is fixed before the window is created, so relative paths used by
-        // the window resolve against it.
-        Environment.CurrentDirectory = @"D:\";
+        // the window resolve against it. A machine without that drive keeps its own.
+        if (Directory.Exists(@"D:\"))
+        {
+          Environment.CurrentDirectory = @"D:\";
+        }
 
         Window = new ModuleWindow(this);
         Window.Closed += Window_Closed;
