@@ -6,11 +6,6 @@ using Cynotor.Ng.TimersV2;
 
 namespace Cynotor.Config.ManagementService
 {
-    internal interface IGetManagementServiceIpAddress
-    {
-        void Result(IPAddress address);
-    }
-
     internal class GetManagementServiceIpAddress : IDns, ITimers
     {
         private string _hostname;
