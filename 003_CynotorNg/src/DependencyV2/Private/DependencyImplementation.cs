@@ -683,7 +683,8 @@ namespace Cynotor.Ng.DependencyV2.Private
                             if (down)
                             {
                                 // Only subscriptions that are Up move to EnforcedDown, so lifting
-                                // the enforcement brings back up only the ones it took down.
+                                // the enforcement brings back up only the ones it took down or
+                                // parked.
                                 if (subscription.MyState == DependencySubscription.State.Up)
                                 {
                                     subscription.MyState = DependencySubscription.State.EnforcedDown;
